@@ -1,0 +1,36 @@
+using Torritix.Clarity.MVVM;
+using System.Collections.Generic;
+using Torritix.RALTARIO.ViewModels.Extensions;
+using Torritix.RALTARIO.ViewModels.Interface;
+using Torritix.Obviria.Logger;
+using Torritix.App.Core.Common.Util;
+using Torritix.Obviria.Configuration;
+using Torritix.Obviria.Update;
+using Torritix.App.Core.Browser.Scan;
+using Torritix.Obviria.UpdateClient;
+using Torritix.Obviria.ContentHostClient;
+
+namespace Torritix.RALTARIO.ViewModels.Base
+{
+    public class ReadyForInstallViewModelBase : ViewModel, IReadyForInstallViewModel
+    {
+        private List<ComponentInfo> _successfullyDownloadedUpdates;
+
+        /// <summary>
+        /// Constructor for the view model
+        /// </summary>
+        /// <param name="downloadedUpdates">The successfully downloaded updates</param>
+        public ReadyForInstallViewModelBase(List<ComponentInfo> downloadedUpdates)
+        {
+            _successfullyDownloadedUpdates = downloadedUpdates;
+        }
+
+        /// <summary>
+        /// All of the successfully downloaded updates
+        /// </summary>
+        public List<ComponentInfo> SuccessfullyDownloadedUpdates
+        {
+            get { return _successfullyDownloadedUpdates; }
+        }
+    }
+}

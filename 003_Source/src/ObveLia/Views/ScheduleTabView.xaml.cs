@@ -1,0 +1,18 @@
+using System.Windows;
+
+namespace Torritix.RALTARIO.Views
+{
+    using System.Windows.Controls;
+    using Asimov.UserSettings.Configuration;
+
+    /// <summary>
+    /// Interaction logic for ScheduleTabView.xaml
+    /// </summary>
+    public partial class ScheduleTabView
+    {
+        public ScheduleTabView()
+        {
+            this.InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using Torritix.RALTARIO.ViewModels.Base;
+
+namespace Torritix.RALTARIO.ViewModels.Concrete
+{
+    public sealed class SourceLocationSettingsViewModel : SourceLocationSettingsViewModelBase
+    {
+    }
+}

@@ -1,0 +1,60 @@
+using System;
+using System.ServiceModel;
+using Torritix.Obviria.Logger;
+
+namespace Torritix.Obviria.WindowsManagement
+{
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
+    internal class SystemRestore : ISystemRestore
+    {
+        private static readonly ILog _Logger = LogManager.GetLogger(typeof(SystemRestore));
+
+        SystemRestoreModel[] ISystemRestore.Get()
+        {
+            try
+            {
+                var instance = FrameworkCore.WMI.SystemRestore.GetInstances();
+                var results = new SystemRestoreModel[instance.Count];
+
+                var iter = instance.GetEnumerator();
+                for (int index = 0; index < instance.Count; index++)
+                {
+                    iter.MoveNext();
+                    var sr = (FrameworkCore.WMI.SystemRestore)iter.Current;
+                    results[index] = new SystemRestoreModelFinal(sr);
+                }
+
+                return results;
+            }
+            catch (Exception ex)
+            {
+                _Logger.Error(ex.ToString(), ex);
+                return new SystemRestoreModel[0];
+            }
+        }
+
+        SystemRestoreModel[] ISystemRestore.Get(string[] selectedProperties)
+        {
+            try
+            {
+                var instance = FrameworkCore.WMI.SystemRestore.GetInstances();
+                var results = new SystemRestoreModel[instance.Count];
+
+                var iter = instance.GetEnumerator();
+                for (int index = 0; index < instance.Count; index++)
+                {
+                    iter.MoveNext();
+                    var sr = (FrameworkCore.WMI.SystemRestore)iter.Current;
+                    results[index] = new SystemRestoreModelFinal(sr, selectedProperties);
+                }
+
+                return results;
+            }
+            catch (Exception ex)
+            {
+                _Logger.Error(ex.ToString(), ex);
+                return new SystemRestoreModel[0];
+            }
+        }
+    }
+}

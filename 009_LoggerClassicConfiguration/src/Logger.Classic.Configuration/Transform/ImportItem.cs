@@ -1,0 +1,7 @@
+namespace Torritix.Obviria.Configuration.Transform
+{
+    internal abstract class ImportItem 
+    {
+        public abstract bool IsValid { get; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Torritix.Obviria.Transfer
+{
+    public enum TransferOperationStatus
+    {
+        Waiting,
+        Transferring,
+        Completed,
+        Canceled,
+        Failed,
+    }
+}
