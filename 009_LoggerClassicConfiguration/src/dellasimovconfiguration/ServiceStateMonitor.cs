@@ -1125,7 +1125,7 @@ namespace Torritix.Obviria.Configuration
                     ntAccount = (NTAccount)new SecurityIdentifier(WellKnownSidType.LocalSystemSid, null).Translate(typeof(NTAccount));
                     securityDescriptor.AddAccessRule(new AccessRule<MemoryMappedFileRights>(ntAccount, MemoryMappedFileRights.FullControl, InheritanceFlags.None, PropagationFlags.None, AccessControlType.Allow));
 
-                    _MemoryMap = MemoryMappedFile.CreateOrOpen(MAP_NAME, MAP_SIZE, _IsServiceSide ? MemoryMappedFileAccess.ReadWrite : MemoryMappedFileAccess.Read, MemoryMappedFileOptions.None, securityDescriptor, HandleInheritability.None);
+                    _MemoryMap = _IsFileBacked ? CreateFileBackedMap() : MemoryMappedFile.CreateOrOpen(MAP_NAME, MAP_SIZE, _IsServiceSide ? MemoryMappedFileAccess.ReadWrite : MemoryMappedFileAccess.Read, MemoryMappedFileOptions.None, securityDescriptor, HandleInheritability.None);
 
                     _MapExists = _MemoryMap != null;
                     return _MapExists;
@@ -1159,7 +1159,7 @@ namespace Torritix.Obviria.Configuration
                 // Clients register for events during startup while the service may be starting...
                 try
                 {
-                    _MemoryMap = MemoryMappedFile.OpenExisting(MAP_NAME, MemoryMappedFileRights.Read);
+                    _MemoryMap = _IsFileBacked ? OpenFileBackedMap() : MemoryMappedFile.OpenExisting(MAP_NAME, MemoryMappedFileRights.Read);
                     _MapExists = _MemoryMap != null;
                     return _MapExists;
                 }

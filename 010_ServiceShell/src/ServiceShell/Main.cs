@@ -148,13 +148,13 @@ namespace Torritix.Obviria.ServiceShell
 
                
                     ServiceStateMonitor serviceStateMonitor = StateMonitorFactory.CreateServiceInstance();
-                    if (serviceStateMonitor.CurrentServiceState == ServiceStateMonitor.ServiceStates.ServiceUpdateFinalizing)
+                    if (serviceStateMonitor.CurrentServiceState == ServiceStateMonitor.ServiceStates.SelfUpdateStopped)
                     {
-                        serviceStateMonitor.CurrentServiceState = ServiceStateMonitor.ServiceStates.ServiceServicesRegistering;
+                        serviceStateMonitor.CurrentServiceState = ServiceStateMonitor.ServiceStates.SelfUpdateRestarting;
                     }
                     else
                     {
-                        serviceStateMonitor.CurrentServiceState = ServiceStateMonitor.ServiceStates.Running;
+                        serviceStateMonitor.CurrentServiceState = ServiceStateMonitor.ServiceStates.Starting;
                     }
 
                     // Register all service modules.
@@ -192,11 +192,11 @@ namespace Torritix.Obviria.ServiceShell
                 ServiceStateMonitor serviceStateMonitor = StateMonitorFactory.GetInstance();
                 if (ServiceStateMonitor.IsSelfOrChainedUpdate(serviceStateMonitor.CurrentServiceState))
                 {
-                    serviceStateMonitor.CurrentServiceState = ServiceStateMonitor.ServiceStates.ServiceUpdateUnloadingModules;
+                    serviceStateMonitor.CurrentServiceState = ServiceStateMonitor.ServiceStates.SelfUpdateStopping;
                 }
                 else
                 {
-                    serviceStateMonitor.CurrentServiceState = ServiceStateMonitor.ServiceStates.ServiceStopUnloadingModules;
+                    serviceStateMonitor.CurrentServiceState = ServiceStateMonitor.ServiceStates.Stopping;
                 }
 
                 // Unloading all modules without config service pausing
@@ -204,13 +204,13 @@ namespace Torritix.Obviria.ServiceShell
                 Thread.Sleep(Main.STOPPING_PAUSE_DELAY);
                 ((ModuleManager)this._ServiceHost.SingletonInstance).UnregisterAll(ModuleUnregisterReason.Stop);
 
-                if (serviceStateMonitor.CurrentServiceState == ServiceStateMonitor.ServiceStates.ServiceUpdateUnloadingModules)
+                if (serviceStateMonitor.CurrentServiceState == ServiceStateMonitor.ServiceStates.SelfUpdateStopping)
                 {
-                    serviceStateMonitor.CurrentServiceState = ServiceStateMonitor.ServiceStates.ServiceUpdateFinalizing;
+                    serviceStateMonitor.CurrentServiceState = ServiceStateMonitor.ServiceStates.SelfUpdateStopped;
                 }
                 else
                 {
-                    serviceStateMonitor.CurrentServiceState = ServiceStateMonitor.ServiceStates.ServiceStopFinalizing;
+                    serviceStateMonitor.CurrentServiceState = ServiceStateMonitor.ServiceStates.Stopped;
                 }
             }
             catch (Exception e)
@@ -239,11 +239,11 @@ namespace Torritix.Obviria.ServiceShell
                 ServiceStateMonitor serviceStateMonitor = StateMonitorFactory.GetInstance();
                 if (ServiceStateMonitor.IsSelfOrChainedUpdate(serviceStateMonitor.CurrentServiceState))
                 {
-                    serviceStateMonitor.CurrentServiceState = ServiceStateMonitor.ServiceStates.ServiceUpdateUnloadingModules;
+                    serviceStateMonitor.CurrentServiceState = ServiceStateMonitor.ServiceStates.SelfUpdateStopping;
                 }
                 else
                 {
-                    serviceStateMonitor.CurrentServiceState = ServiceStateMonitor.ServiceStates.ServiceShutdownUnloadingModules;
+                    serviceStateMonitor.CurrentServiceState = ServiceStateMonitor.ServiceStates.ShuttingDown;
                 }
 
                 // Unloading all modules without save health status to storage.
@@ -251,13 +251,13 @@ namespace Torritix.Obviria.ServiceShell
                 Thread.Sleep(Main.STOPPING_PAUSE_DELAY);
                 ((ModuleManager)this._ServiceHost.SingletonInstance).UnregisterAll(ModuleUnregisterReason.Shutdown);
 
-                if (serviceStateMonitor.CurrentServiceState == ServiceStateMonitor.ServiceStates.ServiceUpdateUnloadingModules)
+                if (serviceStateMonitor.CurrentServiceState == ServiceStateMonitor.ServiceStates.SelfUpdateStopping)
                 {
-                    serviceStateMonitor.CurrentServiceState = ServiceStateMonitor.ServiceStates.ServiceUpdateFinalizing;
+                    serviceStateMonitor.CurrentServiceState = ServiceStateMonitor.ServiceStates.SelfUpdateStopped;
                 }
                 else
                 {
-                    serviceStateMonitor.CurrentServiceState = ServiceStateMonitor.ServiceStates.ServiceShutdownFinalizing;
+                    serviceStateMonitor.CurrentServiceState = ServiceStateMonitor.ServiceStates.Shutdown;
                 }
             }
             catch (Exception e)

@@ -98,7 +98,7 @@ namespace Torritix.Obviria.Update.Operations
             this._CatalogUri = catalogUri;
             this._ExtendedParameters = extendedParameters;
             this._ExtendedResults = extendedResults;
-            _Monitor.BusyCategory = ServiceStateMonitor.OperationCategory.Apply;
+            _Monitor.BusyCategory = ServiceStateMonitor.OperationCategory.Install;
         }
 
         /// <summary>Performs the core operation.</summary>
@@ -312,7 +312,7 @@ namespace Torritix.Obviria.Update.Operations
             if (isThereAnyPendingResumeUpdate)
             {
                     applyOperationResult = new ExtendedUpdatesApplyResult(applyOperationResult.UpdateComponentApplyResultList.Select(item => new ApplyResultCodeUnit(item.Code).IsRebootRequired ? new ExtensibleUpdateComponentApplyResult(ExtensibleApplyResultCode.Success, item.UpdateComponent) : item).ToList(), pdkScanResult, false);
-                    this._Monitor.CurrentServiceState = ServiceStateMonitor.ServiceStates.UpdateProcessing;
+                    this._Monitor.CurrentServiceState = ServiceStateMonitor.ServiceStates.ApplyPendingUpdates;
                     SchedulePendingUpdates();
                 }
                 else

@@ -33,7 +33,7 @@ namespace Torritix.Obviria.Update.Operations
             ProxyInfo proxyInfo,
             [CallerMemberName] string invocationName = null) : base(new OperationRequest(applicationInfo, invocationName), proxyInfo)
         {
-            this._Monitor.BusyCategory = ServiceStateMonitor.OperationCategory.DetectApplicable;
+            this._Monitor.BusyCategory = ServiceStateMonitor.OperationCategory.Scan;
         }
 
         /// <summary>Performs the core operation.</summary>

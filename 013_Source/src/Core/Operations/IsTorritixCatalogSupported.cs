@@ -13,8 +13,8 @@ namespace Torritix.Obviria.Update.Operations
         public IsTorritixCatalogSupported(ApplicationInfo applicationInfo, ProxyInfo proxyInfo, [System.Runtime.CompilerServices.CallerMemberName] string invocationName = null)
             : base(new OperationRequest(applicationInfo, invocationName), proxyInfo)
         {
-            _Monitor.BusyCategory = ServiceStateMonitor.OperationCategory.DetectApplicable;
-            _Monitor.RemainingDuration = ServiceStateMonitor.EstimatedDuration.FiveMinutes;
+            _Monitor.BusyCategory = ServiceStateMonitor.OperationCategory.Scan;
+            _Monitor.RemainingDuration = ServiceStateMonitor.EstimatedDuration.Short;
         }
 
         /// <summary>Gets the stages to perform during this operation.</summary>

@@ -135,7 +135,7 @@ namespace Torritix.App.Core.ServiceAccessor
                     }
 
                     // If the type of busy operation can not be determined or is guaranteed to be less than or equal to the busy timeout then wait for the operation to complete
-                    if (_Monitor.BusyCategory == ServiceStateMonitor.OperationCategory.Unknown || _Monitor.RemainingDuration == ServiceStateMonitor.EstimatedDuration.Indefinitely)
+                    if (_Monitor.BusyCategory == ServiceStateMonitor.OperationCategory.Other || _Monitor.RemainingDuration == ServiceStateMonitor.EstimatedDuration.Indeterminate)
                     {
                         _Logger.Debug($"Execute client operation is waiting for the current operation to complete");
                         DateTime timeoutTime = DateTime.UtcNow + BusyTimeout;
@@ -286,7 +286,7 @@ namespace Torritix.App.Core.ServiceAccessor
             _Logger.Debug($"[{e.Sequence}] Service state changed from {e.PriorState} to {e.NewState} at {e.TransitionTime}");
 
             // If the new state indicates the service has just started, record the service update module version.
-            if (e.NewState == ServiceStateMonitor.ServiceStates.Started)
+            if (e.NewState == ServiceStateMonitor.ServiceStates.Ready)
             {
                 _Logger.Info($"The service Update module version is {StateMonitorFactory.GetInstance().ServiceVersion}");
             }

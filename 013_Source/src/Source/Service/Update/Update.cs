@@ -91,7 +91,7 @@ namespace Torritix.Obviria.Update
                 StateMonitorFactory.CreateServiceInstance();
 
             serviceStateMonitor.ServiceVersion = typeof(Update).Assembly.GetName().Version;
-            serviceStateMonitor.CurrentServiceState = Configuration.ServiceStateMonitor.ServiceStates.Normal;
+            serviceStateMonitor.CurrentServiceState = Configuration.ServiceStateMonitor.ServiceStates.Ready;
 
             // Set up the global plugin environment.
             _GlobalPluginManager = new PluginManager(PluginGroup.Global);

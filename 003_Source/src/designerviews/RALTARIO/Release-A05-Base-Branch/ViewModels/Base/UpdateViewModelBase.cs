@@ -1680,7 +1680,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                 {
                     Activity = ActivityState.None;
                     ProgressIsIndeterminate = true;
-                    if (serviceState == ServiceStateMonitor.ServiceStates.ServiceStarting)
+                    if (serviceState == ServiceStateMonitor.ServiceStates.Starting)
                     {
                         ProgressText = App.Current.FindResource("localInitializing") as string;
                     }

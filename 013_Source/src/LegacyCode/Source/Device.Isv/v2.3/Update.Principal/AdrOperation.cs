@@ -56,7 +56,7 @@ namespace Torritix.Obviria.Update.Operations
         {
             _DriverCabSourceLocation = cabFilePath;
             _RebootConsent = rebootConsent;
-            _Monitor.BusyCategory = Configuration.ServiceStateMonitor.OperationCategory.Apply;
+            _Monitor.BusyCategory = Configuration.ServiceStateMonitor.OperationCategory.Install;
         }
 
         public AdrOperation(
@@ -72,7 +72,7 @@ namespace Torritix.Obviria.Update.Operations
             _DriverCabSourceLocation = cabFilePath;
             _RebootConsent = rebootConsent;
             _ExtendedParameters = extendedParameters;
-            _Monitor.BusyCategory = Configuration.ServiceStateMonitor.OperationCategory.Apply;
+            _Monitor.BusyCategory = Configuration.ServiceStateMonitor.OperationCategory.Install;
         }
 
         protected override StageWeight[] StagesToPerform

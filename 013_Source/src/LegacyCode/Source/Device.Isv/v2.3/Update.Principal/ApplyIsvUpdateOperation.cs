@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Torritix.Obviria.Logger;
-using Torritix.Obviria.Configuration.ServiceStateMonitor;
+using static Torritix.Obviria.Configuration.ServiceStateMonitor;
 using Configuration = Torritix.Obviria.Configuration;
 using System.Runtime.CompilerServices;
 
@@ -25,7 +25,7 @@ namespace Torritix.Obviria.Update.Operations
             [CallerMemberName] string invocationName = null) : base(new OperationRequest(applicationInfo, invocationName), proxyInfo)
         {
             _UpdateComponents = updateComponents;
-            _Monitor.BusyCategory = OperationCategory.Apply;
+            _Monitor.BusyCategory = OperationCategory.Install;
         }
 
         protected override UpdateOperation.StageWeight[] StagesToPerform
