@@ -125,17 +125,18 @@ namespace Torritix.Obviria.Configuration
         /// </summary>
         private void WriteString(string text)
         {
-            // Marker and terminator take one byte each
-            int length = Math.Min(text.Length, MAX_STRING_BYTES - 2);
+            // The marker and the terminator take one byte each
+            char[] chars = text.ToCharArray();
+            int length = Math.Min(chars.Length, MAX_STRING_BYTES - 2);
 
-            while (Encoding.UTF8.GetByteCount(text.ToCharArray(), 0, length) > MAX_STRING_BYTES - 2)
+            while (Encoding.UTF8.GetByteCount(chars, 0, length) > MAX_STRING_BYTES - 2)
             {
                 length--;
             }
 
             _Bw.Write((byte)1);
             _Bw.Flush();
-            _Sw.Write(text.Substring(0, length));
+            _Sw.Write(chars, 0, length);
             _Sw.Write('\n');
             _Sw.Flush();
         }
