@@ -24,8 +24,9 @@ namespace Torritix.Obviria.Configuration
         {
             get
             {
-                string dataPath = Environment.GetEnvironmentVariable("TORRITIX_DATA_PATH") ??
-                                  Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Torritix", "UpdateService");
+                // The service data folder (%ProgramData%\Torritix\UpdateService; TORRITIX_DATA_PATH stands for %ProgramData%)
+                string dataPath = Path.Combine(Environment.GetEnvironmentVariable("TORRITIX_DATA_PATH") ??
+                                               Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Torritix", "UpdateService");
 
                 return Path.Combine(dataPath, MAP_NAME.Substring(MAP_NAME.IndexOf('\\') + 1) + ".map");
             }
