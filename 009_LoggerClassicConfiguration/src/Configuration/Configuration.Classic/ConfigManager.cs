@@ -8,12 +8,15 @@ using System.Runtime.CompilerServices;
 using Torritix.Obviria.Configuration.Provider;
 using Torritix.Obviria.Configuration.Transform;
 using Torritix.Obviria.FrameworkCore;
+using Torritix.Obviria.Logger;
 
 [assembly: InternalsVisibleTo("Configuration.Tests.Unit")]
 namespace Torritix.Obviria.Configuration
 {
     public static class ConfigManager
     {
+        private static readonly ILog _Logger = LogManager.GetLogger(typeof(ConfigManager));
+
         private static readonly Dictionary<Type, ConfigHandlerInfo> _TypeToConfigHandlerInfoMap =
             new Dictionary<Type, ConfigHandlerInfo>();
 
@@ -96,11 +99,18 @@ namespace Torritix.Obviria.Configuration
         }
 
         public static void Configure(Type topContainerType, ConfigProvider configProvider,
-            bool skipRootHanlderName = true)
+            bool skipRootHanlderName = true, bool forceReload = false, bool handleException = false)
         {
+            if (handleException)
+            {
+                try { Configure(topContainerType, configProvider, skipRootHanlderName, forceReload); }
+                catch (Exception exception) { _Logger.Error("Unable to configure " + topContainerType?.FullName, exception); }
+                return;
+            }
             var containerTypeInfo = topContainerType.GetTypeInfo();
             if ((containerTypeInfo.IsAbstract && containerTypeInfo.IsSealed) && (!topContainerType.IsNested))
             {
+                if (forceReload) RemoveConfiguredProvder(topContainerType);
                 if (!_TypeToConfigHandlerInfoMap.ContainsKey(topContainerType))
                 {
                     _TypeToConfigHandlerInfoMap[topContainerType] =

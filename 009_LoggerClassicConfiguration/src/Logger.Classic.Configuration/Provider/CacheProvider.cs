@@ -228,7 +228,7 @@ namespace Torritix.Obviria.Configuration.Provider
 
                 if (conversionSuccess)
                 {
-                    baseValue = new ConfigValue<T>(typedValue);
+                    baseValue = new ConfigValue<T>(typedValue, false);
                 }
                 else
                 {

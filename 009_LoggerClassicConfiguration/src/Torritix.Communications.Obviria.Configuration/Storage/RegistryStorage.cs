@@ -1,8 +1,8 @@
 namespace Torritix.Obviria.Configuration.Storage
 {
-    using Asimov.FrameworkCore;
-    using Asimov.FrameworkCore.IO;
-    using Asimov.FrameworkCore.Storage;
+    using Torritix.Obviria.FrameworkCore;
+    using Torritix.Obviria.FrameworkCore.IO;
+    using Torritix.Obviria.FrameworkCore.Storage;
     using System;
     using System.Collections.Generic;
     using System.Diagnostics.CodeAnalysis;
@@ -91,7 +91,7 @@ namespace Torritix.Obviria.Configuration.Storage
         /// <returns></returns>
         protected override object GetRegistryValue(string compositePath, object defaultValue)
         {
-            return Asimov.FrameworkCore.Storage.Registry.GetValue(compositePath, defaultValue);
+            return Torritix.Obviria.FrameworkCore.Storage.Registry.GetValue(compositePath, defaultValue);
         }
 
         /// <summary>
@@ -106,7 +106,7 @@ namespace Torritix.Obviria.Configuration.Storage
             var valueArray = new object[size];
             for (var i = 0; i < size; ++i)
             {
-                valueArray[i] = Asimov.FrameworkCore.Storage.Registry.GetValue(compositePaths[i], defaultValue);
+                valueArray[i] = Torritix.Obviria.FrameworkCore.Storage.Registry.GetValue(compositePaths[i], defaultValue);
             }
             return valueArray;
         }
@@ -119,7 +119,7 @@ namespace Torritix.Obviria.Configuration.Storage
         /// <param name="valueType"></param>
         protected override void SetRegistryValue(string compositePath, object value, LocalRegistryValueKind valueType)
         {
-            Asimov.FrameworkCore.Storage.Registry.SetValue(compositePath, value, (RegistryValueKind)valueType);
+            Torritix.Obviria.FrameworkCore.Storage.Registry.SetValue(compositePath, value, (RegistryValueKind)valueType);
         }
 
         /// <summary>
@@ -130,7 +130,7 @@ namespace Torritix.Obviria.Configuration.Storage
         {
             foreach (var encapsulatedValue in encapsulatedValues)
             {
-                Asimov.FrameworkCore.Storage.Registry.SetValue(encapsulatedValue.CompositePath, encapsulatedValue.Value,
+                Torritix.Obviria.FrameworkCore.Storage.Registry.SetValue(encapsulatedValue.CompositePath, encapsulatedValue.Value,
                     (RegistryValueKind) encapsulatedValue.ValueType);
             }
         }
@@ -141,7 +141,7 @@ namespace Torritix.Obviria.Configuration.Storage
         /// <param name="compositePath"></param>
         protected override void DeleteRegistryValue(string compositePath)
         {
-            Asimov.FrameworkCore.Storage.Registry.DeleteValue(compositePath);
+            Torritix.Obviria.FrameworkCore.Storage.Registry.DeleteValue(compositePath);
         }
 
         /// <summary>
@@ -152,7 +152,7 @@ namespace Torritix.Obviria.Configuration.Storage
         {
             foreach (var compositePath in compositePaths)
             {
-                Asimov.FrameworkCore.Storage.Registry.DeleteValue(compositePath);
+                Torritix.Obviria.FrameworkCore.Storage.Registry.DeleteValue(compositePath);
             }
         }
 

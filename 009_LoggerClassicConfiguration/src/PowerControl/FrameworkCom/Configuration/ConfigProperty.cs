@@ -2,8 +2,6 @@ using System;
 using Torritix.Obviria.Configuration.Provider;
 using Torritix.Obviria.Configuration.Transform;
 using Torritix.Obviria.FrameworkCore;
-using Torritix.Obviria.FrameworkCore.Diagnostics;
-using Torritix.Obviria.FrameworkCore.Memory;
 
 namespace Torritix.Obviria.Configuration
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Torritix.Obviria.FrameworkCore;
+using ObjectExtension = Torritix.Obviria.FrameworkCore.ObjectExtension;
 
 namespace Torritix.Obviria.Configuration.Storage
 {
