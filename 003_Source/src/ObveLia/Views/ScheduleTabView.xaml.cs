@@ -3,7 +3,7 @@ using System.Windows;
 namespace Torritix.RALTARIO.Views
 {
     using System.Windows.Controls;
-    using Asimov.UserSettings.Configuration;
+    using Torritix.Obviria.UserSettings.Configuration;
 
     /// <summary>
     /// Interaction logic for ScheduleTabView.xaml

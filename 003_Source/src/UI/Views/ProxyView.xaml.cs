@@ -6,7 +6,7 @@ namespace Torritix.RALTARIO.Views
 
     using Asimov.FrameworkCore;
     using Asimov.Logger;
-    using Asimov.UserSettings.Configuration;
+    using Torritix.Obviria.UserSettings.Configuration;
     using Clarity.Controls;
 
     /// <summary>

@@ -107,7 +107,7 @@ namespace Torritix.RALTARIO.CLI.Operations
         {
             get
             {
-                string sources = Asimov.UserSettings.Configuration.Settings.General.CustomCatalogPaths.FirstOrDefault();
+                string sources = ((string[])Torritix.Obviria.UserSettings.Configuration.Settings.General.CustomCatalogPaths)?.FirstOrDefault();
                 return sources != null && sources != "$TORRITIX$";
             }
         }
