@@ -1,0 +1,83 @@
+using System;
+using System.IO;
+using System.Threading;
+using Torritix.Obviria.Configuration;
+using Torritix.Obviria.Configuration.Provider;
+using Torritix.Obviria.Configuration.Storage;
+using Xunit;
+
+namespace Torritix.Obviria.Tests.Configuration
+{
+    public static class StoredSettings
+    {
+        private static readonly ConfigHandler _ConfigHandler = ConfigManager.GetHandler(typeof(StoredSettings));
+
+        public static class Group
+        {
+            private static readonly ConfigHandler _ConfigHandler = ConfigManager.GetHandler(typeof(Group));
+
+            public static ConfigValue<string> Text { get => _ConfigHandler.Get("none"); set => _ConfigHandler.Set(value); }
+            public static ConfigValue<bool> Flag { get => _ConfigHandler.Get(false); set => _ConfigHandler.Set(value); }
+            public static ConfigValue<int?> Port { get => _ConfigHandler.Get((int?)null); set => _ConfigHandler.Set(value); }
+            public static ConfigValue<DayOfWeek> Day { get => _ConfigHandler.Get(DayOfWeek.Monday); set => _ConfigHandler.Set(value); }
+            public static ConfigValue<TimeSpan> Wait { get => _ConfigHandler.Get(TimeSpan.Zero); set => _ConfigHandler.Set(value); }
+            public static ConfigValue<string[]> List { get => _ConfigHandler.Get((string[])null); set => _ConfigHandler.Set(value); }
+        }
+    }
+
+    /// <summary>One process that configures <see cref="StoredSettings"/> on a storage.</summary>
+    public sealed class StoredSettingsProcess : MarshalByRefObject
+    {
+        public void Configure(string kind, string location)
+        {
+            ConfigStorage storage = kind == "registry" ? (ConfigStorage)new RegistryStorage(location) : new XmlFileStorage(location);
+            ConfigManager.Configure(typeof(StoredSettings), new FirstReadLastWriteSelector(storage));
+        }
+
+        public void Write()
+        {
+            StoredSettings.Group.Flag = true;
+            StoredSettings.Group.Port = 8080;
+            StoredSettings.Group.Day = DayOfWeek.Friday;
+            StoredSettings.Group.Wait = TimeSpan.FromMinutes(90);
+            StoredSettings.Group.List = new[] { "a", "b" };
+            StoredSettings.Group.Text = "written";
+        }
+
+        public string Read()
+        {
+            return string.Join("|", (string)StoredSettings.Group.Text, (bool)StoredSettings.Group.Flag, (int?)StoredSettings.Group.Port,
+                (DayOfWeek)StoredSettings.Group.Day, (TimeSpan)StoredSettings.Group.Wait, string.Join(",", (string[])StoredSettings.Group.List));
+        }
+    }
+
+    public class StorageTests
+    {
+        [Theory]
+        [InlineData("registry")]
+        [InlineData("xml")]
+        public void AWrittenValueIsReadBackByAFreshConfiguration(string kind)
+        {
+            var location = kind == "registry"
+                ? @"HKLM\SOFTWARE\TorritixTests\" + Guid.NewGuid()
+                : Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".cfg");
+
+            using (var writer = new FreshDomain<StoredSettingsProcess>())
+            {
+                writer.Instance.Configure(kind, location);
+                writer.Instance.Write();
+                if (kind == "xml")
+                {
+                    // The file storage saves on the thread pool.
+                    Assert.True(SpinWait.SpinUntil(() => File.Exists(location) && File.ReadAllText(location).Contains("written"), 10000));
+                }
+            }
+
+            using (var reader = new FreshDomain<StoredSettingsProcess>())
+            {
+                reader.Instance.Configure(kind, location);
+                Assert.Equal("written|True|8080|Friday|01:30:00|a,b", reader.Instance.Read());
+            }
+        }
+    }
+}
