@@ -241,7 +241,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                 else
                 {
                     string pathValidationResult;
-                    if (FilePathUtility.ValidateFilePath(CabPath, out pathValidationResult, false) != FilePathUtility.PathValidationResult.SUCCESS) // do not allow files with invalid characters in file name 
+                    if (FilePathUtility.ValidateFilePath(CabPath, out pathValidationResult, false) != FilePathUtility.PathValidationResult.Success) // do not allow files with invalid characters in file name 
                     {
                         DriverLibraryLocationValidationMessage = App.Current.FindResource("localInvalidDriverLibraryLocationWarning") as string;
                     }

@@ -155,7 +155,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
         public bool ValidateDownloadLocation()
         {
             string message;
-            if (FilePathUtility.ValidateDirectoryPath(DownloadPath, out message, false, null, true) != FilePathUtility.PathValidationResult.SUCCESS)
+            if (FilePathUtility.ValidateDirectoryPath(DownloadPath, out message, false, null, true) != FilePathUtility.PathValidationResult.Success)
             {
                 DownloadPathValidationMessage = App.Current.FindResource("localInaccessibleFolderLocation") as string;
                 return false;

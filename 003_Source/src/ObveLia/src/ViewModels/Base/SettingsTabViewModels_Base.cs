@@ -429,7 +429,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                 }
 
                 string errorDetails;
-                if (FilePathUtility.ValidateFilePath(CustomCatalogPath, out errorDetails, validExtensions: new string[] { ".xml", ".cab" }) != FilePathUtility.PathValidationResult.Valid)
+                if (FilePathUtility.ValidateFilePath(CustomCatalogPath, out errorDetails, validExtensions: new string[] { ".xml", ".cab" }) != FilePathUtility.PathValidationResult.Success)
                 {
                     CatalogPathValidationMessage = (String)App.Current.FindResource("localCatalogPathInvalidMessage");
                     return false;
