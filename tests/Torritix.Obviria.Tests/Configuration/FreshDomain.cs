@@ -9,11 +9,11 @@ namespace Torritix.Obviria.Tests.Configuration
     /// </summary>
     internal sealed class FreshDomain<T> : IDisposable where T : MarshalByRefObject
     {
-        private static readonly object _Setup = SetUpMonoRegistry();
         private readonly AppDomain _Domain;
 
         public FreshDomain()
         {
+            SetUpMonoRegistry();
             _Domain = AppDomain.CreateDomain("Fresh-" + Guid.NewGuid(), null, AppDomain.CurrentDomain.SetupInformation);
             Instance = (T)_Domain.CreateInstanceAndUnwrap(typeof(T).Assembly.FullName, typeof(T).FullName);
         }
@@ -25,15 +25,17 @@ namespace Torritix.Obviria.Tests.Configuration
             AppDomain.Unload(_Domain);
         }
 
-        private static object SetUpMonoRegistry()
+        private static void SetUpMonoRegistry()
         {
-            if (Type.GetType("Mono.Runtime") != null && Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
+            lock (typeof(FreshDomain<>))
             {
-                var path = Path.Combine(Path.GetTempPath(), "torritix-registry-" + Guid.NewGuid());
-                Directory.CreateDirectory(path);
-                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", path);
+                if (Type.GetType("Mono.Runtime") != null && Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
+                {
+                    var path = Path.Combine(Path.GetTempPath(), "torritix-registry-" + Guid.NewGuid());
+                    Directory.CreateDirectory(path);
+                    Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", path);
+                }
             }
-            return null;
         }
     }
 }
