@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.MemoryMappedFiles;
 using System.Text;
+using Torritix.Obviria.FrameworkCore.Utility;
 
 namespace Torritix.Obviria.Configuration
 {
@@ -20,17 +21,8 @@ namespace Torritix.Obviria.Configuration
         /// <summary>
         /// The file backing the map: named after the map, in the service data folder
         /// </summary>
-        private static string MapFilePathName
-        {
-            get
-            {
-                // The service data folder (%ProgramData%\Torritix\UpdateService; TORRITIX_DATA_PATH stands for %ProgramData%)
-                string dataPath = Path.Combine(Environment.GetEnvironmentVariable("TORRITIX_DATA_PATH") ??
-                                               Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Torritix", "UpdateService");
-
-                return Path.Combine(dataPath, MAP_NAME.Substring(MAP_NAME.IndexOf('\\') + 1) + ".map");
-            }
-        }
+        private static string MapFilePathName =>
+            Path.Combine(FilePathUtility.UpdateServiceFullPath, MAP_NAME.Substring(MAP_NAME.IndexOf('\\') + 1) + ".map");
 
         /// <summary>
         /// Service side: creates the map file (or opens the one left by an earlier instance)

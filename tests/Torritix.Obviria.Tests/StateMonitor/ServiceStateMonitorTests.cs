@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using Torritix.Obviria.Configuration;
+using Torritix.Obviria.FrameworkCore.Utility;
 using Xunit;
 using States = Torritix.Obviria.Configuration.ServiceStateMonitor.ServiceStates;
 
@@ -14,12 +15,13 @@ namespace Torritix.Obviria.Tests.StateMonitor
         public void AClientSeesTheStateThatTheServiceProcessPublishes()
         {
             string dataPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            Environment.SetEnvironmentVariable("TORRITIX_DATA_PATH", dataPath);
+            string formerDataPath = Environment.GetEnvironmentVariable(FilePathUtility.DATA_PATH_VARIABLE);
+            Environment.SetEnvironmentVariable(FilePathUtility.DATA_PATH_VARIABLE, dataPath);
 
             // The service side runs in a process of its own (tests/StateMonitorPeer, copied beside the tests)
             string peer = Path.Combine(Path.GetDirectoryName(new Uri(typeof(ServiceStateMonitorTests).Assembly.CodeBase).LocalPath), "StateMonitorPeer.exe");
             var start = new ProcessStartInfo(peer) { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
-            start.EnvironmentVariables["TORRITIX_DATA_PATH"] = dataPath;
+            start.EnvironmentVariables[FilePathUtility.DATA_PATH_VARIABLE] = dataPath;
 
             using (Process service = Process.Start(start))
             {
@@ -56,6 +58,7 @@ namespace Torritix.Obviria.Tests.StateMonitor
                     service.StandardInput.Close();
                     service.WaitForExit(10000);
                     Directory.Delete(dataPath, true);
+                    Environment.SetEnvironmentVariable(FilePathUtility.DATA_PATH_VARIABLE, formerDataPath);
                 }
             }
         }
