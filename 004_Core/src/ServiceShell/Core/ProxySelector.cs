@@ -92,7 +92,7 @@ namespace Torritix.Obviria.ServiceShell.Proxy
                 customProxyServer,
                 customProxyPort,
                 exc => Logger.Debug(exc.Message, exc),
-                ref proxyUri);
+                out proxyUri);
 
             if (proxyUri == null)
             {
@@ -100,7 +100,7 @@ namespace Torritix.Obviria.ServiceShell.Proxy
                 return null;
             }
 
-            if (result != ProxyUriUtility.ReturnCodes.NoError)
+            if (result != ProxyUriUtility.ReturnCodes.Success)
             {
                 Logger.Warn($"Attempting to create a Proxy URI detected a possible problem. Result = {result}");
             }

@@ -6,7 +6,7 @@ using System.Net;
 
 namespace Torritix.Obviria.Transfer
 {
-    internal class BITSFileTransferOperation : IFileTransferOperation
+    internal class BITSFileTransferOperation : IFileTransferOperation, IDisposable
     {
         const int NUMBER_OF_FILES_PER_JOB = 1;
         Uri _remoteUri;

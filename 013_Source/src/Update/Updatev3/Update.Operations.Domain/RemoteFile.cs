@@ -128,9 +128,9 @@ namespace Torritix.Obviria.Update.Operations.Domain
 
             fileTransferOperation.Start();
 
-            while (fileTransferOperation.TransferStatus != TransferOperationStatus.Complete &&
+            while (fileTransferOperation.TransferStatus != TransferOperationStatus.Completed &&
                    fileTransferOperation.TransferStatus != TransferOperationStatus.Failed &&
-                   fileTransferOperation.TransferStatus != TransferOperationStatus.Cancelled)
+                   fileTransferOperation.TransferStatus != TransferOperationStatus.Canceled)
             {
                 if (cancellationToken.HasValue && cancellationToken.Value.IsCancellationRequested)
                 {
@@ -148,7 +148,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                 _Logger.Error(fileTransferOperation.Exception.Message ?? "");
             }
 
-            if (fileTransferOperation.TransferStatus == TransferOperationStatus.Complete)
+            if (fileTransferOperation.TransferStatus == TransferOperationStatus.Completed)
             {
                 _Logger.Info("Download complete.");
                 return true;
@@ -164,7 +164,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
             var httpTransferManager = new HttpWebRequestFileTransferManager();
             var result = httpTransferManager.DownLoad(appName, remote, local, proxyInfo, cancellationToken, false, null);
 
-            if( result == DownloadFileErrors.Success )
+            if( result == WebExceptionStatus.Success )
             {
                 _Logger.Info("Download complete.");
                 return true;

@@ -261,7 +261,7 @@ namespace Torritix.Obviria.Update.Operations
                 true,
                 (op) =>
                 {
-                    if (op.TransferStatus == TransferOperationStatus.InProgress)
+                    if (op.TransferStatus == TransferOperationStatus.Transferring)
                     {
                         UpdateStage(op.BytesTransferred, op.TotalBytesToTransfer);
                     }
