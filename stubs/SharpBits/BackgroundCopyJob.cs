@@ -11,6 +11,7 @@ using System.Linq;
 using System.Net;
 using System.Runtime.InteropServices;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace SharpBits.Base
 {
@@ -41,6 +42,7 @@ namespace SharpBits.Base
         private uint _minimumRetryDelay = DefaultMinimumRetryDelay;
         private uint _noProgressTimeout = DefaultNoProgressTimeout;
         private ProxySettings _proxySettings;
+        private Task _notifications = Task.FromResult(0);
 
         private BackgroundCopyJob(string displayName, JobType jobType)
         {
@@ -265,17 +267,16 @@ namespace SharpBits.Base
             }
         }
 
+        /// <summary>
+        /// Queues a notification to every manager that wrapped the job. As BITS calls back on threads of its own,
+        /// notifications arrive in order but never inside the caller's own call (e.g. Complete).
+        /// </summary>
         private void Notify(Action<BitsManager> notification)
         {
-            List<BitsManager> managers;
             lock (_lock)
             {
-                managers = _managers.ToList();
-            }
-
-            foreach (var manager in managers)
-            {
-                notification(manager);
+                var managers = _managers.ToList();
+                _notifications = _notifications.ContinueWith(_ => managers.ForEach(notification), TaskScheduler.Default);
             }
         }
 
@@ -358,8 +359,8 @@ namespace SharpBits.Base
                         _worker = null;
                     }
 
-                    Notify(m => m.NotifyModified(this));
                     Notify(m => m.NotifyError(this, error));
+                    Notify(m => m.NotifyModified(this));
                     return;
                 }
             }
