@@ -5,8 +5,9 @@ using System.Text;
 namespace Torritix.Obviria.Protection
 {
     /// <summary>
-    /// Reads secrets that the settings keep protected: Base64 text of the UTF-16 secret protected with the data
-    /// protection API for the local machine, so that the service can read what the user's programs stored.
+    /// Reads secrets that the settings keep protected: Base64 text of the UTF-8 secret protected with the data
+    /// protection API for the local machine, as <c>Settings.EncyptSecureString</c> writes them, so that the
+    /// service can read what the user's programs stored.
     /// </summary>
     public static class ProtectionUtil
     {
@@ -23,7 +24,7 @@ namespace Torritix.Obviria.Protection
             }
 
             var bytes = ProtectedData.Unprotect(Convert.FromBase64String(encrypted), null, DataProtectionScope.LocalMachine);
-            return Encoding.Unicode.GetString(bytes);
+            return Encoding.UTF8.GetString(bytes);
         }
     }
 }
