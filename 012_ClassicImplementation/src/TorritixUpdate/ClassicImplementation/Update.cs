@@ -25,7 +25,39 @@ namespace Torritix.Obviria.Update
         [EnumMember(Value = "CreatingSystemRestore")]
         CreatingSystemRestore,
         [EnumMember(Value = "Applying")]
-        Applying
+        Applying,
+        [EnumMember(Value = "ScanForUpdates")]
+        ScanForUpdates,
+        [EnumMember(Value = "DownloadUpdates")]
+        DownloadUpdates,
+        [EnumMember(Value = "CreateRestorePoint")]
+        CreateRestorePoint,
+        [EnumMember(Value = "ApplyUpdates")]
+        ApplyUpdates,
+        [EnumMember(Value = "PrepareOTBA")]
+        PrepareOTBA,
+        [EnumMember(Value = "PreparePdkUpdatesList")]
+        PreparePdkUpdatesList,
+        [EnumMember(Value = "InventoryCollectionFromADR")]
+        InventoryCollectionFromADR,
+        [EnumMember(Value = "LocateDriverPackageCatalog")]
+        LocateDriverPackageCatalog,
+        [EnumMember(Value = "DownloadDriverPackage")]
+        DownloadDriverPackage,
+        [EnumMember(Value = "VerifyDriverPackage")]
+        VerifyDriverPackage,
+        [EnumMember(Value = "ExtractDriverPackage")]
+        ExtractDriverPackage,
+        [EnumMember(Value = "SystemRestore")]
+        SystemRestore,
+        [EnumMember(Value = "InstallDriverPackage")]
+        InstallDriverPackage,
+        [EnumMember(Value = "ValidateIsvUpdates")]
+        ValidateIsvUpdates,
+        [EnumMember(Value = "DownloadIsvUpdates")]
+        DownloadIsvUpdates,
+        [EnumMember(Value = "ApplyIsvUpdates")]
+        ApplyIsvUpdates
     }
 
     [DataContract(Name = "PackageType")]
@@ -35,6 +67,8 @@ namespace Torritix.Obviria.Update
         [EnumMember(Value = "Plain")]
         Plain = 0,
         [EnumMember(Value = "Zipped")]
-        Zipped
+        Zipped,
+        [EnumMember(Value = "Update")]
+        Update
     }
 }
