@@ -220,7 +220,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
             return systemCatalog;
         }
 
-        public static UpdatesAnalyzer.CatalogInfo GetSystemCatalogInfo(ExtendedApplicableUpdatesData results, string appName, ProxyInfo proxyInfo, System.Threading.CancellationToken cancellationToken, string overriddenCatalogPath, bool isDefaultSourceLocation, string systemId, out PdkCatalog inventoryComponent)
+        public static CatalogInfo GetSystemCatalogInfo(ExtendedApplicableUpdatesData results, string appName, ProxyInfo proxyInfo, System.Threading.CancellationToken cancellationToken, string overriddenCatalogPath, bool isDefaultSourceLocation, string systemId, out PdkCatalog inventoryComponent)
         {
             inventoryComponent = null;
             IsCatalogRegistrySettingCustom = false;
@@ -237,7 +237,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
 
                 if (!string.IsNullOrEmpty(localCatalogXmlPath))
                 {
-                    var manifest = UpdatesAnalyzer.CatalogInfo.LoadCatalogFile(localCatalogXmlPath, string.Empty, ClientCatalogType.CustomPdk);
+                    var manifest = CatalogInfo.LoadCatalogFile(localCatalogXmlPath, string.Empty, ClientCatalogType.CustomPdk);
                     if (manifest != null)
                     {
                         if (IsBaseLocationAValidDirectory(manifest.BaseLocation, localCatalogXmlPath))
@@ -248,7 +248,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                             {
                                 _Logger.Debug($"Using valid catalog {overriddenCatalogPath}");
                                 IsCatalogRegistrySettingCustom = true;
-                                return new UpdatesAnalyzer.CatalogInfo(overriddenCatalogPath, localCatalogXmlPath, manifest);
+                                return new CatalogInfo(overriddenCatalogPath, localCatalogXmlPath, manifest);
                             }
 
                             results.SetScanAuxiliaryFlags(AuxiliaryScanCodes.CATALOG_INVENTORY_COMPONENT_NOT_FOUND);
@@ -284,7 +284,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                         {
                             Updates.AbortIfCanceled(appName, cancellationToken);
 
-                            var manifest = UpdatesAnalyzer.CatalogInfo.LoadCatalogFile(localCatalogXmlPath, string.Empty, ClientCatalogType.CustomPdk);
+                            var manifest = CatalogInfo.LoadCatalogFile(localCatalogXmlPath, string.Empty, ClientCatalogType.CustomPdk);
                             if (manifest == null)
                             {
                                 results.SetScanAuxiliaryFlags(AuxiliaryScanCodes.CATALOG_INVENTORY_COMPONENT_NOT_FOUND);
@@ -306,7 +306,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                                     _Logger.Debug($"Using valid custom catalog {element}");
                                     results.ClearScanAuxiliaryFlags(AuxiliaryScanCodes.CATALOG_INVENTORY_COMPONENT_NOT_FOUND_INVALID_ENTRY);
                                     IsCatalogRegistrySettingCustom = true;
-                                    return new UpdatesAnalyzer.CatalogInfo(element, localCatalogXmlPath, manifest);
+                                    return new CatalogInfo(element, localCatalogXmlPath, manifest);
                                 }
                             }
                             else
@@ -729,7 +729,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
             return false;
         }
 
-        private static UpdatesAnalyzer.CatalogInfo GetTorritixSystemCatalog(ExtendedApplicableUpdatesData results, string appName, ProxyInfo proxyInfo, CancellationToken cancellationToken, string systemId, out PdkCatalog inventoryComponent)
+        private static CatalogInfo GetTorritixSystemCatalog(ExtendedApplicableUpdatesData results, string appName, ProxyInfo proxyInfo, CancellationToken cancellationToken, string systemId, out PdkCatalog inventoryComponent)
         {
             inventoryComponent = null;
 
@@ -793,11 +793,11 @@ namespace Torritix.Obviria.Update.Operations.Domain
                     Updates.AbortIfCanceled(appName, cancellationToken);
                 }
 
-                DupCatalogManifest manifest = UpdatesAnalyzer.CatalogInfo.LoadCatalogFile(localIndexCatalogXml, string.Empty, ClientCatalogType.Pdk);
+                DupCatalogManifest manifest = CatalogInfo.LoadCatalogFile(localIndexCatalogXml, string.Empty, ClientCatalogType.Pdk);
                 Updates.AbortIfCanceled(appName, cancellationToken);
 
                 _Logger.Debug($"Using valid system catalog {indexCatalogUri}");
-                return new UpdatesAnalyzer.CatalogInfo(indexCatalogUri.ToString(), localIndexCatalogXml, manifest);
+                return new CatalogInfo(indexCatalogUri.ToString(), localIndexCatalogXml, manifest);
             }
             catch (Exception exc)
             {
@@ -853,7 +853,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
             return false;
         }
 
-        public static Uri ComputeBaseLocationURI(UpdatesAnalyzer.CatalogInfo catalogInfo)
+        public static Uri ComputeBaseLocationURI(CatalogInfo catalogInfo)
         {
             string baseLocation;
             string baseLocationAccessProtocols;

@@ -230,7 +230,7 @@ namespace Torritix.Obviria.Update.Operations.Domain.LegacyRALTARIO.UpdatesAnalyz
             var hidelistSystemApplicableComponent = new List<SoftwareComponent>();
             foreach (var component in hideListApplicableComponents)
             {
-                if (component.SupportedDeviceType == SupportedDeviceType.Device && component.SupportedDevices.Devices.All(x => x.Dependencies.Count==0))
+                if (component.SupportedDeviceType == SupportedDeviceType.Legacy && component.SupportedDevices.Devices.All(x => x.Dependencies.Count==0))
                 {
                     hidelistSystemApplicableComponent.Add(component);
                     continue;
