@@ -18,6 +18,7 @@ namespace Torritix.Obviria.Update
     [KnownType(typeof(ISVUpdatesApplyResult))]
     [KnownType(typeof(IsTorritixCatalogSupportedResult))]
     [KnownType(typeof(DriverRestoreApplyResult))]
+    [KnownType(typeof(InventoryData))]
     public class OperationResult
     {
     }
