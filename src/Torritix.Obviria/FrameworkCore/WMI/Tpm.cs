@@ -15,11 +15,6 @@ namespace Torritix.Obviria.FrameworkCore.WMI
         private const string _Namespace = @"root\CIMV2\Security\MicrosoftTpm";
         private readonly ManagementInstance _Instance;
 
-        private Tpm(ManagementInstance instance)
-        {
-            _Instance = instance;
-        }
-
         /// <summary>Gets the WMI class name.</summary>
         public string ManagementClassName => _Instance.ClassName;
 
