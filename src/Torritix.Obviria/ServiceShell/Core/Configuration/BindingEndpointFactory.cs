@@ -1,0 +1,87 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.ServiceModel;
+using System.ServiceModel.Channels;
+using Torritix.Obviria.ServiceShell.Configuration;
+
+namespace Torritix.Obviria.ServiceShell.Core.Configuration
+{
+    /// <summary>
+    /// Makes the bindings and endpoint addresses of the service shell and of its modules' services, in the binding
+    /// mode of <see cref="CommonCfg.BindingMode"/>:
+    /// named pipes (<c>net.pipe://localhost/Torritix/...</c>, Windows), or TCP without security on 127.0.0.1
+    /// (<c>net.tcp://127.0.0.1:port/Torritix/...</c>, Mono, whose WCF has no named pipes). In TCP mode the shell's
+    /// own endpoints listen on the port of the settings and each module endpoint on a free port of 127.0.0.1, which
+    /// clients learn from the module's <see cref="ServiceFactoryDescriptor"/>.
+    /// </summary>
+    public static class BindingEndpointFactory
+    {
+        /// <summary>The first path segment of every endpoint address.</summary>
+        public const string AddressRoot = "Torritix";
+
+        /// <summary>
+        /// Makes the binding and address of an endpoint.
+        /// </summary>
+        /// <param name="endpointName">The endpoint name (for example "ModuleContainer", or a contract name).</param>
+        /// <param name="moduleName">The module whose service the endpoint serves; null for the shell's own endpoint.</param>
+        /// <param name="configure">Adjusts the binding (timeouts); may be null.</param>
+        public static BindingEndpoint Create(string endpointName, string moduleName, Action<Binding> configure)
+        {
+            Binding binding = CreateBinding(configure);
+            string path = AddressRoot + "/" + (moduleName == null ? string.Empty : Uri.EscapeDataString(moduleName) + "/") +
+                          Uri.EscapeDataString(endpointName);
+
+            string address;
+            if (CommonCfg.BindingMode == BindingMode.NamedPipe)
+            {
+                address = "net.pipe://localhost/" + path;
+            }
+            else
+            {
+                int port = moduleName == null ? (int)CommonCfg.ServiceShellPort : GetFreeLoopbackPort();
+                address = $"net.tcp://{IPAddress.Loopback}:{port}/{path}";
+            }
+
+            return new BindingEndpoint(binding, address);
+        }
+
+        /// <summary>Makes a binding of the current binding mode (for a client that got its address elsewhere).</summary>
+        /// <param name="configure">Adjusts the binding; may be null.</param>
+        public static Binding CreateBinding(Action<Binding> configure)
+        {
+            Binding binding;
+            if (CommonCfg.BindingMode == BindingMode.NamedPipe)
+            {
+                binding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.Transport)
+                {
+                    MaxReceivedMessageSize = int.MaxValue,
+                };
+            }
+            else
+            {
+                binding = new NetTcpBinding(SecurityMode.None)
+                {
+                    MaxReceivedMessageSize = int.MaxValue,
+                };
+            }
+
+            configure?.Invoke(binding);
+            return binding;
+        }
+
+        private static int GetFreeLoopbackPort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                return ((IPEndPoint)listener.LocalEndpoint).Port;
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+    }
+}
