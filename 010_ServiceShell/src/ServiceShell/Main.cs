@@ -79,7 +79,7 @@ namespace Torritix.Obviria.ServiceShell
                     // Validate D-Library and service modules.
                     // To keep them from loading in this application domain we need to create another application domain
                     // and do the validation.
-                    AppDomain validationAppDomain = AppDomain.CreateDomain("ModuleValidation", null);
+                    AppDomain validationAppDomain = AppDomain.CreateDomain("ModuleValidation", null, AppDomain.CurrentDomain.SetupInformation);
 
                     // Prevent unloading this app domain by the garbage collector.
                     validationAppDomain.InitializeLifetimeService();
@@ -100,7 +100,7 @@ namespace Torritix.Obviria.ServiceShell
 
                         // Scan all service DLL module files to validate them.
                         string moduleFolderPath = Path.Combine(
-                            Path.GetDirectoryName(this.GetType().Assembly.Location), ".\\Service");
+                            Path.GetDirectoryName(this.GetType().Assembly.Location), "Service");
 
                         foreach (string moduleFilePathName in Directory.EnumerateFiles(moduleFolderPath, "*.dll"))
                         {

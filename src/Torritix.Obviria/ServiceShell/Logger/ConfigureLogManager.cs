@@ -13,13 +13,13 @@ namespace Torritix.Obviria.ServiceShell.Logger
     /// <summary>
     /// Sets up the service's logging in the current application domain: the debugger output (DebugView), the
     /// Windows event log (warnings and above) and the service log file
-    /// <c>&lt;service data folder&gt;/Logs/ServiceShell.log</c>, which all domains of the service share.
+    /// <c>&lt;service data folder&gt;/Log/ServiceShell.log</c>, which all domains of the service share.
     /// Each setup runs once per application domain.
     /// </summary>
     public static class ConfigureLogManager
     {
         /// <summary>The folder of the log files, below the service data folder.</summary>
-        public const string LogFolderName = "Logs";
+        public const string LogFolderName = "Log";
 
         /// <summary>The service log file name.</summary>
         public const string LogFileName = "ServiceShell.log";

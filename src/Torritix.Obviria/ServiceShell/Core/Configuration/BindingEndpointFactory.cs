@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.ServiceModel;
@@ -12,13 +13,20 @@ namespace Torritix.Obviria.ServiceShell.Core.Configuration
     /// mode of <see cref="CommonCfg.BindingMode"/>:
     /// named pipes (<c>net.pipe://localhost/Torritix/...</c>, Windows), or TCP without security on 127.0.0.1
     /// (<c>net.tcp://127.0.0.1:port/Torritix/...</c>, Mono, whose WCF has no named pipes). In TCP mode the shell's
-    /// own endpoints listen on the port of the settings and each module endpoint on a free port of 127.0.0.1, which
-    /// clients learn from the module's <see cref="ServiceFactoryDescriptor"/>.
+    /// own endpoint listens on <see cref="CommonCfg.TcpBasePort"/> and each module endpoint on the next free port above
+    /// it (Mono's TCP listeners do not share a port), which clients learn from the module's
+    /// <see cref="ServiceFactoryDescriptor"/>.
     /// </summary>
     public static class BindingEndpointFactory
     {
         /// <summary>The first path segment of every endpoint address.</summary>
         public const string AddressRoot = "Torritix";
+
+        /// <summary>How many ports above <see cref="CommonCfg.TcpBasePort"/> the module endpoints may take.</summary>
+        public const int ModulePortRange = 200;
+
+        // The ports handed out in this application domain whose hosts may not be open yet.
+        private static readonly HashSet<int> _AssignedPorts = new HashSet<int>();
 
         /// <summary>
         /// Makes the binding and address of an endpoint.
@@ -33,13 +41,14 @@ namespace Torritix.Obviria.ServiceShell.Core.Configuration
                           Uri.EscapeDataString(endpointName);
 
             string address;
-            if (CommonCfg.BindingMode == BindingMode.NamedPipe)
+            if ((BindingMode)CommonCfg.BindingMode == BindingMode.NamedPipe)
             {
                 address = "net.pipe://localhost/" + path;
             }
             else
             {
-                int port = moduleName == null ? (int)CommonCfg.ServiceShellPort : GetFreeLoopbackPort();
+                int basePort = CommonCfg.TcpBasePort;
+                int port = moduleName == null ? basePort : GetFreeLoopbackPort(basePort);
                 address = $"net.tcp://{IPAddress.Loopback}:{port}/{path}";
             }
 
@@ -51,7 +60,7 @@ namespace Torritix.Obviria.ServiceShell.Core.Configuration
         public static Binding CreateBinding(Action<Binding> configure)
         {
             Binding binding;
-            if (CommonCfg.BindingMode == BindingMode.NamedPipe)
+            if ((BindingMode)CommonCfg.BindingMode == BindingMode.NamedPipe)
             {
                 binding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.Transport)
                 {
@@ -70,18 +79,38 @@ namespace Torritix.Obviria.ServiceShell.Core.Configuration
             return binding;
         }
 
-        private static int GetFreeLoopbackPort()
+        private static int GetFreeLoopbackPort(int basePort)
         {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            try
+            lock (_AssignedPorts)
             {
-                return ((IPEndPoint)listener.LocalEndpoint).Port;
+                for (int port = basePort + 1; port <= basePort + ModulePortRange; port++)
+                {
+                    if (_AssignedPorts.Contains(port))
+                    {
+                        continue;
+                    }
+
+                    TcpListener listener = new TcpListener(IPAddress.Loopback, port);
+                    try
+                    {
+                        listener.Start();
+                    }
+                    catch (SocketException)
+                    {
+                        continue;
+                    }
+                    finally
+                    {
+                        listener.Stop();
+                    }
+
+                    _AssignedPorts.Add(port);
+                    return port;
+                }
             }
-            finally
-            {
-                listener.Stop();
-            }
+
+            throw new InvalidOperationException(
+                $"No free TCP port on {IPAddress.Loopback} between {basePort + 1} and {basePort + ModulePortRange}");
         }
     }
 }
