@@ -175,5 +175,10 @@ namespace Torritix.GUI.Core.Constants
         /// Restore driver - Inventory Collector is running
         /// </summary>
         Restore_Check_InvColUpdate,
+
+        /// <summary>
+        /// Restore driver - the driver library (cab) failed its verification
+        /// </summary>
+        Restore_CabVerificationError,
     }
 }

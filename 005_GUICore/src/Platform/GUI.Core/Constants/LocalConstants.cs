@@ -39,7 +39,32 @@ namespace Torritix.GUI.Core.Constants
         /// <summary>
         /// Fatal error
         /// </summary>
-        FatalError = 1
+        FatalError = 1,
+
+        /// <summary>
+        /// No error type
+        /// </summary>
+        none,
+
+        /// <summary>
+        /// Error while starting up
+        /// </summary>
+        StartupError,
+
+        /// <summary>
+        /// Error while exporting the activity log
+        /// </summary>
+        ActivityLogExport,
+
+        /// <summary>
+        /// The user lacks the permissions for the operation
+        /// </summary>
+        InsufficientPermissions,
+
+        /// <summary>
+        /// Error in the configuration (settings import or export)
+        /// </summary>
+        Configuration,
     }
 
     /// <summary>
@@ -49,17 +74,17 @@ namespace Torritix.GUI.Core.Constants
     {
         Pending = -1,
 
-        Succeeded = 0,
+        Success = 0,
 
-        Running = 1,
+        Installing = 1,
 
         ExitedWithErrors = 2,
 
         Failed = 3,
 
-        RebootingSystem = 4,
+        SuccessRebootInitiated = 4,
 
-        RequiresReboot = 5,
+        SuccessRebootRequired = 5,
 
         FileNotFound = 6,
 
@@ -101,27 +126,32 @@ namespace Torritix.GUI.Core.Constants
         /// <summary>
         /// Seven days
         /// </summary>
-        SevenDays = 7,
+        WEEK = 7,
 
         /// <summary>
         /// Fifteen days
         /// </summary>
-        FifteenDays = 15,
+        FORTNIGHT = 15,
 
         /// <summary>
         /// Thirty days
         /// </summary>
-        ThirtyDays = 30,
+        MONTH = 30,
 
         /// <summary>
         /// Ninety days
         /// </summary>
-        NinetyDays = 90,
+        QUARTER = 90,
 
         /// <summary>
         /// One year
         /// </summary>
-        OneYear = 365
+        OneYear = 365,
+
+        /// <summary>
+        /// Six quarters (a year and a half)
+        /// </summary>
+        SIX_QUARTERS = 547,
     }
 
     /// <summary>
@@ -209,6 +239,11 @@ namespace Torritix.GUI.Core.Constants
         Patch = 5,
 
         Utility = 6,
+
+        /// <summary>
+        /// Software (other than an application or utility)
+        /// </summary>
+        Software = 7,
     }
 
     /// <summary>
@@ -224,7 +259,7 @@ namespace Torritix.GUI.Core.Constants
         /// <summary>
         /// Urgent
         /// </summary>
-        Urgent = 1,
+        Critical = 1,
 
         /// <summary>
         /// Recommended
@@ -280,12 +315,12 @@ namespace Torritix.GUI.Core.Constants
         /// <summary>
         /// Creating a restore point
         /// </summary>
-        CreatingRestorePoint = 0,
+        Busy = 0,
 
         /// <summary>
         /// Applying drivers
         /// </summary>
-        ApplyingDrivers = 1
+        Progress = 1
     }
 
     #endregion Disk Driver Install Enumerations and Results
@@ -350,7 +385,22 @@ namespace Torritix.GUI.Core.Constants
         /// <summary>
         /// All in one
         /// </summary>
-        AllInOne = 5
+        AllInOne = 5,
+
+        /// <summary>
+        /// Embedded
+        /// </summary>
+        Embedded = 6,
+
+        /// <summary>
+        /// Server
+        /// </summary>
+        Server = 7,
+
+        /// <summary>
+        /// Convertible
+        /// </summary>
+        Convertible = 8,
     }
 
     #endregion
@@ -371,17 +421,22 @@ namespace Torritix.GUI.Core.Constants
         /// <summary>
         /// Model not found in the driver catalog.
         /// </summary>
-        ModelNotFound = 1,
+        SystemNotFound = 1,
 
         /// <summary>
         /// Operating System not found in the driver catalog for the specifiedmodel.
         /// </summary>
-        OsNotFound = 2,
+        OperatingSystemNotFound = 2,
 
         /// <summary>
         /// Model not supported.
         /// </summary>
-        ModelNotSupported = 3
+        ModelNotSupported = 3,
+
+        /// <summary>
+        /// No driver library was found for the model and operating system.
+        /// </summary>
+        LibraryNotFound = 4,
     }
 
     /// <summary>
@@ -395,7 +450,7 @@ namespace Torritix.GUI.Core.Constants
         /// <summary>
         /// Success -- The driver pack verified succesfully.
         /// </summary>
-        ValidForSystem = 0,
+        Success = 0,
 
         /// <summary>
         /// The driver pack does not match the System Model Id of this system.
@@ -410,7 +465,22 @@ namespace Torritix.GUI.Core.Constants
         /// <summary>
         /// The driver pack folder specified does not contain the required driver library,which is the DriverPackCatalog.xml
         /// </summary>
-        NoDriverDataFound = 3
+        NoDriverDataFound = 3,
+
+        /// <summary>
+        /// The driver library has a status that is not valid.
+        /// </summary>
+        InvalidStatus = 4,
+
+        /// <summary>
+        /// The path of the driver library is not valid.
+        /// </summary>
+        InvalidPath = 5,
+
+        /// <summary>
+        /// The driver library could not be verified.
+        /// </summary>
+        Unknown = 6,
     }
 
     #endregion Torritix Command | Update Driver Library Analysis.
@@ -427,12 +497,12 @@ namespace Torritix.GUI.Core.Constants
         /// <summary>
         /// Idle State
         /// </summary>
-        Idle,
+        None,
 
         /// <summary>
         /// Collecting system information
         /// </summary>
-        InvColUpdate,
+        Initializing,
 
         /// <summary>
         /// Scanning
@@ -442,7 +512,7 @@ namespace Torritix.GUI.Core.Constants
         /// <summary>
         /// Loading Scan Results
         /// </summary>
-        DeterminingUpdates,
+        DetermineUpdates,
 
         /// <summary>
         /// Downloading
@@ -457,21 +527,31 @@ namespace Torritix.GUI.Core.Constants
         /// <summary>
         /// Determine Driver Cab
         /// </summary>
-        DetermineDriverCab,
+        LocateDriverLibrary,
 
         /// <summary>
         /// Extracting
         /// </summary>
-        Extract,
+        ExtractDriverLibrary,
 
         /// <summary>
         /// Verifying Drivers
         /// </summary>
-        VerifyCab,
+        ValidateDriverLibrary,
 
         InstallationScan,
 
         ApplyingUpdates,
+
+        /// <summary>
+        /// Preparing the installation
+        /// </summary>
+        PreparingForInstallation,
+
+        /// <summary>
+        /// Before the installation
+        /// </summary>
+        PreInstallation,
     }
 
     /// <summary>
@@ -503,7 +583,7 @@ namespace Torritix.GUI.Core.Constants
         /// <summary>
         /// Default success code
         /// </summary>
-        Normal = 0,
+        Success = 0,
 
         /// <summary>
         /// Reboot required
@@ -524,6 +604,11 @@ namespace Torritix.GUI.Core.Constants
         /// Invalid system error
         /// </summary>
         InvalidSystem = 4,
+
+        /// <summary>
+        /// The check for updates failed
+        /// </summary>
+        ScanError = 5,
     }
 
     /// <summary>
@@ -571,7 +656,12 @@ namespace Torritix.GUI.Core.Constants
         /// <summary>
         /// Dpinst
         /// </summary>
-        Dpinst = 1
+        Dpinst = 1,
+
+        /// <summary>
+        /// Advanced driver restore
+        /// </summary>
+        AdvDrvRestore = 2,
     }
 
     /// <summary>
@@ -582,12 +672,12 @@ namespace Torritix.GUI.Core.Constants
         /// <summary>
         /// Success.
         /// </summary>
-        SUCCESS = 0,
+        Success = 0,
 
         /// <summary>
         /// Error
         /// </summary>
-        ERROR = 1,
+        Failed = 1,
 
         /// <summary>
         /// Warning.
@@ -649,7 +739,7 @@ namespace Torritix.GUI.Core.Constants
         /// <summary>
         /// Total Failure
         /// </summary>
-        TotalFailure = 2,
+        Failure = 2,
     }
 
     /// <summary>
@@ -660,12 +750,12 @@ namespace Torritix.GUI.Core.Constants
         /// <summary>
         /// Complete
         /// </summary>
-        Complete = 0,
+        Success = 0,
 
         /// <summary>
         /// Cancelled
         /// </summary>
-        Cancelled = 1,
+        Cancel = 1,
 
         /// <summary>
         /// Error
@@ -675,12 +765,12 @@ namespace Torritix.GUI.Core.Constants
         /// <summary>
         /// Remote Download Exception
         /// </summary>
-        RemoteDownloadException = 3,
+        NetworkError = 3,
 
         /// <summary>
         /// Incorrect system or configuration
         /// </summary>
-        InvalidSystemOrConfiguration = 4
+        ValidationError = 4
     }
 
     #endregion Torritix Command | Update Apply & Scan Process Enums
