@@ -25,7 +25,13 @@ namespace Torritix.Obviria.ServiceShell.Tests
             string built = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ServiceShell");
             CopyFolder(built, this.InstallPath);
 
+            // Only the test module: the real principals have their own tests.
             string serviceFolder = Path.Combine(this.InstallPath, "Service");
+            if (Directory.Exists(serviceFolder))
+            {
+                Directory.Delete(serviceFolder, true);
+            }
+
             Directory.CreateDirectory(serviceFolder);
             this.SignedModule = Path.Combine(serviceFolder, ModuleName + ".dll");
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ModuleName + ".dll"), this.SignedModule, true);

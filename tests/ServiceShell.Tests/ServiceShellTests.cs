@@ -2,6 +2,7 @@ using System;
 using System.ServiceModel;
 using Torritix.Obviria.Configuration;
 using Torritix.Obviria.ServiceShell.Core;
+using Torritix.Obviria.ServiceShell.Core.Channels.ValidatedNamedPipe;
 using Torritix.Obviria.ServiceShell.Core.Channels.WCFServiceModel;
 using Torritix.Obviria.ServiceShell.Core.Configuration;
 using Torritix.Obviria.ShellTest;
@@ -35,6 +36,23 @@ namespace Torritix.Obviria.ServiceShell.Tests
             Assert.StartsWith("ping from " + ServiceShellFixture.ModuleName + " (", reply);
             Assert.Contains("'" + this._Fixture.UnsignedModule + "' cannot be registered because the signature is not valid", this._Fixture.ReadLog());
             Assert.Equal(ServiceStateMonitor.ServiceStates.Starting, StateMonitorFactory.CreateClientInstance().CurrentServiceState);
+        }
+
+        [Fact]
+        public void Handshake_registers_the_client_process_once()
+        {
+            // As ServiceInitialization.InitService does it, with the test module in place of the principals.
+            long securityKey = ValidatedNamedPipeSecurity.InitSecurity();
+            using (ServiceFactoryPool.Get(ServiceShellFixture.ModuleName).Create<IShellTestEcho>(out var service))
+            {
+                service.InitSecurity("client.exe", securityKey);
+                Assert.ThrowsAny<FaultException>(() => service.InitSecurity("client.exe", securityKey + 1));
+            }
+
+            ValidatedNamedPipeSecurity.Initialized = true;
+
+            Assert.True(securityKey > 0);
+            Assert.Throws<InvalidOperationException>(() => ValidatedNamedPipeSecurity.InitSecurity());
         }
 
         [Fact]
