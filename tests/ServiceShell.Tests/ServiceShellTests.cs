@@ -62,6 +62,31 @@ namespace Torritix.Obviria.ServiceShell.Tests
                 ServiceFactoryPool.Get("Missing.Principal").Create<IShellTestEcho>(out var echo));
         }
 
+        [Fact]
+        public void Auto_registered_module_is_released_once_its_service_is_idle()
+        {
+            string autoCopy = System.IO.Path.Combine(this._Fixture.RootPath, "Auto.Principal.dll");
+            System.IO.File.Copy(this._Fixture.SignedModule, autoCopy, true);
+
+            BindingEndpoint endpoint = BindingEndpointFactory.Create(ServiceFactory.ModuleContainerEndpointName, null, null);
+            ChannelFactory<IModuleContainer> factory = new ChannelFactory<IModuleContainer>(endpoint.Binding, endpoint.EndpointAddress);
+            try
+            {
+                ServiceFactoryDescriptor descriptor = factory.CreateChannel().Register(autoCopy, autoUnregister: true);
+                string address = descriptor.FindEndpoint(typeof(IShellTestEcho)).Address;
+
+                ChannelFactory<IShellTestEcho> echoFactory = new ChannelFactory<IShellTestEcho>(BindingEndpointFactory.CreateBinding(null), address);
+                Assert.StartsWith("auto from", echoFactory.CreateChannel().Echo("auto"));
+                echoFactory.Abort();
+
+                Assert.True(this._Fixture.WaitForLog("'" + autoCopy + "' is unregistered", TimeSpan.FromSeconds(10)));
+            }
+            finally
+            {
+                factory.Abort();
+            }
+        }
+
         [Theory]
         [InlineData("signed", true)]
         [InlineData("unsigned", false)]

@@ -7,6 +7,7 @@ using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
 using System.Threading;
+using System.Threading.Tasks;
 using Torritix.Obviria.FrameworkCore;
 using Torritix.Obviria.FrameworkCore.ApplicationModel;
 using Torritix.Obviria.Logger;
@@ -231,6 +232,7 @@ namespace Torritix.Obviria.ServiceShell.Loader
                 this._State = next;
             }
 
+            _Logger.Debug($"'{this.ModuleName}' state changed from {e.Previous} to {e.Next}");
             this.StateChanged?.Invoke(this, e);
         }
 
@@ -274,6 +276,8 @@ namespace Torritix.Obviria.ServiceShell.Loader
         /// <summary>Counts the running calls of a service host, for the busy and idle states.</summary>
         private sealed class CallTrackingBehavior : IServiceBehavior, IDispatchMessageInspector
         {
+            private static readonly TimeSpan ReplyGracePeriod = TimeSpan.FromSeconds(1);
+
             private readonly EmbeddedServiceFactoryContainer _Container;
 
             public CallTrackingBehavior(EmbeddedServiceFactoryContainer container)
@@ -309,7 +313,9 @@ namespace Torritix.Obviria.ServiceShell.Loader
 
             public void BeforeSendReply(ref Message reply, object correlationState)
             {
-                this._Container.OnCallEnded();
+                // The reply is sent after this call (and Mono raises no OperationCompleted): the call counts as ended a
+                // moment later, so that going idle cannot unload the module before the reply has left.
+                Task.Delay(ReplyGracePeriod).ContinueWith(task => this._Container.OnCallEnded(), TaskScheduler.Default);
             }
         }
 
