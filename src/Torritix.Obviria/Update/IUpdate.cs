@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.ServiceModel;
+using Serialize.Linq.Nodes;
 
 namespace Torritix.Obviria.Update
 {
@@ -37,6 +38,119 @@ namespace Torritix.Obviria.Update
         /// <returns>a GUID that uniquely identifies an individual operation request.</returns>
         [OperationContract]
         Guid GetInventoryData(ApplicationInfo applicationInfo);
+
+        /// <summary>
+        /// Starts a scan for the applicable updates.
+        /// </summary>
+        /// <param name="applicationInfo">The application information.</param>
+        /// <param name="filter">The update filter (an <c>Expression&lt;Predicate&lt;SoftwareComponentFilter&gt;&gt;</c>).</param>
+        /// <param name="proxyInfo">The proxy information.</param>
+        /// <param name="catalogLocation">The catalog location that overrides the configured catalogs.</param>
+        /// <param name="extendedParameters">Optional parameters.</param>
+        /// <param name="extendedResults">true to get an <see cref="ExtendedApplicableUpdatesData"/> back.</param>
+        /// <returns>A Guid that uniquely identifies individual operation request.</returns>
+        [OperationContract]
+        Guid GetApplicableUpdatesData(ApplicationInfo applicationInfo, ExpressionNode filter = null, ProxyInfo proxyInfo = null, Uri catalogLocation = null, Dictionary<string, object> extendedParameters = null, bool extendedResults = false);
+
+        /// <summary>
+        /// Starts a scan for the mandatory (prescribed) updates.
+        /// </summary>
+        /// <param name="applicationInfo">The application information.</param>
+        /// <param name="proxyInfo">The proxy information.</param>
+        /// <param name="extendedParameters">Optional parameters.</param>
+        /// <returns>A Guid that uniquely identifies individual operation request.</returns>
+        [OperationContract]
+        Guid GetMandatoryUpdatesData(ApplicationInfo applicationInfo, ProxyInfo proxyInfo = null, Dictionary<string, object> extendedParameters = null);
+
+        /// <summary>
+        /// Starts a scan for the applicable updates including ignored ISV updates.
+        /// </summary>
+        /// <param name="applicationInfo">The application information.</param>
+        /// <param name="filter">The update filter.</param>
+        /// <param name="proxyInfo">The proxy information.</param>
+        /// <param name="catalogLocation">The catalog location.</param>
+        /// <returns>A Guid that uniquely identifies individual operation request.</returns>
+        [OperationContract]
+        Guid GetApplicableUpdatesIncludeIsvIgnoreData(ApplicationInfo applicationInfo, ExpressionNode filter = null, ProxyInfo proxyInfo = null, Uri catalogLocation = null);
+
+        /// <summary>
+        /// Starts a scan for the ISV updates.
+        /// </summary>
+        /// <param name="applicationInfo">The application information.</param>
+        /// <param name="proxyInfo">The proxy information.</param>
+        /// <returns>a Guid that uniquely identifies an individual operation request.</returns>
+        [OperationContract]
+        Guid GetApplicableISVUpdatesData(ApplicationInfo applicationInfo, ProxyInfo proxyInfo = null);
+
+        /// <summary>
+        /// Starts downloading updates.
+        /// </summary>
+        /// <param name="applicationInfo">The application information.</param>
+        /// <param name="updateComponents">The updates to download.</param>
+        /// <param name="proxyInfo">The proxy information.</param>
+        /// <param name="catalogLocation">The catalog location.</param>
+        /// <param name="extendedParameters">Optional parameters.</param>
+        /// <returns>a Guid that uniquely identifies an individual operation request.</returns>
+        [OperationContract]
+        Guid DownloadUpdates(ApplicationInfo applicationInfo, List<TorritixUpdatePackageInfo> updateComponents, ProxyInfo proxyInfo = null, Uri catalogLocation = null, Dictionary<string, object> extendedParameters = null);
+
+        /// <summary>
+        /// Starts applying updates.
+        /// </summary>
+        /// <param name="applicationInfo">The application information.</param>
+        /// <param name="updateComponents">The updates to apply.</param>
+        /// <param name="rebootConsent">Whether the user consented to an immediate reboot.</param>
+        /// <param name="proxyInfo">The proxy information.</param>
+        /// <param name="catalogLocation">The catalog location.</param>
+        /// <param name="extendedParameters">Optional parameters.</param>
+        /// <param name="overrideState">Whether an operation with the same type can be triggered.</param>
+        /// <param name="extendedResults">true to get an <see cref="ExtendedUpdatesApplyResult"/> back.</param>
+        /// <returns>A GUID that uniquely identifies an individual operation request.</returns>
+        [OperationContract]
+        Guid ApplyUpdates(ApplicationInfo applicationInfo, List<TorritixUpdatePackageInfo> updateComponents, bool rebootConsent = false, ProxyInfo proxyInfo = null, Uri catalogLocation = null, Dictionary<string, object> extendedParameters = null, bool overrideState = false, bool extendedResults = false);
+
+        /// <summary>
+        /// Starts an advanced driver restore.
+        /// </summary>
+        /// <param name="applicationInfo">The application information.</param>
+        /// <param name="rebootConsent">Whether the user consented to an immediate reboot.</param>
+        /// <param name="proxyInfo">The proxy information.</param>
+        /// <param name="cabFilePath">The driver package (CAB) location.</param>
+        /// <returns>A Guid that uniquely identifies an individual operation request.</returns>
+        [OperationContract]
+        Guid ApplyDriverRestore(ApplicationInfo applicationInfo, bool rebootConsent = false, ProxyInfo proxyInfo = null, Uri cabFilePath = null);
+
+        /// <summary>
+        /// Starts an advanced driver restore with extended parameters.
+        /// </summary>
+        /// <param name="applicationInfo">The application information.</param>
+        /// <param name="rebootConsent">Whether the user consented to an immediate reboot.</param>
+        /// <param name="proxyInfo">The proxy information.</param>
+        /// <param name="cabFilePath">The driver package (CAB) location.</param>
+        /// <param name="extendedParameters">Optional extended parameters.</param>
+        /// <returns>A Guid that uniquely identifies an individual operation request.</returns>
+        [OperationContract]
+        Guid ApplyDriverRestoreExtParams(ApplicationInfo applicationInfo, bool rebootConsent = false, ProxyInfo proxyInfo = null, Uri cabFilePath = null, Dictionary<string, object> extendedParameters = null);
+
+        /// <summary>
+        /// Starts applying and locking ISV updates.
+        /// </summary>
+        /// <param name="applicationInfo">The application information.</param>
+        /// <param name="updateComponents">The ISV devices and their updates.</param>
+        /// <param name="rebootConsent">Whether the user consented to an immediate reboot.</param>
+        /// <param name="proxyInfo">The proxy information.</param>
+        /// <returns>A Guid that uniquely identifies an individual operation request.</returns>
+        [OperationContract]
+        Guid ApplyAndLockISVUpdates(ApplicationInfo applicationInfo, List<IsvDevice> updateComponents, bool rebootConsent = false, ProxyInfo proxyInfo = null);
+
+        /// <summary>
+        /// Starts the (deprecated) check whether the Torritix catalog supports the system.
+        /// </summary>
+        /// <param name="applicationInfo">The application information.</param>
+        /// <param name="proxyInfo">The proxy information.</param>
+        /// <returns>A GUID value represents a unique scan operation.</returns>
+        [OperationContract]
+        Guid IsTorritixCatalogSupported(ApplicationInfo applicationInfo, ProxyInfo proxyInfo);
 
         /// <summary>
         /// Gets the update history.
