@@ -5,6 +5,7 @@ using System.Linq.Expressions;
 using System.Runtime.Serialization;
 using Serialize.Linq.Extensions;
 using Serialize.Linq.Nodes;
+using Torritix.Obviria.FrameworkCore.ObjectExtension;
 using Torritix.Obviria.Update;
 using Torritix.Obviria.UpdateClient;
 using Xunit;
@@ -13,15 +14,6 @@ namespace Torritix.Obviria.Tests.UpdateContracts
 {
     public class FilterSerializationTests
     {
-        // Combines two filters the way App.Core's UpdateFilters does (predicate-builder And/Or: invoke the second on the first's parameter).
-        private static Expression<Predicate<SoftwareComponentFilter>> Combine(
-            Expression<Predicate<SoftwareComponentFilter>> first, Expression<Predicate<SoftwareComponentFilter>> second, bool and)
-        {
-            var invoked = Expression.Invoke(second, first.Parameters);
-            var body = and ? Expression.AndAlso(first.Body, invoked) : Expression.OrElse(first.Body, invoked);
-            return Expression.Lambda<Predicate<SoftwareComponentFilter>>(body, first.Parameters);
-        }
-
         private static TorritixUpdatePackageInfo Update(string type, string category, Criticality criticality) =>
             new TorritixUpdatePackageInfo(Guid.NewGuid(), type + category, type, "1.0", "A00", "", criticality,
                 ComponentType.Create(new ComponentTypeValue(type)), Category.Create(new CategoryValue(category)),
@@ -30,9 +22,10 @@ namespace Torritix.Obviria.Tests.UpdateContracts
         [Fact]
         public void FilterExpression_SurvivesWireRoundTrip_AndSelectsSameUpdates()
         {
-            var criticality = Combine(Filters.CriticalCriticality, Filters.RecommendedCriticality, and: false);
-            var type = Combine(Filters.DriverComponentType, Filters.OtherComponentTypes, and: false);
-            var filter = Combine(Combine(criticality, type, and: true), Filters.NetworkCategory, and: true);
+            // As App.Core's UpdateFilters combines the selected filters: Or within a group, And between groups.
+            var criticality = Filters.CriticalCriticality.Or(Filters.RecommendedCriticality);
+            var type = Filters.DriverComponentType.Or(Filters.OtherComponentTypes);
+            var filter = criticality.And(type).And(Filters.NetworkCategory);
 
             // Client side: to node, through the data contract serializer as WCF sends it; service side: back to a predicate.
             var serializer = new DataContractSerializer(typeof(ExpressionNode));
