@@ -7,9 +7,6 @@ namespace Torritix.Obviria.ServiceShell.Core.Channels.WCFServiceModel
     /// </summary>
     public interface IServiceFactory
     {
-        /// <summary>The module's name.</summary>
-        string ModuleName { get; }
-
         /// <summary>
         /// Makes a channel to the module's service of the contract.
         /// </summary>

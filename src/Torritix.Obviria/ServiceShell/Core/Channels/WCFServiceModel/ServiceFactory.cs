@@ -22,7 +22,7 @@ namespace Torritix.Obviria.ServiceShell.Core.Channels.WCFServiceModel
             this.ModuleName = moduleName;
         }
 
-        /// <inheritdoc />
+        /// <summary>The module's name.</summary>
         public string ModuleName { get; }
 
         /// <inheritdoc />
