@@ -1,9 +1,11 @@
 using System;
 using System.Configuration;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
+using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
 using Torritix.Obviria.Logger;
 
@@ -12,8 +14,8 @@ namespace Torritix.Obviria.Verification
     /// <summary>
     /// Checks the Authenticode signature and the hashes of files.
     /// On Windows the signature is checked with WinVerifyTrust. Under Mono, which has no WinVerifyTrust, the
-    /// Authenticode signature is checked by Mono.Security and its signer must chain to the CA certificate named by
-    /// the application setting <see cref="TrustedCaFileSettingName"/>.
+    /// Authenticode signature is checked by Mono.Security (PE files) or by Debian's osslsigncode (CAB files), and its
+    /// signer must chain to the CA certificate named by the application setting <see cref="TrustedCaFileSettingName"/>.
     /// In both cases the signer must be a Torritix certificate with the code-signing usage.
     /// </summary>
     public static class VerificationProvider
@@ -135,6 +137,12 @@ namespace Torritix.Obviria.Verification
 
         private static X509Certificate2 GetMonoVerifiedSigner(string filePath)
         {
+            if (!IsPortableExecutable(filePath))
+            {
+                // Mono.Security reads the Authenticode signatures of PE files only (no CAB).
+                return OsslSignCode.GetVerifiedSigner(filePath, GetTrustedCaFile());
+            }
+
             MonoAuthenticode.Result result = MonoAuthenticode.Check(filePath);
             if (result.Signer == null)
             {
@@ -183,7 +191,15 @@ namespace Torritix.Obviria.Verification
             return null;
         }
 
-        private static X509Certificate2 LoadTrustedCa()
+        private static bool IsPortableExecutable(string filePath)
+        {
+            using (FileStream stream = File.OpenRead(filePath))
+            {
+                return (stream.ReadByte() == 'M') && (stream.ReadByte() == 'Z');
+            }
+        }
+
+        private static string GetTrustedCaFile()
         {
             string caFile = ConfigurationManager.AppSettings[TrustedCaFileSettingName];
             if (string.IsNullOrWhiteSpace(caFile))
@@ -196,6 +212,17 @@ namespace Torritix.Obviria.Verification
             if (!File.Exists(caFile))
             {
                 _Logger.Error($"The trusted CA certificate file '{caFile}' does not exist");
+                return null;
+            }
+
+            return caFile;
+        }
+
+        private static X509Certificate2 LoadTrustedCa()
+        {
+            string caFile = GetTrustedCaFile();
+            if (caFile == null)
+            {
                 return null;
             }
 
@@ -286,6 +313,67 @@ namespace Torritix.Obviria.Verification
         }
 
         #endregion Mono Authenticode
+
+        #region osslsigncode
+
+        /// <summary>
+        /// Debian's osslsigncode, for the signed files that are not PE files (CAB): it checks the signature, the
+        /// file digest and the chain to the trusted CA; the signer comes from the extracted PKCS#7 signature.
+        /// </summary>
+        private static class OsslSignCode
+        {
+            public static X509Certificate2 GetVerifiedSigner(string filePath, string caFile)
+            {
+                if (caFile == null)
+                {
+                    return null;
+                }
+
+                if (Run($"verify -CAfile \"{caFile}\" -in \"{filePath}\"") != 0)
+                {
+                    _Logger.Warn($"'{filePath}' has no valid Authenticode signature chaining to '{caFile}'");
+                    return null;
+                }
+
+                string signatureFile = Path.GetTempFileName();
+                try
+                {
+                    File.Delete(signatureFile);
+                    if (Run($"extract-signature -in \"{filePath}\" -out \"{signatureFile}\"") != 0)
+                    {
+                        return null;
+                    }
+
+                    SignedCms signedCms = new SignedCms();
+                    signedCms.Decode(File.ReadAllBytes(signatureFile));
+                    return signedCms.SignerInfos.Count > 0 ? signedCms.SignerInfos[0].Certificate : null;
+                }
+                finally
+                {
+                    File.Delete(signatureFile);
+                }
+            }
+
+            private static int Run(string arguments)
+            {
+                ProcessStartInfo startInfo = new ProcessStartInfo("osslsigncode", arguments)
+                {
+                    UseShellExecute = false,
+                    RedirectStandardOutput = true,
+                    RedirectStandardError = true,
+                };
+
+                using (Process process = Process.Start(startInfo))
+                {
+                    process.StandardOutput.ReadToEnd();
+                    process.StandardError.ReadToEnd();
+                    process.WaitForExit();
+                    return process.ExitCode;
+                }
+            }
+        }
+
+        #endregion osslsigncode
 
         #region Windows WinVerifyTrust
 
