@@ -55,11 +55,12 @@ namespace Torritix.Obviria.FrameworkCore.ApplicationModel
                 }
 
                 this.ModulePathName = Path.GetFullPath(modulePathName);
-                this.ModuleName = AssemblyName.GetAssemblyName(this.ModulePathName).Name;
-                this.AppDomainName = this.ModuleName + " (" + Guid.NewGuid().ToString("N") + ")";
 
                 try
                 {
+                    this.ModuleName = AssemblyName.GetAssemblyName(this.ModulePathName).Name;
+                    this.AppDomainName = this.ModuleName + " (" + Guid.NewGuid().ToString("N") + ")";
+
                     AppDomainSetup setup = new AppDomainSetup()
                     {
                         ApplicationBase = AppDomain.CurrentDomain.SetupInformation.ApplicationBase,
