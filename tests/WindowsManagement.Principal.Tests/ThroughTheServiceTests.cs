@@ -58,5 +58,16 @@ namespace Torritix.Obviria.WindowsManagement.Tests
 
             Assert.Equal("Torritix", manufacturer);
         }
+
+        [Fact]
+        public void InitSecurity_RegistersTheClientProcessWithTheModule()
+        {
+            using (ServiceFactoryPool.Get("WindowsManagement.Principal").Create<IWin32_OperatingSystem>(out var operatingSystem))
+            {
+                operatingSystem.InitSecurity("raltario-cli.exe", 4711);
+            }
+
+            Assert.Contains("Validated channel initialized for 'raltario-cli.exe'", _Service.ReadLog());
+        }
     }
 }
