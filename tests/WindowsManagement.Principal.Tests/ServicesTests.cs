@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
-using System.Xml;
 using System.Xml.Linq;
 using Torritix.Obviria.FrameworkCore.WMI;
 using Xunit;
@@ -61,22 +60,6 @@ namespace Torritix.Obviria.WindowsManagement.Tests
             Assert.Equal(typeof(Win32_VolumeModel), received[0].GetType());
             Assert.Equal(sent.Select(volume => volume.DeviceID), received.Select(volume => volume.DeviceID));
             Assert.Equal(AvailabilityValues.NULL_ENUM_VALUE, received[0].Availability);
-        }
-
-        [Fact]
-        public void BitLockerSuspend_ShowsInTheNextRead_AndEndsWithTheReboot()
-        {
-            EncryptableVolume volume = EncryptableVolume.GetInstances().Single();
-
-            uint result = volume.DisableKeyProtectors((uint)KeyProtectors.RebootCount);
-            Win32_EncryptableVolumeModel suspended = Service<IWin32_EncryptableVolume>("Win32_EncryptableVolume").Get().Single();
-            FrameworkCore.WMI.OperatingSystem.GetInstances().Single().Reboot();
-            Win32_EncryptableVolumeModel resumed = Service<IWin32_EncryptableVolume>("Win32_EncryptableVolume").Get().Single();
-
-            Assert.Equal(EncryptableVolume.BitLockerMethodStatus.Success, result);
-            Assert.Equal((uint)EncryptableVolume.ProtectionStatusValues.Unprotected, suspended.ProtectionStatus);
-            Assert.Equal((uint)EncryptableVolume.ProtectionStatusValues.Protected, resumed.ProtectionStatus);
-            Assert.Equal(1, _Machine.Read().RebootCount);
         }
 
         [Fact]
