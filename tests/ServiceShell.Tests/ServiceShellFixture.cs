@@ -15,6 +15,8 @@ namespace Torritix.Obviria.ServiceShell.Tests
     {
         public const string ModuleName = "ShellTest.Principal";
 
+        public const int TcpBasePort = 47300;
+
         public ServiceShellFixture()
         {
             this.RootPath = Path.Combine(Path.GetTempPath(), "shell-test-" + Guid.NewGuid().ToString("N"));
@@ -47,7 +49,18 @@ namespace Torritix.Obviria.ServiceShell.Tests
             bytes[bytes.Length / 3] ^= 0xFF;
             File.WriteAllBytes(this.TamperedModule, bytes);
 
-            // The clients of this process find the service's data (state map) and settings like the service does.
+            // A registry of its own (Mono keeps HKLM under MONO_REGISTRY_PATH) with a TCP base port of its own, so that
+            // this service stays apart from other services running at the same time. The clients of this process find
+            // the service's data (state map) and settings like the service does.
+            string registry = Path.Combine(this.RootPath, "registry");
+            Directory.CreateDirectory(registry);
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registry);
+            using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(CommonCfg.REGISTRY_STORAGE_CFG_LOCATION.Substring(5)))
+            {
+                key.SetValue("TcpBasePort", TcpBasePort);
+                key.Flush();   // Mono writes its registry files lazily; the service reads them at once.
+            }
+
             Environment.SetEnvironmentVariable(FilePathUtility.DATA_PATH_VARIABLE, this.DataPath);
             ConfigureConfiguration.Default();
 
@@ -58,6 +71,7 @@ namespace Torritix.Obviria.ServiceShell.Tests
                 WorkingDirectory = this.InstallPath,
             };
             start.EnvironmentVariables[FilePathUtility.DATA_PATH_VARIABLE] = this.DataPath;
+            start.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry;
             Process.Start(start).WaitForExit();
 
             if (!this.WaitForLog("ServiceShell started", TimeSpan.FromSeconds(60)))

@@ -34,6 +34,8 @@ namespace Torritix.Obviria.ServiceShell.Tests
             }
 
             Assert.StartsWith("ping from " + ServiceShellFixture.ModuleName + " (", reply);
+            Assert.Contains("net.tcp://127.0.0.1:" + ServiceShellFixture.TcpBasePort + "/Torritix/ModuleContainer",
+                BindingEndpointFactory.Create(ServiceFactory.ModuleContainerEndpointName, null, null).EndpointAddress);
             Assert.Contains("'" + this._Fixture.UnsignedModule + "' cannot be registered because the signature is not valid", this._Fixture.ReadLog());
             Assert.Equal(ServiceStateMonitor.ServiceStates.Starting, StateMonitorFactory.CreateClientInstance().CurrentServiceState);
         }

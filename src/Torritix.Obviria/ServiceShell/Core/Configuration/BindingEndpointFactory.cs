@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
+using Torritix.Obviria.Logger;
 using Torritix.Obviria.ServiceShell.Configuration;
 
 namespace Torritix.Obviria.ServiceShell.Core.Configuration
@@ -21,6 +22,8 @@ namespace Torritix.Obviria.ServiceShell.Core.Configuration
     {
         /// <summary>The first path segment of every endpoint address.</summary>
         public const string AddressRoot = "Torritix";
+
+        private static readonly ILog _Logger = LogManager.GetLogger(typeof(BindingEndpointFactory));
 
         /// <summary>How many ports above <see cref="CommonCfg.TcpBasePort"/> the module endpoints may take.</summary>
         public const int ModulePortRange = 200;
@@ -52,6 +55,7 @@ namespace Torritix.Obviria.ServiceShell.Core.Configuration
                 address = $"net.tcp://{IPAddress.Loopback}:{port}/{path}";
             }
 
+            _Logger.Debug($"Endpoint '{endpointName}' of '{moduleName ?? "ServiceShell"}' at {address}");
             return new BindingEndpoint(binding, address);
         }
 
