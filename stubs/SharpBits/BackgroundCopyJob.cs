@@ -4,6 +4,7 @@
 // that Complete renames. It goes through the states BITS reports: Suspended, Queued, Connecting, Transferring,
 // TransientError (retried after MinimumRetryDelay), Error (a permanent error, or NoProgressTimeout passed without
 // progress), Transferred, Acknowledged, Cancelled. An interrupted HTTP transfer resumes with a Range request.
+// Every resumed job transfers at once, as BITS does with ForeGround jobs (the only priority the callers set).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -44,19 +45,16 @@ namespace SharpBits.Base
         private ProxySettings _proxySettings;
         private Task _notifications = Task.FromResult(0);
 
-        private BackgroundCopyJob(string displayName, JobType jobType)
+        private BackgroundCopyJob(string displayName)
         {
             JobId = Guid.NewGuid();
             DisplayName = displayName;
-            JobType = jobType;
             Priority = JobPriority.Normal;
         }
 
         internal Guid JobId { get; }
 
         internal string DisplayName { get; }
-
-        internal JobType JobType { get; }
 
         internal JobPriority Priority { get; set; }
 
@@ -101,9 +99,9 @@ namespace SharpBits.Base
             }
         }
 
-        internal static BackgroundCopyJob Create(string displayName, JobType jobType)
+        internal static BackgroundCopyJob Create(string displayName)
         {
-            var job = new BackgroundCopyJob(displayName, jobType);
+            var job = new BackgroundCopyJob(displayName);
             lock (Jobs)
             {
                 Jobs.Add(job);

@@ -43,11 +43,11 @@ namespace SharpBits.Base
         /// Creates a suspended job.
         /// </summary>
         /// <param name="displayName">The name of the job.</param>
-        /// <param name="jobType">The kind of the job.</param>
+        /// <param name="jobType">The kind of the job: downloads are the only kind.</param>
         /// <returns>The new job.</returns>
         public BitsJob CreateJob(string displayName, JobType jobType)
         {
-            var core = BackgroundCopyJob.Create(displayName, jobType);
+            var core = BackgroundCopyJob.Create(displayName);
             core.AddNotification(this);
             var job = new BitsJob(core);
             Raise(OnJobAdded, job, new NotificationEventArgs(job));
