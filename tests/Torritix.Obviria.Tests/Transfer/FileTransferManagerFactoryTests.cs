@@ -39,6 +39,7 @@ namespace Torritix.Obviria.Tests.Transfer
 
                 Assert.Equal(TransferOperationStatus.Completed, operation.TransferStatus);
                 Assert.Equal(content.Length, operation.BytesTransferred);
+                Assert.Equal(AppId, server.UserAgent);
             }
 
             Assert.Equal(TransferOperationStatus.Completed, recorder.Statuses.Last());

@@ -30,6 +30,8 @@ namespace Torritix.Obviria.Tests.Transfer
 
         public int RangeRequests { get; private set; }
 
+        public string UserAgent { get; private set; }
+
         public void Dispose() => _listener.Close();
 
         private async Task Serve()
@@ -53,6 +55,7 @@ namespace Torritix.Obviria.Tests.Transfer
         private void Answer(HttpListenerContext context)
         {
             var response = context.Response;
+            UserAgent = context.Request.UserAgent;
             try
             {
                 if (context.Request.Url.AbsolutePath != FileUri.AbsolutePath)
