@@ -53,6 +53,18 @@ namespace Torritix.Obviria.Tests.Configuration
 
     public class StorageTests
     {
+        private static bool Saved(string location)
+        {
+            try
+            {
+                return File.ReadAllText(location).Contains("written") && !File.Exists(location + ".tmp");
+            }
+            catch (IOException)
+            {
+                return false;
+            }
+        }
+
         [Theory]
         [InlineData("registry")]
         [InlineData("xml")]
@@ -68,8 +80,10 @@ namespace Torritix.Obviria.Tests.Configuration
                 writer.Instance.Write();
                 if (kind == "xml")
                 {
-                    // The file storage saves on the thread pool.
-                    Assert.True(SpinWait.SpinUntil(() => File.Exists(location) && File.ReadAllText(location).Contains("written"), 10000));
+                    // The file storage saves on the thread pool, replacing the file through a temporary one.
+                    Assert.True(SpinWait.SpinUntil(() => Saved(location), 10000));
+                    Thread.Sleep(500);
+                    Assert.True(SpinWait.SpinUntil(() => Saved(location), 10000));
                 }
             }
 
