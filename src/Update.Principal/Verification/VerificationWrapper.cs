@@ -5,7 +5,8 @@ using Torritix.Obviria.Verification;
 namespace Torritix.Obviria.Update.Verification
 {
     /// <summary>
-    /// The Torritix signature check of downloaded catalogs and tools, that never throws.
+    /// The Torritix signature check of downloaded catalogs and tools, that never throws. Under Mono, CAB files are
+    /// checked by <see cref="CabinetSignature"/>; everything else by <see cref="VerificationProvider"/>.
     /// </summary>
     public static class VerificationWrapper
     {
@@ -20,6 +21,11 @@ namespace Torritix.Obviria.Update.Verification
         {
             try
             {
+                if (CabinetSignature.IsNeeded && CabinetSignature.IsCabinet(filePath))
+                {
+                    return CabinetSignature.IsTorritixSigned(filePath);
+                }
+
                 return VerificationProvider.IsTorritixSigned(filePath);
             }
             catch (Exception ex)
