@@ -5,7 +5,6 @@ using Torritix.Obviria.ServiceShell.Logger;
 using Torritix.Obviria.Update.Operations.Domain.LegacyRALTARIO.Common;
 using Torritix.Obviria.Update.Operations.Domain.LegacyRALTARIO.UpdatesAnalyzer;
 using Torritix.Obviria.Update.Operations.Domain.Models;
-using Torritix.Obviria.Update.Operations.Downloads;
 using Torritix.Obviria.Update.Verification;
 using Torritix.Obviria.Update.XmlModels;
 using Torritix.Obviria.UserSettings.Configuration;
@@ -267,7 +266,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
             {
                 int catalogCount = 0;
 
-                foreach (string element in Settings.General.CustomCatalogPaths)
+                foreach (string element in (string[])Settings.General.CustomCatalogPaths)
                 {
                     Updates.AbortIfCanceled(appName, cancellationToken);
                     if (++catalogCount > 5)

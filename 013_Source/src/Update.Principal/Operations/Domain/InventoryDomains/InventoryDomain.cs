@@ -104,7 +104,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                     Uri latestFileUri = Shell.PathIsURL(inventoryComponent.BaseLocation) ? new Uri(inventoryComponent.BaseLocation + @"/" + inventoryComponent.InventoryAppPath) : new Uri(baseLocationProtocol + @"://" + inventoryComponent.BaseLocation + @"/" + inventoryComponent.InventoryAppPath);
                     _Logger.Info($"Downloading inventory collector from {latestFileUri}");
 
-                    RemoteFile.Download(appName, latestFileUri, latestFilePath, proxyInfo, cancellationToken, logContentToUpdLog: true);
+                    RemoteFile.Download(appName, latestFileUri, latestFilePath, proxyInfo, cancellationToken);
                     Updates.AbortIfCanceled(appName, cancellationToken);
                     if (File.Exists(latestFilePath))
                     {
