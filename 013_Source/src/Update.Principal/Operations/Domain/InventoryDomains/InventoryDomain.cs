@@ -502,11 +502,11 @@ namespace Torritix.Obviria.Update.Operations.Domain
             string systemId = string.Empty;
             try
             {
-                using (ManagementClass wmi_system = new ManagementClass(@"\\.\root\cimv2:Win32_ComputerSystem"))
+                // Win32_ComputerSystem through the project's WMI wrapper (which reads the stand-in machine under Mono)
                 {
-                    foreach (ManagementObject system_list in wmi_system.GetInstances())
+                    foreach (FrameworkCore.WMI.ComputerSystem system_list in FrameworkCore.WMI.ComputerSystem.GetInstances())
                     {
-                        foreach (PropertyData system_property in system_list.Properties)
+                        foreach (var system_property in new[] { (Name: @"OEMStringArray", Value: (object)system_list.OEMStringArray), (Name: @"SystemSKUNumber", Value: (object)system_list.SystemSKUNumber) })
                         {
                             if (system_property.Name.Equals(@"OEMStringArray", StringComparison.InvariantCultureIgnoreCase))
                             {
