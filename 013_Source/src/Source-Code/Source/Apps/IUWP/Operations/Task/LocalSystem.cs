@@ -222,8 +222,8 @@ namespace Torritix.Obviria.Update.Operations.Domain
                                                                    out wipingPercentage);
                 if (methodStatus == EncryptableVolume.BitLockerMethodStatus.Success) // Method Succeeded.
                 {
-                    if ((conversionStatus == (uint)EncryptableVolume.ConversionStatus.EncryptionInProgress) || 
-                        (conversionStatus == (uint)EncryptableVolume.ConversionStatus.DecryptionInProgress)) // Volume is Encrypting or Decrypting
+                    if ((conversionStatus == (uint)EncryptableVolume.ConversionStatusValues.EncryptionInProgress) || 
+                        (conversionStatus == (uint)EncryptableVolume.ConversionStatusValues.DecryptionInProgress)) // Volume is Encrypting or Decrypting
                     {
                         _Logger.Info(!string.IsNullOrEmpty(encryptedVolume.DriveLetter) ? $"BitLocker activity is detected for Volume [{encryptedVolume.DriveLetter}]" : $"BitLocker activity is detected for DeviceID [{encryptedVolume.DeviceID}]");
                         encryptableVolumesList.Add(encryptedVolume);
