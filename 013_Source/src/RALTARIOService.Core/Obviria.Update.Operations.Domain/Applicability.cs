@@ -8,6 +8,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using Torritix.Obviria.FrameworkCore.ApplicationModel;
+using Torritix.Obviria.FrameworkCore.Utility;
 using Torritix.Obviria.Logger;
 using Torritix.Obviria.ServiceShell.Configuration;
 using Torritix.Obviria.Update.Operations.Domain.LegacyRALTARIO.Common;
@@ -226,7 +227,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                             if (RequestItemInfoEx.IsValid(requestItemInfo, pluginHood.PluginContext) &&
                                 Updates.CheckPathIsCanonicalized(pluginDownloadPath, requestItemInfo.FilePathName) &&
 #pragma warning disable CA1508 // Avoid dead conditional code - CA1508 incorrectly flags cancellationToken as effectively always false     
-                                RemoteFile.Download(appName, requestItemInfo.RequestUri, requestItemInfo.FilePathName, proxyInfo, cancellationToken, suppressRetry: false))
+                                RemoteFile.Download(appName, requestItemInfo.RequestUri, requestItemInfo.FilePathName, proxyInfo, cancellationToken))
 #pragma warning restore CA1508
                             {
                                 responseState = Torritix.Obviria.Update.Custom.ResponseState.Success;
