@@ -1,0 +1,174 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Threading;
+using System.Xml.Linq;
+using Serialize.Linq.Extensions;
+using Serialize.Linq.Nodes;
+using Torritix.Obviria.Configuration;
+using Torritix.Obviria.Configuration.Provider;
+using Torritix.Obviria.ServiceShell.Configuration;
+using Torritix.Obviria.Update;
+using Torritix.Obviria.UserSettings.Configuration;
+using Torritix.Obviria.Update.Operations.Domain;
+using Torritix.Obviria.Update.Operations.Domain.LegacyRALTARIO.Common;
+using Torritix.Obviria.Update.Operations.Domain.Models;
+using Torritix.Obviria.UpdateClient;
+using Xunit;
+
+namespace Torritix.Obviria.Update.Principal.Tests.Domain
+{
+    /// <summary>
+    /// A temporary service data folder and a copy of the stand-in machine, named by the environment variables that
+    /// the service's paths and the stand-ins read (the inventory collector is a child process and inherits them).
+    /// </summary>
+    public sealed class DomainFixture : IDisposable
+    {
+        public DomainFixture()
+        {
+            Root = Path.Combine(Path.GetTempPath(), "update-domain-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Root);
+            MachinePath = Path.Combine(Root, "machine.xml");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "machine.xml"), MachinePath);
+
+            // A DCH device (matched by its hardware ID) besides the stand-in machine's legacy devices.
+            var machine = XDocument.Load(MachinePath);
+            machine.Root.Element("Devices").Add(new XElement("Device", new XAttribute("componentID", "40001"), new XAttribute("componentType", "DRVR"),
+                new XAttribute("display", "Integrated Webcam"), new XAttribute("version", "2.0.1.0"), new XAttribute("hardwareID", @"USB\VID_0BDA&PID_5634")));
+            machine.Save(MachinePath);
+            CatalogPath = Path.Combine(Root, "catalog", "Catalog.xml");
+            Directory.CreateDirectory(Path.GetDirectoryName(CatalogPath));
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Domain", "TestData", "Catalog.xml"), CatalogPath);
+
+            Environment.SetEnvironmentVariable("TORRITIX_DATA_PATH", Path.Combine(Root, "data"));
+            Environment.SetEnvironmentVariable("TORRITIX_MACHINE", MachinePath);
+
+            // The settings as the service configures them, on a registry of their own (Mono's lives in a folder).
+            if (Type.GetType("Mono.Runtime") != null && Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
+            {
+                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
+            }
+
+            ConfigureConfiguration.Default();
+            ConfigManager.Configure(typeof(Settings), new CacheProvider(SettingsStorage.SettingsRegistryStorage));
+            ConfigManager.Configure(typeof(MiscSettings), new FirstReadLastWriteSelector(SettingsStorage.SettingsRegistryStorage));
+        }
+
+        public string Root { get; }
+
+        public string MachinePath { get; }
+
+        public string CatalogPath { get; }
+
+        public void Dispose()
+        {
+            try
+            {
+                Directory.Delete(Root, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+    }
+
+    /// <summary>
+    /// The applicability scan through the domain in the order the service's scan joins it: system ID (WMI on the
+    /// stand-in machine), catalog (given as the custom catalog location), collector check, inventory (the stand-in
+    /// collector), analysis, mapping to the contract's update packages, the client's filter.
+    /// </summary>
+    public class DomainScanTests : IClassFixture<DomainFixture>
+    {
+        private const string AppName = "DomainTests";
+
+        private readonly DomainFixture _Fixture;
+
+        public DomainScanTests(DomainFixture fixture)
+        {
+            _Fixture = fixture;
+        }
+
+        internal static ExtendedApplicableUpdatesData Scan(string catalogLocation, Expression<Predicate<SoftwareComponentFilter>> filter = null)
+        {
+            var results = new ExtendedApplicableUpdatesData();
+            var cancellationToken = CancellationToken.None;
+
+            string systemId = InventoryDomain.GetSystemId();
+            var catalog = CatalogDomain.GetSystemCatalogInfo(results, AppName, null, cancellationToken, catalogLocation, false, systemId, out PdkCatalog inventoryComponent);
+            if (catalog == null)
+            {
+                return results;
+            }
+
+            InventoryDomain.UpdateInventoryCollectorFromCatalog(AppName, null, cancellationToken, inventoryComponent);
+            string inventoryFile = InventoryDomain.GetLatestInventoryXmlFile(AppName, cancellationToken);
+            var config = new LegacyRaltarioConfig
+            {
+                InventoryFilePath = inventoryFile,
+                PdkCatalogFilePath = catalog.LocalCatalogPath,
+                SelectedCatalog = catalog,
+                BaseLocationUri = CatalogDomain.ComputeBaseLocationURI(catalog),
+                PrecedenceFlags = PrecedenceFlags.Greenlist | PrecedenceFlags.Blocklist,
+                PrecedenceCatalogFilePath = string.Empty,
+                IgnoredComponentIds = new List<string>(),
+                Results = results,
+            };
+
+            var updates = Applicability.MapToTorritixUpdateComponentInfos(Applicability.GetPdkUpdates(config), config.BaseLocationUri, config);
+            results.PdkUpdates = Applicability.ApplyFilter(updates, filter?.ToExpressionNode());
+            return results;
+        }
+
+        [Fact]
+        public void Scan_OffersTheNewerUpdatesForThisSystemsDevicesOnly()
+        {
+            var results = Scan(_Fixture.CatalogPath);
+
+            Assert.Equal(ExtendedApplicableUpdatesData.ScanReturnCodes.Success, results.GetReturnCode());
+            Assert.Equal(new[] { "BIOS113", "CAM2100", "WIFI22250" }, results.PdkUpdates.Select(update => update.ReleaseId).OrderBy(id => id));
+            var bios = results.PdkUpdates.Single(update => update.ReleaseId == "BIOS113");
+            Assert.Equal(new Uri(Path.Combine(Path.GetDirectoryName(_Fixture.CatalogPath), "packages", "BIOS113.exe")), bios.DownloadUri);
+        }
+
+        [Theory]
+        [InlineData("BIOS", "BIOS113")]
+        [InlineData("DRVR", "CAM2100", "WIFI22250")]
+        public void Scan_WithATypeFilter_OffersOnlyThatType(string componentType, params string[] releaseIds)
+        {
+            var filter = componentType == "BIOS" ? Filters.BiosComponentType : Filters.DriverComponentType;
+
+            var results = Scan(_Fixture.CatalogPath, filter);
+
+            Assert.Equal(releaseIds, results.PdkUpdates.Select(update => update.ReleaseId).OrderBy(id => id));
+        }
+
+        [Fact]
+        public void Scan_AfterAFailedInstall_NoLongerOffersThatUpdate()
+        {
+            IgnoreList.RememberInstalledUpdate("WIFI22250", false, DateTime.Now);
+            try
+            {
+                var results = Scan(_Fixture.CatalogPath);
+
+                Assert.Equal(new[] { "BIOS113", "CAM2100" }, results.PdkUpdates.Select(update => update.ReleaseId).OrderBy(id => id));
+            }
+            finally
+            {
+                File.Delete(IgnoreList.FilePathName);
+            }
+        }
+
+        [Fact]
+        public void Scan_OfAMissingCatalogFile_GivesTheScanErrorCode()
+        {
+            string missing = Path.Combine(_Fixture.Root, "catalog", "Missing.xml");
+
+            var results = Scan(missing);
+
+            Assert.Equal(ExtendedApplicableUpdatesData.ScanReturnCodes.ScanSystemNotSupportedByAvailableCatalogs, results.GetReturnCode());
+            Assert.Contains(missing, results.FailedCatalogs);
+        }
+    }
+}
