@@ -66,18 +66,97 @@ namespace Torritix.Obviria.Update.Custom
         public string FilePathName { get; }
     }
 
-    /// <summary>The files a plugin asks for; for the update files, one group per update.</summary>
+    /// <summary>
+    /// The files a plugin asks for: the manifest files, or (from its file info) the updates that apply, each with
+    /// the files it installs from.
+    /// </summary>
     [Serializable]
     public class RequestInfo
     {
         /// <summary>Initializes a new instance of the <see cref="RequestInfo"/> class.</summary>
         /// <param name="requestItemList">The files.</param>
-        public RequestInfo(IList<RequestItemInfo> requestItemList)
+        /// <param name="requestGroupList">The updates, each with its files.</param>
+        public RequestInfo(IList<RequestItemInfo> requestItemList, IList<RequestGroupInfo> requestGroupList = null)
         {
             this.RequestItemList = new ReadOnlyCollection<RequestItemInfo>(requestItemList ?? new List<RequestItemInfo>());
+            this.RequestGroupList = new ReadOnlyCollection<RequestGroupInfo>(requestGroupList ?? new List<RequestGroupInfo>());
         }
 
         /// <summary>Gets the files.</summary>
+        public ReadOnlyCollection<RequestItemInfo> RequestItemList { get; }
+
+        /// <summary>Gets the updates, each with its files.</summary>
+        public ReadOnlyCollection<RequestGroupInfo> RequestGroupList { get; }
+    }
+
+    /// <summary>An update that a plugin offers, with the files it installs from.</summary>
+    [Serializable]
+    public class RequestGroupInfo
+    {
+        /// <summary>Initializes a new instance of the <see cref="RequestGroupInfo"/> class.</summary>
+        /// <param name="uniqueID">The update's identifier.</param>
+        /// <param name="releaseId">The release identifier; the host makes one from the name and version when empty.</param>
+        /// <param name="name">The update's name.</param>
+        /// <param name="vendorVersion">The version it installs.</param>
+        /// <param name="releaseDate">The release date.</param>
+        /// <param name="criticality">The importance.</param>
+        /// <param name="componentType">The component type code (BIOS, DRVR, FRMW, APAC, UTIL).</param>
+        /// <param name="category">The category code.</param>
+        /// <param name="description">The description.</param>
+        /// <param name="fileSize">The size of its files in bytes.</param>
+        /// <param name="importantInfoUrl">Where the important information is.</param>
+        /// <param name="requestItemList">The files it installs from.</param>
+        public RequestGroupInfo(Guid uniqueID, string releaseId, string name, Version vendorVersion, DateTime releaseDate, Criticality criticality,
+            string componentType, string category, string description, long fileSize, Uri importantInfoUrl, IList<RequestItemInfo> requestItemList)
+        {
+            this.UniqueID = uniqueID;
+            this.ReleaseId = releaseId;
+            this.Name = name;
+            this.VendorVersion = vendorVersion;
+            this.ReleaseDate = releaseDate;
+            this.Criticality = criticality;
+            this.ComponentType = componentType;
+            this.Category = category;
+            this.Description = description;
+            this.FileSize = fileSize;
+            this.ImportantInfoUrl = importantInfoUrl;
+            this.RequestItemList = new ReadOnlyCollection<RequestItemInfo>(requestItemList ?? new List<RequestItemInfo>());
+        }
+
+        /// <summary>Gets the update's identifier.</summary>
+        public Guid UniqueID { get; }
+
+        /// <summary>Gets the release identifier.</summary>
+        public string ReleaseId { get; }
+
+        /// <summary>Gets the update's name.</summary>
+        public string Name { get; }
+
+        /// <summary>Gets the version it installs.</summary>
+        public Version VendorVersion { get; }
+
+        /// <summary>Gets the release date.</summary>
+        public DateTime ReleaseDate { get; }
+
+        /// <summary>Gets the importance.</summary>
+        public Criticality Criticality { get; }
+
+        /// <summary>Gets the component type code.</summary>
+        public string ComponentType { get; }
+
+        /// <summary>Gets the category code.</summary>
+        public string Category { get; }
+
+        /// <summary>Gets the description.</summary>
+        public string Description { get; }
+
+        /// <summary>Gets the size of its files in bytes.</summary>
+        public long FileSize { get; }
+
+        /// <summary>Gets where the important information is.</summary>
+        public Uri ImportantInfoUrl { get; }
+
+        /// <summary>Gets the files it installs from.</summary>
         public ReadOnlyCollection<RequestItemInfo> RequestItemList { get; }
     }
 

@@ -7,6 +7,7 @@ using Torritix.Obviria.ServiceShell.Configuration;
 using Torritix.Obviria.Update.Operations.Domain;
 using Torritix.Obviria.Update.Operations.Domain.LegacyRALTARIO.Common;
 using Torritix.Obviria.Update.Operations.Domain.LegacyRALTARIO.UpdatesAnalyzer;
+using Torritix.Obviria.Update.Operations.Domain.LegacyRALTARIO.UpdatesAnalyzer.UpdateObjects;
 using Torritix.Obviria.Update.Operations.Domain.Models;
 using Torritix.Obviria.Update.Plugin;
 

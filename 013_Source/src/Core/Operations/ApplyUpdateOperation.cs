@@ -1,3 +1,4 @@
+using Constants = Torritix.Obviria.UserSettings.Configuration.Constants;
 using Torritix.Obviria.Configuration;
 using Torritix.Obviria.FrameworkCore.ApplicationModel;
 using Torritix.Obviria.FrameworkCore.ObjectExtension;
@@ -6,7 +7,7 @@ using Torritix.Obviria.ServiceShell.Configuration;
 using Torritix.Obviria.ServiceShell.Logger;
 using Torritix.Obviria.Update.Operations.Domain;
 using Torritix.Obviria.Update.Plugin;
-using Torritix.Obviria.Update.UpdateTelemetry;
+using Torritix.Obviria.UpdateTelemetry;
 using Torritix.Obviria.UserSettings.Configuration;
 using Serialize.Linq.Nodes;
 using System;

@@ -1,3 +1,4 @@
+using Torritix.Obviria.Configuration;
 using Torritix.Obviria.FrameworkCore.ApplicationModel;
 using Torritix.Obviria.Logger;
 using System.Runtime.CompilerServices;
