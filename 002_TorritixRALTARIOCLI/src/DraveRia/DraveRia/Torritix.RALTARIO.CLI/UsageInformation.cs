@@ -297,7 +297,7 @@ namespace Torritix.RALTARIO.CLI
                 var width = 128;
                 try
                 {
-                    width = Console.BufferWidth;
+                    width = Console.BufferWidth > 15 ? Console.BufferWidth : width;
                 }
                 catch { }
                 var wrappedString = ReWrapText(line, width - 15);

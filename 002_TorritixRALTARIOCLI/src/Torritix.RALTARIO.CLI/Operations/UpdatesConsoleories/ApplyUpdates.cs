@@ -561,7 +561,7 @@ namespace Torritix.RALTARIO.CLI.Operations
 
                         successfulUpdateComponent.Add(updateResult.UpdateComponent);
                     }
-                    else if (updateResult.Code == ExtensibleApplyResultCode.SuccessRestartRequired)
+                    else if (updateResult.Code == ExtensibleApplyResultCode.SuccessRebootRequired)
                     {
                         isRestartRequired = true;
 
