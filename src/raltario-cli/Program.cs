@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using Torritix.App.Core.Configuration;
@@ -14,6 +15,7 @@ using Torritix.Obviria.Logger;
 using Torritix.Obviria.Logger.Appender;
 using Torritix.Obviria.Logger.Filter;
 using Torritix.Obviria.Logger.Layout;
+using Torritix.Obviria.Update;
 using Torritix.Obviria.UserSettings.Configuration;
 using Torritix.RALTARIO.CLI.Arguments;
 using Torritix.RALTARIO.CLI.Log;
@@ -44,6 +46,11 @@ namespace Torritix.RALTARIO.CLI
         private static volatile bool _IsCommandRunning;
 
         private static bool _IsSilent;
+
+        /// <summary>
+        /// The failure of the security handshake with the service, or null when it succeeded.
+        /// </summary>
+        private static Exception _ServiceInitializationError;
 
         /// <summary>
         /// Gets or sets the exit code of the command.
@@ -188,6 +195,16 @@ namespace Torritix.RALTARIO.CLI
 
             SetupServiceConfiguration();
 
+            if (commandLine.Command != CommandLine.Commands.Configure
+                && (ServiceBlockedException.IsExceptionServiceInit(_ServiceInitializationError)
+                    || ExceptionUtility.CheckExceptionType<SocketException>(_ServiceInitializationError, out _)))
+            {
+                // The service's endpoints are not there (under Mono a refused connection): the service is not running.
+                CliLog.LogInfo(Constants.MSG_SERVICE_STOPPED_ERROR, true, true);
+                ReturnCode = ReturnCodes.ServiceIsStopped;
+                return;
+            }
+
             Console.CancelKeyPress += Console_CancelKeyPress;
 
             IConsoleProcess console = CreateConsole(commandLine);
@@ -297,8 +314,9 @@ namespace Torritix.RALTARIO.CLI
             }
             catch (Exception e)
             {
-                // The settings do not go through the service; the commands that need it report its state themselves.
+                // The settings do not go through the service, so /configure goes on; the other commands need it.
                 CliLog.LogDebug("The service security could not be initialized; the service may not be running.", e);
+                _ServiceInitializationError = e;
             }
 
             ConfigManager.Configure(typeof(RALTARIOCfg), new WriteThroughCacheProvider(new RemoteRegistryStorage(RALTARIO_CFG_REGISTRY_KEY)), true);

@@ -12,6 +12,7 @@ namespace Torritix.RALTARIO.CLI.Tests
     {
         private const int InvalidArguments = 100;
         private const int EncryptedPasswordMismatch = 151;
+        private const int ServiceIsStopped = 160;
 
         private readonly CliRunner _Cli = new CliRunner();
 
@@ -47,6 +48,15 @@ namespace Torritix.RALTARIO.CLI.Tests
             Assert.Equal(InvalidArguments, result.ExitCode);
             Assert.Contains(reason, result.Output);
             Assert.Equal(before.ToString(), this._Cli.ExportSettings().ToString());
+        }
+
+        [Fact]
+        public void Scan_without_the_running_service_reports_it_stopped()
+        {
+            var result = this._Cli.Run("/scan");
+
+            Assert.Equal(ServiceIsStopped, result.ExitCode);
+            Assert.Contains("Service is not running", result.Output);
         }
 
         [Fact]
