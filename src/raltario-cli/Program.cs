@@ -83,9 +83,10 @@ namespace Torritix.RALTARIO.CLI
             try
             {
                 commandLine = CommandLine.Parse(args);
-                CliLog.Initialize(commandLine.Has(O.Silent), ArgumentValidator.GetFullPath(commandLine, O.OutputLog));
                 _IsSilent = commandLine.Has(O.Silent);
+                CliLog.Initialize(_IsSilent, null);
                 ArgumentValidator.Validate(commandLine);
+                CliLog.Initialize(_IsSilent, ArgumentValidator.GetFullPath(commandLine, O.OutputLog));
             }
             catch (InvalidArgumentsException e)
             {
@@ -246,7 +247,7 @@ namespace Torritix.RALTARIO.CLI
                         ArgumentValidator.GetEnableDisable(commandLine, O.DefaultSourceLocation));
 
                 case CommandLine.Commands.DriverInstall:
-                    string cab = ArgumentValidator.GetFullPath(commandLine, O.DriverLibraryLocation);
+                    string cab = ArgumentValidator.GetFileLocation(commandLine, O.DriverLibraryLocation);
                     return new DriverInstallConsole(
                         cab == null ? null : new Uri(cab),
                         ArgumentValidator.GetEnableDisable(commandLine, O.Reboot) ?? false);

@@ -278,6 +278,24 @@ namespace Torritix.RALTARIO.CLI.Arguments
         }
 
         /// <summary>
+        /// Reads a file option that may also name a remote file (-driverLibraryLocation).
+        /// </summary>
+        /// <param name="commandLine">The command line.</param>
+        /// <param name="option">The option.</param>
+        /// <returns>The full local path or the absolute URI, or null when the option was not given.</returns>
+        public static string GetFileLocation(CommandLine commandLine, string option)
+        {
+            string value = commandLine[option];
+            if (value == null)
+            {
+                return null;
+            }
+
+            FilePathUtility.ValidateFilePath(value.Trim(), out string embeddedPath, out _, out _, false, null, null);
+            return embeddedPath;
+        }
+
+        /// <summary>
         /// Reads a file or folder option as a full path.
         /// </summary>
         /// <param name="commandLine">The command line.</param>

@@ -214,7 +214,7 @@ namespace Torritix.RALTARIO.CLI.Operations
                 Settings.General.DownloadPath = downloadLocation;
             }
 
-            string driverLibrary = ArgumentValidator.GetFullPath(_CommandLine, O.DriverLibraryLocation);
+            string driverLibrary = ArgumentValidator.GetFileLocation(_CommandLine, O.DriverLibraryLocation);
             if (driverLibrary != null)
             {
                 Settings.AdvancedDriverRestore.IsCabSourceTorritix = false;
