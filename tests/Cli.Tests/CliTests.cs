@@ -106,6 +106,11 @@ namespace Torritix.RALTARIO.CLI.Tests
 
             Assert.Equal(EncryptedPasswordMismatch, refused.ExitCode);
             Assert.Contains("does not match the encryption key", refused.Output);
+
+            // With its key the password passes; the command then goes on to the service, which is not running here.
+            var accepted = this._Cli.Run("/applyUpdates", "-encryptedPassword=" + File.ReadAllText(file), "-encryptionKey=Secret12");
+
+            Assert.Equal(ServiceIsStopped, accepted.ExitCode);
         }
     }
 }
