@@ -179,6 +179,30 @@ namespace Torritix.Obviria.ServiceShell.Configuration
                 get { return _ConfigHandler.Get(string.Empty); }
                 set { _ConfigHandler.Set(value); }
             }
+
+            /// <summary>
+            /// The telemetry endpoint the events are posted to: the Platinum host on Windows, none under Mono (the
+            /// events then stay in the store until an endpoint is set).
+            /// </summary>
+            public static ConfigValue<string> WebSvcEndPoint
+            {
+                get { return _ConfigHandler.Get(() => Type.GetType("Mono.Runtime") != null ? string.Empty : "https://tm-sdk.platinumai.net"); }
+                set { _ConfigHandler.Set(value); }
+            }
+
+            /// <summary>The key that identifies the service to the telemetry endpoint.</summary>
+            public static ConfigValue<string> ApiKey
+            {
+                get { return _ConfigHandler.Get(string.Empty); }
+                set { _ConfigHandler.Set(value); }
+            }
+
+            /// <summary>The key that signs the telemetry events.</summary>
+            public static ConfigValue<string> SecretKey
+            {
+                get { return _ConfigHandler.Get(string.Empty); }
+                set { _ConfigHandler.Set(value); }
+            }
         }
 
         /// <summary>
