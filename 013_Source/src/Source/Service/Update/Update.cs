@@ -45,6 +45,8 @@ namespace Torritix.Obviria.Update
 
         private readonly OperationContainer _OperationContainer;
 
+        private readonly UpdateScheduler _UpdateScheduler;
+
         /// <summary>
         /// Initializes a new instance of the <see cref="Update" /> class.
         /// </summary>
@@ -99,6 +101,8 @@ namespace Torritix.Obviria.Update
 
             // Set up the operation container.
             _OperationContainer = new OperationContainer();
+
+            _UpdateScheduler = new UpdateScheduler(this);
         }
 
         #region IDisposable
@@ -108,6 +112,7 @@ namespace Torritix.Obviria.Update
         /// </summary>
         public void Dispose()
         {
+            _UpdateScheduler.Dispose();
             // Tell plugin manager the service is unloading and wait till all running plugins are unloaded.
             _GlobalPluginLoadTask.ContinueWith(task => _GlobalPluginManager.UnloadAsync(ModuleUnloadReason.ServiceUnload, CancellationToken.None)).Wait();
         }

@@ -5,7 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 
-namespace Torritix.Obviria.Tests.Telemetry
+namespace Torritix.Obviria.Telemetry.Tests
 {
     /// <summary>A telemetry endpoint on 127.0.0.1 that records the bodies posted to its "events" path.</summary>
     public sealed class TelemetryReceiver : IDisposable
