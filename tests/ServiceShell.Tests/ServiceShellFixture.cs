@@ -65,20 +65,23 @@ namespace Torritix.Obviria.ServiceShell.Tests
             ConfigureConfiguration.Default();
 
             ProcessStartInfo start = new ProcessStartInfo("mono-service",
-                $"-l:\"{this.LockFile}\" -d:\"{this.InstallPath}\" \"{Path.Combine(this.InstallPath, "ServiceShell.exe")}\"")
+                $"--debug -l:\"{this.LockFile}\" -d:\"{this.InstallPath}\" \"{Path.Combine(this.InstallPath, "ServiceShell.exe")}\"")
             {
                 UseShellExecute = false,
                 WorkingDirectory = this.InstallPath,
             };
             start.EnvironmentVariables[FilePathUtility.DATA_PATH_VARIABLE] = this.DataPath;
             start.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry;
-            Process.Start(start).WaitForExit();
+            // --debug keeps mono-service in the foreground: a daemonized (forked) Mono does not see its child processes exit.
+            this._Service = Process.Start(start);
 
             if (!this.WaitForLog("ServiceShell started", TimeSpan.FromSeconds(60)))
             {
                 throw new InvalidOperationException("The service did not start:\n" + this.ReadLog());
             }
         }
+
+        private Process _Service;
 
         public string RootPath { get; }
 
@@ -140,6 +143,10 @@ namespace Torritix.Obviria.ServiceShell.Tests
 
             int pid = int.Parse(File.ReadAllText(this.LockFile).Trim());
             Run("kill", pid.ToString());
+            if (this._Service != null)
+            {
+                return this._Service.WaitForExit(30000);
+            }
 
             // The service is not a child of this process: poll until its process is gone.
             Stopwatch stopwatch = Stopwatch.StartNew();

@@ -45,7 +45,7 @@ namespace Torritix.Obviria.WindowsManagement.Tests
 
             Environment.SetEnvironmentVariable(FilePathUtility.DATA_PATH_VARIABLE, data);
             ConfigureConfiguration.Default();
-            var start = new ProcessStartInfo("mono-service", $"-l:\"{LockFile}\" -d:\"{install}\" \"{Path.Combine(install, "ServiceShell.exe")}\"")
+            var start = new ProcessStartInfo("mono-service", $"--debug -l:\"{LockFile}\" -d:\"{install}\" \"{Path.Combine(install, "ServiceShell.exe")}\"")
             {
                 UseShellExecute = false,
                 WorkingDirectory = install,
@@ -53,7 +53,8 @@ namespace Torritix.Obviria.WindowsManagement.Tests
             start.EnvironmentVariables[FilePathUtility.DATA_PATH_VARIABLE] = data;
             start.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry;
             start.EnvironmentVariables[Stubs.Machine.MachineFile.PathVariable] = Machine.FilePath;
-            Process.Start(start).WaitForExit();
+            // --debug keeps mono-service in the foreground: a daemonized (forked) Mono does not see its child processes exit.
+            _Service = Process.Start(start);
             if ((int)CommonCfg.TcpBasePort != TcpBasePort)
             {
                 throw new InvalidOperationException("TcpBasePort not taken from the registry: " + (int)CommonCfg.TcpBasePort);
@@ -70,6 +71,8 @@ namespace Torritix.Obviria.WindowsManagement.Tests
                 Thread.Sleep(200);
             }
         }
+
+        private readonly Process _Service;
 
         public const int TcpBasePort = 47500;
 
@@ -104,6 +107,7 @@ namespace Torritix.Obviria.WindowsManagement.Tests
                 {
                     kill.WaitForExit();
                 }
+                _Service.WaitForExit(30000);
                 Stopwatch waited = Stopwatch.StartNew();
                 while (waited.Elapsed < TimeSpan.FromSeconds(30))
                 {
