@@ -1,4 +1,3 @@
-using Torritix.GUI.Core.ViewModels.Base;
 using System.ComponentModel;
 using System.Windows.Input;
 
