@@ -29,6 +29,7 @@ using Torritix.Obviria.Logger.Appender;
 using Torritix.Obviria.Logger.Filter;
 using Torritix.Obviria.Logger.Layout;
 using Torritix.Obviria.ServiceShell.Configuration;
+using CommonCfg = Torritix.Obviria.ServiceShell.Configuration.CommonCfg;
 using Torritix.Obviria.ServiceShell.Core;
 using Torritix.Obviria.Update;
 using Torritix.Obviria.UpdateClient;
@@ -351,6 +352,7 @@ namespace Torritix.RALTARIO
 
             // Configure the global settings file in sync and the client settings file after to force admin for upgrade
             // scenarios.
+            ServicePresence.EnsureUsable("TorritixClientManagementService");
             SetupServiceConfiguration();
 
             if (Current.Universal)
@@ -550,18 +552,18 @@ namespace Torritix.RALTARIO
             {
                 StartupResult result = _SingleInstance.Startup(e.Args);
 
-                if (result == StartupResult.FirstInstance)
+                if (result == StartupResult.BecameFirstInstance)
                 {
                     if (!InitFirstInstance())
                     {
                         return;
                     }
-                    result = StartupResult.OK;
+                    result = StartupResult.ContinueStartup;
                 }
                 // Pass event args and Result to helper to determine or present to user as needed
                 AppHandler.StartUpEventHandler(result, Current);
 
-                if (result != StartupResult.OK)
+                if (result != StartupResult.ContinueStartup)
                 {
                     return;
                 }
@@ -570,7 +572,7 @@ namespace Torritix.RALTARIO
 
                 if (!IsRunningUnattended)
                 {
-                    if (CanShowMainWindow && result == StartupResult.OK)
+                    if (CanShowMainWindow && result == StartupResult.ContinueStartup)
                     {
                         DisplaySplash();
                     }
@@ -630,7 +632,7 @@ namespace Torritix.RALTARIO
             catch (Exception x)
             {
                 _Logger.Debug("OnStartup Error " + x.Message, x);
-                AppHandler.StartUpEventHandler(StartupResult.Error, Current);
+                AppHandler.StartUpEventHandler(StartupResult.BreakStartup, Current);
             }
         }
 

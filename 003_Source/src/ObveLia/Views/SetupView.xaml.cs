@@ -3,7 +3,7 @@ using System.Windows;
 
 namespace Torritix.RALTARIO.Views
 {
-    using Asimov.Logger;
+    using Torritix.Obviria.Logger;
 
     /// <summary>
     /// Interaction logic for SetupView.xaml

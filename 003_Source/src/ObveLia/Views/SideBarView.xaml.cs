@@ -7,7 +7,7 @@ using System.Windows.Controls;
 namespace Torritix.RALTARIO.Views
 {
     using System;
-    using Asimov.Logger;
+    using Torritix.Obviria.Logger;
     using Clarity.Controls;
 
     public partial class SideBarView
@@ -32,7 +32,7 @@ namespace Torritix.RALTARIO.Views
         {
             try
             {
-                if (this.IsAppIdle == false)
+                if (this.IsAppIdle)
                 {
                     App.IsRunningUnattended = false;
                     UpdateHistoryView updateHistoryView = new UpdateHistoryView();
@@ -49,7 +49,7 @@ namespace Torritix.RALTARIO.Views
         {
             try
             {
-                if (this.IsAppIdle == false)
+                if (this.IsAppIdle)
                 {
                     App.Current.ViewModelLocator.SystemDetailsViewModel.SystemDetailsExportPathValidationMessage = string.Empty;
                     App.IsRunningUnattended = false;
@@ -72,7 +72,7 @@ namespace Torritix.RALTARIO.Views
         {
             try
             {
-                if (this.IsAppIdle == false)
+                if (this.IsAppIdle)
                 {
                     App.Current.ViewModelLocator.ActivityLogViewModel.ActivityExportPathValidationMessage = string.Empty;
                     App.IsRunningUnattended = false;

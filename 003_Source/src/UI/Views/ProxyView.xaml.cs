@@ -4,8 +4,8 @@ namespace Torritix.RALTARIO.Views
     using System.Windows;
     using System.Windows.Input;
 
-    using Asimov.FrameworkCore;
-    using Asimov.Logger;
+    using Torritix.Obviria.FrameworkCore;
+    using Torritix.Obviria.Logger;
     using Torritix.Obviria.UserSettings.Configuration;
     using Clarity.Controls;
 
@@ -185,7 +185,7 @@ namespace Torritix.RALTARIO.Views
         /// </summary>
         public void SetFocus()
         {
-            if (App.Current.ViewModelLocator.SettingsViewModel.SelectedTab == GUI.Core.Constants.SettingsTab.GeneralSettings)
+            if (App.Current.ViewModelLocator.SettingsViewModel.SelectedTab == GUI.Core.Constants.SettingsTab.General)
             {
                 this.SetFocusEventHandler(null, null);
             }

@@ -2,11 +2,11 @@ namespace Torritix.RALTARIO.Toast
 {
     using System;
     using System.Windows.Forms;
-    using Asimov.Configuration;
-    using Asimov.FrameworkCore;
-    using Asimov.FrameworkCore.RequestHandler;
-    using Asimov.Logger;
-    using Asimov.Update;
+    using Torritix.Obviria.Configuration;
+    using Torritix.Obviria.FrameworkCore;
+    using Torritix.Obviria.FrameworkCore.RequestHandler;
+    using Torritix.Obviria.Logger;
+    using Torritix.Obviria.Update;
     using GUI.Core.Interop;
     using GUI.Core.Constants;
     using ViewModels.Interface;

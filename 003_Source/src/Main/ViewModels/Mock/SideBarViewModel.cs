@@ -5,7 +5,6 @@ namespace Torritix.RALTARIO.ViewModels.Mock
     using Base;
     using Interface;
     using Torritix.App.Core.Configuration;
-    using GUI.Core.Utility;
 
     public sealed class SideBarViewModel : SideBarViewModelBase
     {

@@ -5,7 +5,7 @@ using Torritix.App.Core.Configuration;
 using Torritix.RALTARIO.ViewModels.Concrete;
 using Torritix.RALTARIO.ViewModels.Interface;
 using Torritix.GUI.Core.Windows;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Torritix.RALTARIO.ViewModels
 {

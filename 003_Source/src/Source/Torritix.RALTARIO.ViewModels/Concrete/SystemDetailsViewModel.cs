@@ -161,7 +161,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
 
                 if (ex.InnerException != null)
                 {
-                    if (ServiceBusyException.IsServiceBusyException(ex, ref message))
+                    if (ServiceBusyException.IsServiceBusyException(ex, out message))
                     {
                         _logger.Error(message, ex);
                         InventoryScanWarningMessage = (string)App.Current.FindResource("localInventoryCollectorServiceBusyWarning");
@@ -171,7 +171,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                         _logger.Error(message, ex);
                         InventoryScanWarningMessage = (string)App.Current.FindResource("localNetworkConnectionErrorMessage");
                     }
-                    else if (ExceptionUtility.CheckExceptionType<OperationCanceledException>(ex, ref message))
+                    else if (ExceptionUtility.CheckExceptionType<OperationCanceledException>(ex, out message))
                     {
                         _logger.Error(message, ex);
                         InventoryScanWarningMessage = (string)App.Current.FindResource("localCancelling");

@@ -27,7 +27,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
         private String _commandId = string.Empty;
         private static readonly ILog _logger = LogManager.GetLogger(typeof(ToastResultViewModel));
 
-        private List<Asimov.Update.TorritixUpdatePackageInfo> _availableUpdates = null;
+        private List<Torritix.Obviria.Update.TorritixUpdatePackageInfo> _availableUpdates = null;
 
         # endregion  Data Members
 
@@ -174,7 +174,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
 
                 if (updates != null && updates.PdkUpdates != null)
                 {
-                    updateView.Activity = ActivityState.Update;
+                    updateView.Activity = ActivityState.DetermineUpdates;
                     updateView.UpdatesFromService = updates.PdkUpdates;
                     updateView.DetermineUpdates_Complete(
                         updateView.MapComponentInfoList(updates.PdkUpdates), true);
@@ -209,7 +209,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                         _logger.Info("Main Window  : Not null");
                         GUIVisualState currentState =
                             (GUIVisualState)Enum.Parse(typeof(GUIVisualState), updateView.State.ToString());
-                        if (currentState < GUIVisualState.PreCheckStart)
+                        if (currentState < GUIVisualState.Maintenance_Check_AvailableUpdates)
                         {
                             _logger.Info("Current visual state " + currentState.ToString() +
                                          " is not valid for toast.");
@@ -237,7 +237,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
             {
                 _logger.Error("Error Occurred", e);
                 updateView.Activity = ActivityState.None;
-                updateView.State = GUIUpdateProcessState.Idle;
+                updateView.State = GUIUpdateProcessState.Welcome;
                 App.Current.CanShowMainWindow = true;
             }
         }
@@ -315,7 +315,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                         {
                             GUIVisualState currentState =
                                 (GUIVisualState)Enum.Parse(typeof(GUIVisualState), updateViewModel.State.ToString());
-                            if (currentState == GUIVisualState.SystemRestartRequired)
+                            if (currentState == GUIVisualState.Maintenance_Update_CompleteWithRestart)
                             {
                                 _logger.Info("GUI already updated.");
                                 return;
@@ -323,7 +323,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                         }
                         else
                         {
-                            updateViewModel.State = GUIUpdateProcessState.SystemRestartRequired;
+                            updateViewModel.State = GUIUpdateProcessState.Maintenance_Update_CompleteWithRestart;
                             updateViewModel.UpdateResult = new UpdateResult(0, 0, 0, true);
                         }
                     }));
@@ -344,7 +344,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                         {
                             GUIVisualState currentState =
                                 (GUIVisualState)Enum.Parse(typeof(GUIVisualState), updateViewModel.State.ToString());
-                            if (currentState == GUIVisualState.UpdatesAppliedSuccess)
+                            if (currentState == GUIVisualState.Maintenance_Update_Complete)
                             {
                                 _logger.Info("GUI already updated.");
                                 return;
@@ -352,7 +352,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                         }
                         else
                         {
-                            updateViewModel.State = GUIUpdateProcessState.UpdatesAppliedSuccess;
+                            updateViewModel.State = GUIUpdateProcessState.Maintenance_Update_Complete;
                             updateViewModel.UpdateResult = new UpdateResult(0, 0, 0, false);
                         }
                     }));

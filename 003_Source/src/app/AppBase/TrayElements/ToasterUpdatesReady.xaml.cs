@@ -190,11 +190,11 @@ namespace Torritix.RALTARIO.TrayElements
                     _logger.Info("Main Window  : Not null" );
                     GUIVisualState guiCurrentState = (GUIVisualState)Enum.Parse(typeof(GUIVisualState), updateViewModel.State.ToString());
                     
-                    if (guiCurrentState < GUIVisualState.NoUpdatesAvailable)
+                    if (guiCurrentState < GUIVisualState.Maintenance_Check_AvailableUpdates)
                     {
                         _logger.Info("Current visual state " + guiCurrentState.ToString() + " is not valid for toast.");
                         // ask GUI to move to start screen
-                        updateViewModel.State = GUIUpdateProcessState.AppLaunched;
+                        updateViewModel.State = GUIUpdateProcessState.Welcome;
                     }
                     else
                     {
@@ -220,14 +220,14 @@ namespace Torritix.RALTARIO.TrayElements
             if (App.Current.MainWindow != null && App.Current.MainWindow is MainWindow)
             {
                 GUIVisualState guiCurrentState = (GUIVisualState)Enum.Parse(typeof(GUIVisualState), updateViewModel.State.ToString());
-                if (guiCurrentState == GUIVisualState.UpdatesAppliedRequireReboot)
+                if (guiCurrentState == GUIVisualState.Maintenance_Update_CompleteWithRestart)
                 {
                     _logger.Info("GUI already updated.");
                 }
             }
             else
             {
-                updateViewModel.State = GUIUpdateProcessState.AfterDownload;
+                updateViewModel.State = GUIUpdateProcessState.Maintenance_Update_CompleteWithRestart;
                 updateViewModel.UpdateResult = new ViewModels.Extensions.UpdateResult(0, 0, 0, true);
             }
 
@@ -244,14 +244,14 @@ namespace Torritix.RALTARIO.TrayElements
             if (App.Current.MainWindow != null && App.Current.MainWindow is MainWindow)
             {
                 GUIVisualState guiCurrentState = (GUIVisualState)Enum.Parse(typeof(GUIVisualState), updateViewModel.State.ToString());
-                if (guiCurrentState == GUIVisualState.UpdatesAppliedNoRebootRequired)
+                if (guiCurrentState == GUIVisualState.Maintenance_Update_Complete)
                 {
                     _logger.Info("GUI already updated.");
                 }
             }
             else
             {
-                updateViewModel.State = GUIUpdateProcessState.AfterApply;
+                updateViewModel.State = GUIUpdateProcessState.Maintenance_Update_Complete;
                 updateViewModel.UpdateResult = new ViewModels.Extensions.UpdateResult(0, 0, 0, false);
             }
 

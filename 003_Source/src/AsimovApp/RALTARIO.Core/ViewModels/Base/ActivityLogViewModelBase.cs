@@ -6,14 +6,10 @@ using System.Globalization;
 using System.Linq;
 using System.Windows.Input;
 using Torritix.App.Core.Configuration;
-using Torritix.Obviria.FrameworkCore.Common.Model;
-using Torritix.Obviria.FrameworkCore.Services.Query;
 using Torritix.Obviria.FrameworkCore.Utility;
-using Torritix.Obviria.Localization.Service;
 using Torritix.Obviria.Logger;
 using Torritix.Clarity.Controls;
 using Torritix.Clarity.MVVM;
-using Torritix.Clarity.Utilities;
 using Torritix.RALTARIO.ViewModels.Extensions;
 using Torritix.RALTARIO.ViewModels.Interface;
 using Torritix.GUI.Core.Constants;
@@ -22,9 +18,9 @@ namespace Torritix.RALTARIO.ViewModels.Base
 {
     public class ActivityLogViewModelBase : ViewModel, IActivityLogViewModel
     {
-        private string _sortValue = (string)App.Core.Configuration.RALTARIOCfg.ActivityLogSortColumn;
-        private ListSortDirection _sortDirection = (ListSortDirection)App.Core.Configuration.RALTARIOCfg.ActivityLogSortDirection;
-        private int _logViewLastDays = (int)App.Core.Configuration.RALTARIOCfg.ActivityLogDateRangeValue;
+        private string _sortValue = (string)Torritix.App.Core.Configuration.RALTARIOCfg.ActivityLogSortColumn;
+        private ListSortDirection _sortDirection = (ListSortDirection)Torritix.App.Core.Configuration.RALTARIOCfg.ActivityLogSortDirection;
+        private int _logViewLastDays = (int)Torritix.App.Core.Configuration.RALTARIOCfg.ActivityLogDateRangeValue;
         private List<LogEntryItem> _logData = null;
         private List<LogEntryItem> _exportData = null;
         private DelegateCommand<Torritix_Window> _exportCommand = null;
@@ -84,7 +80,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
             {
                 if (_sortValue != value)
                 {
-                    App.Core.Configuration.RALTARIOCfg.ActivityLogSortColumn = value;
+                    Torritix.App.Core.Configuration.RALTARIOCfg.ActivityLogSortColumn = value;
                 }
                 SetProperty(ref _sortValue, value, "SortColumn");
             }
@@ -100,7 +96,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
             {
                 if (_sortDirection != value)
                 {
-                    App.Core.Configuration.RALTARIOCfg.ActivityLogSortDirection = value;
+                    Torritix.App.Core.Configuration.RALTARIOCfg.ActivityLogSortDirection = value;
                 }
                 SetProperty(ref _sortDirection, value, "SortDirection");
             }
@@ -141,7 +137,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
             {
                 if (_logViewLastDays != (int)value)
                 {
-                    App.Core.Configuration.RALTARIOCfg.ActivityLogDateRangeValue = (int)value;
+                    Torritix.App.Core.Configuration.RALTARIOCfg.ActivityLogDateRangeValue = (int)value;
                 }
                 SetProperty(ref _logViewLastDays, (int)value, "LogDateRangeValue");
                 LoadData(LogDateRangeValue, false);

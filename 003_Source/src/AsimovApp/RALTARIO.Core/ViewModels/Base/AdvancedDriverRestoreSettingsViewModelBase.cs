@@ -4,15 +4,12 @@ using System.IO;
 using System.IO.Compression;
 using System.Windows;
 using System.Windows.Input;
-using Torritix.App.Core.Common.Util;
 using Torritix.App.Core.Configuration;
 using Torritix.Obviria.FrameworkCore.Utility;
-using Torritix.Obviria.Localization.Service;
 using Torritix.Obviria.Logger;
 using Torritix.Obviria.UserSettings.Configuration;
 using Torritix.Clarity.Controls;
 using Torritix.Clarity.MVVM;
-using Torritix.Clarity.ViewModelInterface;
 using Torritix.RALTARIO.ViewModels.Extensions;
 using Torritix.RALTARIO.ViewModels.Interface;
 using Torritix.GUI.Core.Constants;
@@ -163,7 +160,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                 DefaultExt = App.Current.FindResource("localCabDefaultExt") as string,
                 Filter = App.Current.FindResource("localCabDefaultFileFilter") as string,
                 FilterIndex = 0, // Show the custom filter first.
-                InitialDirectory = App.Core.Configuration.RALTARIOCfg.MyDocumentsPath,
+                InitialDirectory = Torritix.App.Core.Configuration.RALTARIOCfg.MyDocumentsPath,
                 CheckPathExists = true,
                 Multiselect = false
             };

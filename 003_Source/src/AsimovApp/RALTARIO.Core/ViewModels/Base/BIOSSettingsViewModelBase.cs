@@ -1,13 +1,10 @@
-using Torritix.App.Core.Common.Util;
 using Torritix.App.Core.Configuration;
 using Torritix.Obviria.Configuration;
 using Torritix.Obviria.FrameworkCore.Utility;
-using Torritix.Obviria.Localization.Service;
 using Torritix.Obviria.Logger;
 using Torritix.Obviria.UserSettings.Configuration;
 using Torritix.Clarity.Controls;
 using Torritix.Clarity.MVVM;
-using Torritix.Clarity.ViewModelInterface;
 using Torritix.RALTARIO.ViewModels.Extensions;
 using Torritix.RALTARIO.ViewModels.Interface;
 using Torritix.RALTARIO.Views;

@@ -6,12 +6,10 @@ using System.Windows.Input;
 using Torritix.App.Core.Configuration;
 using Torritix.Obviria.Configuration;
 using Torritix.Obviria.Configuration.Transform;
-using Torritix.Obviria.Localization.Service;
 using Torritix.Obviria.Logger;
 using Torritix.Obviria.UserSettings.Configuration;
 using Torritix.Clarity.Controls;
 using Torritix.Clarity.MVVM;
-using Torritix.Clarity.ViewModelInterface;
 using Torritix.RALTARIO.ViewModels.Extensions;
 using Torritix.RALTARIO.ViewModels.Interface;
 using Torritix.RALTARIO.Views;
@@ -146,7 +144,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
             };
 
             // set InitialDirectory to last successful import/export save location
-            string exportImportDirectory = App.Core.Configuration.RALTARIOCfg.LastExportImportDirectory;
+            string exportImportDirectory = Torritix.App.Core.Configuration.RALTARIOCfg.LastExportImportDirectory;
             if (!string.IsNullOrWhiteSpace(exportImportDirectory) && Directory.Exists(exportImportDirectory))
             {
                 dlg.InitialDirectory = exportImportDirectory;
@@ -180,7 +178,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                             string selectedDirectory = Path.GetDirectoryName(selectedFile);
                             if (selectedDirectory != exportImportDirectory)
                             {
-                                App.Core.Configuration.RALTARIOCfg.LastExportImportDirectory = selectedDirectory;
+                                Torritix.App.Core.Configuration.RALTARIOCfg.LastExportImportDirectory = selectedDirectory;
                             }
                         }
                     }
@@ -242,7 +240,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
             };
 
             // set InitialDirectory to last successful import/export save location
-            string exportImportDirectory = App.Core.Configuration.RALTARIOCfg.LastExportImportDirectory;
+            string exportImportDirectory = Torritix.App.Core.Configuration.RALTARIOCfg.LastExportImportDirectory;
             if (!string.IsNullOrWhiteSpace(exportImportDirectory) && Directory.Exists(exportImportDirectory))
             {
                 dlg.InitialDirectory = exportImportDirectory;
@@ -279,7 +277,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                         string selectedDirectory = Path.GetDirectoryName(selectedFile);
                         if (selectedDirectory != exportImportDirectory)
                         {
-                            App.Core.Configuration.RALTARIOCfg.LastExportImportDirectory = selectedDirectory;
+                            Torritix.App.Core.Configuration.RALTARIOCfg.LastExportImportDirectory = selectedDirectory;
                         }
 
                         App.Current.ViewModelLocator.SettingsViewModel.UpdateSettingsViews();

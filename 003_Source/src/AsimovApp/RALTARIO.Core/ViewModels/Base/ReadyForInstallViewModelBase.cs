@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using Torritix.RALTARIO.ViewModels.Extensions;
 using Torritix.RALTARIO.ViewModels.Interface;
 using Torritix.Obviria.Logger;
-using Torritix.App.Core.Common.Util;
 using Torritix.Obviria.Configuration;
 using Torritix.Obviria.Update;
-using Torritix.App.Core.Browser.Scan;
 using Torritix.Obviria.UpdateClient;
-using Torritix.Obviria.ContentHostClient;
 
 namespace Torritix.RALTARIO.ViewModels.Base
 {

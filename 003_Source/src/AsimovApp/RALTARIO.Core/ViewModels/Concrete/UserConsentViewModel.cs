@@ -1,13 +1,9 @@
 using System.Windows;
 using Torritix.App.Core.Configuration;
 using Torritix.Obviria.Configuration.Transform;
-using Torritix.Obviria.FrameworkCore.Event;
 using Torritix.Obviria.FrameworkCore.Utility;
-using Torritix.Obviria.Localization.Service;
-using Torritix.Obviria.UserConsent.Configuration;
 using Torritix.Clarity.Controls;
 using Torritix.Clarity.MVVM;
-using Torritix.Clarity.ViewModelInterface;
 using Torritix.RALTARIO.ViewModels.Base;
 using Torritix.RALTARIO.ViewModels.Extensions;
 

@@ -28,7 +28,7 @@ using Torritix.App.Core.Utilities;
 
 namespace Torritix.RALTARIO.ViewModels.Concrete
 {
-    using App = Torritix.RALTARIO.Presentation.App.Classic.App;
+    using App = Torritix.RALTARIO.App;
 
     /// <summary>
     /// This ViewModel "holds" all the properties that are needed to for the Updates/ADR view
@@ -73,7 +73,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
             //Execute on a UI thread
             await Task.Factory.StartNew(() =>
             {
-                RestoreFinished(FinishStatus.Failure);
+                RestoreFinished(FinishStatus.Error);
             });
         }
 
@@ -91,7 +91,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
             // Execute on a UI thread            
             await Task.Factory.StartNew(() =>
             {
-                RestoreFinished(FinishStatus.OsNotFound);
+                RestoreFinished(FinishStatus.Error);
             });
         }
         #endregion
@@ -187,11 +187,11 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
 
                     else if (status.IsFaulted)
                     {
-                        Activity = ActivityState.Ready;
+                        Activity = ActivityState.None;
 
                         AvailableUpdates = new List<UpdateComponentViewModel>();
 
-                        CheckForUpdatesFinish(FinishStatus.Failure);
+                        CheckForUpdatesFinish(FinishStatus.Error);
                     }
 
                     #endregion
@@ -203,7 +203,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
 
                 try
                 {
-                    Torritix.App.Core.ServiceAccessor.InstanceHandler ins = new Torritix.App.Core.ServiceAccessor.InstanceHandler(Torritix.RALTARIO.Presentation.App.Classic.App.ApplicationInfo);
+                    Torritix.App.Core.ServiceAccessor.InstanceHandler ins = new Torritix.App.Core.ServiceAccessor.InstanceHandler(Torritix.RALTARIO.App.ApplicationInfo);
                     
                     if (_isGetApplicableUpdatesOperationInProgress)
                     {
@@ -238,7 +238,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                     }
                     else if (!cancelOperationCompleted)
                     {
-                        CheckForUpdatesFinish(FinishStatus.Failure, applicableUpdates);
+                        CheckForUpdatesFinish(FinishStatus.Error, applicableUpdates);
                     }
                 }
 
@@ -309,12 +309,12 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
             if (exception.InnerException != null && RemoteDownloadException.IsRemoteDownloadException(exception, out unused))
             {
                 _logger.Error("A problem occurred attempting to connect to your network. Please check your network settings and try again.");
-                CheckForUpdatesFinish(FinishStatus.NetworkConnectionError);
+                CheckForUpdatesFinish(FinishStatus.NetworkError);
             }
             else
             {
                 App.Current.ViewModelLocator.MainViewModel.ApplicationError(ApplicationErrorType.InsufficientPermissions, true);
-                CheckForUpdatesFinish(FinishStatus.Failure);
+                CheckForUpdatesFinish(FinishStatus.Error);
             }
         }
 
@@ -372,7 +372,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                         #region Cancel Requested
 
                         // The user Applying canceled                        
-                        else if (status.IsCancellationRequested && !status.IsCanceled && status.Stage == ProgressStage.Installing)
+                        else if (status.IsCancellationRequested && !status.IsCanceled && status.Stage == ProgressStage.ApplyUpdates)
                         {
                             var totalItem = status.TotalItem;
                             var currentItem = status.CurrentItem;
@@ -426,7 +426,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
 
                         else if (status.IsFaulted)
                         {
-                            InstallUpdatesFinished(FinishStatus.Failure);
+                            InstallUpdatesFinished(FinishStatus.Error);
                         }
 
                         #endregion  
@@ -438,7 +438,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
 
                     // Install the selected updates       
 
-                    Torritix.App.Core.ServiceAccessor.InstanceHandler ins = new Torritix.App.Core.ServiceAccessor.InstanceHandler(Torritix.RALTARIO.Presentation.App.Classic.App.ApplicationInfo);
+                    Torritix.App.Core.ServiceAccessor.InstanceHandler ins = new Torritix.App.Core.ServiceAccessor.InstanceHandler(Torritix.RALTARIO.App.ApplicationInfo);
 
                     if (_isApplyUpdatesOperationInProgress)
                     {
@@ -589,12 +589,12 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
             {
                 _logger.Error("A problem occurred attempting to connect to your network. Please check your network settings and try again.");
 
-                InstallUpdatesFinished(FinishStatus.NetworkConnectionError);
+                InstallUpdatesFinished(FinishStatus.NetworkError);
             }
             else
             {
                 
-                InstallUpdatesFinished(FinishStatus.Failure);
+                InstallUpdatesFinished(FinishStatus.Error);
             }
         }
 
@@ -619,7 +619,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
         private bool IsIncorrectPasswordFailedBiosUpdate(ExtensibleUpdateComponentApplyResult updateResult)
         {
 
-            if (updateResult.UpdateComponent.ComponentType == ComponentType.Bios && updateResult.Code == ExtensibleApplyResultCode.IncorrectBIOSPassword)
+            if (updateResult.UpdateComponent.ComponentType == ComponentType.Bios && updateResult.Code == ExtensibleApplyResultCode.IncorrectBiosPassword)
             {
                 _logger.Info($"BIOS Update '{updateResult.UpdateComponent.Name}' failed due to incorrect BIOS password.");
                 return true;
@@ -743,7 +743,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                     var reboot = false;
 
                     // Start the ADR operation
-                    await new Torritix.App.Core.ServiceAccessor.InstanceHandler(Torritix.RALTARIO.Presentation.App.Classic.App.ApplicationInfo).ExecuteClientTask(client =>
+                    await new Torritix.App.Core.ServiceAccessor.InstanceHandler(Torritix.RALTARIO.App.ApplicationInfo).ExecuteClientTask(client =>
                         driverRestoreResult = client.ApplyDriverRestoreAsync(tokenSource.Token, progress, reboot, proxyCredential, catalogLocation).Result, true);
 
                     ProcessAdvanceDriverRestoreResult(driverRestoreResult, cancelOperationCompleted);
@@ -815,12 +815,12 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
             {
                 _logger.Error("A problem occurred attempting to connect to your network. Please check your network settings and try again.");
 
-                RestoreFinished(FinishStatus.NetworkConnectionError);
+                RestoreFinished(FinishStatus.NetworkError);
             }
             else
             {
                 
-                RestoreFinished(FinishStatus.Failure);
+                RestoreFinished(FinishStatus.Error);
             }
         }
 
@@ -899,15 +899,15 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
             {
                 switch (status.Stage)
                 {
-                    case ProgressStage.LiveUpdate:
+                    case ProgressStage.CheckingUpdatingComponents:
                         {
                             ProgressText = (string)App.Current.FindResource("localLiveUpdate");
                             ProgressIsIndeterminate = true;
-                            Activity = ActivityState.Restore;
-                            State = GuUpdateState.AdvancedDriverRestoreWithRebootRunning;
+                            Activity = ActivityState.Initializing;
+                            State = GuUpdateState.Restore_Check_InvColUpdate;
                             break;
                         }
-                    case ProgressStage.Scanning:
+                    case ProgressStage.InventoryCollectionFromADR:
                         {
                             if (stageCompletion == 0)
                             {
@@ -923,11 +923,11 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                             ProgressMinimum = 0;
                             ProgressMaximum = 100;
                             ProgressText = (string)App.Current.FindResource("localScanningSystem");
-                            Activity = ActivityState.Determining;
-                            State = GuUpdateState.AdvancedDriverRestoreScanning;
+                            Activity = ActivityState.Scanning;
+                            State = GuUpdateState.Restore_Scanning;
                             break;
                         }
-                    case ProgressStage.Downloading:
+                    case ProgressStage.DownloadDriverPackage:
                         {
                             ProgressMinimum = 0;
                             ProgressMaximum = 100;
@@ -947,31 +947,32 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                                 RestoreDownloadDriverCab_Progress(new DownloadProgress(status.CurrentItem, status.TotalItem, status.BytesDownloaded, status.TotalBytesToDownload));
                             }
                             Activity = ActivityState.Downloading;
-                            State = GuUpdateState.Downloading;
+                            State = GuUpdateState.Restore_Downloading;
                             break;
                         }
-                    case ProgressStage.CabExtraction:
+                    case ProgressStage.VerifyDriverPackage:
+                    case ProgressStage.ExtractDriverPackage:
                         {
                             ProgressIsIndeterminate = true;
-                            Activity = ActivityState.Extracting;
+                            Activity = ActivityState.ExtractDriverLibrary;
                             ProgressText = string.Empty;
-                            State = GuUpdateState.Extracting;
+                            State = GuUpdateState.Restore_Extracting;
                             break;
                         }
-                    case ProgressStage.CatalogInitialization:
+                    case ProgressStage.LocateDriverPackageCatalog:
                         {
                             ProgressIsIndeterminate = true;
                             ProgressText = string.Empty;
                             ProgressText = string.Empty;
-                            Activity = ActivityState.Reading;
-                            State = GuUpdateState.Reading;
+                            Activity = ActivityState.LocateDriverLibrary;
+                            State = GuUpdateState.Restore_DetermineCabFile;
                             break;
                         }
-                    case ProgressStage.Installing:
+                    case ProgressStage.InstallDriverPackage:
                         {
                             Activity = ActivityState.Installing;
                             ProgressMinimum = 0;
-                            State = GuUpdateState.Installing;
+                            State = GuUpdateState.Restore_Installing;
                             ProgressMaximum = 100;
 
                             if (stageCompletion == 0)
@@ -994,6 +995,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                             }
                             break;
                         }
+                    case ProgressStage.SystemRestore:
                     case ProgressStage.CreateRestorePoint:
                         {
                             ProgressText = (string)App.Current.FindResource("localCreatingRestorePoint");
@@ -1040,8 +1042,8 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
 
             else if (status.IsFaulted)
             {
-                Activity = ActivityState.Ready;
-                RestoreFinished(FinishStatus.Failure);
+                Activity = ActivityState.None;
+                RestoreFinished(FinishStatus.Error);
             }
 
             #endregion
@@ -1091,7 +1093,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                     {
                         _logger.Info("User canceled the restore operation");
 
-                        RestoreFinished(FinishStatus.Canceled);
+                        RestoreFinished(FinishStatus.Cancel);
                     }
                     else
                     {
@@ -1106,13 +1108,13 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                     {
                         _logger.Info("Driver restore result is null when user canceled the restore operation");
 
-                        RestoreFinished(FinishStatus.Canceled);
+                        RestoreFinished(FinishStatus.Cancel);
                     }
                     else
                     {
                         _logger.Error("Driver restore result is null and error occurred while performing ADR");
 
-                        RestoreFinished(FinishStatus.Failure);
+                        RestoreFinished(FinishStatus.Error);
                     }
                 }
             }
@@ -1120,7 +1122,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
             {
                 _logger.Error("Error occurred.", exception);
 
-                RestoreFinished(FinishStatus.Failure);
+                RestoreFinished(FinishStatus.Error);
             }
         }
       

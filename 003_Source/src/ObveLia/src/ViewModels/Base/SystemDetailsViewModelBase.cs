@@ -7,7 +7,6 @@ using Torritix.Obviria.UserSettings.Configuration;
 using Torritix.Clarity.Controls;
 using Torritix.Clarity.MVVM;
 using Torritix.RALTARIO.ViewModels.Interface;
-using Torritix.RALTARIO.WMI;
 using Torritix.GUI.Core.Extensions;
 using Microsoft.Win32;
 using System;

@@ -9,7 +9,6 @@ using Torritix.Obviria.Logger;
 using Torritix.Obviria.UpdateClient;
 using Torritix.Clarity.MVVM;
 using Torritix.RALTARIO.ViewModels.Extensions;
-using Torritix.RALTARIO.WMI;
 using Torritix.GUI.Core.Constants;
 
 namespace Torritix.RALTARIO.ViewModels.Base
@@ -95,7 +94,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
         {
             get
             {
-                return Info.UpdateType == ComponentUpdateType.RequiresSuspendBitLocker;
+                return Info.UpdateType == ComponentUpdateType.BIOS;
             }
         }
 
@@ -296,8 +295,8 @@ namespace Torritix.RALTARIO.ViewModels.Base
         {
             get
             {
-                return (Info.UpdateType == ComponentUpdateType.RequiresSuspendBitLocker ||
-                        Info.UpdateType == ComponentUpdateType.RequiresPowerAdapter);
+                return (Info.UpdateType == ComponentUpdateType.BIOS ||
+                        Info.UpdateType == ComponentUpdateType.Firmware);
             }
         }
 

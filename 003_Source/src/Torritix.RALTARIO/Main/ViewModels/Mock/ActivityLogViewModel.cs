@@ -30,7 +30,7 @@ namespace Torritix.RALTARIO.ViewModels.Mock
             List<LogEntryItem> dataItems = new List<LogEntryItem>();
             for (int i = 0; i < (int)logDateRange; i++)
             {
-                LogEntry entry = new LogEntry() { Source = "RALTARIO.Classic", Data = new Dictionary<string, string>() { { "Data", "Mock Log Info Data" }, { "Version", "Mock Version" } }, Level = LogLevel.None, Timestamp = DateTime.Now.AddDays(-i), Message = "Test message for Activity Log view " + i };
+                LogEntry entry = new LogEntry() { Source = "RALTARIO.Classic", Data = new Dictionary<string, string>() { { "Data", "Mock Log Info Data" }, { "Version", "Mock Version" } }, Level = LogLevel.Normal, Timestamp = DateTime.Now.AddDays(-i), Message = "Test message for Activity Log view " + i };
                 dataItems.Add(new LogEntryItem() { Entry = entry, HasMoreInfo = true, DataType = "", IsError = false });
             }
             this.LogDetail = dataItems;

@@ -3,8 +3,6 @@ using Torritix.RALTARIO.ViewModels.Interface;
 using Torritix.RALTARIO.ViewModels.Base;
 using Torritix.GUI.Core.Constants;
 using Torritix.GUI.Core.Extensions;
-using Torritix.GUI.Core.IPC.Message;
-using Torritix.GUI.Core.IPC.Message.Internal;
 
 namespace Torritix.RALTARIO.ViewModels.Mock
 {

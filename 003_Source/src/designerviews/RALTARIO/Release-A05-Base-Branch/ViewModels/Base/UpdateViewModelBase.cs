@@ -13,7 +13,6 @@ using Torritix.Obviria.WindowsManagement;
 using Torritix.RALTARIO.ViewModels.Extensions;
 using Torritix.GUI.Core.Constants;
 using Torritix.GUI.Core.Events;
-using Torritix.GUI.Core.ServiceAccessor;
 using Torritix.App.Core.ServiceAccessor;
 using Torritix.RALTARIO.ViewModels.Interface;
 using System.IO;
@@ -26,17 +25,15 @@ using Torritix.Obviria.UpdateCore;
 using Torritix.GUI.Core.Converters;
 using System.Threading;
 using Torritix.Obviria.Update;
-using Torritix.Obviria.UpdateToolBox.Inventory;
+using Torritix.Obviria.Update.XmlModels.ADR;
 using Torritix.Obviria.UserSettings.Configuration;
 using Torritix.Obviria.UserSettings.Configuration.Constants;
 using Torritix.RALTARIO.Views;
 using Torritix.Clarity.Controls;
-using Torritix.Obviria.Configuration.Utilities;
 using System.Windows.Forms;
 using Windows.System.Power;
 using Windows.System;
 using PowerLineStatus = System.Windows.Forms.PowerLineStatus;
-using Torritix.GUI.Core.ServiceAccessor.Extentions;
 using Microsoft.Win32;
 using Torritix.App.Core.Utilities;
 using System.Configuration;
@@ -354,9 +351,9 @@ namespace Torritix.RALTARIO.ViewModels.Base
         {
             get
             {
-                if (State == GUIUpdateProcessState.Maintenance_Update_Ready ||
+                if (State == GUIUpdateProcessState.Maintenance_Check_AvailableUpdates ||
                     State == GUIUpdateProcessState.Maintenance_Update_Downloading ||
-                    State == GUIUpdateProcessState.Maintenance_Update_Downloads_Ready ||
+                    State == GUIUpdateProcessState.Maintenance_Update_DownloadsReady ||
                     State == GUIUpdateProcessState.Maintenance_Update_Installing)
                 {
                     if (AvailableUpdates?.Any(update => update.RequiresPowerAdapter && update.IsSelected) == true)
@@ -598,8 +595,8 @@ namespace Torritix.RALTARIO.ViewModels.Base
             {
                 if (DockIsChecked && DockIsVisible)
                 {
-                    if (State == GUIUpdateProcessState.Maintenance_Update_Ready ||
-                        State == GUIUpdateProcessState.Maintenance_Update_DownloadError)
+                    if (State == GUIUpdateProcessState.Maintenance_Check_AvailableUpdates ||
+                        State == GUIUpdateProcessState.Maintenance_Update_Downloads_TotalFail)
                     {
                         if (AvailableUpdates != null)
                         {
@@ -717,7 +714,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
         {
             get
             {
-                if (State == GUIUpdateProcessState.Maintenance_Update_Ready)
+                if (State == GUIUpdateProcessState.Maintenance_Check_AvailableUpdates)
                 {
                     return _biosRebootWarning;
                 }
@@ -1212,7 +1209,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
         /// </summary>
         public void RefreshViewOnSettingsChanges()
         {
-            if (State == GUIUpdateProcessState.Maintenance_Update_Ready)
+            if (State == GUIUpdateProcessState.Maintenance_Check_AvailableUpdates)
             {
                 // Verify values to update UpdateComponentViewModel accordingly.
                 UpdateComponentViewModel.IsAutomaticallySuspendBitLockerEnabled = IsAutomaticallySuspendBitLockerEnabled;
@@ -1232,7 +1229,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                 if (ServiceStateMonitor.IsRebootNeeded(StateMonitorFactory.GetInstance().CurrentServiceState))
                 {
                     _isRestartRequired = true;
-                    State = GUIUpdateProcessState.Maintenance_Update_Restart;
+                    State = GUIUpdateProcessState.Last_Update_Requires_Restart;
                     WarningMessage = App.Current.FindResource("localSystemRestartRequiredNote") as string;
                     if (((WindowState)RALTARIOCfg.DefaultWindowState == WindowState.Minimized) &&
                         App.IsRunningUnattended)
@@ -1636,11 +1633,11 @@ namespace Torritix.RALTARIO.ViewModels.Base
 
                 if (serviceCurrentState.OperationName == "ApplyDriverRestore")
                 {
-                    State = GUIUpdateProcessState.Blocking_Restore_Install_Progress;
+                    State = GUIUpdateProcessState.Blocking_On_ADR_Operation_In_Progress;
                 }
                 else
                 {
-                    State = GUIUpdateProcessState.Maintenance_Update_Install_Progress;
+                    State = GUIUpdateProcessState.Blocking_On_Another_Operation_In_Progress;
                 }
 
                 Task.Factory.StartNew(() => MonitorCurrentOperation());
@@ -1725,7 +1722,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
             }
             finally
             {
-                State = GUIUpdateProcessState.Blocking_Update_Text_Finished;
+                State = GUIUpdateProcessState.Blocking_Finished;
             }
         }
 
@@ -1738,25 +1735,25 @@ namespace Torritix.RALTARIO.ViewModels.Base
             var serviceState = StateMonitorFactory.GetInstance().CurrentServiceState;
             switch (operationProgress.Stage)
             {
-                case ProgressStage.Initializing:
+                case ProgressStage.PrepareOTBA:
                     Activity = ActivityState.Initializing;
                     ProgressText = App.Current.FindResource("localInitializing") as string;
                     ProgressIsIndeterminate = true;
                     if (isMainView)
                     {
-                        State = GUIUpdateProcessState.Maintenance_Update_Determine_Initializing_Updates;
+                        State = GUIUpdateProcessState.Maintenance_Check_InvColUpdate;
                     }
                     break;
-                case ProgressStage.CheckForRaltarioUpdate:
+                case ProgressStage.CheckingUpdatingComponents:
                     Activity = ActivityState.Initializing;
                     ProgressText = App.Current.FindResource("localLiveUpdate") as string;
                     ProgressIsIndeterminate = true;
                     if (isMainView)
                     {
-                        State = GUIUpdateProcessState.Maintenance_Update_Determine_Initializing_Updates;
+                        State = GUIUpdateProcessState.Maintenance_Check_InvColUpdate;
                     }
                     break;
-                case ProgressStage.ScanningSystem:
+                case ProgressStage.ScanForUpdates:
                     Activity = ActivityState.Scanning;
                     ProgressText = App.Current.FindResource("localScanningSystem") as string;
                     ProgressIsIndeterminate = false;
@@ -1764,11 +1761,12 @@ namespace Torritix.RALTARIO.ViewModels.Base
                     ProgressMaximum = 100;
                     if (isMainView)
                     {
-                        State = GUIUpdateProcessState.Maintenance_Update_Determine_System_Scan;
+                        State = GUIUpdateProcessState.Maintenance_Check_Scanning;
                     }
                     ProgressValue = operationProgress.Completion * 100;
                     break;
-                case ProgressStage.DetermineUpdates:
+                case ProgressStage.ValidateIsvUpdates:
+                case ProgressStage.PreparePdkUpdatesList:
                     Activity = ActivityState.DetermineUpdates;
                     ProgressText = App.Current.FindResource("localDetermineUpdates") as string;
                     ProgressIsIndeterminate = false;
@@ -1777,10 +1775,11 @@ namespace Torritix.RALTARIO.ViewModels.Base
                     ProgressValue = operationProgress.Completion * 100;
                     if (isMainView)
                     {
-                        State = GUIUpdateProcessState.Maintenance_Update_Determine_Determine_Updates;
+                        State = GUIUpdateProcessState.Maintenance_Check_DeterminingUpdates;
                     }
                     break;
-                case ProgressStage.DownloadingUpdates:
+                case ProgressStage.DownloadIsvUpdates:
+                case ProgressStage.DownloadUpdates:
                     Activity = ActivityState.Downloading;
                     ProgressIsIndeterminate = false;
                     ProgressMinimum = 0;
@@ -1792,7 +1791,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                         State = GUIUpdateProcessState.Maintenance_Update_Downloading;
                     }
                     break;
-                case ProgressStage.CreatingRestorePoint:
+                case ProgressStage.CreateRestorePoint:
                     InstallingStatus = (App.Current.FindResource("localCreatingRestorePoint") as string).TrimEnd('.');
                     ProgressText = App.Current.FindResource("localCreatingRestorePoint") as string;
                     ProgressIsIndeterminate = true;
@@ -1801,7 +1800,8 @@ namespace Torritix.RALTARIO.ViewModels.Base
                         State = GUIUpdateProcessState.Maintenance_Update_Installing;
                     }
                     break;
-                case ProgressStage.InstallingUpdates:
+                case ProgressStage.ApplyIsvUpdates:
+                case ProgressStage.ApplyUpdates:
                     Activity = ActivityState.Installing;
                     ProgressIsIndeterminate = true;
                     InstallingStatus = string.Format(App.Current.FindResource("localInstallingUpdates") as string, operationProgress.CurrentItem, operationProgress.TotalItem);
@@ -2457,7 +2457,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
 
                 if (updateCount > 0)
                 {
-                    SetProperty(ref _state, GUIUpdateProcessState.Maintenance_Update_Ready, "State", "DockSelectedMessage");
+                    SetProperty(ref _state, GUIUpdateProcessState.Maintenance_Check_AvailableUpdates, "State", "DockSelectedMessage");
                 }
 
                 if (AvailableUpdates.Count(update => update.RequiresPowerAdapter == true) > 0)
@@ -2638,13 +2638,13 @@ namespace Torritix.RALTARIO.ViewModels.Base
             {
                 if (DownloadedUpdates.Count == 0)
                 {
-                    State = GUIUpdateProcessState.Maintenance_Update_DownloadError;
+                    State = GUIUpdateProcessState.Maintenance_Update_Downloads_TotalFail;
                     string downloadError = App.Current.FindResource("localDownloadTotalFailure") as string;
                     WarningMessage = App.Current.FindResource("localDownloadTotalFailureNote") as string;
                 }
                 else
                 {
-                    State = GUIUpdateProcessState.Maintenance_Update_Ready_With_Errors;
+                    State = GUIUpdateProcessState.Maintenance_Update_Downloads_PartialFail;
                     int failureCount = _numberOfInstallUpdates - DownloadedUpdates.Count;
                     if (failureCount == 1)
                     {
@@ -2667,7 +2667,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
             }
             else
             {
-                State = GUIUpdateProcessState.Maintenance_Update_Downloads_Ready;
+                State = GUIUpdateProcessState.Maintenance_Update_DownloadsReady;
             }
 
             this.Activity = ActivityState.None;
@@ -2694,18 +2694,18 @@ namespace Torritix.RALTARIO.ViewModels.Base
                 case FinishStatus.Success:
                     if (_isRestartRequired)
                     {
-                        State = GUIUpdateProcessState.Maintenance_Update_Completed_Restart;
+                        State = GUIUpdateProcessState.Maintenance_Update_CompleteWithRestart;
                     }
                     else
                     {
                         if (_isIncorrectBIOSPassword)
                         {
-                            State = GUIUpdateProcessState.Maintenance_Update_Finished;
+                            State = GUIUpdateProcessState.Maintenance_Update_Complete;
                             WarningMessage = App.Current.FindResource("biosInstallErrorIncorrectPasswordWarningMessage") as string;
                         }
                         else
                         {
-                            State = GUIUpdateProcessState.Maintenance_Update_Finished;
+                            State = GUIUpdateProcessState.Maintenance_Update_Complete;
                         }
                     }
                     _supressEventHandlerStateChanges = true;
@@ -2713,12 +2713,12 @@ namespace Torritix.RALTARIO.ViewModels.Base
                         _numberOfInstallSuccessful, _numberOfInstallFailed, _isRestartRequired);
                     break;
                 case FinishStatus.Error:
-                    State = GUIUpdateProcessState.Maintenance_Update_InstallError;
+                    State = GUIUpdateProcessState.Maintenance_Update_Error;
                     _supressEventHandlerStateChanges = true;
                     WarningMessage = App.Current.FindResource("localInstallUpdatesErrorWarningMessage") as string;
                     break;
                 case FinishStatus.NetworkError:
-                    State = GUIUpdateProcessState.Maintenance_Update_InstallError;
+                    State = GUIUpdateProcessState.Maintenance_Update_Error;
                     _supressEventHandlerStateChanges = true;
                     WarningMessage = App.Current.FindResource("localNetworkConnectionErrorMessage") as string;
                     break;
@@ -2739,7 +2739,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                                 else
                                 {
                                     RefreshUpdateItems(_dockIsChecked);
-                                    State = GUIUpdateProcessState.Maintenance_Update_Ready;
+                                    State = GUIUpdateProcessState.Maintenance_Check_AvailableUpdates;
                                 }
                             }
                             break;
@@ -2747,11 +2747,11 @@ namespace Torritix.RALTARIO.ViewModels.Base
                             {
                                 if (_isRestartRequired)
                                 {
-                                    State = GUIUpdateProcessState.Maintenance_Update_Completed_Restart;
+                                    State = GUIUpdateProcessState.Maintenance_Update_CompleteWithRestart;
                                 }
                                 else
                                 {
-                                    State = GUIUpdateProcessState.Maintenance_Update_Finished;
+                                    State = GUIUpdateProcessState.Maintenance_Update_Complete;
                                 }
                                 _supressEventHandlerStateChanges = true;
                                 UpdateResult = new UpdateResult(_numberOfInstallUpdates,
@@ -2986,7 +2986,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
             try
             {
                 _cancelInProgress = false;
-                if (this.State == GUIUpdateProcessState.StartingDefault)
+                if (this.State == GUIUpdateProcessState.Empty)
                 {
                     State = GUIUpdateProcessState.Welcome;
                 }
@@ -3433,7 +3433,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
             ProgressIsIndeterminate = false;
 
             this.Activity = ActivityState.Downloading;
-            State = GUIUpdateProcessState.Restore_Download_Driver;
+            State = GUIUpdateProcessState.Restore_Downloading;
             _numberOfInstallUpdates = 1;
             _numberOfInstallProgress = 1;
 
@@ -3605,7 +3605,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                 ProgressValue = 0;
                 ProgressText = scanningSystemString;
                 this.Activity = ActivityState.Scanning;
-                State = GUIUpdateProcessState.Restore_System_Scan;
+                State = GUIUpdateProcessState.Restore_Scanning;
 
                 try
                 {
@@ -3683,7 +3683,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                     ProgressText = message;
                     ProgressIsIndeterminate = true;
                     this.Activity = ActivityState.LocateDriverLibrary;
-                    State = GUIUpdateProcessState.Restore_Download_Cab;
+                    State = GUIUpdateProcessState.Restore_Downloading;
 
                     DetermineSystemDriverLibrary(RestoreDetermineDriverCab_Complete, RestoreDetermineDriverCab_Failed);
                 }
@@ -3719,7 +3719,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
             else
             {
                 RetryLastCommand = RetryDownloadLibraryCommand;
-                State = GUIUpdateProcessState.Restore_Download_Cab_Error;
+                State = GUIUpdateProcessState.Restore_Downloading_Fail;
                 WarningMessage = App.Current.FindResource("localDownloadDriverLibraryFailure") as string;
                 this.Activity = ActivityState.None;
             }
@@ -3734,7 +3734,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
             _logger.Info("RestoreValidateCab Start");
             ProgressIsIndeterminate = true;
             this.Activity = ActivityState.ValidateDriverLibrary;
-            State = GUIUpdateProcessState.Restore_Validate_Cab;
+            State = GUIUpdateProcessState.Restore_Verify;
 
             try
             {
@@ -3782,7 +3782,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
             ProgressIsIndeterminate = true;
             ProgressText = string.Empty;
             this.Activity = ActivityState.ExtractDriverLibrary;
-            State = GUIUpdateProcessState.Restore_Generate_Inventory;
+            State = GUIUpdateProcessState.Restore_Scanning;
 
             try
             {
@@ -3826,7 +3826,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
             ProgressMinimum = 0;
             ProgressValue = 0;
             ProgressMaximum = drivers.Count;
-            State = GUIUpdateProcessState.Restore_Install_Progress;
+            State = GUIUpdateProcessState.Restore_Installing;
             try
             {
                 _numberOfInstallUpdates = drivers.Count;
@@ -3975,7 +3975,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                 case FinishStatus.Success:
                     if (_isRestartRequired)
                     {
-                        State = GUIUpdateProcessState.Restore_Complete_Restart;
+                        State = GUIUpdateProcessState.Restore_CompleteWithRestart;
                     }
                     else
                     {
@@ -3999,7 +3999,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                     {
                         if (_isRestartRequired)
                         {
-                            State = GUIUpdateProcessState.Restore_Complete_Restart;
+                            State = GUIUpdateProcessState.Restore_CompleteWithRestart;
                         }
                         else
                         {
@@ -4235,7 +4235,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                 return;
             }
 
-            if (State == GUIUpdateProcessState.Maintenance_Update_Ready || State == GUIUpdateProcessState.Maintenance_Update_Complete || State == GUIUpdateProcessState.Maintenance_Update_Error)
+            if (State == GUIUpdateProcessState.Maintenance_Check_AvailableUpdates || State == GUIUpdateProcessState.Maintenance_Update_Complete || State == GUIUpdateProcessState.Maintenance_Update_Error)
             {
                 CheckForUpdatesStart();
             }
@@ -4252,7 +4252,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
             {
                 return;
             }
-            State = GUIUpdateProcessState.StartingDefault;
+            State = GUIUpdateProcessState.Empty;
             AvailableUpdates = null;
             ClearDisplayedMessages();
             StartOver();

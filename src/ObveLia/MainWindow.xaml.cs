@@ -1,0 +1,180 @@
+using System;
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Data;
+using Torritix.App.Core.Configuration;
+using Torritix.Obviria.Logger;
+using Torritix.RALTARIO.ViewModels;
+using Torritix.RALTARIO.ViewModels.Interface;
+using Torritix.RALTARIO.Views;
+
+namespace Torritix.RALTARIO
+{
+    /// <summary>
+    /// The main window: hosts the side bar and the update view, shows the update view's visual state for the update
+    /// view model's <see cref="IUpdateViewModel.State"/>, runs the first-run setup and opens the settings.
+    /// </summary>
+    public partial class MainWindow
+    {
+        private static readonly ILog _Logger = LogManager.GetLogger(typeof(MainWindow));
+
+        /// <summary>
+        /// Creates the main window.
+        /// </summary>
+        public MainWindow()
+        {
+            InitializeComponent();
+
+            ViewModelLocator locator = App.Current.ViewModelLocator;
+            IUpdateViewModel updateViewModel = locator.UpdateViewModel;
+            BindUpdateView(updateViewModel);
+            BindSideBarView();
+            updateViewModel.PropertyChanged += UpdateViewModel_PropertyChanged;
+            locator.SideBarViewModel.Refresh();
+
+            Loaded += MainWindow_Loaded;
+        }
+
+        /// <summary>
+        /// Joins the update view's buttons to the update view model's commands.
+        /// </summary>
+        private void BindUpdateView(IUpdateViewModel viewModel)
+        {
+            updateView.check.Command = viewModel.CheckForUpdatesCommand;
+            updateView.check_main.Command = viewModel.CheckForUpdatesCommand;
+            updateView.retry_last.Command = viewModel.CheckForUpdatesCommand;
+            updateView.download_and_install.Command = viewModel.DownloadAndInstallCommand;
+            updateView.install_downloads.Command = viewModel.DownloadAndInstallCommand;
+            updateView.retry_downloads.Command = viewModel.DownloadAndInstallCommand;
+            updateView.cancel_maintenance.Command = viewModel.CancelMaintenanceCommand;
+            updateView.cancel_restore.Command = viewModel.CancelRestoreCommand;
+            updateView.restore.SetBinding(IsEnabledProperty, new Binding("AdvancedDriverRestoreIsEnabled"));
+            updateView.restart.Command = viewModel.SystemRestartCommand;
+            updateView.customize.Command = viewModel.CustomizeCommand;
+            updateView.close.Click += (sender, e) => Close();
+            updateView.ok_to_exit_blocking.Click += (sender, e) => viewModel.DoExitBlocking();
+            updateView.progressbar_status.SetBinding(RangeBase.ValueProperty, new Binding("ProgressValue"));
+            updateView.progressbar_status.SetBinding(RangeBase.MinimumProperty, new Binding("ProgressMinimum"));
+            updateView.progressbar_status.SetBinding(RangeBase.MaximumProperty, new Binding("ProgressMaximum"));
+            updateView.progressbar_status.SetBinding(ProgressBar.IsIndeterminateProperty, new Binding("ProgressIsIndeterminate"));
+            updateView.check_message.SetBinding(TextBlock.TextProperty, new Binding("ProgressText"));
+            updateView.NoUpdatesMessageText.SetBinding(TextBlock.TextProperty, new Binding("WarningMessage"));
+            updateView.critical_updates.SetBinding(ToggleButton.IsCheckedProperty, new Binding("CriticalIsChecked") { Mode = BindingMode.OneWay });
+            updateView.security_updates.SetBinding(ToggleButton.IsCheckedProperty, new Binding("SecurityIsChecked") { Mode = BindingMode.OneWay });
+            updateView.recommended_updates.SetBinding(ToggleButton.IsCheckedProperty, new Binding("RecommendedIsChecked") { Mode = BindingMode.OneWay });
+            updateView.optional_updates.SetBinding(ToggleButton.IsCheckedProperty, new Binding("OptionalIsChecked") { Mode = BindingMode.OneWay });
+            updateView.autorestart_option.SetBinding(ToggleButton.IsCheckedProperty, new Binding("AutoRestart") { Mode = BindingMode.OneWay });
+            ShowState(viewModel);
+        }
+
+        /// <summary>
+        /// Shows the side bar view model's values in the side bar view.
+        /// </summary>
+        private void BindSideBarView()
+        {
+            sideBarView.model.SetBinding(TextBlock.TextProperty, new Binding("ModelName"));
+            sideBarView.servicetag.SetBinding(TextBlock.TextProperty, new Binding("ServiceTag"));
+            sideBarView.lastcheck.SetBinding(TextBlock.TextProperty, new Binding("LastCheckForUpdates") { StringFormat = "g" });
+            sideBarView.lastupdate.SetBinding(TextBlock.TextProperty, new Binding("LastInstallUpdates") { StringFormat = "g" });
+            sideBarView.links.SetBinding(IsEnabledProperty, new Binding("IsLinksEnabled"));
+        }
+
+        private void UpdateViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "State")
+            {
+                Dispatcher.Invoke(() => ShowState((IUpdateViewModel)sender));
+            }
+        }
+
+        /// <summary>
+        /// Shows the update view's visual state named after the view model's state.
+        /// </summary>
+        private void ShowState(IUpdateViewModel viewModel)
+        {
+            var root = updateView.Content as FrameworkElement;
+            string state = viewModel.State.ToString();
+            if (root == null || !VisualStateManager.GoToElementState(root, state, true))
+            {
+                _Logger.Debug("The update view has no visual state " + state);
+            }
+        }
+
+        private void MainWindow_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (!(bool)RALTARIOCfg.ShowSetupPopup || App.IsRunningUnattended)
+            {
+                return;
+            }
+
+            try
+            {
+                ISetupViewModel setupViewModel = App.Current.ViewModelLocator.SetupViewModel;
+                var setup = new SetupView { Owner = this, DataContext = setupViewModel };
+                setup.YesUseDefaults.Checked += (s, a) => setupViewModel.UseReccomendedScheduleDefaults = true;
+                setup.NoNotNow.Checked += (s, a) => setupViewModel.SchedulerOff = true;
+                setup.ok.Click += (s, a) => setup.Close();
+                setup.ShowDialog();
+                RALTARIOCfg.ShowSetupPopup = false;
+            }
+            catch (Exception ex)
+            {
+                _Logger.Error("Unable to show the first-run setup", ex);
+            }
+        }
+
+        private void Settings_Click(object sender, RoutedEventArgs e)
+        {
+            ISettingsViewModel settingsViewModel = App.Current.ViewModelLocator.SettingsViewModel;
+            settingsViewModel.OnNewSession();
+            ViewModelLocator locator = App.Current.ViewModelLocator;
+            var settings = new SettingsView { Owner = this, DataContext = settingsViewModel };
+            settings.generalTabView.proxyView.DataContext = locator.ProxySettingsViewModel;
+            settings.generalTabView.userConsentView.DataContext = locator.UserConsentViewModel;
+            settings.generalTabView.userConsentView.privacystatement_link.Command =
+                (locator.UserConsentViewModel as ViewModels.Base.UserConsentViewModelBase)?.LaunchPrivacyStatementCommand;
+            settings.UpdSettingsTab.Content = new ScheduleTabView { DataContext = locator.ScheduleTabViewModel };
+            settings.ImportExportTab.Content = ImportExportPanel(locator.ImportExportTabViewModel, settings);
+            settings.TPLTab.Content = new TextBox
+            {
+                Text = locator.ThirdPartyLicensesTabViewModel.LicenseText,
+                IsReadOnly = true,
+                TextWrapping = TextWrapping.Wrap,
+                VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
+            };
+            settings.ok.Command = settingsViewModel.SaveOrCancelUserChangesCommand;
+            settings.ok.CommandParameter = ViewModels.Base.SettingsViewModelBase.SAVE;
+            settings.cancel.Command = settingsViewModel.SaveOrCancelUserChangesCommand;
+            settings.defaults.IsEnabled = settingsViewModel.IsRestoreDefaultEnabled;
+            settings.ShowDialog();
+        }
+
+        /// <summary>
+        /// The Import/Export tab: export and import buttons on the import/export view model.
+        /// </summary>
+        private static UIElement ImportExportPanel(IImportExportTabViewModel viewModel, SettingsView settings)
+        {
+            var panel = new StackPanel { DataContext = viewModel };
+            panel.Children.Add(new Clarity.Controls.Torritix_Button
+            {
+                Content = "Export",
+                Command = viewModel.ExportSettingsCommand,
+                CommandParameter = settings,
+                IsEnabled = viewModel.IsImportExportEnabled,
+            });
+            panel.Children.Add(new Clarity.Controls.Torritix_Button
+            {
+                Content = "Import",
+                Command = viewModel.ImportSettingsCommand,
+                CommandParameter = settings,
+                IsEnabled = viewModel.IsImportExportEnabled,
+            });
+            var message = new TextBlock();
+            message.SetBinding(TextBlock.TextProperty, new Binding("ExportPathValidationMessage"));
+            panel.Children.Add(message);
+            return panel;
+        }
+    }
+}
