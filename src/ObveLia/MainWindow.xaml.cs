@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using Torritix.App.Core.Configuration;
+using Torritix.Obviria.UserSettings.Configuration.Constants;
 using Torritix.Obviria.Logger;
 using Torritix.RALTARIO.ViewModels;
 using Torritix.RALTARIO.ViewModels.Interface;
@@ -135,7 +136,8 @@ namespace Torritix.RALTARIO
             settings.generalTabView.userConsentView.DataContext = locator.UserConsentViewModel;
             settings.generalTabView.userConsentView.privacystatement_link.Command =
                 (locator.UserConsentViewModel as ViewModels.Base.UserConsentViewModelBase)?.LaunchPrivacyStatementCommand;
-            settings.UpdSettingsTab.Content = new ScheduleTabView { DataContext = locator.ScheduleTabViewModel };
+            BindProxyView(settings.generalTabView.proxyView, locator.ProxySettingsViewModel);
+            settings.UpdSettingsTab.Content = ScheduleTab(locator.ScheduleTabViewModel);
             settings.ImportExportTab.Content = ImportExportPanel(locator.ImportExportTabViewModel, settings);
             settings.TPLTab.Content = new TextBox
             {
@@ -148,7 +150,42 @@ namespace Torritix.RALTARIO
             settings.ok.CommandParameter = ViewModels.Base.SettingsViewModelBase.SAVE;
             settings.cancel.Command = settingsViewModel.SaveOrCancelUserChangesCommand;
             settings.defaults.IsEnabled = settingsViewModel.IsRestoreDefaultEnabled;
+            settings.generalTabView.proxyView.OnNewSession();
             settings.ShowDialog();
+            settings.generalTabView.proxyView.OnCloseSettings();
+        }
+
+        /// <summary>
+        /// Shows the proxy settings view model's values in the proxy view.
+        /// </summary>
+        private static void BindProxyView(ProxyView proxyView, IProxySettingsViewModel viewModel)
+        {
+            proxyView.DataContext = viewModel;
+            proxyView.custom.IsChecked = !viewModel.UseDefaultProxy;
+            proxyView.custom.Checked += (s, a) => viewModel.UseDefaultProxy = false;
+            proxyView.custom.Unchecked += (s, a) => viewModel.UseDefaultProxy = true;
+            proxyView.server.SetBinding(TextBox.TextProperty, new Binding("Server"));
+            proxyView.server.SetBinding(IsEnabledProperty, new Binding("ServerEnabled"));
+            proxyView.port.SetBinding(TextBox.TextProperty, new Binding("Port") { TargetNullValue = string.Empty });
+            proxyView.port.SetBinding(IsEnabledProperty, new Binding("PortEnabled"));
+            proxyView.UseAuthentication.SetBinding(ToggleButton.IsCheckedProperty, new Binding("UseAuthentication"));
+            proxyView.UseAuthentication.SetBinding(IsEnabledProperty, new Binding("UseAuthenticationEnabled"));
+            proxyView.proxyUserName.SetBinding(TextBox.TextProperty, new Binding("UserName"));
+        }
+
+        /// <summary>
+        /// The Update Settings tab: the schedule view with its view model's reboot wait and automation mode.
+        /// </summary>
+        private static ScheduleTabView ScheduleTab(IScheduleTabViewModel viewModel)
+        {
+            var view = new ScheduleTabView { DataContext = viewModel };
+            view.RebootWait.ItemsSource = Enum.GetValues(typeof(RebootWaitOption));
+            view.RebootWait.SetBinding(Selector.SelectedItemProperty, new Binding("RebootWait"));
+            view.RebootWait.SetBinding(IsEnabledProperty, new Binding("IsRebootWaitEnabled"));
+            view.DownloadAndInstall.IsChecked = viewModel.AutomationMode == AutomationModes.DownloadInstallAndNotify;
+            view.DownloadAndInstall.Checked += (s, a) => viewModel.AutomationMode = AutomationModes.DownloadInstallAndNotify;
+            view.DownloadAndInstall.SetBinding(IsEnabledProperty, new Binding("IsAutomationModeEnabled"));
+            return view;
         }
 
         /// <summary>

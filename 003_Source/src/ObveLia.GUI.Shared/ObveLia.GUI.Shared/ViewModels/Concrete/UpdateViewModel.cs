@@ -229,7 +229,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                     
                     #endregion
 
-                    if (applicableUpdates.GetReturnCode() == ExtendedApplicableUpdatesData.ScanReturnCodes.Success ||                       
+                    if (applicableUpdates.GetReturnCode() == ExtendedApplicableUpdatesData.ScanReturnCodes.Success || applicableUpdates.GetReturnCode() == ExtendedApplicableUpdatesData.ScanReturnCodes.NoUpdates ||                       
                      ((applicableUpdates.GetReturnCode() == ExtendedApplicableUpdatesData.ScanReturnCodes.NoUpdatesForModel) && ((FilterApplicableModes)Settings.UpdateFilter.FilterApplicableMode == FilterApplicableModes.FilterApplicable)))
                     {
                         UpdatesFromService = applicableUpdates.PdkUpdates;
@@ -471,7 +471,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                                  _numberOfInstallSuccessful++;
                                  successfulUpdateComponent.Add(updateResult.UpdateComponent);
                              }
-                             else if (updateResult.Code == ExtensibleApplyResultCode.SuccessRebootRequired)
+                             else if (updateResult.Code == ExtensibleApplyResultCode.SuccessRebootRequired || updateResult.Code == ExtensibleApplyResultCode.SuccessRestartOnlyAfterAllUpdates)
                              {
                                  _isRestartRequired = true;
                                  _numberOfInstallSuccessful++;
