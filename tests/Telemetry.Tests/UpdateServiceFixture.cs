@@ -26,6 +26,8 @@ namespace Torritix.Obviria.Telemetry.Tests
 
         public static readonly TimeSpan ScheduleLead = TimeSpan.FromMinutes(1);
 
+        private readonly Process _Service;
+
         private readonly string _Root = Path.Combine(Path.GetTempPath(), "telemetry-service-" + Guid.NewGuid().ToString("N"));
 
         public UpdateServiceFixture()
@@ -65,7 +67,7 @@ namespace Torritix.Obviria.Telemetry.Tests
             // Mono writes its registry files lazily; the service reads them when it starts.
             Flush(Registry.LocalMachine);
 
-            var start = new ProcessStartInfo("mono-service", $"-l:\"{LockFile}\" -d:\"{install}\" \"{Path.Combine(install, "ServiceShell.exe")}\"")
+            var start = new ProcessStartInfo("mono-service", $"--debug -l:\"{LockFile}\" -d:\"{install}\" \"{Path.Combine(install, "ServiceShell.exe")}\"")
             {
                 UseShellExecute = false,
                 WorkingDirectory = install,
@@ -74,7 +76,8 @@ namespace Torritix.Obviria.Telemetry.Tests
             start.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry;
             start.EnvironmentVariables[MachineFile.PathVariable] = machine;
             start.EnvironmentVariables["PATH"] = Path.Combine(install, "Service") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH");
-            Process.Start(start).WaitForExit();
+            // --debug keeps mono-service in the foreground: a daemonized (forked) Mono does not see its child processes exit.
+            _Service = Process.Start(start);
 
             LogFile = Path.Combine(data, "Torritix", "UpdateService", "Log", "ServiceShell.log");
             if (!WaitFor(() => ReadLog().Contains("ServiceShell started"), TimeSpan.FromSeconds(60)))
@@ -133,20 +136,7 @@ namespace Torritix.Obviria.Telemetry.Tests
                     kill.WaitForExit();
                 }
 
-                WaitFor(
-                    () =>
-                    {
-                        try
-                        {
-                            Process.GetProcessById(pid).Dispose();
-                            return false;
-                        }
-                        catch (ArgumentException)
-                        {
-                            return true;
-                        }
-                    },
-                    TimeSpan.FromSeconds(30));
+                _Service.WaitForExit(30000);
             }
 
             Receiver.Dispose();
