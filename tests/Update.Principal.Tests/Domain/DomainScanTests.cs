@@ -45,11 +45,18 @@ namespace Torritix.Obviria.Update.Principal.Tests.Domain
             Environment.SetEnvironmentVariable("TORRITIX_DATA_PATH", Path.Combine(Root, "data"));
             Environment.SetEnvironmentVariable("TORRITIX_MACHINE", MachinePath);
 
-            // The settings as the service configures them, on a registry of their own (Mono's lives in a folder).
+            // The settings as the service configures them, on a registry of their own (Mono's lives in a folder); the
+            // tools (the inventory collector) installed in a folder of their own, as ServiceCfg.InstallPath names it.
             if (Type.GetType("Mono.Runtime") != null && Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
             {
                 Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
             }
+
+            InstallPath = Path.Combine(Root, "install");
+            Directory.CreateDirectory(InstallPath);
+            InstallCollector(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "InvColPC.exe"));
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Torritix.Stubs.Machine.dll"), Path.Combine(InstallPath, "Torritix.Stubs.Machine.dll"));
+            Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\" + ServiceCfg.REGISTRY_STORAGE_CFG_LOCATION.Substring("HKLM\\".Length), "InstallPath", InstallPath);
 
             ConfigureConfiguration.Default();
             ConfigManager.Configure(typeof(Settings), new CacheProvider(SettingsStorage.SettingsRegistryStorage));
@@ -61,6 +68,15 @@ namespace Torritix.Obviria.Update.Principal.Tests.Domain
         public string MachinePath { get; }
 
         public string CatalogPath { get; }
+
+        public string InstallPath { get; }
+
+        public string CollectorPath => Path.Combine(InstallPath, "InvColPC.exe");
+
+        public void InstallCollector(string sourcePath)
+        {
+            File.Copy(sourcePath, CollectorPath, true);
+        }
 
         public void Dispose()
         {
@@ -157,6 +173,46 @@ namespace Torritix.Obviria.Update.Principal.Tests.Domain
             finally
             {
                 File.Delete(IgnoreList.FilePathName);
+            }
+        }
+
+        [Theory]
+        [InlineData(true, true, true)]
+        [InlineData(true, false, false)]
+        [InlineData(false, true, false)]
+        public void Scan_WithANewerCollectorInTheCatalog_InstallsItOnlyWhenHashAndSignatureHold(bool isSigned, bool isHashRight, bool isInstalled)
+        {
+            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            string catalogFolder = Path.Combine(_Fixture.Root, "collector-catalog");
+            string offered = Path.Combine(catalogFolder, "tools", "InvColPC.exe");
+            Directory.CreateDirectory(Path.GetDirectoryName(offered));
+            File.Copy(Path.Combine(bin, isSigned ? "InvColPC.exe" : "Torritix.Stubs.Machine.dll"), offered, true);
+            string hash;
+            using (var sha256 = System.Security.Cryptography.SHA256.Create())
+            using (var stream = File.OpenRead(isHashRight ? offered : Path.Combine(bin, "xunit.core.dll")))
+            {
+                hash = BitConverter.ToString(sha256.ComputeHash(stream)).Replace("-", string.Empty);
+            }
+
+            var catalog = XDocument.Load(_Fixture.CatalogPath);
+            XNamespace ns = catalog.Root.Name.Namespace;
+            catalog.Root.AddFirst(new XElement(ns + "InventoryComponent",
+                new XAttribute("inventoryCollectorType", "COMPACT"), new XAttribute("vendorVersion", "9.0.0.0"),
+                new XAttribute("path", "tools/InvColPC.exe"), new XAttribute("size", new FileInfo(offered).Length),
+                new XElement(ns + "Cryptography", new XElement(ns + "Hash", new XAttribute("algorithm", "SHA256"), hash))));
+            string catalogPath = Path.Combine(catalogFolder, "Catalog.xml");
+            catalog.Save(catalogPath);
+
+            File.Copy(Path.Combine(bin, "xunit.assert.dll"), _Fixture.CollectorPath, true);
+            try
+            {
+                Scan(catalogPath);
+
+                Assert.Equal(isInstalled, File.ReadAllBytes(_Fixture.CollectorPath).SequenceEqual(File.ReadAllBytes(offered)));
+            }
+            finally
+            {
+                _Fixture.InstallCollector(Path.Combine(bin, "InvColPC.exe"));
             }
         }
 
