@@ -9,6 +9,7 @@ using Serialize.Linq.Extensions;
 using Serialize.Linq.Nodes;
 using Torritix.Obviria.Configuration;
 using Torritix.Obviria.Configuration.Provider;
+using Torritix.Obviria.FrameworkCore.Utility;
 using Torritix.Obviria.ServiceShell.Configuration;
 using Torritix.Obviria.Update;
 using Torritix.Obviria.UserSettings.Configuration;
@@ -52,6 +53,17 @@ namespace Torritix.Obviria.Update.Principal.Tests.Domain
                 Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
             }
 
+            // expand.exe (the stand-in) is found on the PATH, as Windows finds it in System32.
+            ToolsPath = Path.Combine(Root, "tools");
+            Directory.CreateDirectory(ToolsPath);
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "expand.exe"), Path.Combine(ToolsPath, "expand.exe"));
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                System.Diagnostics.Process.Start("chmod", "+x \"" + Path.Combine(ToolsPath, "expand.exe") + "\"").WaitForExit();
+            }
+
+            Environment.SetEnvironmentVariable("PATH", ToolsPath + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+
             InstallPath = Path.Combine(Root, "install");
             Directory.CreateDirectory(InstallPath);
             InstallCollector(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "InvColPC.exe"));
@@ -70,6 +82,8 @@ namespace Torritix.Obviria.Update.Principal.Tests.Domain
         public string CatalogPath { get; }
 
         public string InstallPath { get; }
+
+        public string ToolsPath { get; }
 
         public string CollectorPath => Path.Combine(InstallPath, "InvColPC.exe");
 
@@ -106,13 +120,13 @@ namespace Torritix.Obviria.Update.Principal.Tests.Domain
             _Fixture = fixture;
         }
 
-        internal static ExtendedApplicableUpdatesData Scan(string catalogLocation, Expression<Predicate<SoftwareComponentFilter>> filter = null)
+        internal static ExtendedApplicableUpdatesData Scan(string catalogLocation, Expression<Predicate<SoftwareComponentFilter>> filter = null, bool isDefaultSourceLocation = false)
         {
             var results = new ExtendedApplicableUpdatesData();
             var cancellationToken = CancellationToken.None;
 
             string systemId = InventoryDomain.GetSystemId();
-            var catalog = CatalogDomain.GetSystemCatalogInfo(results, AppName, null, cancellationToken, catalogLocation, false, systemId, out PdkCatalog inventoryComponent);
+            var catalog = CatalogDomain.GetSystemCatalogInfo(results, AppName, null, cancellationToken, catalogLocation, isDefaultSourceLocation, systemId, out PdkCatalog inventoryComponent);
             if (catalog == null)
             {
                 return results;
@@ -213,6 +227,40 @@ namespace Torritix.Obviria.Update.Principal.Tests.Domain
             finally
             {
                 _Fixture.InstallCollector(Path.Combine(bin, "InvColPC.exe"));
+            }
+        }
+
+        [Theory]
+        [InlineData("CatalogPC_0A2B.cab", ExtendedApplicableUpdatesData.ScanReturnCodes.Success)]
+        [InlineData("CatalogPC_0A2B.unsigned.cab", ExtendedApplicableUpdatesData.ScanReturnCodes.NoAvailableCatalog)]
+        public void Scan_OfTheOnlineCatalog_TakesOnlyASignedSystemCatalogFromTheDownloadHost(string servedCab, ExtendedApplicableUpdatesData.ScanReturnCodes returnCode)
+        {
+            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            string temp = FilePathUtility.TempPath;
+            Directory.CreateDirectory(temp);
+
+            // The index catalog as an earlier download left it (younger than the cache period, so it is not fetched again).
+            File.Copy(Path.Combine(bin, "Domain", "TestData", "CatalogIndexPC.xml"), Path.Combine(temp, "CatalogIndexPC.xml"), true);
+            string oldLocation = RemoteFile.baseDownloadLocation;
+            using (var host = new DownloadHost(path => path == "/FOLDER01/CatalogPC_0A2B.cab" ? File.ReadAllBytes(Path.Combine(bin, "Domain", "Online", servedCab)) : null))
+            {
+                RemoteFile.baseDownloadLocation = host.Authority;
+                try
+                {
+                    var results = Scan(string.Empty, isDefaultSourceLocation: true);
+
+                    Assert.Equal(returnCode, results.GetReturnCode());
+                    Assert.Equal(returnCode == ExtendedApplicableUpdatesData.ScanReturnCodes.Success ? 3 : 0, results.PdkUpdates?.Count ?? 0);
+                    Assert.True(host.Requests >= 1);
+                }
+                finally
+                {
+                    RemoteFile.baseDownloadLocation = oldLocation;
+                    foreach (string file in new[] { "CatalogIndexPC.xml", "CatalogPC_0A2B.cab", "CatalogPC_0A2B.xml" })
+                    {
+                        File.Delete(Path.Combine(temp, file));
+                    }
+                }
             }
         }
 
