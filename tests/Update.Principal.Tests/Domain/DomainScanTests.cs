@@ -9,6 +9,7 @@ using Serialize.Linq.Extensions;
 using Serialize.Linq.Nodes;
 using Torritix.Obviria.Configuration;
 using Torritix.Obviria.Configuration.Provider;
+using Torritix.Obviria.FrameworkCore.Utility;
 using Torritix.Obviria.ServiceShell.Configuration;
 using Torritix.Obviria.Update;
 using Torritix.Obviria.UserSettings.Configuration;
@@ -45,11 +46,29 @@ namespace Torritix.Obviria.Update.Principal.Tests.Domain
             Environment.SetEnvironmentVariable("TORRITIX_DATA_PATH", Path.Combine(Root, "data"));
             Environment.SetEnvironmentVariable("TORRITIX_MACHINE", MachinePath);
 
-            // The settings as the service configures them, on a registry of their own (Mono's lives in a folder).
+            // The settings as the service configures them, on a registry of their own (Mono's lives in a folder); the
+            // tools (the inventory collector) installed in a folder of their own, as ServiceCfg.InstallPath names it.
             if (Type.GetType("Mono.Runtime") != null && Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
             {
                 Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
             }
+
+            // expand.exe (the stand-in) is found on the PATH, as Windows finds it in System32.
+            ToolsPath = Path.Combine(Root, "tools");
+            Directory.CreateDirectory(ToolsPath);
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "expand.exe"), Path.Combine(ToolsPath, "expand.exe"));
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                System.Diagnostics.Process.Start("chmod", "+x \"" + Path.Combine(ToolsPath, "expand.exe") + "\"").WaitForExit();
+            }
+
+            Environment.SetEnvironmentVariable("PATH", ToolsPath + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+
+            InstallPath = Path.Combine(Root, "install");
+            Directory.CreateDirectory(InstallPath);
+            InstallCollector(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "InvColPC.exe"));
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Torritix.Stubs.Machine.dll"), Path.Combine(InstallPath, "Torritix.Stubs.Machine.dll"));
+            Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\" + ServiceCfg.REGISTRY_STORAGE_CFG_LOCATION.Substring("HKLM\\".Length), "InstallPath", InstallPath);
 
             ConfigureConfiguration.Default();
             ConfigManager.Configure(typeof(Settings), new CacheProvider(SettingsStorage.SettingsRegistryStorage));
@@ -61,6 +80,17 @@ namespace Torritix.Obviria.Update.Principal.Tests.Domain
         public string MachinePath { get; }
 
         public string CatalogPath { get; }
+
+        public string InstallPath { get; }
+
+        public string ToolsPath { get; }
+
+        public string CollectorPath => Path.Combine(InstallPath, "InvColPC.exe");
+
+        public void InstallCollector(string sourcePath)
+        {
+            File.Copy(sourcePath, CollectorPath, true);
+        }
 
         public void Dispose()
         {
@@ -90,13 +120,13 @@ namespace Torritix.Obviria.Update.Principal.Tests.Domain
             _Fixture = fixture;
         }
 
-        internal static ExtendedApplicableUpdatesData Scan(string catalogLocation, Expression<Predicate<SoftwareComponentFilter>> filter = null)
+        internal static ExtendedApplicableUpdatesData Scan(string catalogLocation, Expression<Predicate<SoftwareComponentFilter>> filter = null, bool isDefaultSourceLocation = false)
         {
             var results = new ExtendedApplicableUpdatesData();
             var cancellationToken = CancellationToken.None;
 
             string systemId = InventoryDomain.GetSystemId();
-            var catalog = CatalogDomain.GetSystemCatalogInfo(results, AppName, null, cancellationToken, catalogLocation, false, systemId, out PdkCatalog inventoryComponent);
+            var catalog = CatalogDomain.GetSystemCatalogInfo(results, AppName, null, cancellationToken, catalogLocation, isDefaultSourceLocation, systemId, out PdkCatalog inventoryComponent);
             if (catalog == null)
             {
                 return results;
@@ -157,6 +187,80 @@ namespace Torritix.Obviria.Update.Principal.Tests.Domain
             finally
             {
                 File.Delete(IgnoreList.FilePathName);
+            }
+        }
+
+        [Theory]
+        [InlineData(true, true, true)]
+        [InlineData(true, false, false)]
+        [InlineData(false, true, false)]
+        public void Scan_WithANewerCollectorInTheCatalog_InstallsItOnlyWhenHashAndSignatureHold(bool isSigned, bool isHashRight, bool isInstalled)
+        {
+            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            string catalogFolder = Path.Combine(_Fixture.Root, "collector-catalog");
+            string offered = Path.Combine(catalogFolder, "tools", "InvColPC.exe");
+            Directory.CreateDirectory(Path.GetDirectoryName(offered));
+            File.Copy(Path.Combine(bin, isSigned ? "InvColPC.exe" : "Torritix.Stubs.Machine.dll"), offered, true);
+            string hash;
+            using (var sha256 = System.Security.Cryptography.SHA256.Create())
+            using (var stream = File.OpenRead(isHashRight ? offered : Path.Combine(bin, "xunit.core.dll")))
+            {
+                hash = BitConverter.ToString(sha256.ComputeHash(stream)).Replace("-", string.Empty);
+            }
+
+            var catalog = XDocument.Load(_Fixture.CatalogPath);
+            XNamespace ns = catalog.Root.Name.Namespace;
+            catalog.Root.AddFirst(new XElement(ns + "InventoryComponent",
+                new XAttribute("inventoryCollectorType", "COMPACT"), new XAttribute("vendorVersion", "9.0.0.0"),
+                new XAttribute("path", "tools/InvColPC.exe"), new XAttribute("size", new FileInfo(offered).Length),
+                new XElement(ns + "Cryptography", new XElement(ns + "Hash", new XAttribute("algorithm", "SHA256"), hash))));
+            string catalogPath = Path.Combine(catalogFolder, "Catalog.xml");
+            catalog.Save(catalogPath);
+
+            File.Copy(Path.Combine(bin, "xunit.assert.dll"), _Fixture.CollectorPath, true);
+            try
+            {
+                Scan(catalogPath);
+
+                Assert.Equal(isInstalled, File.ReadAllBytes(_Fixture.CollectorPath).SequenceEqual(File.ReadAllBytes(offered)));
+            }
+            finally
+            {
+                _Fixture.InstallCollector(Path.Combine(bin, "InvColPC.exe"));
+            }
+        }
+
+        [Theory]
+        [InlineData("CatalogPC_0A2B.cab", ExtendedApplicableUpdatesData.ScanReturnCodes.Success)]
+        [InlineData("CatalogPC_0A2B.unsigned.cab", ExtendedApplicableUpdatesData.ScanReturnCodes.NoAvailableCatalog)]
+        public void Scan_OfTheOnlineCatalog_TakesOnlyASignedSystemCatalogFromTheDownloadHost(string servedCab, ExtendedApplicableUpdatesData.ScanReturnCodes returnCode)
+        {
+            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            string temp = FilePathUtility.TempPath;
+            Directory.CreateDirectory(temp);
+
+            // The index catalog as an earlier download left it (younger than the cache period, so it is not fetched again).
+            File.Copy(Path.Combine(bin, "Domain", "TestData", "CatalogIndexPC.xml"), Path.Combine(temp, "CatalogIndexPC.xml"), true);
+            string oldLocation = RemoteFile.baseDownloadLocation;
+            using (var host = new DownloadHost(path => path == "/FOLDER01/CatalogPC_0A2B.cab" ? File.ReadAllBytes(Path.Combine(bin, "Domain", "Online", servedCab)) : null))
+            {
+                RemoteFile.baseDownloadLocation = host.Authority;
+                try
+                {
+                    var results = Scan(string.Empty, isDefaultSourceLocation: true);
+
+                    Assert.Equal(returnCode, results.GetReturnCode());
+                    Assert.Equal(returnCode == ExtendedApplicableUpdatesData.ScanReturnCodes.Success ? 3 : 0, results.PdkUpdates?.Count ?? 0);
+                    Assert.True(host.Requests >= 1);
+                }
+                finally
+                {
+                    RemoteFile.baseDownloadLocation = oldLocation;
+                    foreach (string file in new[] { "CatalogIndexPC.xml", "CatalogPC_0A2B.cab", "CatalogPC_0A2B.xml" })
+                    {
+                        File.Delete(Path.Combine(temp, file));
+                    }
+                }
             }
         }
 
