@@ -8,8 +8,8 @@ using Torritix.Obviria.Logger;
 namespace Torritix.Obviria.Update.Operations
 {
     /// <summary>
-    /// Runs the operations of the update service one at a time: it gives each an identifier, runs it on the thread
-    /// pool, keeps its progress and result for the clients that poll them, cancels it on request, and tells the
+    /// Runs the operations of the update service one at a time: it gives each an identifier, runs it on a thread of
+    /// its own, keeps its progress and result for the clients that poll them, cancels it on request, and tells the
     /// <see cref="ServiceStateMonitor"/> that the service is busy (with start and stop notifications, the scheduled
     /// action flag and a heartbeat while it runs).
     /// </summary>
@@ -69,7 +69,8 @@ namespace Torritix.Obviria.Update.Operations
                 var running = new RunningOperation(operation);
                 this._Operations[operationId] = running;
                 this._Current = running;
-                running.Task = Task.Run(() => this.Run(running));
+                // An operation runs for minutes and waits on processes: it gets a thread of its own, not a pool thread.
+                running.Task = Task.Factory.StartNew(() => this.Run(running), CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default);
                 return operationId;
             }
         }

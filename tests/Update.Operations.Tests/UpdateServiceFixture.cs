@@ -1,0 +1,217 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Threading;
+using System.Xml.Linq;
+using Torritix.Obviria.FrameworkCore.Utility;
+using Torritix.Obviria.ServiceShell.Configuration;
+using Torritix.Obviria.ServiceShell.Core;
+using Torritix.Obviria.Update;
+using Torritix.Stubs.Machine;
+
+namespace Torritix.Obviria.Update.Operations.Tests
+{
+    /// <summary>
+    /// Installs the built service shell with Update.Principal in a temporary folder and starts it under mono-service
+    /// with a temporary data folder, registry and copy of the stand-in machine (which lists the test packages);
+    /// writes the test catalog and its packages (the signed stand-in update package under each package's name).
+    /// Stops the service at the end.
+    /// </summary>
+    public sealed class UpdateServiceFixture : IDisposable
+    {
+        public const int TcpBasePort = 47600;
+
+        public static readonly ApplicationInfo Client = new ApplicationInfo("Torritix Command | Update Tests", "1.0");
+
+        private readonly string _Root = Path.Combine(Path.GetTempPath(), "update-service-" + Guid.NewGuid().ToString("N"));
+
+        public UpdateServiceFixture()
+        {
+            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            string install = Path.Combine(_Root, "install");
+            string data = Path.Combine(_Root, "data");
+            LockFile = Path.Combine(_Root, "ServiceShell.lock");
+            CopyFolder(Path.Combine(bin, "ServiceShell"), install);
+
+            // The test catalog and its packages: the stand-in update package under each package's name.
+            CatalogFolder = Path.Combine(_Root, "catalog");
+            Directory.CreateDirectory(Path.Combine(CatalogFolder, "packages"));
+            string package = Path.Combine(bin, "UpdatePackage.exe");
+            byte[] packageBytes = File.ReadAllBytes(package);
+            string hash;
+            using (var sha256 = SHA256.Create())
+            {
+                hash = BitConverter.ToString(sha256.ComputeHash(packageBytes)).Replace("-", string.Empty).ToLowerInvariant();
+            }
+
+            string catalog = File.ReadAllText(Path.Combine(bin, "TestData", "Catalog.xml"))
+                .Replace("{SIZE}", packageBytes.Length.ToString())
+                .Replace("{HASH}", hash);
+            CatalogFile = Path.Combine(CatalogFolder, "Catalog.xml");
+            File.WriteAllText(CatalogFile, catalog);
+            foreach (string path in XDocument.Parse(catalog).Root.Elements().Select(component => (string)component.Attribute("path")))
+            {
+                File.Copy(package, Path.Combine(CatalogFolder, path), true);
+            }
+
+            // The machine copy, with what each package does when it runs.
+            string machineFolder = Path.Combine(_Root, "machine");
+            Directory.CreateDirectory(machineFolder);
+            MachinePath = Path.Combine(machineFolder, "machine.xml");
+            XDocument machine = XDocument.Load(Path.Combine(bin, "machine.xml"));
+            machine.Root.Add(new XElement(
+                "Packages",
+                Package("BIOS113.exe", "159", "1.13.0", 0),
+                Package("WIFI22250.exe", "25393", "22.250.0.1", 0),
+                Package("WIFI22200.exe", "25393", "22.200.0.6", 0),
+                Package("AUDIO9500.exe", "26841", "6.0.9500.1", 1),
+                Package("DOCK110.exe", "31415", "1.1.0", 0)));
+            machine.Save(MachinePath);
+
+            // A registry of its own with a TCP base port of its own, apart from other services that tests start.
+            string registry = Path.Combine(_Root, "registry");
+            Directory.CreateDirectory(registry);
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registry);
+            using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(CommonCfg.REGISTRY_STORAGE_CFG_LOCATION.Substring(5)))
+            {
+                key.SetValue("TcpBasePort", TcpBasePort);
+                key.Flush();   // Mono writes its registry files lazily; the service reads them at once.
+            }
+
+            Environment.SetEnvironmentVariable(FilePathUtility.DATA_PATH_VARIABLE, data);
+            Environment.SetEnvironmentVariable(MachineFile.PathVariable, MachinePath);
+            ConfigureConfiguration.Default();
+
+            // expand.exe beside the module is found on the PATH, as Windows finds it in System32.
+            string service = Path.Combine(install, "Service");
+            var start = new ProcessStartInfo("mono-service", $"-l:\"{LockFile}\" -d:\"{install}\" \"{Path.Combine(install, "ServiceShell.exe")}\"")
+            {
+                UseShellExecute = false,
+                WorkingDirectory = install,
+            };
+            start.EnvironmentVariables[FilePathUtility.DATA_PATH_VARIABLE] = data;
+            start.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry;
+            start.EnvironmentVariables[MachineFile.PathVariable] = MachinePath;
+            start.EnvironmentVariables["PATH"] = service + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH");
+            Process.Start(start).WaitForExit();
+
+            LogFolder = Path.Combine(data, "Torritix", "UpdateService", "Log");
+            Stopwatch waited = Stopwatch.StartNew();
+            while (!ReadLog("ServiceShell.log").Contains("ServiceShell started"))
+            {
+                if (waited.Elapsed > TimeSpan.FromSeconds(60))
+                {
+                    throw new InvalidOperationException("The service did not start:\n" + ReadLog("ServiceShell.log"));
+                }
+
+                Thread.Sleep(200);
+            }
+        }
+
+        public string CatalogFolder { get; }
+
+        public string CatalogFile { get; }
+
+        public string MachinePath { get; }
+
+        public string LockFile { get; }
+
+        public string LogFolder { get; }
+
+        public string Version(string componentId) =>
+            (string)MachineFile.Load(MachinePath).Items("Devices").Single(device => (string)device.Attribute("componentID") == componentId).Attribute("version");
+
+        /// <summary>Runs an operation of the update service to its end and returns its result.</summary>
+        public T Run<T>(Func<IUpdate, Guid> start)
+            where T : OperationResult
+        {
+            using (ServiceFactoryPool.Get("Update.Principal").Create<IUpdate>(out var update))
+            {
+                Guid operationId = start(update);
+                Stopwatch waited = Stopwatch.StartNew();
+                while (true)
+                {
+                    OperationProgress progress = update.GetOperationProgress(operationId);
+                    if (progress.IsCompleted || progress.IsFaulted || progress.IsCanceled)
+                    {
+                        return (T)update.GetOperationResult(operationId);
+                    }
+
+                    if (waited.Elapsed > TimeSpan.FromMinutes(2))
+                    {
+                        throw new TimeoutException("The operation did not end:\n" + ReadLog("ServiceShell.log"));
+                    }
+
+                    // As the clients poll: once a second.
+                    Thread.Sleep(1000);
+                }
+            }
+        }
+
+        public string ReadLog(string name)
+        {
+            try
+            {
+                using (var stream = new FileStream(Path.Combine(LogFolder, name), FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+                using (var reader = new StreamReader(stream))
+                {
+                    return reader.ReadToEnd();
+                }
+            }
+            catch (IOException)
+            {
+                return string.Empty;
+            }
+        }
+
+        public void Dispose()
+        {
+            if (File.Exists(LockFile))
+            {
+                int pid = int.Parse(File.ReadAllText(LockFile).Trim());
+                using (Process kill = Process.Start(new ProcessStartInfo("kill", pid.ToString()) { UseShellExecute = false }))
+                {
+                    kill.WaitForExit();
+                }
+
+                Stopwatch waited = Stopwatch.StartNew();
+                while (waited.Elapsed < TimeSpan.FromSeconds(30))
+                {
+                    try
+                    {
+                        Process.GetProcessById(pid).Dispose();
+                        Thread.Sleep(200);
+                    }
+                    catch (ArgumentException)
+                    {
+                        break;
+                    }
+                }
+            }
+
+            Environment.SetEnvironmentVariable(MachineFile.PathVariable, null);
+            try
+            {
+                Directory.Delete(_Root, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+
+        private static XElement Package(string file, string componentId, string version, int exitCode) =>
+            new XElement("Package", new XAttribute("file", file), new XAttribute("componentID", componentId), new XAttribute("version", version), new XAttribute("exitCode", exitCode));
+
+        private static void CopyFolder(string source, string target)
+        {
+            foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+            {
+                string copy = file.Replace(source, target);
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
+        }
+    }
+}

@@ -1,0 +1,71 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Torritix.Obviria.Update;
+using Xunit;
+
+namespace Torritix.Obviria.Update.Operations.Tests
+{
+    /// <summary>
+    /// The update service's jobs as a client reaches them in the running service: scan, apply, history.
+    /// </summary>
+    public sealed class UpdateServiceTests : IClassFixture<UpdateServiceFixture>
+    {
+        private readonly UpdateServiceFixture _Service;
+
+        public UpdateServiceTests(UpdateServiceFixture service)
+        {
+            _Service = service;
+        }
+
+        private Uri Catalog => new Uri(_Service.CatalogFile);
+
+        private ExtendedApplicableUpdatesData Scan(Uri catalog) =>
+            _Service.Run<ExtendedApplicableUpdatesData>(update =>
+                update.GetApplicableUpdatesData(UpdateServiceFixture.Client, null, null, catalog, null, extendedResults: true));
+
+        [Fact]
+        public void Scan_then_apply_installs_the_applicable_updates_and_records_them()
+        {
+            // The scan: the updates for this system that are newer than what is installed.
+            ExtendedApplicableUpdatesData scan = Scan(Catalog);
+            Assert.Equal(ExtendedApplicableUpdatesData.ScanReturnCodes.Success, scan.GetReturnCode());
+            Assert.Equal(new[] { "AUDIO9500", "BIOS113", "DOCK110", "WIFI22250" }, scan.PdkUpdates.Select(item => item.ReleaseId).OrderBy(id => id));
+
+            // The apply: the packages run; the failing one and the one whose hash does not match leave their component as it was.
+            ExtendedUpdatesApplyResult applied = _Service.Run<ExtendedUpdatesApplyResult>(update =>
+                update.ApplyUpdates(UpdateServiceFixture.Client, scan.PdkUpdates, false, null, Catalog, null, false, extendedResults: true));
+            Dictionary<string, ExtensibleApplyResultCode> codes = applied.UpdateComponentApplyResultList.ToDictionary(item => item.UpdateComponent.ReleaseId, item => item.Code);
+            Assert.Equal(ExtensibleApplyResultCode.Success, codes["BIOS113"]);
+            Assert.Equal(ExtensibleApplyResultCode.Success, codes["WIFI22250"]);
+            Assert.Equal(ExtensibleApplyResultCode.Failed, codes["AUDIO9500"]);
+            Assert.Equal(ExtensibleApplyResultCode.DownloadUpdateHash, codes["DOCK110"]);
+            Assert.Equal("1.13.0", _Service.Version("159"));
+            Assert.Equal("22.250.0.1", _Service.Version("25393"));
+            Assert.Equal("6.0.9414.1", _Service.Version("26841"));
+            Assert.Equal("1.0.9", _Service.Version("31415"));
+            Assert.DoesNotContain(File.ReadAllText(_Service.MachinePath), "DOCK110.exe: component");
+
+            // A new scan no longer offers what was installed; the history lists the installs with their results.
+            Assert.Equal(new[] { "AUDIO9500", "DOCK110" }, Scan(Catalog).PdkUpdates.Select(item => item.ReleaseId).OrderBy(id => id));
+            XDocument history;
+            using (Torritix.Obviria.ServiceShell.Core.ServiceFactoryPool.Get("Update.Principal").Create<IUpdate>(out var update))
+            using (Stream stream = update.GetUpdateHistory(UpdateServiceFixture.Client))
+            {
+                history = XDocument.Load(stream);
+            }
+
+            Dictionary<string, string> statuses = history.Root.Elements("LogEntry")
+                .ToDictionary(entry => Data(entry, "ReleaseID"), entry => Data(entry, "Status"));
+            Assert.Equal("Success", statuses["BIOS113"]);
+            Assert.Equal("Success", statuses["WIFI22250"]);
+            Assert.Equal("Failed", statuses["AUDIO9500"]);
+            Assert.Equal("DownloadUpdateHash", statuses["DOCK110"]);
+        }
+
+        private static string Data(XElement entry, string name) =>
+            (string)entry.Elements("data").FirstOrDefault(data => (string)data.Attribute("name") == name)?.Attribute("value");
+    }
+}
