@@ -68,6 +68,11 @@ namespace Torritix.Obviria.Update.Operations.Tests
                 Package("WIFI22200.exe", "25393", "22.200.0.6", 0),
                 Package("AUDIO9500.exe", "26841", "6.0.9500.1", 1),
                 Package("DOCK110.exe", "31415", "1.1.0", 0)));
+            // A device that only the driver restore updates.
+            machine.Root.Element("Devices").Add(new XElement(
+                "Device",
+                new XAttribute("componentID", "40010"), new XAttribute("componentType", "DRVR"), new XAttribute("display", "Torritix Touchpad"),
+                new XAttribute("version", "1.0.0.1"), new XAttribute("vendorID", "06CB"), new XAttribute("deviceID", "CE7E")));
             machine.Save(MachinePath);
 
             // A registry of its own with a TCP base port of its own, apart from other services that tests start.
@@ -119,6 +124,30 @@ namespace Torritix.Obviria.Update.Operations.Tests
         public string LockFile { get; }
 
         public string LogFolder { get; }
+
+        /// <summary>
+        /// Makes a driver library CAB (with gcab): its manifest for a system and one driver, the touchpad's INF of a
+        /// version; signed with the test certificate when asked.
+        /// </summary>
+        public string MakeDriverLibrary(string systemId, string version, bool signed)
+        {
+            string folder = Path.Combine(_Root, "adr-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(folder, "Input", "Touchpad"));
+            File.WriteAllText(Path.Combine(folder, "DriverLibraryManifest.xml"),
+                $"<DriverLibrary systemID=\"{systemId}\"><Driver path=\"Input/Touchpad\" releaseID=\"TPAD{version.Replace(".", string.Empty)}\" releaseType=\"Driver\" " +
+                $"deviceDescription=\"Torritix Touchpad\" vendorVersion=\"{version}\" category=\"Input\" /></DriverLibrary>");
+            File.WriteAllText(Path.Combine(folder, "Input", "Touchpad", "touchpad.inf"),
+                $"[Version]\r\nSignature=\"$WINDOWS NT$\"\r\nDriverVer=11/01/2026,{version}\r\n[Models]\r\n%Touchpad%=Install, PCI\\VEN_06CB&DEV_CE7E\r\n");
+            string cab = folder + ".cab";
+            Run("gcab", $"-c \"{cab}\" DriverLibraryManifest.xml Input/Touchpad/touchpad.inf", folder);
+            if (signed)
+            {
+                string keys = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TestSigningKey");
+                Run("bash", $"\"{Path.Combine(keys, "sign-file.sh")}\" \"{keys}\" \"{cab}\"", folder);
+            }
+
+            return cab;
+        }
 
         public string Version(string componentId) =>
             (string)MachineFile.Load(MachinePath).Items("Devices").Single(device => (string)device.Attribute("componentID") == componentId).Attribute("version");
@@ -198,6 +227,18 @@ namespace Torritix.Obviria.Update.Operations.Tests
             }
             catch (IOException)
             {
+            }
+        }
+
+        private static void Run(string fileName, string arguments, string folder)
+        {
+            using (Process process = Process.Start(new ProcessStartInfo(fileName, arguments) { UseShellExecute = false, WorkingDirectory = folder }))
+            {
+                process.WaitForExit();
+                if (process.ExitCode != 0)
+                {
+                    throw new InvalidOperationException($"{fileName} {arguments} failed with {process.ExitCode}");
+                }
             }
         }
 

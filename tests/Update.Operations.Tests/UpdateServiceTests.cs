@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.ServiceModel;
 using System.Xml.Linq;
 using Torritix.Obviria.Update;
 using Xunit;
@@ -63,6 +64,36 @@ namespace Torritix.Obviria.Update.Operations.Tests
             Assert.Equal("Success", statuses["WIFI22250"]);
             Assert.Equal("Failed", statuses["AUDIO9500"]);
             Assert.Equal("DownloadUpdateHash", statuses["DOCK110"]);
+        }
+
+        [Fact]
+        public void Driver_restore_installs_the_drivers_of_a_signed_library_for_this_system()
+        {
+            string library = _Service.MakeDriverLibrary("0A2B", "1.2.0.0", signed: true);
+
+            DriverRestoreApplyResult restored = _Service.Run<DriverRestoreApplyResult>(update =>
+                update.ApplyDriverRestore(UpdateServiceFixture.Client, false, null, new Uri(library)));
+
+            DriverInstallResult touchpad = Assert.Single(restored.UpdatedDriverList);
+            Assert.Equal("Torritix Touchpad", touchpad.DeviceDescription);
+            Assert.True(touchpad.IsInstalled);
+            Assert.False(touchpad.IsRebootRequired);
+            Assert.False(restored.IsRebootRequired);
+            Assert.Equal("1.2.0.0", _Service.Version("40010"));
+        }
+
+        [Theory]
+        [InlineData("0B3C", true, "made for system 0B3C")]
+        [InlineData("0A2B", false, "not signed")]
+        public void Driver_restore_refuses_a_library_for_another_system_or_unsigned(string systemId, bool signed, string error)
+        {
+            string library = _Service.MakeDriverLibrary(systemId, "9.9.0.0", signed);
+
+            var fault = Assert.Throws<FaultException<ExceptionDetail>>(() => _Service.Run<DriverRestoreApplyResult>(update =>
+                update.ApplyDriverRestore(UpdateServiceFixture.Client, false, null, new Uri(library))));
+
+            Assert.Contains(error, fault.Detail.Message);
+            Assert.NotEqual("9.9.0.0", _Service.Version("40010"));
         }
 
         private static string Data(XElement entry, string name) =>
