@@ -259,7 +259,7 @@ namespace Torritix.Obviria.Update.Operations
 
                     code = update.PluginId.HasValue
                         ? this.ApplyPluginUpdate(update, globalPluginManager, cancellationToken)
-                        : this.RunInstaller(update, download.LocalFilePath, cancellationToken);
+                        : this.RunInstaller(update, download.LocalFilePath);
                 }
 
                 if (code == ExtensibleApplyResultCode.PendingReboot)
@@ -307,7 +307,7 @@ namespace Torritix.Obviria.Update.Operations
             }
         }
 
-        private ExtensibleApplyResultCode RunInstaller(TorritixUpdatePackageInfo update, string packageFile, CancellationToken cancellationToken)
+        private ExtensibleApplyResultCode RunInstaller(TorritixUpdatePackageInfo update, string packageFile)
         {
             string logFile = Path.ChangeExtension(packageFile, ".log");
             var startInfo = new ProcessStartInfo(packageFile, string.Format(INSTALLER_ARGUMENTS, logFile))
@@ -322,14 +322,8 @@ namespace Torritix.Obviria.Update.Operations
             {
                 using (Process process = Process.Start(startInfo))
                 {
-                    while (!process.WaitForExit(500))
-                    {
-                        if (cancellationToken.IsCancellationRequested)
-                        {
-                            // An installer that runs is not interrupted: its result still counts.
-                            _Logger.Info($"Cancel requested while {update.ReleaseId} installs; waiting for the installer");
-                        }
-                    }
+                    // An installer that runs is not interrupted by a cancel: its result still counts.
+                    process.WaitForExit();
 
                     _Logger.Info($"Installer of {update.ReleaseId} exited with {process.ExitCode}");
                     switch (process.ExitCode)
