@@ -69,6 +69,8 @@ namespace Torritix.Obviria.Update.Principal.Tests.Domain
             InstallCollector(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "InvColPC.exe"));
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Torritix.Stubs.Machine.dll"), Path.Combine(InstallPath, "Torritix.Stubs.Machine.dll"));
             Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\" + ServiceCfg.REGISTRY_STORAGE_CFG_LOCATION.Substring("HKLM\\".Length), "InstallPath", InstallPath);
+            // The download host is a local HTTP server (the online catalog test sets its address).
+            Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\" + ServiceCfg.REGISTRY_STORAGE_CFG_LOCATION.Substring("HKLM\\".Length), "DownloadProtocol", "HTTP");
 
             ConfigureConfiguration.Default();
             ConfigManager.Configure(typeof(Settings), new CacheProvider(SettingsStorage.SettingsRegistryStorage));
@@ -239,10 +241,10 @@ namespace Torritix.Obviria.Update.Principal.Tests.Domain
             string temp = FilePathUtility.TempPath;
             Directory.CreateDirectory(temp);
 
-            // The index catalog as an earlier download left it (younger than the cache period, so it is not fetched again).
-            File.Copy(Path.Combine(bin, "Domain", "TestData", "CatalogIndexPC.xml"), Path.Combine(temp, "CatalogIndexPC.xml"), true);
             string oldLocation = RemoteFile.baseDownloadLocation;
-            using (var host = new DownloadHost(path => path == "/FOLDER01/CatalogPC_0A2B.cab" ? File.ReadAllBytes(Path.Combine(bin, "Domain", "Online", servedCab)) : null))
+            using (var host = new DownloadHost(path =>
+                path == "/catalog/CatalogIndexPC.cab" ? File.ReadAllBytes(Path.Combine(bin, "Domain", "Online", "CatalogIndexPC.cab")) :
+                path == "/FOLDER01/CatalogPC_0A2B.cab" ? File.ReadAllBytes(Path.Combine(bin, "Domain", "Online", servedCab)) : null))
             {
                 RemoteFile.baseDownloadLocation = host.Authority;
                 try
@@ -251,12 +253,12 @@ namespace Torritix.Obviria.Update.Principal.Tests.Domain
 
                     Assert.Equal(returnCode, results.GetReturnCode());
                     Assert.Equal(returnCode == ExtendedApplicableUpdatesData.ScanReturnCodes.Success ? 3 : 0, results.PdkUpdates?.Count ?? 0);
-                    Assert.True(host.Requests >= 1);
+                    Assert.True(host.Requests >= 2);
                 }
                 finally
                 {
                     RemoteFile.baseDownloadLocation = oldLocation;
-                    foreach (string file in new[] { "CatalogIndexPC.xml", "CatalogPC_0A2B.cab", "CatalogPC_0A2B.xml" })
+                    foreach (string file in new[] { "CatalogIndexPC.cab", "CatalogIndexPC.xml", "CatalogPC_0A2B.cab", "CatalogPC_0A2B.xml" })
                     {
                         File.Delete(Path.Combine(temp, file));
                     }

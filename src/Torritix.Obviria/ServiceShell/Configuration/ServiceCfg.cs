@@ -80,6 +80,22 @@ namespace Torritix.Obviria.ServiceShell.Configuration
         }
 
         /// <summary>
+        /// The download host of the vendor's catalogs and packages (host[:port]); the code's host by default.
+        /// </summary>
+        public static ConfigValue<string> DownloadHost
+        {
+            get { return _ConfigHandler.Get("downloads.vendor.example"); }
+        }
+
+        /// <summary>
+        /// The protocol of the download host: HTTPS by default, HTTP for a local download server.
+        /// </summary>
+        public static ConfigValue<string> DownloadProtocol
+        {
+            get { return _ConfigHandler.Get("HTTPS"); }
+        }
+
+        /// <summary>
         /// The WCF timeouts of the module container endpoint.
         /// </summary>
         public static class ModuleContainer

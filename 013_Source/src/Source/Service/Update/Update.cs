@@ -76,6 +76,7 @@ namespace Torritix.Obviria.Update
 
             // Update the service version so we can determine next time if the service has been upgraded.
             ServiceCfg.LastServiceStartVersion = currentServiceVersion.ToString();
+            RemoteFile.baseDownloadLocation = ServiceCfg.DownloadHost;
             
             // Configure user settings.
             ConfigManager.Configure(

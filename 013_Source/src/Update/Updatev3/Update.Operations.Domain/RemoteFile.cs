@@ -371,7 +371,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
 
         public static String GetDefaultProtocol(String location = null)
         {
-            var protocol = HTTPS;
+            var protocol = (string)ServiceCfg.DownloadProtocol;
 
             if (!String.IsNullOrEmpty(location)
                 && !Interop.Shell.PathIsURL(location))
