@@ -25,6 +25,8 @@ namespace Torritix.Obviria.Update.Operations.Tests
 
         public static readonly ApplicationInfo Client = new ApplicationInfo("Torritix Command | Update Tests", "1.0");
 
+        private readonly Process _ServiceProcess;
+
         private readonly string _Root = Path.Combine(Path.GetTempPath(), "update-service-" + Guid.NewGuid().ToString("N"));
 
         public UpdateServiceFixture()
@@ -91,7 +93,8 @@ namespace Torritix.Obviria.Update.Operations.Tests
 
             // expand.exe beside the module is found on the PATH, as Windows finds it in System32.
             string service = Path.Combine(install, "Service");
-            var start = new ProcessStartInfo("mono-service", $"-l:\"{LockFile}\" -d:\"{install}\" \"{Path.Combine(install, "ServiceShell.exe")}\"")
+            // In the foreground (--debug), as the README starts it: a daemonized Mono does not see its children exit.
+            var start = new ProcessStartInfo("mono-service", $"--debug -l:\"{LockFile}\" -d:\"{install}\" \"{Path.Combine(install, "ServiceShell.exe")}\"")
             {
                 UseShellExecute = false,
                 WorkingDirectory = install,
@@ -100,7 +103,7 @@ namespace Torritix.Obviria.Update.Operations.Tests
             start.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry;
             start.EnvironmentVariables[MachineFile.PathVariable] = MachinePath;
             start.EnvironmentVariables["PATH"] = service + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH");
-            Process.Start(start).WaitForExit();
+            _ServiceProcess = Process.Start(start);
 
             LogFolder = Path.Combine(data, "Torritix", "UpdateService", "Log");
             Stopwatch waited = Stopwatch.StartNew();
@@ -220,6 +223,7 @@ namespace Torritix.Obviria.Update.Operations.Tests
                 }
             }
 
+            _ServiceProcess.Dispose();
             Environment.SetEnvironmentVariable(MachineFile.PathVariable, null);
             try
             {
