@@ -7,17 +7,40 @@ using System.Xml.Linq;
 namespace Torritix.RALTARIO.CLI.Tests
 {
     /// <summary>
-    /// Runs the built raltario-cli.exe under Mono with its own temporary registry and data folder.
+    /// Runs the built raltario-cli.exe under Mono with its own temporary registry and data folder (or those of a
+    /// running service).
     /// </summary>
     public sealed class CliRunner : IDisposable
     {
+        /// <summary>The TCP base port of the runs without a service: one that no test service listens on.</summary>
+        public const int UnusedTcpBasePort = 47990;
+
         public CliRunner()
+            : this(Path.Combine(Path.GetTempPath(), "cli-test-" + Guid.NewGuid().ToString("N")), UnusedTcpBasePort)
         {
-            this.RootPath = Path.Combine(Path.GetTempPath(), "cli-test-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(this.RootPath);
+        }
+
+        public CliRunner(string rootPath, int tcpBasePort, string machinePath = null)
+        {
+            this.RootPath = rootPath;
+            this.MachinePath = machinePath;
+
+            // The common settings of service and clients in the (Mono, file-backed) registry: the TCP base port, apart
+            // from the services that other tests start.
+            string commonKey = Path.Combine(this.RegistryPath, "LocalMachine", "software", "torritix", "updateservice", "common");
+            Directory.CreateDirectory(commonKey);
+            File.WriteAllText(Path.Combine(commonKey, "values.xml"),
+                $"<values>\n<value name=\"TcpBasePort\"\ntype=\"int\">{tcpBasePort}</value>\n</values>\n");
         }
 
         public string RootPath { get; }
+
+        public string RegistryPath => Path.Combine(this.RootPath, "registry");
+
+        public string DataPath => Path.Combine(this.RootPath, "data");
+
+        /// <summary>The stand-in machine file, or null for the one beside the CLI.</summary>
+        public string MachinePath { get; }
 
         /// <summary>Runs the CLI; returns its exit code and its console output.</summary>
         public (int ExitCode, string Output) Run(params string[] args)
@@ -29,8 +52,12 @@ namespace Torritix.RALTARIO.CLI.Tests
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
             };
-            start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(this.RootPath, "registry");
-            start.EnvironmentVariables["TORRITIX_DATA_PATH"] = Path.Combine(this.RootPath, "data");
+            start.EnvironmentVariables["MONO_REGISTRY_PATH"] = this.RegistryPath;
+            start.EnvironmentVariables["TORRITIX_DATA_PATH"] = this.DataPath;
+            if (this.MachinePath != null)
+            {
+                start.EnvironmentVariables["TORRITIX_MACHINE"] = this.MachinePath;
+            }
 
             using (Process process = Process.Start(start))
             {

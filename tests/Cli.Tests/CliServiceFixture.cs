@@ -1,0 +1,154 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Threading;
+using System.Xml.Linq;
+using Torritix.Stubs.Machine;
+
+namespace Torritix.RALTARIO.CLI.Tests
+{
+    /// <summary>
+    /// Starts the built service shell with Update.Principal and WindowsManagement.Principal under mono-service, with a
+    /// temporary registry (and a TCP base port of its own), data folder and copy of the stand-in machine that lists the
+    /// test packages; writes the test catalog with its packages (the signed stand-in update package under each
+    /// package's name). The CLI runs against it with the same registry, data folder and machine. Stops it at the end.
+    /// </summary>
+    public sealed class CliServiceFixture : IDisposable
+    {
+        private static int _Instances;
+
+        public CliServiceFixture()
+        {
+            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            string root = Path.Combine(Path.GetTempPath(), "cli-service-" + Guid.NewGuid().ToString("N"));
+            string install = Path.Combine(root, "install");
+            this.LockFile = Path.Combine(root, "ServiceShell.lock");
+            CopyFolder(Path.Combine(bin, "ServiceShell"), install);
+
+            // The test catalog and its packages.
+            string catalogFolder = Path.Combine(root, "catalog");
+            Directory.CreateDirectory(Path.Combine(catalogFolder, "packages"));
+            string package = Path.Combine(bin, "UpdatePackage.exe");
+            byte[] packageBytes = File.ReadAllBytes(package);
+            string hash;
+            using (var sha256 = SHA256.Create())
+            {
+                hash = BitConverter.ToString(sha256.ComputeHash(packageBytes)).Replace("-", string.Empty).ToLowerInvariant();
+            }
+
+            string catalog = File.ReadAllText(Path.Combine(bin, "TestData", "Catalog.xml"))
+                .Replace("{SIZE}", packageBytes.Length.ToString()).Replace("{HASH}", hash);
+            this.CatalogFile = Path.Combine(catalogFolder, "Catalog.xml");
+            File.WriteAllText(this.CatalogFile, catalog);
+            foreach (string path in XDocument.Parse(catalog).Root.Elements().Select(component => (string)component.Attribute("path")))
+            {
+                File.Copy(package, Path.Combine(catalogFolder, path), true);
+            }
+
+            // The machine copy, with what each package does when it runs (the BIOS asks for a reboot).
+            string machinePath = Path.Combine(root, "machine.xml");
+            XDocument machine = XDocument.Load(Path.Combine(bin, "machine.xml"));
+            machine.Root.Add(new XElement("Packages",
+                Package("BIOS113.exe", "159", "1.13.0", 2),
+                Package("WIFI22250.exe", "25393", "22.250.0.1", 0)));
+            machine.Save(machinePath);
+
+            // Each service of these tests gets ports of its own (one per module endpoint above the base port).
+            this.Cli = new CliRunner(root, 47850 + (30 * Interlocked.Increment(ref _Instances)), machinePath);
+
+            string service = Path.Combine(install, "Service");
+            var start = new ProcessStartInfo("mono-service", $"-l:\"{this.LockFile}\" -d:\"{install}\" \"{Path.Combine(install, "ServiceShell.exe")}\"")
+            {
+                UseShellExecute = false,
+                WorkingDirectory = install,
+            };
+            start.EnvironmentVariables["TORRITIX_DATA_PATH"] = this.Cli.DataPath;
+            start.EnvironmentVariables["MONO_REGISTRY_PATH"] = this.Cli.RegistryPath;
+            start.EnvironmentVariables["TORRITIX_MACHINE"] = machinePath;
+            start.EnvironmentVariables["PATH"] = service + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH");
+            Process.Start(start).WaitForExit();
+
+            Stopwatch waited = Stopwatch.StartNew();
+            while (!this.ReadServiceLog().Contains("ServiceShell started"))
+            {
+                if (waited.Elapsed > TimeSpan.FromSeconds(60))
+                {
+                    throw new InvalidOperationException("The service did not start:\n" + this.ReadServiceLog());
+                }
+
+                Thread.Sleep(200);
+            }
+        }
+
+        public CliRunner Cli { get; }
+
+        public string CatalogFile { get; }
+
+        public string LockFile { get; }
+
+        /// <summary>The installed version of a device of the stand-in machine.</summary>
+        public string Version(string componentId) =>
+            (string)MachineFile.Load(this.Cli.MachinePath).Items("Devices").Single(device => (string)device.Attribute("componentID") == componentId).Attribute("version");
+
+        public string ReadServiceLog()
+        {
+            try
+            {
+                string log = Path.Combine(this.Cli.DataPath, "Torritix", "UpdateService", "Log", "ServiceShell.log");
+                using (var stream = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+                using (var reader = new StreamReader(stream))
+                {
+                    return reader.ReadToEnd();
+                }
+            }
+            catch (IOException)
+            {
+                return string.Empty;
+            }
+        }
+
+        public void Dispose()
+        {
+            if (File.Exists(this.LockFile))
+            {
+                int pid = int.Parse(File.ReadAllText(this.LockFile).Trim());
+                using (Process kill = Process.Start(new ProcessStartInfo("kill", pid.ToString()) { UseShellExecute = false }))
+                {
+                    kill.WaitForExit();
+                }
+
+                Stopwatch waited = Stopwatch.StartNew();
+                while (waited.Elapsed < TimeSpan.FromSeconds(30))
+                {
+                    try
+                    {
+                        Process.GetProcessById(pid).Dispose();
+                        Thread.Sleep(200);
+                    }
+                    catch (ArgumentException)
+                    {
+                        break;
+                    }
+                }
+            }
+
+            this.Cli.Dispose();
+        }
+
+        private static XElement Package(string file, string componentId, string version, int exitCode) =>
+            new XElement("Package", new XAttribute("file", file), new XAttribute("componentID", componentId),
+                new XAttribute("version", version), new XAttribute("exitCode", exitCode));
+
+        private static void CopyFolder(string source, string target)
+        {
+            foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+            {
+                string copy = file.Replace(source, target);
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
+        }
+    }
+}
