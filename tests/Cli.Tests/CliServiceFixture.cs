@@ -53,13 +53,17 @@ namespace Torritix.RALTARIO.CLI.Tests
             machine.Root.Add(new XElement("Packages",
                 Package("BIOS113.exe", "159", "1.13.0", 2),
                 Package("WIFI22250.exe", "25393", "22.250.0.1", 0)));
+            // A device that only the driver restore updates.
+            machine.Root.Element("Devices").Add(new XElement("Device",
+                new XAttribute("componentID", "40010"), new XAttribute("componentType", "DRVR"), new XAttribute("display", "Torritix Touchpad"),
+                new XAttribute("version", "1.0.0.1"), new XAttribute("vendorID", "06CB"), new XAttribute("deviceID", "CE7E")));
             machine.Save(machinePath);
 
             // Each service of these tests gets ports of its own (one per module endpoint above the base port).
             this.Cli = new CliRunner(root, 47850 + (30 * Interlocked.Increment(ref _Instances)), machinePath);
 
             string service = Path.Combine(install, "Service");
-            var start = new ProcessStartInfo("mono-service", $"-l:\"{this.LockFile}\" -d:\"{install}\" \"{Path.Combine(install, "ServiceShell.exe")}\"")
+            var start = new ProcessStartInfo("mono-service", $"--debug -l:\"{this.LockFile}\" -d:\"{install}\" \"{Path.Combine(install, "ServiceShell.exe")}\"")
             {
                 UseShellExecute = false,
                 WorkingDirectory = install,
@@ -68,7 +72,10 @@ namespace Torritix.RALTARIO.CLI.Tests
             start.EnvironmentVariables["MONO_REGISTRY_PATH"] = this.Cli.RegistryPath;
             start.EnvironmentVariables["TORRITIX_MACHINE"] = machinePath;
             start.EnvironmentVariables["PATH"] = service + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH");
-            Process.Start(start).WaitForExit();
+
+            // --debug keeps mono-service in the foreground: a daemonized (forked) Mono does not see its child processes
+            // (the inventory collector, the packages) exit.
+            this._Service = Process.Start(start);
 
             Stopwatch waited = Stopwatch.StartNew();
             while (!this.ReadServiceLog().Contains("ServiceShell started"))
@@ -82,11 +89,33 @@ namespace Torritix.RALTARIO.CLI.Tests
             }
         }
 
+        private readonly Process _Service;
+
         public CliRunner Cli { get; }
 
         public string CatalogFile { get; }
 
         public string LockFile { get; }
+
+        /// <summary>
+        /// Makes a driver library CAB (with gcab) for the stand-in machine's system: its manifest and the touchpad's INF
+        /// of a version, signed with the test certificate.
+        /// </summary>
+        public string MakeDriverLibrary(string version)
+        {
+            string folder = Path.Combine(this.Cli.RootPath, "adr-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(folder, "Input", "Touchpad"));
+            File.WriteAllText(Path.Combine(folder, "DriverLibraryManifest.xml"),
+                $"<DriverLibrary systemID=\"0A2B\"><Driver path=\"Input/Touchpad\" releaseID=\"TPAD{version.Replace(".", string.Empty)}\" releaseType=\"Driver\" " +
+                $"deviceDescription=\"Torritix Touchpad\" vendorVersion=\"{version}\" category=\"Input\" /></DriverLibrary>");
+            File.WriteAllText(Path.Combine(folder, "Input", "Touchpad", "touchpad.inf"),
+                $"[Version]\r\nSignature=\"$WINDOWS NT$\"\r\nDriverVer=11/01/2026,{version}\r\n[Models]\r\n%Touchpad%=Install, PCI\\VEN_06CB&DEV_CE7E\r\n");
+            string cab = folder + ".cab";
+            Run("gcab", $"-c \"{cab}\" DriverLibraryManifest.xml Input/Touchpad/touchpad.inf", folder);
+            string keys = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TestSigningKey");
+            Run("bash", $"\"{Path.Combine(keys, "sign-file.sh")}\" \"{keys}\" \"{cab}\"", folder);
+            return cab;
+        }
 
         /// <summary>The installed version of a device of the stand-in machine.</summary>
         public string Version(string componentId) =>
@@ -134,7 +163,20 @@ namespace Torritix.RALTARIO.CLI.Tests
                 }
             }
 
+            this._Service.Dispose();
             this.Cli.Dispose();
+        }
+
+        private static void Run(string fileName, string arguments, string workingDirectory)
+        {
+            using (Process process = Process.Start(new ProcessStartInfo(fileName, arguments) { UseShellExecute = false, WorkingDirectory = workingDirectory }))
+            {
+                process.WaitForExit();
+                if (process.ExitCode != 0)
+                {
+                    throw new InvalidOperationException($"{fileName} {arguments} failed with {process.ExitCode}");
+                }
+            }
         }
 
         private static XElement Package(string file, string componentId, string version, int exitCode) =>

@@ -6,19 +6,6 @@ using Xunit;
 namespace Torritix.RALTARIO.CLI.Tests
 {
     /// <summary>
-    /// Why the tests against the running service do not run yet.
-    /// </summary>
-    internal static class ServiceTests
-    {
-        /// <summary>
-        /// They passed (scan, report, configured filter, apply with the reboot code) but each first scan of a service
-        /// waits 2 to 10 minutes for the inventory collector: under mono-service InventoryDomain's loop does not see the
-        /// end of InvColPC.exe for minutes (the collector itself runs in under a second), which is beyond the test budget.
-        /// </summary>
-        public const string WaitsForInventoryCollector = "The service's first scan waits minutes for the end of the inventory collector (InventoryDomain under mono-service)";
-    }
-
-    /// <summary>
     /// /scan and /configure against the running service with the Update module, the test catalog and the stand-in machine.
     /// The classes against a service run one after the other (each with a service of its own), not in parallel.
     /// </summary>
@@ -32,7 +19,7 @@ namespace Torritix.RALTARIO.CLI.Tests
             this._Service = service;
         }
 
-        [Fact(Skip = ServiceTests.WaitsForInventoryCollector)]
+        [Fact]
         public void Scan_lists_the_applicable_updates_and_writes_the_report()
         {
             string reportFolder = Path.Combine(this._Service.Cli.RootPath, "report");
@@ -46,7 +33,7 @@ namespace Torritix.RALTARIO.CLI.Tests
             Assert.Equal(new[] { "BIOS113", "WIFI22250" }, report.Root.Elements("update").Select(update => (string)update.Element("release")));
         }
 
-        [Fact(Skip = ServiceTests.WaitsForInventoryCollector)]
+        [Fact]
         public void Configured_filter_is_applied_by_the_next_scan()
         {
             try
@@ -67,7 +54,7 @@ namespace Torritix.RALTARIO.CLI.Tests
     }
 
     /// <summary>
-    /// /applyUpdates against the running service: installs the updates on the stand-in machine.
+    /// /applyUpdates and /driverInstall against the running service: install on the stand-in machine.
     /// </summary>
     [Collection("Service")]
     public sealed class ServiceApplyTests : IClassFixture<CliServiceFixture>
@@ -81,7 +68,7 @@ namespace Torritix.RALTARIO.CLI.Tests
             this._Service = service;
         }
 
-        [Fact(Skip = ServiceTests.WaitsForInventoryCollector)]
+        [Fact]
         public void ApplyUpdates_installs_the_updates_and_returns_the_reboot_code()
         {
             string passwordFolder = Path.Combine(this._Service.Cli.RootPath, "password");
@@ -95,6 +82,18 @@ namespace Torritix.RALTARIO.CLI.Tests
             Assert.Contains("The system has been updated and requires a reboot to complete the process.", result.Output);
             Assert.Equal("1.13.0", this._Service.Version("159"));
             Assert.Equal("22.250.0.1", this._Service.Version("25393"));
+        }
+
+        [Fact]
+        public void DriverInstall_installs_the_driver_library()
+        {
+            string library = this._Service.MakeDriverLibrary("1.2.0.0");
+
+            var result = this._Service.Cli.Run("/driverInstall", "-driverLibraryLocation=" + library);
+
+            Assert.True(result.ExitCode == 0, result.Output);
+            Assert.Contains("1 of 1 successfully installed.", result.Output);
+            Assert.Equal("1.2.0.0", this._Service.Version("40010"));
         }
     }
 }
