@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Threading;
 using System.Xml.Linq;
@@ -17,15 +19,24 @@ namespace Torritix.Obviria.Update.Operations.Tests
     /// Installs the built service shell with Update.Principal in a temporary folder and starts it under mono-service
     /// with a temporary data folder, registry and copy of the stand-in machine (which lists the test packages);
     /// writes the test catalog and its packages (the signed stand-in update package under each package's name).
-    /// Stops the service at the end.
+    /// The service's download host is a local HTTP server on 127.0.0.1 that serves the files of
+    /// <see cref="DownloadFolder"/>. Stops the service at the end.
     /// </summary>
     public sealed class UpdateServiceFixture : IDisposable
     {
-        public const int TcpBasePort = 47600;
+        /// <summary>
+        /// A free TCP base port, one for the test run: the client side keeps the port it read first; a port of its own
+        /// keeps the run apart from services that other test runs start.
+        /// </summary>
+        public static readonly int TcpBasePort = FreePort();
+
+        private static readonly string RegistryFolder = Path.Combine(Path.GetTempPath(), "update-service-registry-" + Guid.NewGuid().ToString("N"));
 
         public static readonly ApplicationInfo Client = new ApplicationInfo("Torritix Command | Update Tests", "1.0");
 
         private readonly Process _ServiceProcess;
+
+        private readonly HttpListener _DownloadHost = new HttpListener();
 
         private readonly string _Root = Path.Combine(Path.GetTempPath(), "update-service-" + Guid.NewGuid().ToString("N"));
 
@@ -48,9 +59,8 @@ namespace Torritix.Obviria.Update.Operations.Tests
                 hash = BitConverter.ToString(sha256.ComputeHash(packageBytes)).Replace("-", string.Empty).ToLowerInvariant();
             }
 
-            string catalog = File.ReadAllText(Path.Combine(bin, "TestData", "Catalog.xml"))
-                .Replace("{SIZE}", packageBytes.Length.ToString())
-                .Replace("{HASH}", hash);
+            FillIn = text => text.Replace("{SIZE}", packageBytes.Length.ToString()).Replace("{HASH}", hash);
+            string catalog = FillIn(File.ReadAllText(Path.Combine(bin, "TestData", "Catalog.xml")));
             CatalogFile = Path.Combine(CatalogFolder, "Catalog.xml");
             File.WriteAllText(CatalogFile, catalog);
             foreach (string path in XDocument.Parse(catalog).Root.Elements().Select(component => (string)component.Attribute("path")))
@@ -69,7 +79,8 @@ namespace Torritix.Obviria.Update.Operations.Tests
                 Package("WIFI22250.exe", "25393", "22.250.0.1", 0),
                 Package("WIFI22200.exe", "25393", "22.200.0.6", 0),
                 Package("AUDIO9500.exe", "26841", "6.0.9500.1", 1),
-                Package("DOCK110.exe", "31415", "1.1.0", 0)));
+                Package("DOCK110.exe", "31415", "1.1.0", 0),
+                Package("ISVDOCK120.exe", "31415", "1.2.0", 0)));
             // A device that only the driver restore updates.
             machine.Root.Element("Devices").Add(new XElement(
                 "Device",
@@ -77,14 +88,29 @@ namespace Torritix.Obviria.Update.Operations.Tests
                 new XAttribute("version", "1.0.0.1"), new XAttribute("vendorID", "06CB"), new XAttribute("deviceID", "CE7E")));
             machine.Save(MachinePath);
 
-            // A registry of its own with a TCP base port of its own, apart from other services that tests start.
-            string registry = Path.Combine(_Root, "registry");
+            // A registry of its own with a free TCP base port of its own, apart from other services that tests start;
+            // one for the test run, as Mono keeps the registry folder that it opened first.
+            string registry = RegistryFolder;
             Directory.CreateDirectory(registry);
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registry);
             using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(CommonCfg.REGISTRY_STORAGE_CFG_LOCATION.Substring(5)))
             {
                 key.SetValue("TcpBasePort", TcpBasePort);
                 key.Flush();   // Mono writes its registry files lazily; the service reads them at once.
+            }
+
+            // The download host: the files of DownloadFolder over HTTP on a free port of 127.0.0.1.
+            DownloadFolder = Path.Combine(_Root, "downloads");
+            Directory.CreateDirectory(DownloadFolder);
+            DownloadHost = "127.0.0.1:" + FreePort();
+            _DownloadHost.Prefixes.Add("http://" + DownloadHost + "/");
+            _DownloadHost.Start();
+            new Thread(ServeDownloads) { IsBackground = true }.Start();
+            using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(ServiceCfg.REGISTRY_STORAGE_CFG_LOCATION.Substring(5)))
+            {
+                key.SetValue("DownloadHost", DownloadHost);
+                key.SetValue("DownloadProtocol", "HTTP");
+                key.Flush();
             }
 
             Environment.SetEnvironmentVariable(FilePathUtility.DATA_PATH_VARIABLE, data);
@@ -120,6 +146,21 @@ namespace Torritix.Obviria.Update.Operations.Tests
 
         public string CatalogFolder { get; }
 
+        /// <summary>Gets the folder whose files the download host serves (by their path below it).</summary>
+        public string DownloadFolder { get; }
+
+        /// <summary>Gets the download host (127.0.0.1:port), as the service's DownloadHost setting names it.</summary>
+        public string DownloadHost { get; }
+
+        /// <summary>Gets the paths that the download host was asked for.</summary>
+        public System.Collections.Concurrent.ConcurrentQueue<string> DownloadRequests { get; } = new System.Collections.Concurrent.ConcurrentQueue<string>();
+
+        /// <summary>Gets the test catalog's text with the stand-in update package's size and hash.</summary>
+        public string CatalogText => File.ReadAllText(CatalogFile);
+
+        /// <summary>Fills in the stand-in update package's size and hash ({SIZE}, {HASH}) in a test catalog.</summary>
+        public Func<string, string> FillIn { get; }
+
         public string CatalogFile { get; }
 
         public string MachinePath { get; }
@@ -141,8 +182,14 @@ namespace Torritix.Obviria.Update.Operations.Tests
                 $"deviceDescription=\"Torritix Touchpad\" vendorVersion=\"{version}\" category=\"Input\" /></DriverLibrary>");
             File.WriteAllText(Path.Combine(folder, "Input", "Touchpad", "touchpad.inf"),
                 $"[Version]\r\nSignature=\"$WINDOWS NT$\"\r\nDriverVer=11/01/2026,{version}\r\n[Models]\r\n%Touchpad%=Install, PCI\\VEN_06CB&DEV_CE7E\r\n");
-            string cab = folder + ".cab";
-            Run("gcab", $"-c \"{cab}\" DriverLibraryManifest.xml Input/Touchpad/touchpad.inf", folder);
+            return MakeCab(folder + ".cab", folder, signed, "DriverLibraryManifest.xml", "Input/Touchpad/touchpad.inf");
+        }
+
+        /// <summary>Makes a CAB (with gcab) of files of a folder; signed with the test certificate when asked.</summary>
+        public string MakeCab(string cab, string folder, bool signed, params string[] files)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(cab));
+            Run("gcab", $"-c \"{cab}\" " + string.Join(" ", files.Select(file => $"\"{file}\"")), folder);
             if (signed)
             {
                 string keys = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TestSigningKey");
@@ -224,6 +271,7 @@ namespace Torritix.Obviria.Update.Operations.Tests
             }
 
             _ServiceProcess.Dispose();
+            _DownloadHost.Close();
             Environment.SetEnvironmentVariable(MachineFile.PathVariable, null);
             try
             {
@@ -231,6 +279,50 @@ namespace Torritix.Obviria.Update.Operations.Tests
             }
             catch (IOException)
             {
+            }
+        }
+
+        private static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        private void ServeDownloads()
+        {
+            while (true)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = _DownloadHost.GetContext();
+                }
+                catch (Exception ex) when (ex is HttpListenerException || ex is ObjectDisposedException || ex is InvalidOperationException)
+                {
+                    return;
+                }
+
+                string path = context.Request.Url.AbsolutePath;
+                DownloadRequests.Enqueue(path);
+                string file = Path.Combine(DownloadFolder, path.TrimStart('/'));
+                if (File.Exists(file))
+                {
+                    byte[] body = File.ReadAllBytes(file);
+                    context.Response.ContentLength64 = body.Length;
+                    if (context.Request.HttpMethod != "HEAD")
+                    {
+                        context.Response.OutputStream.Write(body, 0, body.Length);
+                    }
+                }
+                else
+                {
+                    context.Response.StatusCode = 404;
+                }
+
+                context.Response.Close();
             }
         }
 

@@ -1,0 +1,74 @@
+using System.IO;
+using System.Linq;
+using Torritix.Obviria.ServiceShell.Core;
+using Xunit;
+
+// Each test class starts a service of its own on the same TCP base port: one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Torritix.Obviria.Update.Operations.Tests
+{
+    /// <summary>
+    /// The update service's jobs that take their catalogs from the download host (the fixture's local HTTP server):
+    /// ISV updates with their locks, and the scan of the online catalog.
+    /// </summary>
+    public sealed class IsvAndOnlineCatalogTests : IClassFixture<UpdateServiceFixture>
+    {
+        private readonly UpdateServiceFixture _Service;
+
+        public IsvAndOnlineCatalogTests(UpdateServiceFixture service)
+        {
+            _Service = service;
+        }
+
+        [Fact]
+        public void Isv_update_applied_and_locked_shows_in_the_locks_and_is_unlocked_again()
+        {
+            // The ISV catalog and its package (the stand-in update package) on the download host.
+            string folder = Path.Combine(_Service.DownloadFolder, "catalog");
+            Directory.CreateDirectory(folder);
+            Directory.CreateDirectory(Path.Combine(_Service.DownloadFolder, "isv"));
+            File.Copy(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "UpdatePackage.exe"), Path.Combine(_Service.DownloadFolder, "isv", "ISVDOCK120.exe"));
+            File.WriteAllText(Path.Combine(folder, "ISVCatalogPC.xml"), _Service.FillIn(File.ReadAllText(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "TestData", "ISVCatalogPC.xml"))
+                .Replace("{HOST}", _Service.DownloadHost)));
+            _Service.MakeCab(Path.Combine(folder, "ISVCatalogPC.cab"), folder, false, "ISVCatalogPC.xml");
+
+            ApplicableIsvUpdatesData scan = _Service.Run<ApplicableIsvUpdatesData>(update => update.GetApplicableISVUpdatesData(UpdateServiceFixture.Client));
+            IsvDevice dock = Assert.Single(scan.IsvDevices);
+            Assert.Equal(31415u, dock.ComponentId);
+            Assert.Equal("ISVDOCK120", Assert.Single(dock.Updates).ReleaseId);
+
+            ISVUpdatesApplyResult applied = _Service.Run<ISVUpdatesApplyResult>(update => update.ApplyAndLockISVUpdates(UpdateServiceFixture.Client, scan.IsvDevices));
+            Assert.Equal(ExtensibleApplyResultCode.Success, Assert.Single(applied.UpdateComponentApplyResultList).Code);
+            Assert.Equal("1.2.0", _Service.Version("31415"));
+
+            using (ServiceFactoryPool.Get("Update.Principal").Create<IUpdate>(out var update))
+            {
+                ISVComponent locked = Assert.Single(update.GetISVLocks());
+                Assert.Equal("31415", locked.Id);
+
+                update.UnlockISVComponent(locked);
+                Assert.Empty(update.GetISVLocks());
+            }
+        }
+
+        [Fact]
+        public void Scan_without_a_catalog_takes_the_index_and_system_catalog_from_the_download_host()
+        {
+            string source = Path.Combine(_Service.DownloadFolder, "source");
+            Directory.CreateDirectory(source);
+            File.Copy(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "TestData", "CatalogIndexPC.xml"), Path.Combine(source, "CatalogIndexPC.xml"));
+            File.WriteAllText(Path.Combine(source, "CatalogPC_0A2B.xml"), _Service.CatalogText);
+            _Service.MakeCab(Path.Combine(_Service.DownloadFolder, "catalog", "CatalogIndexPC.cab"), source, true, "CatalogIndexPC.xml");
+            _Service.MakeCab(Path.Combine(_Service.DownloadFolder, "FOLDER01", "CatalogPC_0A2B.cab"), source, true, "CatalogPC_0A2B.xml");
+
+            ExtendedApplicableUpdatesData scan = _Service.Run<ExtendedApplicableUpdatesData>(update =>
+                update.GetApplicableUpdatesData(UpdateServiceFixture.Client, null, null, null, null, extendedResults: true));
+
+            Assert.Equal(ExtendedApplicableUpdatesData.ScanReturnCodes.Success, scan.GetReturnCode());
+            Assert.Equal(new[] { "AUDIO9500", "BIOS113", "DOCK110", "WIFI22250" }, scan.PdkUpdates.Select(item => item.ReleaseId).OrderBy(id => id));
+            Assert.Contains("/catalog/CatalogIndexPC.cab", _Service.DownloadRequests);
+            Assert.Contains("/FOLDER01/CatalogPC_0A2B.cab", _Service.DownloadRequests);
+        }
+    }
+}
