@@ -42,6 +42,11 @@ namespace Torritix.Obviria.Update.Operations.Tests
             Assert.Equal(ExtensibleApplyResultCode.Success, Assert.Single(applied.UpdateComponentApplyResultList).Code);
             Assert.Equal("1.2.0", _Service.Version("31415"));
 
+            // The scan that includes the ISV-locked components: the dock has what the ISV update installed.
+            ApplicableUpdatesData withLocked = _Service.Run<ApplicableUpdatesData>(update =>
+                update.GetApplicableUpdatesIncludeIsvIgnoreData(UpdateServiceFixture.Client, null, null, new System.Uri(_Service.CatalogFile)));
+            Assert.Equal(new[] { "AUDIO9500", "BIOS113", "WIFI22250" }, withLocked.PdkUpdates.Select(item => item.ReleaseId).OrderBy(id => id));
+
             using (ServiceFactoryPool.Get("Update.Principal").Create<IUpdate>(out var update))
             {
                 ISVComponent locked = Assert.Single(update.GetISVLocks());
