@@ -1,11 +1,13 @@
 // Stand-in for a vendor update package (Dell-style DUP installer) on the stand-in machine.
 //
-// Run as the update service runs a package: "<package>.exe /s /l=<log file>" (silent install with a log), or
-// "/s /e=<folder>" (extract only). The package finds what it is in the stand-in machine file (TORRITIX_MACHINE):
+// Run as the update service runs a package: "<package>.exe /s /l=<log file>" (silent install with a log; a BIOS
+// package also gets "/p=<BIOS password>" when the client passed one), or "/s /e=<folder>" (extract only). The package finds what it is in the stand-in machine file (TORRITIX_MACHINE):
 //   <Packages><Package file="<package file name>" componentID="25393" version="22.240.0.8" exitCode="0" /></Packages>
+// A package with a password="<BIOS password>" attribute (the password the stand-in machine's BIOS has) installs only
+// when its /p= value is that password; otherwise it exits with 7 (wrong password) and changes nothing.
 // A silent install sets the version of the device, BIOS, firmware or application with that componentID to the
 // package's version (unless the exit code is a failure), logs it in the machine's log, and exits with the exit code
-// (installer codes: 0 success, 1 failure, 2 reboot required, 3 not applicable, 6 reboot to continue).
+// (installer codes: 0 success, 1 failure, 2 reboot required, 3 not applicable, 6 reboot to continue, 7 wrong password).
 // A package that is not listed fails with 1.
 using System;
 using System.IO;
@@ -33,6 +35,9 @@ namespace Torritix.Stubs.UpdatePackage
         /// <summary>Installer exit code: installed its first part, continues after a reboot.</summary>
         public const int RebootToContinue = 6;
 
+        /// <summary>Installer exit code: the BIOS password is wrong or missing.</summary>
+        public const int PasswordValidationError = 7;
+
         /// <summary>Runs the package.</summary>
         /// <param name="args">The installer arguments.</param>
         /// <returns>The installer exit code.</returns>
@@ -42,6 +47,7 @@ namespace Torritix.Stubs.UpdatePackage
             bool silent = args.Any(arg => arg.Equals("/s", StringComparison.OrdinalIgnoreCase));
             string logFile = Value(args, "/l=");
             string extractFolder = Value(args, "/e=");
+            string password = Value(args, "/p=");
 
             if (!silent)
             {
@@ -66,6 +72,14 @@ namespace Torritix.Stubs.UpdatePackage
                     machine.Log($"Update package {packageFile}: not a package of this machine");
                     WriteLog(logFile, $"{packageFile} is not a package of this machine");
                     return Failure;
+                }
+
+                string requiredPassword = (string)package.Attribute("password");
+                if (!string.IsNullOrEmpty(requiredPassword) && password != requiredPassword)
+                {
+                    machine.Log($"Update package {packageFile}: the BIOS password is wrong or missing");
+                    WriteLog(logFile, $"{packageFile} exit code {PasswordValidationError}: the BIOS password is wrong or missing");
+                    return PasswordValidationError;
                 }
 
                 string componentId = (string)package.Attribute("componentID");

@@ -47,11 +47,11 @@ namespace Torritix.RALTARIO.CLI.Tests
                 File.Copy(package, Path.Combine(catalogFolder, path), true);
             }
 
-            // The machine copy, with what each package does when it runs (the BIOS asks for a reboot).
+            // The machine copy, with what each package does when it runs (the BIOS needs its password and asks for a reboot).
             string machinePath = Path.Combine(root, "machine.xml");
             XDocument machine = XDocument.Load(Path.Combine(bin, "machine.xml"));
             machine.Root.Add(new XElement("Packages",
-                Package("BIOS113.exe", "159", "1.13.0", 2),
+                Package("BIOS113.exe", "159", "1.13.0", 2, "bios"),
                 Package("WIFI22250.exe", "25393", "22.250.0.1", 0)));
             // A device that only the driver restore updates.
             machine.Root.Element("Devices").Add(new XElement("Device",
@@ -179,9 +179,9 @@ namespace Torritix.RALTARIO.CLI.Tests
             }
         }
 
-        private static XElement Package(string file, string componentId, string version, int exitCode) =>
+        private static XElement Package(string file, string componentId, string version, int exitCode, string password = null) =>
             new XElement("Package", new XAttribute("file", file), new XAttribute("componentID", componentId),
-                new XAttribute("version", version), new XAttribute("exitCode", exitCode));
+                new XAttribute("version", version), new XAttribute("exitCode", exitCode), password == null ? null : new XAttribute("password", password));
 
         private static void CopyFolder(string source, string target)
         {

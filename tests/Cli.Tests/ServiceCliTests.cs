@@ -71,6 +71,11 @@ namespace Torritix.RALTARIO.CLI.Tests
         [Fact]
         public void ApplyUpdates_installs_the_updates_and_returns_the_reboot_code()
         {
+            // Without the BIOS password the BIOS package refuses to install.
+            var refused = this._Service.Cli.Run("/applyUpdates", "-catalogLocation=" + this._Service.CatalogFile, "-updateType=bios");
+            Assert.Contains("BIOS Update failed due to incorrect BIOS Password. Please provide correct BIOS Password and retry.", refused.Output);
+            Assert.Equal("1.12.0", this._Service.Version("159"));
+
             string passwordFolder = Path.Combine(this._Service.Cli.RootPath, "password");
             Assert.Equal(0, this._Service.Cli.Run("/generateEncryptedPassword", "-encryptionKey=Secret12", "-password=bios", "-outputPath=" + passwordFolder).ExitCode);
 

@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Threading;
 using Torritix.Obviria.Configuration;
+using Torritix.Obviria.FrameworkCore.Cryptography;
 using Torritix.Obviria.FrameworkCore.Utility;
 using Torritix.Obviria.Logger;
 using Torritix.Obviria.ServiceShell.Configuration;
@@ -45,8 +47,14 @@ namespace Torritix.Obviria.Update.Operations
         /// <summary>The update package installed its first part; it continues after a reboot.</summary>
         public const int INSTALLER_REBOOT_TO_CONTINUE = 6;
 
+        /// <summary>The BIOS update package refused the BIOS password (wrong or missing).</summary>
+        public const int INSTALLER_PASSWORD_VALIDATION_ERROR = 7;
+
         /// <summary>The arguments an update package runs with: silent, with a log file.</summary>
         public const string INSTALLER_ARGUMENTS = "/s /l=\"{0}\"";
+
+        /// <summary>The argument that gives a BIOS update package the BIOS password.</summary>
+        public const string INSTALLER_BIOS_PASSWORD_ARGUMENT = " /p=\"{0}\"";
 
         #endregion
 
@@ -217,8 +225,8 @@ namespace Torritix.Obviria.Update.Operations
         #region Apply
 
         /// <summary>
-        /// Installs the downloaded updates: each update package runs with the installer arguments and its exit code
-        /// gives its result; plugin updates go to their plugin. Updates that need the power adapter are skipped on
+        /// Installs the downloaded updates: each update package runs with the installer arguments (a BIOS update's
+        /// also with the BIOS password that the client passed encrypted) and its exit code gives its result; plugin updates go to their plugin. Updates that need the power adapter are skipped on
         /// battery; BitLocker is suspended on the OS volume before a BIOS update when asked.
         /// </summary>
         /// <param name="downloadResults">The downloads.</param>
@@ -230,6 +238,7 @@ namespace Torritix.Obviria.Update.Operations
         protected ExtendedUpdatesApplyResult Apply(List<UpdateComponentDownloadResult> downloadResults, CancellationToken cancellationToken, ExtendedApplicableUpdatesData scanResult = null, PluginManager globalPluginManager = null, bool suspendBitLocker = false)
         {
             var results = new List<ExtensibleUpdateComponentApplyResult>();
+            string biosPassword = this.GetBiosPassword();
             int index = 0;
             foreach (UpdateComponentDownloadResult download in downloadResults)
             {
@@ -259,7 +268,7 @@ namespace Torritix.Obviria.Update.Operations
 
                     code = update.PluginId.HasValue
                         ? this.ApplyPluginUpdate(update, globalPluginManager, cancellationToken)
-                        : this.RunInstaller(update, download.LocalFilePath);
+                        : this.RunInstaller(update, download.LocalFilePath, update.ComponentType.Equals(ComponentType.Bios) ? biosPassword : null);
                 }
 
                 if (code == ExtensibleApplyResultCode.PendingReboot)
@@ -307,17 +316,44 @@ namespace Torritix.Obviria.Update.Operations
             }
         }
 
-        private ExtensibleApplyResultCode RunInstaller(TorritixUpdatePackageInfo update, string packageFile)
+        /// <summary>
+        /// Recovers the BIOS password that the client passed encrypted with the apply request (extended parameters
+        /// BIOS_PASSWORD_BLOB and ENCRYPTION_KEY).
+        /// </summary>
+        /// <returns>The password, or null when none was passed or it does not decrypt with the key.</returns>
+        private string GetBiosPassword()
+        {
+            Dictionary<string, object> extendedParameters = (this.Request as UpdatesApplyRequest)?.ExtendedParameters;
+            string passwordBlob = ExtendedParameters.GetValidExtendedParameter<string>(PasswordEncryption.BIOS_PASSWORD_BLOB_PARAMETER, extendedParameters);
+            if (string.IsNullOrEmpty(passwordBlob))
+            {
+                return null;
+            }
+
+            try
+            {
+                return PasswordEncryption.Decrypt(passwordBlob, ExtendedParameters.GetValidExtendedParameter<string>(PasswordEncryption.ENCRYPTION_KEY_PARAMETER, extendedParameters));
+            }
+            catch (Exception ex) when (ex is CryptographicException || ex is ArgumentNullException)
+            {
+                _Logger.Error("The encrypted BIOS password does not decrypt with the encryption key; BIOS updates run without it");
+                return null;
+            }
+        }
+
+        private ExtensibleApplyResultCode RunInstaller(TorritixUpdatePackageInfo update, string packageFile, string biosPassword)
         {
             string logFile = Path.ChangeExtension(packageFile, ".log");
-            var startInfo = new ProcessStartInfo(packageFile, string.Format(INSTALLER_ARGUMENTS, logFile))
+            string arguments = string.Format(INSTALLER_ARGUMENTS, logFile);
+            var startInfo = new ProcessStartInfo(packageFile, biosPassword == null ? arguments : arguments + string.Format(INSTALLER_BIOS_PASSWORD_ARGUMENT, biosPassword))
             {
                 UseShellExecute = false,
                 CreateNoWindow = true,
                 WorkingDirectory = Path.GetDirectoryName(packageFile),
             };
 
-            _Logger.Info($"Installing {update.ReleaseId}: {startInfo.FileName} {startInfo.Arguments}");
+            // The password is never logged.
+            _Logger.Info($"Installing {update.ReleaseId}: {startInfo.FileName} {arguments}{(biosPassword == null ? string.Empty : " with the BIOS password")}");
             try
             {
                 using (Process process = Process.Start(startInfo))
@@ -336,6 +372,8 @@ namespace Torritix.Obviria.Update.Operations
                             return ExtensibleApplyResultCode.PendingReboot;
                         case INSTALLER_SOFT_DEPENDENCY_ERROR:
                             return ExtensibleApplyResultCode.NoLongerApplicable;
+                        case INSTALLER_PASSWORD_VALIDATION_ERROR:
+                            return ExtensibleApplyResultCode.IncorrectBiosPassword;
                         default:
                             return ExtensibleApplyResultCode.Failed;
                     }
