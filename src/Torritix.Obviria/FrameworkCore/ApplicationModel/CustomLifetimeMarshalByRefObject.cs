@@ -28,7 +28,12 @@ namespace Torritix.Obviria.FrameworkCore.ApplicationModel
         /// <param name="owner">The owner, possibly in another application domain; null for none.</param>
         protected CustomLifetimeMarshalByRefObject(CustomLifetimeMarshalByRefObject owner)
         {
-            owner?.AddOwned(this);
+            // A callvirt, not the plain call that "owner?.AddOwned(this)" compiles to: Mono routes only a callvirt on a
+            // transparent proxy into the owner's domain; a plain call runs AddOwned on the proxy itself and blocks in its lock.
+            if (owner != null)
+            {
+                owner.AddOwned(this);
+            }
         }
 
         /// <summary>No lease: the object lives until it is released.</summary>

@@ -1,0 +1,201 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Microsoft.Win32;
+using Torritix.Obviria.FrameworkCore.Utility;
+using Torritix.Obviria.ServiceShell.Configuration;
+using Torritix.Obviria.ServiceShell.Core;
+using Torritix.Obviria.Update;
+using Torritix.Stubs.Machine;
+using Xunit;
+
+namespace Torritix.Obviria.Plugins.Tests
+{
+    /// <summary>
+    /// The global update plugins as the running service loads them: the signed test plugin in the module's Plugins
+    /// folder offers an update that the scan reports.
+    /// </summary>
+    public sealed class PluginServiceTests : IClassFixture<PluginServiceTests.PluginServiceFixture>
+    {
+        private static readonly ApplicationInfo Client = new ApplicationInfo("Torritix Command | Update Plugin Tests", "1.0");
+
+        private readonly PluginServiceFixture _Service;
+
+        public PluginServiceTests(PluginServiceFixture service)
+        {
+            _Service = service;
+        }
+
+        [Fact]
+        public void The_scan_reports_the_update_of_the_signed_plugin_and_none_of_the_tampered_copy()
+        {
+            Assert.True(
+                PluginServiceFixture.WaitFor(() => _Service.ReadLog().Contains("Plugin 'Torritix Test Plugin' [3d6b9c20-5e41-4a8f-b7d2-91c0e4f6a835] loaded"), TimeSpan.FromSeconds(60)),
+                "The plugin did not load:\n" + _Service.ReadLog());
+
+            ExtendedApplicableUpdatesData scan;
+            using (ServiceFactoryPool.Get("Update.Principal").Create<IUpdate>(out var update))
+            {
+                Guid operationId = update.GetApplicableUpdatesData(Client, null, null, new Uri(_Service.CatalogFile), null, extendedResults: true);
+                Assert.True(PluginServiceFixture.WaitFor(() => update.GetOperationProgress(operationId).IsCompleted, TimeSpan.FromMinutes(2)), _Service.ReadLog());
+                scan = (ExtendedApplicableUpdatesData)update.GetOperationResult(operationId);
+            }
+
+            Assert.Equal(ExtendedApplicableUpdatesData.ScanReturnCodes.Success, scan.GetReturnCode());
+            TorritixUpdatePackageInfo pluginUpdate = Assert.Single(scan.PdkUpdates, item => item.PluginId.HasValue);
+            Assert.Equal(new Guid("3d6b9c20-5e41-4a8f-b7d2-91c0e4f6a835"), pluginUpdate.PluginId.Value);
+            Assert.Equal("PLUGIN200", pluginUpdate.ReleaseId);
+            Assert.Equal("2.0.0.1", pluginUpdate.VendorVersion);
+            Assert.Contains(scan.PdkUpdates, item => !item.PluginId.HasValue);
+            Assert.Contains("Torritix.TestPlugin.Tampered.dll' is not loaded because its signature is not valid", _Service.ReadLog());
+        }
+
+        /// <summary>
+        /// Installs the built service shell in a temporary folder with the signed test plugin and its manifest in the
+        /// module's Plugins folder, and a copy of the plugin changed after signing beside it, then starts it under mono-service
+        /// (its own data folder, registry, TCP ports and copy of the stand-in machine). Stops it at the end.
+        /// </summary>
+        public sealed class PluginServiceFixture : IDisposable
+        {
+            public const int TcpBasePort = 47700;
+
+            private readonly string _Root = Path.Combine(Path.GetTempPath(), "plugin-service-" + Guid.NewGuid().ToString("N"));
+
+            private readonly Process _Service;
+
+            public PluginServiceFixture()
+            {
+                string bin = AppDomain.CurrentDomain.BaseDirectory;
+                string install = Path.Combine(_Root, "install");
+                string data = Path.Combine(_Root, "data");
+                LockFile = Path.Combine(_Root, "ServiceShell.lock");
+                CopyFolder(Path.Combine(bin, "ServiceShell"), install);
+
+                string plugins = Path.Combine(install, "Service", "Plugins");
+                Directory.CreateDirectory(plugins);
+                File.Copy(Path.Combine(bin, "TestPlugin", "Torritix.TestPlugin.dll"), Path.Combine(plugins, "Torritix.TestPlugin.dll"));
+
+                // A copy changed after signing (its display name): its signature no longer matches.
+                byte[] tampered = File.ReadAllBytes(Path.Combine(plugins, "Torritix.TestPlugin.dll"));
+                System.Text.Encoding latin1 = System.Text.Encoding.GetEncoding(28591);
+                string name = latin1.GetString(System.Text.Encoding.Unicode.GetBytes("Torritix Test Plugin"));
+                tampered[latin1.GetString(tampered).IndexOf(name, StringComparison.Ordinal) + name.Length - 2] = (byte)'N';
+                File.WriteAllBytes(Path.Combine(plugins, "Torritix.TestPlugin.Tampered.dll"), tampered);
+                File.WriteAllText(Path.Combine(plugins, "TestPlugin.manifest.xml"),
+                    "<Update id=\"6f1e2d3c-4b5a-4978-8695-a4b3c2d1e0f9\" releaseId=\"PLUGIN200\" name=\"Torritix Plugin Tool\" version=\"2.0.0.1\" />");
+
+                CatalogFile = Path.Combine(_Root, "catalog", "Catalog.xml");
+                Directory.CreateDirectory(Path.GetDirectoryName(CatalogFile));
+                File.Copy(Path.Combine(bin, "TestData", "Catalog.xml"), CatalogFile);
+
+                string machine = Path.Combine(_Root, "machine.xml");
+                File.Copy(Path.Combine(bin, "machine.xml"), machine);
+
+                string registry = Path.Combine(_Root, "registry");
+                Directory.CreateDirectory(registry);
+                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registry);
+                Environment.SetEnvironmentVariable(FilePathUtility.DATA_PATH_VARIABLE, data);
+                Environment.SetEnvironmentVariable(MachineFile.PathVariable, machine);
+                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(CommonCfg.REGISTRY_STORAGE_CFG_LOCATION.Substring(5)))
+                {
+                    key.SetValue("TcpBasePort", TcpBasePort);
+                    key.Flush();   // Mono writes its registry files lazily; the service reads them at once.
+                }
+
+                ConfigureConfiguration.Default();
+
+                // In the foreground (--debug), as the README starts it: a daemonized Mono does not see its children exit.
+                var start = new ProcessStartInfo("mono-service", $"--debug -l:\"{LockFile}\" -d:\"{install}\" \"{Path.Combine(install, "ServiceShell.exe")}\"")
+                {
+                    UseShellExecute = false,
+                    WorkingDirectory = install,
+                };
+                start.EnvironmentVariables[FilePathUtility.DATA_PATH_VARIABLE] = data;
+                start.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry;
+                start.EnvironmentVariables[MachineFile.PathVariable] = machine;
+                start.EnvironmentVariables["PATH"] = Path.Combine(install, "Service") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH");
+                _Service = Process.Start(start);
+
+                LogFile = Path.Combine(data, "Torritix", "UpdateService", "Log", "ServiceShell.log");
+                if (!WaitFor(() => ReadLog().Contains("ServiceShell started"), TimeSpan.FromSeconds(60)))
+                {
+                    throw new InvalidOperationException("The service did not start:\n" + ReadLog());
+                }
+            }
+
+            public string CatalogFile { get; }
+
+            public string LockFile { get; }
+
+            public string LogFile { get; }
+
+            public static bool WaitFor(Func<bool> condition, TimeSpan timeout)
+            {
+                Stopwatch waited = Stopwatch.StartNew();
+                while (!condition())
+                {
+                    if (waited.Elapsed > timeout)
+                    {
+                        return false;
+                    }
+
+                    Thread.Sleep(500);
+                }
+
+                return true;
+            }
+
+            public string ReadLog()
+            {
+                try
+                {
+                    using (var stream = new FileStream(LogFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+                    using (var reader = new StreamReader(stream))
+                    {
+                        return reader.ReadToEnd();
+                    }
+                }
+                catch (IOException)
+                {
+                    return string.Empty;
+                }
+            }
+
+            public void Dispose()
+            {
+                if (File.Exists(LockFile))
+                {
+                    int pid = int.Parse(File.ReadAllText(LockFile).Trim());
+                    using (Process kill = Process.Start(new ProcessStartInfo("kill", pid.ToString()) { UseShellExecute = false }))
+                    {
+                        kill.WaitForExit();
+                    }
+
+                    _Service.WaitForExit(30000);
+                }
+
+                _Service.Dispose();
+                Environment.SetEnvironmentVariable(MachineFile.PathVariable, null);
+                try
+                {
+                    Directory.Delete(_Root, true);
+                }
+                catch (IOException)
+                {
+                }
+            }
+
+            private static void CopyFolder(string source, string target)
+            {
+                foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+                {
+                    string copy = file.Replace(source, target);
+                    Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                    File.Copy(file, copy, true);
+                }
+            }
+        }
+    }
+}
