@@ -29,7 +29,7 @@ namespace Torritix.Obviria.Plugins.Tests
         }
 
         [Fact]
-        public void The_scan_reports_the_update_of_the_signed_plugin_and_none_of_the_tampered_copy()
+        public void The_scan_reports_the_update_of_the_signed_plugin_and_none_of_the_tampered_copy_and_the_plugin_installs_it()
         {
             Assert.True(
                 PluginServiceFixture.WaitFor(() => _Service.ReadLog().Contains("Plugin 'Torritix Test Plugin' [3d6b9c20-5e41-4a8f-b7d2-91c0e4f6a835] loaded"), TimeSpan.FromSeconds(60)),
@@ -50,6 +50,17 @@ namespace Torritix.Obviria.Plugins.Tests
             Assert.Equal("2.0.0.1", pluginUpdate.VendorVersion);
             Assert.Contains(scan.PdkUpdates, item => !item.PluginId.HasValue);
             Assert.Contains("Torritix.TestPlugin.Tampered.dll' is not loaded because its signature is not valid", _Service.ReadLog());
+
+            // Applied, the update goes to its plugin, which installs it.
+            ExtendedUpdatesApplyResult applied;
+            using (ServiceFactoryPool.Get("Update.Principal").Create<IUpdate>(out var update))
+            {
+                Guid operationId = update.ApplyUpdates(Client, new[] { pluginUpdate }.ToList(), false, null, new Uri(_Service.CatalogFile), null, false, extendedResults: true);
+                Assert.True(PluginServiceFixture.WaitFor(() => update.GetOperationProgress(operationId).IsCompleted, TimeSpan.FromMinutes(2)), _Service.ReadLog());
+                applied = (ExtendedUpdatesApplyResult)update.GetOperationResult(operationId);
+            }
+
+            Assert.Equal(ExtensibleApplyResultCode.Success, Assert.Single(applied.UpdateComponentApplyResultList, item => item.UpdateComponent.ReleaseId == "PLUGIN200").Code);
         }
 
         /// <summary>

@@ -398,7 +398,7 @@ namespace Torritix.Obviria.Update.Operations
             try
             {
                 var request = new ResponseInfo(new List<ResponseItemInfo> { new ResponseItemInfo(update.DownloadUri, update.ReleaseId, ResponseState.Success) }.AsReadOnly());
-                UpdateInfo updateInfo = hood.Plugin.UpdateAsync(request, new Progress<UpdateProgressInfo>(), cancellationToken).Result;
+                UpdateInfo updateInfo = hood.Plugin.UpdateAsync(request, new MarshalProgress<UpdateProgressInfo>(), cancellationToken).Result;
                 ExtensibleApplyResultCode code;
                 return updateInfo != null && updateInfo.Results.TryGetValue(update.ReleaseId, out code) ? code : ExtensibleApplyResultCode.Failed;
             }
