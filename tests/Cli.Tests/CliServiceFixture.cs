@@ -15,11 +15,17 @@ namespace Torritix.RALTARIO.CLI.Tests
     /// test packages; writes the test catalog with its packages (the signed stand-in update package under each
     /// package's name). The CLI runs against it with the same registry, data folder and machine. Stops it at the end.
     /// </summary>
-    public sealed class CliServiceFixture : IDisposable
+    public class CliServiceFixture : IDisposable
     {
         private static int _Instances;
 
         public CliServiceFixture()
+            : this(new string[0])
+        {
+        }
+
+        /// <summary>Runs the CLI with <paramref name="configure"/> (when given) before the service starts.</summary>
+        protected CliServiceFixture(params string[] configure)
         {
             string bin = AppDomain.CurrentDomain.BaseDirectory;
             string root = Path.Combine(Path.GetTempPath(), "cli-service-" + Guid.NewGuid().ToString("N"));
@@ -61,6 +67,10 @@ namespace Torritix.RALTARIO.CLI.Tests
 
             // Each service of these tests gets ports of its own (one per module endpoint above the base port).
             this.Cli = new CliRunner(root, 47850 + (30 * Interlocked.Increment(ref _Instances)), machinePath);
+            if (configure.Length > 0)
+            {
+                this.Cli.Run(configure);
+            }
 
             string service = Path.Combine(install, "Service");
             var start = new ProcessStartInfo("mono-service", $"--debug -l:\"{this.LockFile}\" -d:\"{install}\" \"{Path.Combine(install, "ServiceShell.exe")}\"")

@@ -1,5 +1,6 @@
 using System.IO;
 using Torritix.Obviria.FrameworkCore.Cryptography;
+using Torritix.Obviria.Protection;
 using Xunit;
 
 namespace Torritix.RALTARIO.CLI.Tests
@@ -70,6 +71,19 @@ namespace Torritix.RALTARIO.CLI.Tests
             Assert.Equal("false", CliRunner.Value(settings, "UpdateType", "IsDriverSelected"));
             Assert.Equal("true", CliRunner.Value(settings, "RecommendedLevel", "IsCriticalUpdatesSelected"));
             Assert.Equal("false", CliRunner.Value(settings, "RecommendedLevel", "IsSecurityUpdatesSelected"));
+        }
+
+        [Fact]
+        public void Configure_biosPassword_stores_the_password_protected_and_an_empty_one_clears_it()
+        {
+            Assert.Equal(0, this._Cli.Run("/configure", "-biosPassword=Test1234").ExitCode);
+            string stored = CliRunner.Value(this._Cli.ExportSettings(), "General", "BiosPassword");
+            Assert.NotEqual("Test1234", stored);
+            Assert.Equal("Test1234", ProtectionUtil.Unprotect(stored));
+
+            Assert.Equal(0, this._Cli.Run("/configure", "-biosPassword=").ExitCode);
+
+            Assert.True(string.IsNullOrEmpty(CliRunner.Value(this._Cli.ExportSettings(), "General", "BiosPassword")));
         }
 
         [Fact]

@@ -101,4 +101,38 @@ namespace Torritix.RALTARIO.CLI.Tests
             Assert.Equal("1.2.0.0", this._Service.Version("40010"));
         }
     }
+
+    /// <summary>
+    /// The service started after /configure -biosPassword stored the BIOS password.
+    /// </summary>
+    public sealed class StoredBiosPasswordFixture : CliServiceFixture
+    {
+        public StoredBiosPasswordFixture()
+            : base("/configure", "-biosPassword=bios")
+        {
+        }
+    }
+
+    /// <summary>
+    /// /applyUpdates without a password on the command line: the BIOS installer gets the stored password.
+    /// </summary>
+    [Collection("Service")]
+    public sealed class ServiceStoredBiosPasswordTests : IClassFixture<StoredBiosPasswordFixture>
+    {
+        private readonly StoredBiosPasswordFixture _Service;
+
+        public ServiceStoredBiosPasswordTests(StoredBiosPasswordFixture service)
+        {
+            this._Service = service;
+        }
+
+        [Fact]
+        public void ApplyUpdates_installs_the_BIOS_with_the_configured_password()
+        {
+            var result = this._Service.Cli.Run("/applyUpdates", "-catalogLocation=" + this._Service.CatalogFile, "-updateType=bios");
+
+            Assert.True(result.ExitCode == 1, result.Output);
+            Assert.Equal("1.13.0", this._Service.Version("159"));
+        }
+    }
 }

@@ -1,4 +1,5 @@
 using System.Windows;
+using Torritix.Obviria.UserSettings.Configuration;
 using Torritix.RALTARIO.ViewModels.Interface;
 
 namespace Torritix.RALTARIO.Views
@@ -17,11 +18,17 @@ namespace Torritix.RALTARIO.Views
         }
 
         /// <summary>
-        /// Clears the BIOS password box.
+        /// Clears the BIOS password box and the stored BIOS password.
         /// </summary>
         public void ClearPwdBox()
         {
             biosPassword.Clear();
+            Settings.General.BiosPassword = string.Empty;
+        }
+
+        private void BiosPassword_LostFocus(object sender, RoutedEventArgs e)
+        {
+            Settings.General.BiosPassword = Settings.EncyptSecureString(biosPassword.SecurePassword);
         }
 
         private void BiosPassword_PasswordChanged(object sender, RoutedEventArgs e)

@@ -9,6 +9,7 @@ using Torritix.Obviria.Configuration;
 using Torritix.Obviria.FrameworkCore.Cryptography;
 using Torritix.Obviria.FrameworkCore.Utility;
 using Torritix.Obviria.Logger;
+using Torritix.Obviria.Protection;
 using Torritix.Obviria.ServiceShell.Configuration;
 using Torritix.Obviria.ServiceShell.Logger;
 using Torritix.Obviria.Transfer;
@@ -318,16 +319,17 @@ namespace Torritix.Obviria.Update.Operations
 
         /// <summary>
         /// Recovers the BIOS password that the client passed encrypted with the apply request (extended parameters
-        /// BIOS_PASSWORD_BLOB and ENCRYPTION_KEY).
+        /// BIOS_PASSWORD_BLOB and ENCRYPTION_KEY), else the one the settings store (<c>Settings.General.BiosPassword</c>).
         /// </summary>
-        /// <returns>The password, or null when none was passed or it does not decrypt with the key.</returns>
+        /// <returns>The password, or null when there is none or it does not decrypt with the key.</returns>
         private string GetBiosPassword()
         {
             Dictionary<string, object> extendedParameters = (this.Request as UpdatesApplyRequest)?.ExtendedParameters;
             string passwordBlob = ExtendedParameters.GetValidExtendedParameter<string>(PasswordEncryption.BIOS_PASSWORD_BLOB_PARAMETER, extendedParameters);
             if (string.IsNullOrEmpty(passwordBlob))
             {
-                return null;
+                string stored = ProtectionUtil.Unprotect(Torritix.Obviria.UserSettings.Configuration.Settings.General.BiosPassword);
+                return string.IsNullOrEmpty(stored) ? null : stored;
             }
 
             try

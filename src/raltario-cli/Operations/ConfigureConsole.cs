@@ -158,13 +158,6 @@ namespace Torritix.RALTARIO.CLI.Operations
         /// </summary>
         private void ChangeSettings()
         {
-            if (_CommandLine.Has(O.BiosPassword))
-            {
-                CliLog.LogInfo("Error: -biosPassword cannot be stored: the settings hold no BIOS password. Use /applyUpdates with -encryptedPassword or -encryptedPasswordFile and -encryptionKey.", true, true);
-                Program.ReturnCode = ReturnCodes.ConfigureSettingsError;
-                return;
-            }
-
             if (_CommandLine.Has(O.RestoreDefaults))
             {
                 ConfigManager.ResetAll(typeof(Settings));
@@ -207,6 +200,10 @@ namespace Torritix.RALTARIO.CLI.Operations
             SetIfGiven(O.UserConsent, value => Settings.General.UserConsent = value);
             SetIfGiven(O.AutoSuspendBitLocker, value => Settings.General.SuspendBitLocker = value);
             SetIfGiven(O.AdvancedDriverRestore, value => Settings.AdvancedDriverRestore.IsAdvancedDriverRestoreEnabled = value);
+            if (_CommandLine.Has(O.BiosPassword))
+            {
+                Settings.General.BiosPassword = Protect(_CommandLine[O.BiosPassword]);
+            }
 
             string downloadLocation = ArgumentValidator.GetFullPath(_CommandLine, O.DownloadLocation);
             if (downloadLocation != null)
@@ -279,15 +276,23 @@ namespace Torritix.RALTARIO.CLI.Operations
 
             if (_CommandLine.Has(O.ProxyPassword))
             {
-                using (var password = new SecureString())
-                {
-                    foreach (char c in _CommandLine[O.ProxyPassword])
-                    {
-                        password.AppendChar(c);
-                    }
+                Settings.General.CustomProxySettings.ProxyAuthentication.Credential = Protect(_CommandLine[O.ProxyPassword]);
+            }
+        }
 
-                    Settings.General.CustomProxySettings.ProxyAuthentication.Credential = Settings.EncyptSecureString(password);
+        /// <summary>
+        /// Encrypts a password as the settings store it; an empty or missing password gives an empty value.
+        /// </summary>
+        private static string Protect(string text)
+        {
+            using (var password = new SecureString())
+            {
+                foreach (char c in text ?? string.Empty)
+                {
+                    password.AppendChar(c);
                 }
+
+                return Settings.EncyptSecureString(password);
             }
         }
 

@@ -139,8 +139,8 @@ namespace Torritix.Obviria.UserSettings.Configuration
         }
 
         /// <summary>
-        /// Encrypts a password for <see cref="General.CustomProxySettings.ProxyAuthentication.Credential"/> with the
-        /// machine's data protection key.
+        /// Encrypts a password for <see cref="General.CustomProxySettings.ProxyAuthentication.Credential"/> or
+        /// <see cref="General.BiosPassword"/> with the machine's data protection key.
         /// </summary>
         /// <param name="secureString">The password.</param>
         /// <returns>The encrypted password as base64 text; empty for an empty password.</returns>
@@ -223,6 +223,16 @@ namespace Torritix.Obviria.UserSettings.Configuration
             public static ConfigValue<bool> SuspendBitLocker
             {
                 get { return _ConfigHandler.Get(true); }
+                set { _ConfigHandler.Set(value); }
+            }
+
+            /// <summary>
+            /// The BIOS password that BIOS updates run with, encrypted by <see cref="Settings.EncyptSecureString"/>;
+            /// empty for none.
+            /// </summary>
+            public static ConfigValue<string> BiosPassword
+            {
+                get { return _ConfigHandler.Get(string.Empty); }
                 set { _ConfigHandler.Set(value); }
             }
 
