@@ -20,12 +20,6 @@ namespace Torritix.Obviria.FrameworkCore.WMI
             _Instance = instance;
         }
 
-        /// <summary>Gets the WMI class name.</summary>
-        public string ManagementClassName => _Instance.ClassName;
-
-        /// <summary>Gets the WMI namespace of the class.</summary>
-        public string OriginatingNamespace => _Namespace;
-
         /// <summary>Gets AdminPasswordStatus.</summary>
         public ushort AdminPasswordStatus => _Instance.Value<ushort>("AdminPasswordStatus");
 

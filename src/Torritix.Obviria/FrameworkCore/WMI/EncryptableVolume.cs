@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -132,7 +131,6 @@ namespace Torritix.Obviria.FrameworkCore.WMI
         /// </summary>
         public enum ProtectionStatusValues
         {
-            Unprotected = 0,
             Protected = 1,
             Indeterminate = 2
         }
@@ -142,12 +140,8 @@ namespace Torritix.Obviria.FrameworkCore.WMI
         /// </summary>
         public enum ConversionStatusValues
         {
-            FullyDecrypted = 0,
-            FullyEncrypted = 1,
             EncryptionInProgress = 2,
-            DecryptionInProgress = 3,
-            EncryptionPaused = 4,
-            DecryptionPaused = 5
+            DecryptionInProgress = 3
         }
 
         /// <summary>

@@ -1,8 +1,6 @@
-using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using Torritix.Obviria.WindowsManagement;
 
 namespace Torritix.Obviria.FrameworkCore.WMI
 {
@@ -83,9 +81,7 @@ namespace Torritix.Obviria.FrameworkCore.WMI
         public enum SystemRestoreEventType
         {
             BEGIN_SYSTEM_CHANGE = 100,
-            END_SYSTEM_CHANGE = 101,
-            BEGIN_NESTED_SYSTEM_CHANGE = 102,
-            END_NESTED_SYSTEM_CHANGE = 103
+            END_SYSTEM_CHANGE = 101
         }
 
         /// <summary>
@@ -93,11 +89,7 @@ namespace Torritix.Obviria.FrameworkCore.WMI
         /// </summary>
         public enum SystemRestorePointType
         {
-            APPLICATION_INSTALL = 0,
-            APPLICATION_UNINSTALL = 1,
-            DEVICE_DRIVER_INSTALL = 10,
-            MODIFY_SETTINGS = 12,
-            CANCELLED_OPERATION = 13
+            DEVICE_DRIVER_INSTALL = 10
         }
 
         /// <summary>

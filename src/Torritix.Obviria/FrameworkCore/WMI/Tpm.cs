@@ -1,8 +1,5 @@
-using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.Linq;
-using Torritix.Obviria.WindowsManagement;
 
 namespace Torritix.Obviria.FrameworkCore.WMI
 {
