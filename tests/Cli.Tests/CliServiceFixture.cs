@@ -6,6 +6,7 @@ using System.Security.Cryptography;
 using System.Threading;
 using System.Xml.Linq;
 using Torritix.Stubs.Machine;
+using Torritix.Tests;
 
 namespace Torritix.RALTARIO.CLI.Tests
 {
@@ -29,9 +30,8 @@ namespace Torritix.RALTARIO.CLI.Tests
         {
             string bin = AppDomain.CurrentDomain.BaseDirectory;
             string root = Path.Combine(Path.GetTempPath(), "cli-service-" + Guid.NewGuid().ToString("N"));
-            string install = Path.Combine(root, "install");
-            this.LockFile = Path.Combine(root, "ServiceShell.lock");
-            CopyFolder(Path.Combine(bin, "ServiceShell"), install);
+            string machinePath = Path.Combine(root, "machine.xml");
+            this._Host = new ServiceHost(root, machinePath);
 
             // The test catalog and its packages.
             string catalogFolder = Path.Combine(root, "catalog");
@@ -54,7 +54,6 @@ namespace Torritix.RALTARIO.CLI.Tests
             }
 
             // The machine copy, with what each package does when it runs (the BIOS needs its password and asks for a reboot).
-            string machinePath = Path.Combine(root, "machine.xml");
             XDocument machine = XDocument.Load(Path.Combine(bin, "machine.xml"));
             machine.Root.Add(new XElement("Packages",
                 Package("BIOS113.exe", "159", "1.13.0", 2, "bios"),
@@ -65,47 +64,22 @@ namespace Torritix.RALTARIO.CLI.Tests
                 new XAttribute("version", "1.0.0.1"), new XAttribute("vendorID", "06CB"), new XAttribute("deviceID", "CE7E")));
             machine.Save(machinePath);
 
-            // Each service of these tests gets ports of its own (one per module endpoint above the base port).
+            // Each service of these tests gets ports of its own (one per module endpoint above the base port). The CLI
+            // runs with the service's registry (root/registry), data folder (root/data) and machine.
             this.Cli = new CliRunner(root, 47850 + (30 * Interlocked.Increment(ref _Instances)), machinePath);
             if (configure.Length > 0)
             {
                 this.Cli.Run(configure);
             }
 
-            string service = Path.Combine(install, "Service");
-            var start = new ProcessStartInfo("mono-service", $"--debug -l:\"{this.LockFile}\" -d:\"{install}\" \"{Path.Combine(install, "ServiceShell.exe")}\"")
-            {
-                UseShellExecute = false,
-                WorkingDirectory = install,
-            };
-            start.EnvironmentVariables["TORRITIX_DATA_PATH"] = this.Cli.DataPath;
-            start.EnvironmentVariables["MONO_REGISTRY_PATH"] = this.Cli.RegistryPath;
-            start.EnvironmentVariables["TORRITIX_MACHINE"] = machinePath;
-            start.EnvironmentVariables["PATH"] = service + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH");
-
-            // --debug keeps mono-service in the foreground: a daemonized (forked) Mono does not see its child processes
-            // (the inventory collector, the packages) exit.
-            this._Service = Process.Start(start);
-
-            Stopwatch waited = Stopwatch.StartNew();
-            while (!this.ReadServiceLog().Contains("ServiceShell started"))
-            {
-                if (waited.Elapsed > TimeSpan.FromSeconds(60))
-                {
-                    throw new InvalidOperationException("The service did not start:\n" + this.ReadServiceLog());
-                }
-
-                Thread.Sleep(200);
-            }
+            this._Host.Start();
         }
 
-        private readonly Process _Service;
+        private readonly ServiceHost _Host;
 
         public CliRunner Cli { get; }
 
         public string CatalogFile { get; }
-
-        public string LockFile { get; }
 
         /// <summary>
         /// Makes a driver library CAB (with gcab) for the stand-in machine's system: its manifest and the touchpad's INF
@@ -131,49 +105,9 @@ namespace Torritix.RALTARIO.CLI.Tests
         public string Version(string componentId) =>
             (string)MachineFile.Load(this.Cli.MachinePath).Items("Devices").Single(device => (string)device.Attribute("componentID") == componentId).Attribute("version");
 
-        public string ReadServiceLog()
-        {
-            try
-            {
-                string log = Path.Combine(this.Cli.DataPath, "Torritix", "UpdateService", "Log", "ServiceShell.log");
-                using (var stream = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
-                using (var reader = new StreamReader(stream))
-                {
-                    return reader.ReadToEnd();
-                }
-            }
-            catch (IOException)
-            {
-                return string.Empty;
-            }
-        }
-
         public void Dispose()
         {
-            if (File.Exists(this.LockFile))
-            {
-                int pid = int.Parse(File.ReadAllText(this.LockFile).Trim());
-                using (Process kill = Process.Start(new ProcessStartInfo("kill", pid.ToString()) { UseShellExecute = false }))
-                {
-                    kill.WaitForExit();
-                }
-
-                Stopwatch waited = Stopwatch.StartNew();
-                while (waited.Elapsed < TimeSpan.FromSeconds(30))
-                {
-                    try
-                    {
-                        Process.GetProcessById(pid).Dispose();
-                        Thread.Sleep(200);
-                    }
-                    catch (ArgumentException)
-                    {
-                        break;
-                    }
-                }
-            }
-
-            this._Service.Dispose();
+            this._Host.Dispose();
             this.Cli.Dispose();
         }
 
@@ -192,15 +126,5 @@ namespace Torritix.RALTARIO.CLI.Tests
         private static XElement Package(string file, string componentId, string version, int exitCode, string password = null) =>
             new XElement("Package", new XAttribute("file", file), new XAttribute("componentID", componentId),
                 new XAttribute("version", version), new XAttribute("exitCode", exitCode), password == null ? null : new XAttribute("password", password));
-
-        private static void CopyFolder(string source, string target)
-        {
-            foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
-            {
-                string copy = file.Replace(source, target);
-                Directory.CreateDirectory(Path.GetDirectoryName(copy));
-                File.Copy(file, copy);
-            }
-        }
     }
 }

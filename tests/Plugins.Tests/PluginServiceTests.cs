@@ -1,14 +1,11 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
-using Microsoft.Win32;
-using Torritix.Obviria.FrameworkCore.Utility;
 using Torritix.Obviria.ServiceShell.Configuration;
 using Torritix.Obviria.ServiceShell.Core;
 using Torritix.Obviria.Update;
 using Torritix.Stubs.Machine;
+using Torritix.Tests;
 using Xunit;
 
 namespace Torritix.Obviria.Plugins.Tests
@@ -74,17 +71,15 @@ namespace Torritix.Obviria.Plugins.Tests
 
             private readonly string _Root = Path.Combine(Path.GetTempPath(), "plugin-service-" + Guid.NewGuid().ToString("N"));
 
-            private readonly Process _Service;
+            private readonly ServiceHost _Host;
 
             public PluginServiceFixture()
             {
                 string bin = AppDomain.CurrentDomain.BaseDirectory;
-                string install = Path.Combine(_Root, "install");
-                string data = Path.Combine(_Root, "data");
-                LockFile = Path.Combine(_Root, "ServiceShell.lock");
-                CopyFolder(Path.Combine(bin, "ServiceShell"), install);
+                string machine = Path.Combine(_Root, "machine.xml");
+                _Host = new ServiceHost(_Root, machine);
 
-                string plugins = Path.Combine(install, "Service", "Plugins");
+                string plugins = Path.Combine(_Host.ServiceFolder, "Plugins");
                 Directory.CreateDirectory(plugins);
                 File.Copy(Path.Combine(bin, "TestPlugin", "Torritix.TestPlugin.dll"), Path.Combine(plugins, "Torritix.TestPlugin.dll"));
 
@@ -101,111 +96,23 @@ namespace Torritix.Obviria.Plugins.Tests
                 Directory.CreateDirectory(Path.GetDirectoryName(CatalogFile));
                 File.Copy(Path.Combine(bin, "TestData", "Catalog.xml"), CatalogFile);
 
-                string machine = Path.Combine(_Root, "machine.xml");
                 File.Copy(Path.Combine(bin, "machine.xml"), machine);
 
-                string registry = Path.Combine(_Root, "registry");
-                Directory.CreateDirectory(registry);
-                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registry);
-                Environment.SetEnvironmentVariable(FilePathUtility.DATA_PATH_VARIABLE, data);
-                Environment.SetEnvironmentVariable(MachineFile.PathVariable, machine);
-                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(CommonCfg.REGISTRY_STORAGE_CFG_LOCATION.Substring(5)))
-                {
-                    key.SetValue("TcpBasePort", TcpBasePort);
-                    key.Flush();   // Mono writes its registry files lazily; the service reads them at once.
-                }
-
+                _Host.ShareEnvironment(TcpBasePort);
                 ConfigureConfiguration.Default();
-
-                // In the foreground (--debug), as the README starts it: a daemonized Mono does not see its children exit.
-                var start = new ProcessStartInfo("mono-service", $"--debug -l:\"{LockFile}\" -d:\"{install}\" \"{Path.Combine(install, "ServiceShell.exe")}\"")
-                {
-                    UseShellExecute = false,
-                    WorkingDirectory = install,
-                };
-                start.EnvironmentVariables[FilePathUtility.DATA_PATH_VARIABLE] = data;
-                start.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry;
-                start.EnvironmentVariables[MachineFile.PathVariable] = machine;
-                start.EnvironmentVariables["PATH"] = Path.Combine(install, "Service") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH");
-                _Service = Process.Start(start);
-
-                LogFile = Path.Combine(data, "Torritix", "UpdateService", "Log", "ServiceShell.log");
-                if (!WaitFor(() => ReadLog().Contains("ServiceShell started"), TimeSpan.FromSeconds(60)))
-                {
-                    throw new InvalidOperationException("The service did not start:\n" + ReadLog());
-                }
+                _Host.Start();
             }
 
             public string CatalogFile { get; }
 
-            public string LockFile { get; }
+            public static bool WaitFor(Func<bool> condition, TimeSpan timeout) => ServiceHost.WaitFor(condition, timeout);
 
-            public string LogFile { get; }
-
-            public static bool WaitFor(Func<bool> condition, TimeSpan timeout)
-            {
-                Stopwatch waited = Stopwatch.StartNew();
-                while (!condition())
-                {
-                    if (waited.Elapsed > timeout)
-                    {
-                        return false;
-                    }
-
-                    Thread.Sleep(500);
-                }
-
-                return true;
-            }
-
-            public string ReadLog()
-            {
-                try
-                {
-                    using (var stream = new FileStream(LogFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
-                    using (var reader = new StreamReader(stream))
-                    {
-                        return reader.ReadToEnd();
-                    }
-                }
-                catch (IOException)
-                {
-                    return string.Empty;
-                }
-            }
+            public string ReadLog() => _Host.ReadLog();
 
             public void Dispose()
             {
-                if (File.Exists(LockFile))
-                {
-                    int pid = int.Parse(File.ReadAllText(LockFile).Trim());
-                    using (Process kill = Process.Start(new ProcessStartInfo("kill", pid.ToString()) { UseShellExecute = false }))
-                    {
-                        kill.WaitForExit();
-                    }
-
-                    _Service.WaitForExit(30000);
-                }
-
-                _Service.Dispose();
+                _Host.Dispose();
                 Environment.SetEnvironmentVariable(MachineFile.PathVariable, null);
-                try
-                {
-                    Directory.Delete(_Root, true);
-                }
-                catch (IOException)
-                {
-                }
-            }
-
-            private static void CopyFolder(string source, string target)
-            {
-                foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
-                {
-                    string copy = file.Replace(source, target);
-                    Directory.CreateDirectory(Path.GetDirectoryName(copy));
-                    File.Copy(file, copy, true);
-                }
             }
         }
     }

@@ -7,11 +7,11 @@ using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Threading;
 using System.Xml.Linq;
-using Torritix.Obviria.FrameworkCore.Utility;
 using Torritix.Obviria.ServiceShell.Configuration;
 using Torritix.Obviria.ServiceShell.Core;
 using Torritix.Obviria.Update;
 using Torritix.Stubs.Machine;
+using Torritix.Tests;
 
 namespace Torritix.Obviria.Update.Operations.Tests
 {
@@ -34,7 +34,7 @@ namespace Torritix.Obviria.Update.Operations.Tests
 
         public static readonly ApplicationInfo Client = new ApplicationInfo("Torritix Command | Update Tests", "1.0");
 
-        private readonly Process _ServiceProcess;
+        private readonly ServiceHost _Host;
 
         private readonly HttpListener _DownloadHost = new HttpListener();
 
@@ -43,10 +43,9 @@ namespace Torritix.Obviria.Update.Operations.Tests
         public UpdateServiceFixture()
         {
             string bin = AppDomain.CurrentDomain.BaseDirectory;
-            string install = Path.Combine(_Root, "install");
-            string data = Path.Combine(_Root, "data");
-            LockFile = Path.Combine(_Root, "ServiceShell.lock");
-            CopyFolder(Path.Combine(bin, "ServiceShell"), install);
+            string machineFolder = Path.Combine(_Root, "machine");
+            MachinePath = Path.Combine(machineFolder, "machine.xml");
+            _Host = new ServiceHost(_Root, MachinePath, RegistryFolder);
 
             // The test catalog and its packages: the stand-in update package under each package's name.
             CatalogFolder = Path.Combine(_Root, "catalog");
@@ -69,9 +68,7 @@ namespace Torritix.Obviria.Update.Operations.Tests
             }
 
             // The machine copy, with what each package does when it runs.
-            string machineFolder = Path.Combine(_Root, "machine");
             Directory.CreateDirectory(machineFolder);
-            MachinePath = Path.Combine(machineFolder, "machine.xml");
             XDocument machine = XDocument.Load(Path.Combine(bin, "machine.xml"));
             machine.Root.Add(new XElement(
                 "Packages",
@@ -90,14 +87,7 @@ namespace Torritix.Obviria.Update.Operations.Tests
 
             // A registry of its own with a free TCP base port of its own, apart from other services that tests start;
             // one for the test run, as Mono keeps the registry folder that it opened first.
-            string registry = RegistryFolder;
-            Directory.CreateDirectory(registry);
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registry);
-            using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(CommonCfg.REGISTRY_STORAGE_CFG_LOCATION.Substring(5)))
-            {
-                key.SetValue("TcpBasePort", TcpBasePort);
-                key.Flush();   // Mono writes its registry files lazily; the service reads them at once.
-            }
+            _Host.ShareEnvironment(TcpBasePort);
 
             // The download host: the files of DownloadFolder over HTTP on a free port of 127.0.0.1.
             DownloadFolder = Path.Combine(_Root, "downloads");
@@ -110,38 +100,10 @@ namespace Torritix.Obviria.Update.Operations.Tests
             {
                 key.SetValue("DownloadHost", DownloadHost);
                 key.SetValue("DownloadProtocol", "HTTP");
-                key.Flush();
             }
 
-            Environment.SetEnvironmentVariable(FilePathUtility.DATA_PATH_VARIABLE, data);
-            Environment.SetEnvironmentVariable(MachineFile.PathVariable, MachinePath);
             ConfigureConfiguration.Default();
-
-            // expand.exe beside the module is found on the PATH, as Windows finds it in System32.
-            string service = Path.Combine(install, "Service");
-            // In the foreground (--debug), as the README starts it: a daemonized Mono does not see its children exit.
-            var start = new ProcessStartInfo("mono-service", $"--debug -l:\"{LockFile}\" -d:\"{install}\" \"{Path.Combine(install, "ServiceShell.exe")}\"")
-            {
-                UseShellExecute = false,
-                WorkingDirectory = install,
-            };
-            start.EnvironmentVariables[FilePathUtility.DATA_PATH_VARIABLE] = data;
-            start.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry;
-            start.EnvironmentVariables[MachineFile.PathVariable] = MachinePath;
-            start.EnvironmentVariables["PATH"] = service + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH");
-            _ServiceProcess = Process.Start(start);
-
-            LogFolder = Path.Combine(data, "Torritix", "UpdateService", "Log");
-            Stopwatch waited = Stopwatch.StartNew();
-            while (!ReadLog("ServiceShell.log").Contains("ServiceShell started"))
-            {
-                if (waited.Elapsed > TimeSpan.FromSeconds(60))
-                {
-                    throw new InvalidOperationException("The service did not start:\n" + ReadLog("ServiceShell.log"));
-                }
-
-                Thread.Sleep(200);
-            }
+            _Host.Start();
         }
 
         public string CatalogFolder { get; }
@@ -164,10 +126,6 @@ namespace Torritix.Obviria.Update.Operations.Tests
         public string CatalogFile { get; }
 
         public string MachinePath { get; }
-
-        public string LockFile { get; }
-
-        public string LogFolder { get; }
 
         /// <summary>
         /// Makes a driver library CAB (with gcab): its manifest for a system and one driver, the touchpad's INF of a
@@ -220,7 +178,7 @@ namespace Torritix.Obviria.Update.Operations.Tests
 
                     if (waited.Elapsed > TimeSpan.FromMinutes(2))
                     {
-                        throw new TimeoutException("The operation did not end:\n" + ReadLog("ServiceShell.log"));
+                        throw new TimeoutException("The operation did not end:\n" + _Host.ReadLog());
                     }
 
                     // As the clients poll: once a second.
@@ -229,57 +187,11 @@ namespace Torritix.Obviria.Update.Operations.Tests
             }
         }
 
-        public string ReadLog(string name)
-        {
-            try
-            {
-                using (var stream = new FileStream(Path.Combine(LogFolder, name), FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
-                using (var reader = new StreamReader(stream))
-                {
-                    return reader.ReadToEnd();
-                }
-            }
-            catch (IOException)
-            {
-                return string.Empty;
-            }
-        }
-
         public void Dispose()
         {
-            if (File.Exists(LockFile))
-            {
-                int pid = int.Parse(File.ReadAllText(LockFile).Trim());
-                using (Process kill = Process.Start(new ProcessStartInfo("kill", pid.ToString()) { UseShellExecute = false }))
-                {
-                    kill.WaitForExit();
-                }
-
-                Stopwatch waited = Stopwatch.StartNew();
-                while (waited.Elapsed < TimeSpan.FromSeconds(30))
-                {
-                    try
-                    {
-                        Process.GetProcessById(pid).Dispose();
-                        Thread.Sleep(200);
-                    }
-                    catch (ArgumentException)
-                    {
-                        break;
-                    }
-                }
-            }
-
-            _ServiceProcess.Dispose();
+            _Host.Dispose();
             _DownloadHost.Close();
             Environment.SetEnvironmentVariable(MachineFile.PathVariable, null);
-            try
-            {
-                Directory.Delete(_Root, true);
-            }
-            catch (IOException)
-            {
-            }
         }
 
         private static int FreePort()
@@ -340,15 +252,5 @@ namespace Torritix.Obviria.Update.Operations.Tests
 
         private static XElement Package(string file, string componentId, string version, int exitCode) =>
             new XElement("Package", new XAttribute("file", file), new XAttribute("componentID", componentId), new XAttribute("version", version), new XAttribute("exitCode", exitCode));
-
-        private static void CopyFolder(string source, string target)
-        {
-            foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
-            {
-                string copy = file.Replace(source, target);
-                Directory.CreateDirectory(Path.GetDirectoryName(copy));
-                File.Copy(file, copy);
-            }
-        }
     }
 }
