@@ -179,6 +179,11 @@ namespace Torritix.Obviria.ServiceShell.Loader
 
             serviceHost.Description.Behaviors.Add(new CallTrackingBehavior(this));
             this._ServiceHosts.Add(serviceHost);
+
+            // Under Mono each endpoint's TCP listener holds a thread-pool thread in accept: keep as many more threads at
+            // hand, or the operations' queued work (downloads, timers) waits until a listener closes.
+            ThreadPool.GetMinThreads(out int workerThreads, out int completionPortThreads);
+            ThreadPool.SetMinThreads(workerThreads + endpoints.Count, completionPortThreads);
             serviceHost.Open();
 
             _Logger.Debug($"Service '{serviceType.FullName}' of '{this.ModuleName}' is open");
