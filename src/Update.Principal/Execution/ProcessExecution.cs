@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Threading;
 using System.Threading.Tasks;
 using Torritix.Obviria.Logger;
 
@@ -51,11 +50,9 @@ namespace Torritix.Obviria.Execution
         public string StandardExecutionOutput { get; private set; }
 
         /// <inheritdoc/>
-        /// <remarks>The run and the reading of its output wait on threads of their own, not on the thread pool: under Mono the
-        /// WCF listeners hold the pool's threads and a queued work item can wait there for minutes.</remarks>
         public Task<ExecutionStatus> StartAsync()
         {
-            return OnOwnThread(Start);
+            return Task.Run(() => Start());
         }
 
         /// <inheritdoc/>
@@ -80,8 +77,8 @@ namespace Torritix.Obviria.Execution
             {
                 using (var process = Process.Start(startInfo))
                 {
-                    Task<string> output = _redirectOutput ? OnOwnThread(process.StandardOutput.ReadToEnd) : Task.FromResult(string.Empty);
-                    Task<string> error = _redirectOutput ? OnOwnThread(process.StandardError.ReadToEnd) : Task.FromResult(string.Empty);
+                    Task<string> output = _redirectOutput ? process.StandardOutput.ReadToEndAsync() : Task.FromResult(string.Empty);
+                    Task<string> error = _redirectOutput ? process.StandardError.ReadToEndAsync() : Task.FromResult(string.Empty);
 
                     process.WaitForExit();
                     if (_shouldWaitForOutputBufferEOF)
@@ -105,11 +102,6 @@ namespace Torritix.Obviria.Execution
 
             _Logger.Debug($"[{ExecutableBinaryPath} {Arguments}] exited with code {ExitCode}");
             return ExitCode == 0 ? ExecutionStatus.Complete : ExecutionStatus.Failed;
-        }
-
-        private static Task<T> OnOwnThread<T>(Func<T> function)
-        {
-            return Task.Factory.StartNew(function, CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default);
         }
     }
 }
