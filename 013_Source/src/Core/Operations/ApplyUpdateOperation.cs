@@ -126,7 +126,7 @@ namespace Torritix.Obviria.Update.Operations
                 var suppressNotification = false;
                 var suspendBitLocker = (bool)Settings.General.SuspendBitLocker;
 
-                RemoteFile.baseDownloadLocation = "downloads.torritix.com";
+                RemoteFile.baseDownloadLocation = ServiceCfg.DownloadHost;
 
                 if (ExtendedParameters.CheckExtendedParamsExists(this._ExtendedParameters))
                 {
@@ -385,7 +385,7 @@ namespace Torritix.Obviria.Update.Operations
             }
             finally
             {
-                RemoteFile.baseDownloadLocation = "downloads.torritix.com";
+                RemoteFile.baseDownloadLocation = ServiceCfg.DownloadHost;
             }
         }
 

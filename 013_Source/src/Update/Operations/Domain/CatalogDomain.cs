@@ -827,7 +827,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
 
             if (string.IsNullOrEmpty(baseLocationAccessProtocols))
             {
-                if ("downloads.torritix.com".Equals(baseLocation))
+                if (RemoteFile.baseDownloadLocation.Equals(baseLocation))
                 {
                     baseLocationAccessProtocols = RemoteFile.GetDefaultProtocol();
                 }
@@ -885,7 +885,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
         /// </summary>
         public static bool IsBaseLocationAValidDirectory(string baseLocation, string localCatalogPath)
         {
-            if ("downloads.torritix.com".Equals(baseLocation))
+            if (RemoteFile.baseDownloadLocation.Equals(baseLocation))
             {
                 _Logger.Debug($"'baseLocation' is a valid with value: [{baseLocation}]");
                 return true;
