@@ -242,6 +242,13 @@ namespace Torritix.Obviria.Update.Operations
             var results = new ExtendedApplicableUpdatesData();
             this.EnterStage(ProgressStage.PrepareOTBA, "Preparing the ISV catalog");
             string isvCatalogPath = CatalogDomain.GetIsvCatalog(this.ApplicationName, this.ProxyInfo, cancellationToken);
+            if (string.IsNullOrEmpty(isvCatalogPath))
+            {
+                results.SetScanAuxiliaryFlags(ExtendedApplicableUpdatesData.AuxiliaryScanCodes.CATALOG_READ);
+                _Logger.Warn($"ISV scan result {results.GetReturnCode()}: the ISV catalog could not be obtained");
+                return new List<IsvDevice>();
+            }
+
             string inventoryFile = InventoryDomain.GetLatestInventoryXmlFile(this.ApplicationName, cancellationToken, this.UpdateStage);
             this.ExitStage(ProgressStage.PrepareOTBA);
 
