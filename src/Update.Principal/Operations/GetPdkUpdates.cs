@@ -85,8 +85,10 @@ namespace Torritix.Obviria.Update.Operations
                 cancellationToken,
                 true);
 
-            int scanned = results.PdkUpdates.Count;
-            var filtered = Applicability.ApplyFilter(results.PdkUpdates, this._Filter);
+            // The ISV-locked components stay out; the ISV scan and GetUpdatesIncludingIsvIgnore still report them.
+            var unlocked = Applicability.RemoveIsvLocks(results.PdkUpdates);
+            int scanned = unlocked.Count;
+            var filtered = Applicability.ApplyFilter(unlocked, this._Filter);
             _Logger.Info($"Updates after applying the filter: [{filtered.Count}] of [{scanned}]");
             if (scanned > 0 && filtered.Count == 0)
             {
