@@ -77,7 +77,8 @@ namespace Torritix.Obviria.Update.Operations.Tests
                 Package("WIFI22200.exe", "25393", "22.200.0.6", 0),
                 Package("AUDIO9500.exe", "26841", "6.0.9500.1", 1),
                 Package("DOCK110.exe", "31415", "1.1.0", 0),
-                Package("ISVDOCK120.exe", "31415", "1.2.0", 0)));
+                Package("ISVDOCK120.exe", "31415", "1.2.0", 0),
+                Package("ISVWIFI22220.exe", "25393", "22.220.0.1", 0)));
             // A device that only the driver restore updates.
             machine.Root.Element("Devices").Add(new XElement(
                 "Device",
