@@ -58,14 +58,23 @@ namespace Torritix.Obviria.Update.Operations.Tests
         }
 
         [Fact]
+        public void Scan_that_disables_the_online_catalog_does_without_it_for_that_scan_only()
+        {
+            PublishOnlineCatalog();
+            var disabled = new System.Collections.Generic.Dictionary<string, object> { { "IS_DEFAULT_SOURCE_LOCATION", false } };
+
+            ExtendedApplicableUpdatesData scan = _Service.Run<ExtendedApplicableUpdatesData>(update =>
+                update.GetApplicableUpdatesData(UpdateServiceFixture.Client, null, null, null, disabled, extendedResults: true));
+            Assert.Equal(ExtendedApplicableUpdatesData.ScanReturnCodes.NoAvailableCatalog, scan.GetReturnCode());
+
+            // The next operation takes the stored setting again: the online catalog.
+            Assert.NotEmpty(_Service.Run<ApplicableUpdatesData>(update => update.GetApplicableUpdatesIncludeIsvIgnoreData(UpdateServiceFixture.Client)).PdkUpdates);
+        }
+
+        [Fact]
         public void Scan_without_a_catalog_takes_the_index_and_system_catalog_from_the_download_host()
         {
-            string source = Path.Combine(_Service.DownloadFolder, "source");
-            Directory.CreateDirectory(source);
-            File.Copy(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "TestData", "CatalogIndexPC.xml"), Path.Combine(source, "CatalogIndexPC.xml"));
-            File.WriteAllText(Path.Combine(source, "CatalogPC_0A2B.xml"), _Service.CatalogText);
-            _Service.MakeCab(Path.Combine(_Service.DownloadFolder, "catalog", "CatalogIndexPC.cab"), source, true, "CatalogIndexPC.xml");
-            _Service.MakeCab(Path.Combine(_Service.DownloadFolder, "FOLDER01", "CatalogPC_0A2B.cab"), source, true, "CatalogPC_0A2B.xml");
+            PublishOnlineCatalog();
 
             ExtendedApplicableUpdatesData scan = _Service.Run<ExtendedApplicableUpdatesData>(update =>
                 update.GetApplicableUpdatesData(UpdateServiceFixture.Client, null, null, null, null, extendedResults: true));
@@ -74,6 +83,17 @@ namespace Torritix.Obviria.Update.Operations.Tests
             Assert.Equal(new[] { "AUDIO9500", "BIOS113", "DOCK110", "WIFI22250" }, scan.PdkUpdates.Select(item => item.ReleaseId).OrderBy(id => id));
             Assert.Contains("/catalog/CatalogIndexPC.cab", _Service.DownloadRequests);
             Assert.Contains("/FOLDER01/CatalogPC_0A2B.cab", _Service.DownloadRequests);
+        }
+
+        /// <summary>Puts the index and the system catalog (the test catalog), signed, on the download host.</summary>
+        private void PublishOnlineCatalog()
+        {
+            string source = Path.Combine(_Service.DownloadFolder, "source");
+            Directory.CreateDirectory(source);
+            File.Copy(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "TestData", "CatalogIndexPC.xml"), Path.Combine(source, "CatalogIndexPC.xml"), true);
+            File.WriteAllText(Path.Combine(source, "CatalogPC_0A2B.xml"), _Service.CatalogText);
+            _Service.MakeCab(Path.Combine(_Service.DownloadFolder, "catalog", "CatalogIndexPC.cab"), source, true, "CatalogIndexPC.xml");
+            _Service.MakeCab(Path.Combine(_Service.DownloadFolder, "FOLDER01", "CatalogPC_0A2B.cab"), source, true, "CatalogPC_0A2B.xml");
         }
     }
 }

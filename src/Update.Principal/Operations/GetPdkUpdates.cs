@@ -74,6 +74,7 @@ namespace Torritix.Obviria.Update.Operations
         protected override OperationResult Main(CancellationToken cancellationToken)
         {
             ApplyUpdateOperation.LogExtendedParameters(this._ExtendedParameters);
+            InventoryDomain.IsDefaultSourceLocationFromApi = ExtendedParameters.GetValidExtendedParameter<bool?>("IS_DEFAULT_SOURCE_LOCATION", this._ExtendedParameters);
 
             // A new scan is made: the cache serves the validation of a following apply.
             var results = (ExtendedApplicableUpdatesData)this.GetPdkUpdatesWithCaching(

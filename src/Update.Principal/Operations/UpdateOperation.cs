@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading;
 using Torritix.Obviria.Configuration;
 using Torritix.Obviria.Logger;
+using Torritix.Obviria.Update.Operations.Domain;
 
 namespace Torritix.Obviria.Update.Operations
 {
@@ -202,6 +203,11 @@ namespace Torritix.Obviria.Update.Operations
                 _Logger.Error($"Operation {this.InvocationName} [{this.OperationId}] failed", ex);
                 this.SetProgress(progress => progress.IsFaulted = true, monitor => monitor.ProgressFaulted = true);
                 throw;
+            }
+            finally
+            {
+                // The client's choice of the on-line catalog holds for its operation only.
+                InventoryDomain.IsDefaultSourceLocationFromApi = null;
             }
         }
 

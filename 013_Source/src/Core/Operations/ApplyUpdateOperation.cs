@@ -140,6 +140,9 @@ namespace Torritix.Obviria.Update.Operations
                     var suspendBitLockerParameter = ExtendedParameters.GetValidExtendedParameter("SUSPEND_BITLOCKER", this._ExtendedParameters);
                     suspendBitLocker = suspendBitLockerParameter != null ? (bool)suspendBitLockerParameter : (bool)Settings.General.SuspendBitLocker;
 
+                    // If the client chose for this operation whether the on-line catalog is used...
+                    InventoryDomain.IsDefaultSourceLocationFromApi = ExtendedParameters.GetValidExtendedParameter<bool?>("IS_DEFAULT_SOURCE_LOCATION", this._ExtendedParameters);
+
                     // If user has specified a downloads base URI...
                     var downloadsBaseURIParameter = ExtendedParameters.GetValidExtendedParameter("BASE_DOWNLOAD_LOCATION", this._ExtendedParameters);
 
