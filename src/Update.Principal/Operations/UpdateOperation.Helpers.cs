@@ -62,8 +62,18 @@ namespace Torritix.Obviria.Update.Operations
         /// <summary>The updates that wait for a reboot to continue (set by <see cref="Apply"/>).</summary>
         private readonly List<TorritixUpdatePackageInfo> _PendingRebootUpdates = new List<TorritixUpdatePackageInfo>();
 
-        /// <summary>Gets the folder the update packages are downloaded to.</summary>
-        protected static string DownloadFolder => Path.Combine(FilePathUtility.TempPath, "Downloads");
+        /// <summary>
+        /// Gets the folder the update packages are downloaded to: the user's download location
+        /// (<c>Settings.General.DownloadPath</c>) when one is set, otherwise one under the service's temporary folder.
+        /// </summary>
+        protected static string DownloadFolder
+        {
+            get
+            {
+                var downloadPath = (string)Torritix.Obviria.UserSettings.Configuration.Settings.General.DownloadPath;
+                return string.IsNullOrWhiteSpace(downloadPath) ? Path.Combine(FilePathUtility.TempPath, "Downloads") : downloadPath;
+            }
+        }
 
         #region Download
 
