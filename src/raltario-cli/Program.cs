@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
@@ -41,6 +42,11 @@ namespace Torritix.RALTARIO.CLI
         /// </summary>
         private const string RALTARIO_CFG_REGISTRY_KEY = @"HKEY_LOCAL_MACHINE\SOFTWARE\Torritix\UpdateService\Clients\CommandUpdate\Preferences\Cfg";
 
+        /// <summary>
+        /// The options whose values are passwords or keys: the log shows them without their values.
+        /// </summary>
+        private static readonly string[] SecretOptions = { O.Password, O.EncryptionKey, O.EncryptedPassword, O.BiosPassword, O.ProxyPassword };
+
         private static volatile bool _IsCancellationRequested;
 
         private static volatile bool _IsCommandRunning;
@@ -77,7 +83,7 @@ namespace Torritix.RALTARIO.CLI
         {
             AppDomain.CurrentDomain.AssemblyResolve += ResolveStandIns;
             ConfigureLog();
-            _Logger.Info("raltario-cli started: " + string.Join(" ", args));
+            _Logger.Info("raltario-cli started: " + string.Join(" ", args.Select(HideSecret)));
 
             CommandLine commandLine;
             try
@@ -340,6 +346,17 @@ namespace Torritix.RALTARIO.CLI
                 Layout = new PatternLayout(PatternLayout.DefaultPattern),
                 FilterList = { new LevelRangeFilter { LogLevelMin = LogLevel.Debug, LogLevelMax = LogLevel.Fatal } },
             });
+        }
+
+        /// <summary>
+        /// Returns an argument for the log: an option of <see cref="SecretOptions"/> without its value.
+        /// </summary>
+        private static string HideSecret(string argument)
+        {
+            int separator = argument.IndexOf('=');
+            bool isSecret = argument.StartsWith("-", StringComparison.Ordinal) && separator > 0
+                && SecretOptions.Any(option => string.Equals(option, argument.Substring(1, separator - 1), StringComparison.OrdinalIgnoreCase));
+            return isSecret ? argument.Substring(0, separator + 1) + "***" : argument;
         }
 
         /// <summary>
