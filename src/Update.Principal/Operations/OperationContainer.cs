@@ -63,7 +63,7 @@ namespace Torritix.Obviria.Update.Operations
                 operation.OperationId = operationId;
 
                 this._Monitor.ScheduledAction = isScheduledAction;
-                this._Monitor.SetBusy(operation.InvocationName);
+                this._Monitor.SetBusy($"{ServiceStateMonitor.OPERATION_NAME}={operation.InvocationName},{ServiceStateMonitor.OWNER}={operation.ApplicationName}");
                 this._Monitor.SendOperationStartNotification(operationId, operation.InvocationName);
 
                 var running = new RunningOperation(operation);
