@@ -5,6 +5,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading;
 using System.Xml.Linq;
+using Torritix.Obviria.Configuration;
 using Torritix.Obviria.Update;
 using Torritix.RALTARIO.CLI.Log;
 
@@ -177,6 +178,11 @@ namespace Torritix.RALTARIO.CLI.Operations
                 CliLog.LogDebug(errorCode, null);
                 CliLog.LogInfo("The scan operation was canceled.", false, true);
                 Program.ReturnCode = ReturnCodes.ScanCancelledError;
+            }
+            else if (ServiceBlockedException.IsExceptionServiceInit(ex) && ServiceStateMonitor.IsRebootNeeded(StateMonitorFactory.GetInstance().CurrentServiceState))
+            {
+                CliLog.LogInfo("A previous operation requires a system reboot to complete. You may execute this command after the system has restarted.", false, true);
+                Program.ReturnCode = ReturnCodes.RebootPendingError;
             }
             else if (ServiceBlockedException.IsExceptionServiceInit(ex) || UpdateCliModel.CheckIfServiceStopped())
             {
