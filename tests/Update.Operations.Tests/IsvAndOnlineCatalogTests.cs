@@ -75,19 +75,23 @@ namespace Torritix.Obviria.Update.Operations.Tests
         }
 
         [Fact]
+        public void Scan_that_disables_the_online_catalog_does_without_it_for_that_scan_only()
+        {
+            PublishOnlineCatalog();
+            var disabled = new System.Collections.Generic.Dictionary<string, object> { { "IS_DEFAULT_SOURCE_LOCATION", false } };
+
+            ExtendedApplicableUpdatesData scan = _Service.Run<ExtendedApplicableUpdatesData>(update =>
+                update.GetApplicableUpdatesData(UpdateServiceFixture.Client, null, null, null, disabled, extendedResults: true));
+            Assert.Equal(ExtendedApplicableUpdatesData.ScanReturnCodes.NoAvailableCatalog, scan.GetReturnCode());
+
+            // The next operation takes the stored setting again: the online catalog.
+            Assert.NotEmpty(_Service.Run<ApplicableUpdatesData>(update => update.GetApplicableUpdatesIncludeIsvIgnoreData(UpdateServiceFixture.Client)).PdkUpdates);
+        }
+
+        [Fact]
         public void Online_scan_apply_and_a_second_scan_take_the_catalogs_and_the_package_from_the_download_host()
         {
-            // The system catalog names the vendor's host, as the online one does, and the dock firmware with its package's hash.
-            string source = Path.Combine(_Service.DownloadFolder, "source");
-            Directory.CreateDirectory(source);
-            Directory.CreateDirectory(Path.Combine(_Service.DownloadFolder, "packages"));
-            File.Copy(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "UpdatePackage.exe"), Path.Combine(_Service.DownloadFolder, "packages", "DOCK110.exe"));
-            File.Copy(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "TestData", "CatalogIndexPC.xml"), Path.Combine(source, "CatalogIndexPC.xml"));
-            File.WriteAllText(Path.Combine(source, "CatalogPC_0A2B.xml"), _Service.CatalogText
-                .Replace("baseLocation=\"\" baseLocationAccessProtocols=\"FILE\"", "baseLocation=\"downloads.vendor.example\" baseLocationAccessProtocols=\"HTTP\"")
-                .Replace(new string('0', 64), _Service.FillIn("{HASH}")));
-            _Service.MakeCab(Path.Combine(_Service.DownloadFolder, "catalog", "CatalogIndexPC.cab"), source, true, "CatalogIndexPC.xml");
-            _Service.MakeCab(Path.Combine(_Service.DownloadFolder, "FOLDER01", "CatalogPC_0A2B.cab"), source, true, "CatalogPC_0A2B.xml");
+            PublishOnlineCatalog();
 
             ExtendedApplicableUpdatesData scan = _Service.Run<ExtendedApplicableUpdatesData>(update =>
                 update.GetApplicableUpdatesData(UpdateServiceFixture.Client, null, null, null, null, extendedResults: true));
@@ -118,6 +122,24 @@ namespace Torritix.Obviria.Update.Operations.Tests
             File.WriteAllText(Path.Combine(folder, "ISVCatalogPC.xml"), _Service.FillIn(File.ReadAllText(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "TestData", testData))
                 .Replace("{HOST}", _Service.DownloadHost)));
             _Service.MakeCab(Path.Combine(folder, "ISVCatalogPC.cab"), folder, false, "ISVCatalogPC.xml");
+        }
+
+        /// <summary>
+        /// Puts the index and the system catalog (the test catalog), signed, on the download host; the system catalog names
+        /// the vendor's host, as the online one does, and the dock firmware with its package's hash.
+        /// </summary>
+        private void PublishOnlineCatalog()
+        {
+            string source = Path.Combine(_Service.DownloadFolder, "source");
+            Directory.CreateDirectory(source);
+            Directory.CreateDirectory(Path.Combine(_Service.DownloadFolder, "packages"));
+            File.Copy(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "UpdatePackage.exe"), Path.Combine(_Service.DownloadFolder, "packages", "DOCK110.exe"), true);
+            File.Copy(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "TestData", "CatalogIndexPC.xml"), Path.Combine(source, "CatalogIndexPC.xml"), true);
+            File.WriteAllText(Path.Combine(source, "CatalogPC_0A2B.xml"), _Service.CatalogText
+                .Replace("baseLocation=\"\" baseLocationAccessProtocols=\"FILE\"", "baseLocation=\"downloads.vendor.example\" baseLocationAccessProtocols=\"HTTP\"")
+                .Replace(new string('0', 64), _Service.FillIn("{HASH}")));
+            _Service.MakeCab(Path.Combine(_Service.DownloadFolder, "catalog", "CatalogIndexPC.cab"), source, true, "CatalogIndexPC.xml");
+            _Service.MakeCab(Path.Combine(_Service.DownloadFolder, "FOLDER01", "CatalogPC_0A2B.cab"), source, true, "CatalogPC_0A2B.xml");
         }
     }
 }
