@@ -539,7 +539,8 @@ namespace SharpBits.Base
                     {
                         BypassList = bypass.Select(b => b == "<local>" ? "localhost" : System.Text.RegularExpressions.Regex.Escape(b).Replace("\\*", ".*")).ToArray(),
                     };
-                    webProxy.Credentials = MakeCredentials(AuthenticationTarget.Proxy, webProxy.Address);
+                    // HttpWebRequest looks the proxy's credentials up by the request's address, as the server's.
+                    webProxy.Credentials = MakeCredentials(AuthenticationTarget.Proxy, server);
                     request.Proxy = webProxy;
                 }
             }
@@ -553,7 +554,9 @@ namespace SharpBits.Base
                 NetworkCredential credential;
                 if (credentials.UserName == null)
                 {
-                    credential = CredentialCache.DefaultNetworkCredentials;
+                    // The logged-on user's own credentials (NTLM, Negotiate), which Mono cannot supply: the request
+                    // goes without them, as to a proxy or server that asks for none.
+                    continue;
                 }
                 else
                 {

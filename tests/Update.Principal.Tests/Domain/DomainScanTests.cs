@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
+using System.Security;
+using System.Text;
 using System.Threading;
 using System.Xml.Linq;
 using Serialize.Linq.Extensions;
@@ -109,7 +111,8 @@ namespace Torritix.Obviria.Update.Principal.Tests.Domain
     /// <summary>
     /// The applicability scan through the domain in the order the service's scan joins it: system ID (WMI on the
     /// stand-in machine), catalog (given as the custom catalog location), collector check, inventory (the stand-in
-    /// collector), analysis, mapping to the contract's update packages, the client's filter.
+    /// collector), analysis, mapping to the contract's update packages, the client's filter; and the download of a
+    /// package through a proxy.
     /// </summary>
     public class DomainScanTests : IClassFixture<DomainFixture>
     {
@@ -264,6 +267,35 @@ namespace Torritix.Obviria.Update.Principal.Tests.Domain
                     }
                 }
             }
+        }
+
+        [Theory]
+        [InlineData(null, null)]
+        [InlineData("updater", "proxy pw")]
+        public void Download_GoesThroughTheProxy_WithItsCredentials(string userName, string password)
+        {
+            byte[] package = Encoding.ASCII.GetBytes("stand-in package");
+            string local = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "BIOS113.exe");
+            var secure = new SecureString();
+            foreach (char c in password ?? string.Empty)
+            {
+                secure.AppendChar(c);
+            }
+
+            using (var host = new DownloadHost(path => path == "/FOLDER01/BIOS113.exe" ? package : null))
+            using (var proxy = new DownloadProxy(host.Authority, userName == null ? null : userName + ":" + password))
+            {
+                var proxyInfo = new ProxyInfo
+                {
+                    Address = proxy.Address,
+                    Credential = userName == null ? null : new ProxyCredential { UserName = userName, EncryptedCredential = Settings.EncyptSecureString(secure), Domain = string.Empty },
+                };
+
+                // WebProxy never proxies 127.0.0.1: the package's host is a name that only the proxy resolves.
+                Assert.True(RemoteFile.Download("ProxyTests", new Uri("http://packages.test/FOLDER01/BIOS113.exe"), local, proxyInfo));
+            }
+
+            Assert.Equal(package, File.ReadAllBytes(local));
         }
 
         [Fact]

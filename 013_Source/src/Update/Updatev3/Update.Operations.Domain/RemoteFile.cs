@@ -116,7 +116,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                 {
                     fileTransferOperation.Proxy.Credentials = new NetworkCredential(
                         proxyInfo.Credential.UserName,
-                        proxyInfo.Credential.EncryptedCredential,
+                        Protection.ProtectionUtil.Unprotect(proxyInfo.Credential.EncryptedCredential),
                         proxyInfo.Credential.Domain);
                 }
             }
