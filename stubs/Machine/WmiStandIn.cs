@@ -166,18 +166,8 @@ namespace Torritix.Stubs.Machine
 
         private static void ComputerSystem(IDictionary<string, object> properties)
         {
-            if (properties.TryGetValue("SystemId", out object systemId))
-            {
-                properties.Remove("SystemId");
-                if (!properties.ContainsKey("OEMStringArray"))
-                {
-                    properties["OEMStringArray"] = new[] { "Torritix System", "1[" + systemId + "]" };
-                }
-                if (!properties.ContainsKey("SystemSKUNumber"))
-                {
-                    properties["SystemSKUNumber"] = systemId;
-                }
-            }
+            // The system ID is the inventory collector's, not a WMI property.
+            properties.Remove("SystemId");
         }
 
         private static IDictionary<string, object> EncryptableVolume(XElement volume)

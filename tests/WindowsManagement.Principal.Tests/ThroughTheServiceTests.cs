@@ -47,16 +47,35 @@ namespace Torritix.Obviria.WindowsManagement.Tests
             Assert.Equal(1u, AppCore.WindowsManagement.GetEncryptableVolumes().Single().ProtectionStatus);
         }
 
-        [Fact]
-        public void GetManufacturer_MapsTheMachineToItsBrand()
+        [Theory]
+        [InlineData(null, "Torritix")]
+        [InlineData("Acme Computers", "Acme Computers")]
+        public void GetManufacturer_MapsTheMachineToItsBrand(string otherMaker, string expected)
         {
+            string original = System.IO.File.ReadAllText(_Service.Machine.FilePath);
             string manufacturer;
-            using (ServiceFactoryPool.Get("WindowsManagement.Principal").Create<IComputerSystem>(out var computerSystem))
+            try
             {
-                manufacturer = computerSystem.GetManufacturer();
+                if (otherMaker != null)
+                {
+                    // Another maker's machine: its own manufacturer and no Torritix OEM strings (the GUI's unsupported system).
+                    XDocument machine = XDocument.Parse(original);
+                    machine.Root.Element("ComputerSystem").SetAttributeValue("Manufacturer", otherMaker);
+                    machine.Root.Element("ComputerSystem").Elements("OEMStringArray").Remove();
+                    machine.Save(_Service.Machine.FilePath);
+                }
+
+                using (ServiceFactoryPool.Get("WindowsManagement.Principal").Create<IComputerSystem>(out var computerSystem))
+                {
+                    manufacturer = computerSystem.GetManufacturer();
+                }
+            }
+            finally
+            {
+                System.IO.File.WriteAllText(_Service.Machine.FilePath, original);
             }
 
-            Assert.Equal("Torritix", manufacturer);
+            Assert.Equal(expected, manufacturer);
         }
 
         [Fact]
