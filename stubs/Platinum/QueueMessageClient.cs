@@ -38,7 +38,7 @@ namespace Torritix.Obviria.UpdateTelemetry.Proxy.MessageClient
         private static readonly TimeSpan ForwardInterval = TimeSpan.FromMinutes(1);
 
         /// <summary>One forward at a time per process, so that no stored event is posted twice.</summary>
-        private static readonly object _ForwardLock = new object();
+        private static readonly SemaphoreSlim _ForwardLock = new SemaphoreSlim(1, 1);
 
         private readonly MessageClientConfiguration _Configuration;
 
@@ -124,7 +124,8 @@ namespace Torritix.Obviria.UpdateTelemetry.Proxy.MessageClient
         /// </summary>
         public void Clear()
         {
-            lock (_ForwardLock)
+            _ForwardLock.Wait();
+            try
             {
                 if (Directory.Exists(_Configuration.FolderPath))
                 {
@@ -133,6 +134,10 @@ namespace Torritix.Obviria.UpdateTelemetry.Proxy.MessageClient
                         File.Delete(file);
                     }
                 }
+            }
+            finally
+            {
+                _ForwardLock.Release();
             }
 
             _Log.Write(1, "Store cleared");
@@ -147,7 +152,7 @@ namespace Torritix.Obviria.UpdateTelemetry.Proxy.MessageClient
         public Task LogEventAsync(string eventTag, List<KeyValuePair<string, string>> data)
         {
             Store(eventTag, data);
-            return Task.Run(() => Forward());
+            return ForwardAsync();
         }
 
         /// <summary>
@@ -210,9 +215,10 @@ namespace Torritix.Obviria.UpdateTelemetry.Proxy.MessageClient
         }
 
         /// <summary>
-        /// Posts the stored events, oldest first, removing each one the endpoint accepted.
+        /// Posts the stored events, oldest first, removing each one the endpoint accepted. It holds no thread while it
+        /// waits for the endpoint: under Mono a blocking request holds a pool thread, which queued work then lacks.
         /// </summary>
-        internal void Forward()
+        internal async Task ForwardAsync()
         {
             if (string.IsNullOrWhiteSpace(_Configuration.WebSvcEndPoint))
             {
@@ -220,7 +226,8 @@ namespace Torritix.Obviria.UpdateTelemetry.Proxy.MessageClient
                 return;
             }
 
-            lock (_ForwardLock)
+            await _ForwardLock.WaitAsync().ConfigureAwait(false);
+            try
             {
                 if (!Directory.Exists(_Configuration.FolderPath))
                 {
@@ -229,14 +236,18 @@ namespace Torritix.Obviria.UpdateTelemetry.Proxy.MessageClient
 
                 foreach (string file in Directory.GetFiles(_Configuration.FolderPath, EventFilePattern).OrderBy(item => item, StringComparer.Ordinal))
                 {
-                    Post(File.ReadAllBytes(file));
+                    await PostAsync(File.ReadAllBytes(file)).ConfigureAwait(false);
                     File.Delete(file);
                     _Log.Write(0, $"Posted {Path.GetFileName(file)}");
                 }
             }
+            finally
+            {
+                _ForwardLock.Release();
+            }
         }
 
-        private void Post(byte[] body)
+        private async Task PostAsync(byte[] body)
         {
             var request = (HttpWebRequest)WebRequest.Create(_Configuration.WebSvcEndPoint.TrimEnd('/') + "/events");
             request.Method = "POST";
@@ -258,12 +269,12 @@ namespace Torritix.Obviria.UpdateTelemetry.Proxy.MessageClient
 
             try
             {
-                using (Stream stream = request.GetRequestStream())
+                using (Stream stream = await request.GetRequestStreamAsync().ConfigureAwait(false))
                 {
-                    stream.Write(body, 0, body.Length);
+                    await stream.WriteAsync(body, 0, body.Length).ConfigureAwait(false);
                 }
 
-                using (request.GetResponse())
+                using (await request.GetResponseAsync().ConfigureAwait(false))
                 {
                 }
             }
@@ -317,12 +328,12 @@ namespace Torritix.Obviria.UpdateTelemetry.Proxy.MessageClient
         [DisallowConcurrentExecution]
         private sealed class ForwardJob : IJob
         {
-            public Task Execute(IJobExecutionContext context)
+            public async Task Execute(IJobExecutionContext context)
             {
                 var client = (QueueMessageClient)context.Scheduler.Context.Get(ClientKey);
                 try
                 {
-                    client.Forward();
+                    await client.ForwardAsync().ConfigureAwait(false);
                 }
                 catch (Exception ex) when (ex is FolderPathException || ex is ServicePolicyException)
                 {
@@ -332,8 +343,6 @@ namespace Torritix.Obviria.UpdateTelemetry.Proxy.MessageClient
                 {
                     throw new JobExecutionException(new SchedulerException("Posting the stored events failed.", ex));
                 }
-
-                return Task.FromResult(0);
             }
         }
 
