@@ -111,7 +111,9 @@ namespace Torritix.Obviria.Update.Operations
                 throw new ArgumentException($"Unknown operation {operationId}", nameof(operationId));
             }
 
-            if (!running.Task.IsCompleted)
+            // An operation whose progress reports its end only finishes its clean-up: wait for it, not null.
+            OperationProgress progress = running.Operation.Progress;
+            if (!running.Task.IsCompleted && !(progress.IsCompleted || progress.IsFaulted || progress.IsCanceled))
             {
                 return null;
             }
