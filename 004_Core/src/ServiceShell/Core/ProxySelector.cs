@@ -153,7 +153,7 @@ namespace Torritix.Obviria.ServiceShell.Proxy
 
                     if (!string.IsNullOrWhiteSpace(userNameAndDomain))
                     {
-                        webProxy.Credentials = new NetworkCredential(userNameAndDomain, proxyInfo.Credential.EncryptedCredential);
+                        webProxy.Credentials = new NetworkCredential(userNameAndDomain, Protection.ProtectionUtil.Unprotect(proxyInfo.Credential.EncryptedCredential));
                     }
                 }
             }
