@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
@@ -95,9 +94,9 @@ namespace Torritix.RALTARIO.CLI.Tests
             File.WriteAllText(Path.Combine(folder, "Input", "Touchpad", "touchpad.inf"),
                 $"[Version]\r\nSignature=\"$WINDOWS NT$\"\r\nDriverVer=11/01/2026,{version}\r\n[Models]\r\n%Touchpad%=Install, PCI\\VEN_06CB&DEV_CE7E\r\n");
             string cab = folder + ".cab";
-            Run("gcab", $"-c \"{cab}\" DriverLibraryManifest.xml Input/Touchpad/touchpad.inf", folder);
+            ServiceHost.Run("gcab", $"-c \"{cab}\" DriverLibraryManifest.xml Input/Touchpad/touchpad.inf", folder);
             string keys = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TestSigningKey");
-            Run("bash", $"\"{Path.Combine(keys, "sign-file.sh")}\" \"{keys}\" \"{cab}\"", folder);
+            ServiceHost.Run("bash", $"\"{Path.Combine(keys, "sign-file.sh")}\" \"{keys}\" \"{cab}\"", folder);
             return cab;
         }
 
@@ -109,18 +108,6 @@ namespace Torritix.RALTARIO.CLI.Tests
         {
             this._Host.Dispose();
             this.Cli.Dispose();
-        }
-
-        private static void Run(string fileName, string arguments, string workingDirectory)
-        {
-            using (Process process = Process.Start(new ProcessStartInfo(fileName, arguments) { UseShellExecute = false, WorkingDirectory = workingDirectory }))
-            {
-                process.WaitForExit();
-                if (process.ExitCode != 0)
-                {
-                    throw new InvalidOperationException($"{fileName} {arguments} failed with {process.ExitCode}");
-                }
-            }
         }
 
         private static XElement Package(string file, string componentId, string version, int exitCode, string password = null) =>

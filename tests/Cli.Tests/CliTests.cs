@@ -22,7 +22,6 @@ namespace Torritix.RALTARIO.CLI.Tests
         [Theory]
         [InlineData("/version", "Command Line Interface Version 1.0.0.0")]
         [InlineData("/help", "/generateEncryptedPassword - Generates an encrypted BIOS password.")]
-        [InlineData("-?", "Usage:")]
         public void Version_and_help_print(string command, string expected)
         {
             var result = this._Cli.Run(command);

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using Torritix.Obviria.ServiceShell.Configuration;
 using Torritix.Tests;
@@ -34,7 +33,7 @@ namespace Torritix.Obviria.ServiceShell.Tests
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ModuleName + ".dll"), this.SignedModule, true);
 
             this.UnsignedModule = Path.Combine(serviceFolder, "Unsigned.Principal.dll");
-            Run("osslsigncode", $"remove-signature -in \"{this.SignedModule}\" -out \"{this.UnsignedModule}\"");
+            ServiceHost.Run("osslsigncode", $"remove-signature -in \"{this.SignedModule}\" -out \"{this.UnsignedModule}\"");
 
             // Kept out of Service: registered only on request.
             this.SignedCopy = Path.Combine(this.RootPath, "Copy.Principal.dll");
@@ -74,14 +73,6 @@ namespace Torritix.Obviria.ServiceShell.Tests
             if (!stopped)
             {
                 throw new InvalidOperationException("The service did not stop cleanly:\n" + log);
-            }
-        }
-
-        private static void Run(string fileName, string arguments)
-        {
-            using (Process process = Process.Start(new ProcessStartInfo(fileName, arguments) { UseShellExecute = false }))
-            {
-                process.WaitForExit();
             }
         }
     }

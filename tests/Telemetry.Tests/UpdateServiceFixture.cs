@@ -28,7 +28,7 @@ namespace Torritix.Obviria.Telemetry.Tests
 
         public UpdateServiceFixture()
         {
-            Receiver = new TelemetryReceiver();
+            Receiver = new HttpHost(path => new byte[0]);
             string bin = AppDomain.CurrentDomain.BaseDirectory;
             string machine = Path.Combine(_Root, "machine.xml");
             _Host = new ServiceHost(_Root, machine);
@@ -56,7 +56,8 @@ namespace Torritix.Obviria.Telemetry.Tests
             _Host.Start();
         }
 
-        public TelemetryReceiver Receiver { get; }
+        /// <summary>Gets the telemetry endpoint, which records the events posted to it.</summary>
+        internal HttpHost Receiver { get; }
 
         public DateTime ScheduledTime { get; }
 

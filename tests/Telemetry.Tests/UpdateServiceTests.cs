@@ -58,8 +58,8 @@ namespace Torritix.Obviria.Telemetry.Tests
 
         private int PingsOf(ApplicationInfo application)
         {
-            return _Service.Receiver.WaitFor(0, TimeSpan.Zero)
-                .Count(body => body.Contains("urn:torritix:update:ApplicationOneTimePing") && body.Contains("\"value\":\"" + application.Name + "\""));
+            return _Service.Receiver.Requests
+                .Count(request => request.Body.Contains("urn:torritix:update:ApplicationOneTimePing") && request.Body.Contains("\"value\":\"" + application.Name + "\""));
         }
     }
 }

@@ -1,9 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Threading;
 using System.Xml.Linq;
@@ -28,7 +27,7 @@ namespace Torritix.Obviria.Update.Operations.Tests
         /// A free TCP base port, one for the test run: the client side keeps the port it read first; a port of its own
         /// keeps the run apart from services that other test runs start.
         /// </summary>
-        public static readonly int TcpBasePort = FreePort();
+        public static readonly int TcpBasePort = HttpHost.FreePort();
 
         private static readonly string RegistryFolder = Path.Combine(Path.GetTempPath(), "update-service-registry-" + Guid.NewGuid().ToString("N"));
 
@@ -36,7 +35,7 @@ namespace Torritix.Obviria.Update.Operations.Tests
 
         private readonly ServiceHost _Host;
 
-        private readonly HttpListener _DownloadHost = new HttpListener();
+        private readonly HttpHost _DownloadHost;
 
         private readonly string _Root = Path.Combine(Path.GetTempPath(), "update-service-" + Guid.NewGuid().ToString("N"));
 
@@ -92,10 +91,11 @@ namespace Torritix.Obviria.Update.Operations.Tests
             // The download host: the files of DownloadFolder over HTTP on a free port of 127.0.0.1.
             DownloadFolder = Path.Combine(_Root, "downloads");
             Directory.CreateDirectory(DownloadFolder);
-            DownloadHost = "127.0.0.1:" + FreePort();
-            _DownloadHost.Prefixes.Add("http://" + DownloadHost + "/");
-            _DownloadHost.Start();
-            new Thread(ServeDownloads) { IsBackground = true }.Start();
+            _DownloadHost = new HttpHost(path =>
+            {
+                string file = Path.Combine(DownloadFolder, path.TrimStart('/'));
+                return File.Exists(file) ? File.ReadAllBytes(file) : null;
+            });
             using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(ServiceCfg.REGISTRY_STORAGE_CFG_LOCATION.Substring(5)))
             {
                 key.SetValue("DownloadHost", DownloadHost);
@@ -112,10 +112,10 @@ namespace Torritix.Obviria.Update.Operations.Tests
         public string DownloadFolder { get; }
 
         /// <summary>Gets the download host (127.0.0.1:port), as the service's DownloadHost setting names it.</summary>
-        public string DownloadHost { get; }
+        public string DownloadHost => _DownloadHost.Authority;
 
         /// <summary>Gets the paths that the download host was asked for.</summary>
-        public System.Collections.Concurrent.ConcurrentQueue<string> DownloadRequests { get; } = new System.Collections.Concurrent.ConcurrentQueue<string>();
+        public IEnumerable<string> DownloadRequests => _DownloadHost.Requests.Select(request => request.Path);
 
         /// <summary>Gets the test catalog's text with the stand-in update package's size and hash.</summary>
         public string CatalogText => File.ReadAllText(CatalogFile);
@@ -147,11 +147,11 @@ namespace Torritix.Obviria.Update.Operations.Tests
         public string MakeCab(string cab, string folder, bool signed, params string[] files)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(cab));
-            Run("gcab", $"-c \"{cab}\" " + string.Join(" ", files.Select(file => $"\"{file}\"")), folder);
+            ServiceHost.Run("gcab", $"-c \"{cab}\" " + string.Join(" ", files.Select(file => $"\"{file}\"")), folder);
             if (signed)
             {
                 string keys = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TestSigningKey");
-                Run("bash", $"\"{Path.Combine(keys, "sign-file.sh")}\" \"{keys}\" \"{cab}\"", folder);
+                ServiceHost.Run("bash", $"\"{Path.Combine(keys, "sign-file.sh")}\" \"{keys}\" \"{cab}\"", folder);
             }
 
             return cab;
@@ -190,64 +190,8 @@ namespace Torritix.Obviria.Update.Operations.Tests
         public void Dispose()
         {
             _Host.Dispose();
-            _DownloadHost.Close();
+            _DownloadHost.Dispose();
             Environment.SetEnvironmentVariable(MachineFile.PathVariable, null);
-        }
-
-        private static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
-        }
-
-        private void ServeDownloads()
-        {
-            while (true)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = _DownloadHost.GetContext();
-                }
-                catch (Exception ex) when (ex is HttpListenerException || ex is ObjectDisposedException || ex is InvalidOperationException)
-                {
-                    return;
-                }
-
-                string path = context.Request.Url.AbsolutePath;
-                DownloadRequests.Enqueue(path);
-                string file = Path.Combine(DownloadFolder, path.TrimStart('/'));
-                if (File.Exists(file))
-                {
-                    byte[] body = File.ReadAllBytes(file);
-                    context.Response.ContentLength64 = body.Length;
-                    if (context.Request.HttpMethod != "HEAD")
-                    {
-                        context.Response.OutputStream.Write(body, 0, body.Length);
-                    }
-                }
-                else
-                {
-                    context.Response.StatusCode = 404;
-                }
-
-                context.Response.Close();
-            }
-        }
-
-        private static void Run(string fileName, string arguments, string folder)
-        {
-            using (Process process = Process.Start(new ProcessStartInfo(fileName, arguments) { UseShellExecute = false, WorkingDirectory = folder }))
-            {
-                process.WaitForExit();
-                if (process.ExitCode != 0)
-                {
-                    throw new InvalidOperationException($"{fileName} {arguments} failed with {process.ExitCode}");
-                }
-            }
         }
 
         private static XElement Package(string file, string componentId, string version, int exitCode) =>

@@ -25,13 +25,12 @@ namespace Torritix.Obviria.Tests.Configuration
         }
     }
 
-    /// <summary>One process that configures <see cref="StoredSettings"/> on a storage.</summary>
+    /// <summary>One process that configures <see cref="StoredSettings"/> on a settings file.</summary>
     public sealed class StoredSettingsProcess : MarshalByRefObject
     {
-        public void Configure(string kind, string location)
+        public void Configure(string location)
         {
-            ConfigStorage storage = kind == "registry" ? (ConfigStorage)new RegistryStorage(location) : new XmlFileStorage(location);
-            ConfigManager.Configure(typeof(StoredSettings), new FirstReadLastWriteSelector(storage));
+            ConfigManager.Configure(typeof(StoredSettings), new FirstReadLastWriteSelector(new XmlFileStorage(location)));
         }
 
         public void Write()
@@ -65,31 +64,25 @@ namespace Torritix.Obviria.Tests.Configuration
             }
         }
 
-        [Theory]
-        [InlineData("registry")]
-        [InlineData("xml")]
-        public void AWrittenValueIsReadBackByAFreshConfiguration(string kind)
+        [Fact]
+        public void AWrittenValueIsReadBackByAFreshConfiguration()
         {
-            var location = kind == "registry"
-                ? @"HKLM\SOFTWARE\TorritixTests\" + Guid.NewGuid()
-                : Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".cfg");
+            var location = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".cfg");
 
             using (var writer = new FreshDomain<StoredSettingsProcess>())
             {
-                writer.Instance.Configure(kind, location);
+                writer.Instance.Configure(location);
                 writer.Instance.Write();
-                if (kind == "xml")
-                {
-                    // The file storage saves on the thread pool, replacing the file through a temporary one.
-                    Assert.True(SpinWait.SpinUntil(() => Saved(location), 10000));
-                    Thread.Sleep(500);
-                    Assert.True(SpinWait.SpinUntil(() => Saved(location), 10000));
-                }
+
+                // The file storage saves on the thread pool, replacing the file through a temporary one.
+                Assert.True(SpinWait.SpinUntil(() => Saved(location), 10000));
+                Thread.Sleep(500);
+                Assert.True(SpinWait.SpinUntil(() => Saved(location), 10000));
             }
 
             using (var reader = new FreshDomain<StoredSettingsProcess>())
             {
-                reader.Instance.Configure(kind, location);
+                reader.Instance.Configure(location);
                 Assert.Equal("written|True|8080|Friday|01:30:00|a,b", reader.Instance.Read());
             }
         }

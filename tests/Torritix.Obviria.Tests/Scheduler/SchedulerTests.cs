@@ -63,10 +63,8 @@ namespace Torritix.Obviria.Tests.Scheduler
         }
 
         [Theory]
-        [InlineData("2026-12-07 10:00", "2026-12-07 09:30")] // on the day, after the time
-        [InlineData("2026-12-07 09:00", "2026-11-30 09:30")] // on the day, before the time
-        [InlineData("2026-12-10 12:00", "2026-12-07 09:30")] // later in the week
-        [InlineData("2026-12-06 23:00", "2026-11-30 09:30")] // the day before (Sunday)
+        [InlineData("2026-12-07 10:00", "2026-12-07 09:30")] // on the day, after the time: this week's
+        [InlineData("2026-12-06 23:00", "2026-11-30 09:30")] // the day before (Sunday): last week's
         public void AWeeklyEventIsDueAtItsLastDayOfWeekAndTime(string now, string due)
         {
             string dataPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());

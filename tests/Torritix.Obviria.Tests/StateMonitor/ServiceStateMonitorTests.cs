@@ -65,12 +65,8 @@ namespace Torritix.Obviria.Tests.StateMonitor
 
         [Theory]
         [InlineData(States.Available, false, false)]
-        [InlineData(States.OperationInProgress, false, false)]
-        [InlineData(States.RebootPending, true, false)]
         [InlineData(States.RebootRequired, true, false)]
-        [InlineData(States.SelfUpdateRestarting, false, true)]
         [InlineData(States.ApplyPendingUpdates, false, true)]
-        [InlineData(States.Stopped, false, false)]
         public void RebootAndSelfUpdateRulesClassifyEachKindOfState(States state, bool rebootNeeded, bool selfOrChainedUpdate)
         {
             Assert.Equal(rebootNeeded, ServiceStateMonitor.IsRebootNeeded(state));

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Torritix.Obviria.Transfer;
+using Torritix.Tests;
 using Xunit;
 
 namespace Torritix.Obviria.Tests.Transfer
@@ -33,13 +34,13 @@ namespace Torritix.Obviria.Tests.Transfer
             var content = Content(300000);
             var local = Path.Combine(NewFolder(), "catalog.xml");
             var recorder = new Recorder();
-            using (var server = new LoopbackFileServer("catalog.xml", content))
+            using (var server = new HttpHost(path => path == "/catalog.xml" ? content : null))
             {
-                var operation = Download(server.FileUri, local, recorder);
+                var operation = Download(new Uri(server.Url + "catalog.xml"), local, recorder);
 
                 Assert.Equal(TransferOperationStatus.Completed, operation.TransferStatus);
                 Assert.Equal(content.Length, operation.BytesTransferred);
-                Assert.Equal(AppId, server.UserAgent);
+                Assert.All(server.Requests, request => Assert.Equal(AppId, request.UserAgent));
             }
 
             Assert.Equal(TransferOperationStatus.Completed, recorder.Statuses.Last());
@@ -65,9 +66,9 @@ namespace Torritix.Obviria.Tests.Transfer
         public void AMissingFileFailsWithTheError(string scheme, Type error)
         {
             var local = Path.Combine(NewFolder(), "missing.xml");
-            using (var server = new LoopbackFileServer("catalog.xml", Content(10)))
+            using (var server = new HttpHost(path => null))
             {
-                var remote = scheme == "http" ? new Uri(server.FileUri, "missing.xml") : new Uri(Path.Combine(NewFolder(), "missing.xml"));
+                var remote = scheme == "http" ? new Uri(server.Url + "missing.xml") : new Uri(Path.Combine(NewFolder(), "missing.xml"));
 
                 var operation = Download(remote, local, new Recorder());
 

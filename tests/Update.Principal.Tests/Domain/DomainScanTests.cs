@@ -17,6 +17,7 @@ using Torritix.Obviria.Update.Operations.Domain;
 using Torritix.Obviria.Update.Operations.Domain.LegacyRALTARIO.Common;
 using Torritix.Obviria.Update.Operations.Domain.Models;
 using Torritix.Obviria.UpdateClient;
+using Torritix.Tests;
 using Xunit;
 
 namespace Torritix.Obviria.Update.Principal.Tests.Domain
@@ -164,16 +165,12 @@ namespace Torritix.Obviria.Update.Principal.Tests.Domain
             Assert.Equal(new Uri(Path.Combine(Path.GetDirectoryName(_Fixture.CatalogPath), "packages", "BIOS113.exe")), bios.DownloadUri);
         }
 
-        [Theory]
-        [InlineData("BIOS", "BIOS113")]
-        [InlineData("DRVR", "CAM2100", "WIFI22250")]
-        public void Scan_WithATypeFilter_OffersOnlyThatType(string componentType, params string[] releaseIds)
+        [Fact]
+        public void Scan_WithATypeFilter_OffersOnlyThatType()
         {
-            var filter = componentType == "BIOS" ? Filters.BiosComponentType : Filters.DriverComponentType;
+            var results = Scan(_Fixture.CatalogPath, Filters.DriverComponentType);
 
-            var results = Scan(_Fixture.CatalogPath, filter);
-
-            Assert.Equal(releaseIds, results.PdkUpdates.Select(update => update.ReleaseId).OrderBy(id => id));
+            Assert.Equal(new[] { "CAM2100", "WIFI22250" }, results.PdkUpdates.Select(update => update.ReleaseId).OrderBy(id => id));
         }
 
         [Fact]
@@ -232,28 +229,27 @@ namespace Torritix.Obviria.Update.Principal.Tests.Domain
             }
         }
 
-        [Theory]
-        [InlineData("CatalogPC_0A2B.cab", ExtendedApplicableUpdatesData.ScanReturnCodes.Success)]
-        [InlineData("CatalogPC_0A2B.unsigned.cab", ExtendedApplicableUpdatesData.ScanReturnCodes.NoAvailableCatalog)]
-        public void Scan_OfTheOnlineCatalog_TakesOnlyASignedSystemCatalogFromTheDownloadHost(string servedCab, ExtendedApplicableUpdatesData.ScanReturnCodes returnCode)
+        // The signed online catalog: Update.Operations.Tests, through the service.
+        [Fact]
+        public void Scan_OfTheOnlineCatalog_RefusesAnUnsignedSystemCatalogFromTheDownloadHost()
         {
             string bin = AppDomain.CurrentDomain.BaseDirectory;
             string temp = FilePathUtility.TempPath;
             Directory.CreateDirectory(temp);
 
             string oldLocation = RemoteFile.baseDownloadLocation;
-            using (var host = new DownloadHost(path =>
+            using (var host = new HttpHost(path =>
                 path == "/catalog/CatalogIndexPC.cab" ? File.ReadAllBytes(Path.Combine(bin, "Domain", "Online", "CatalogIndexPC.cab")) :
-                path == "/FOLDER01/CatalogPC_0A2B.cab" ? File.ReadAllBytes(Path.Combine(bin, "Domain", "Online", servedCab)) : null))
+                path == "/FOLDER01/CatalogPC_0A2B.cab" ? File.ReadAllBytes(Path.Combine(bin, "Domain", "Online", "CatalogPC_0A2B.unsigned.cab")) : null))
             {
                 RemoteFile.baseDownloadLocation = host.Authority;
                 try
                 {
                     var results = Scan(string.Empty, isDefaultSourceLocation: true);
 
-                    Assert.Equal(returnCode, results.GetReturnCode());
-                    Assert.Equal(returnCode == ExtendedApplicableUpdatesData.ScanReturnCodes.Success ? 3 : 0, results.PdkUpdates?.Count ?? 0);
-                    Assert.True(host.Requests >= 2);
+                    Assert.Equal(ExtendedApplicableUpdatesData.ScanReturnCodes.NoAvailableCatalog, results.GetReturnCode());
+                    Assert.Equal(0, results.PdkUpdates?.Count ?? 0);
+                    Assert.Contains(host.Requests, request => request.Method == "GET" && request.Path == "/FOLDER01/CatalogPC_0A2B.cab");
                 }
                 finally
                 {

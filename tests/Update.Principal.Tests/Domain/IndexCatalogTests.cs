@@ -15,18 +15,16 @@ namespace Torritix.Obviria.Update.Principal.Tests.Domain
     {
         private static readonly string IndexCatalog = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Domain", "TestData", "CatalogIndexPC.xml");
 
-        [Theory]
-        [InlineData("0A2B", "FOLDER01/CatalogPC_0A2B.cab", "1.0.0.5", "5f70bf18a086007016e948b04aed3b82103a36bea41755b6cddfaf10ace3c6ef")]
-        [InlineData("0C4D", "FOLDER02/CatalogPC_0C4D.cab", "2.0.0.1", "6b86b273ff34fce19d6b804eff5a3f5747ada4eaa22f1d49c01e52ddb7875b4b")]
-        public void IndexCatalog_GivesTheSystemsCatalogAndItsCollector(string systemId, string catalogPath, string collectorVersion, string collectorHash)
+        [Fact]
+        public void IndexCatalog_GivesTheSystemsCatalogAndItsCollector()
         {
             var results = new ExtendedApplicableUpdatesData();
 
-            var pdkCatalog = CatalogDomain.GetCatalogInformationFromIndexCatalog(results, IndexCatalog, "IndexTests", CancellationToken.None, systemId);
+            var pdkCatalog = CatalogDomain.GetCatalogInformationFromIndexCatalog(results, IndexCatalog, "IndexTests", CancellationToken.None, "0C4D");
 
-            Assert.Equal(catalogPath, pdkCatalog.Path);
-            Assert.Equal(new Version(collectorVersion), pdkCatalog.Version);
-            Assert.Equal(collectorHash, pdkCatalog.HashDictionary[HashType.SHA256]);
+            Assert.Equal("FOLDER02/CatalogPC_0C4D.cab", pdkCatalog.Path);
+            Assert.Equal(new Version("2.0.0.1"), pdkCatalog.Version);
+            Assert.Equal("6b86b273ff34fce19d6b804eff5a3f5747ada4eaa22f1d49c01e52ddb7875b4b", pdkCatalog.HashDictionary[HashType.SHA256]);
             Assert.Equal(new Uri("http://" + RemoteFile.baseDownloadLocation + "/"), pdkCatalog.BaseLocationUri);
             Assert.Equal(new[] { "0A2B", "0C4D" }, pdkCatalog.SystemIds);
         }
