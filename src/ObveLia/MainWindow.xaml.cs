@@ -4,7 +4,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
+using System.Windows.Input;
 using Torritix.App.Core.Configuration;
+using Torritix.Obviria.Configuration;
+using Torritix.Obviria.UserSettings.Configuration;
 using Torritix.Obviria.UserSettings.Configuration.Constants;
 using Torritix.Obviria.Logger;
 using Torritix.RALTARIO.ViewModels;
@@ -52,6 +55,7 @@ namespace Torritix.RALTARIO
             updateView.cancel_maintenance.Command = viewModel.CancelMaintenanceCommand;
             updateView.cancel_restore.Command = viewModel.CancelRestoreCommand;
             updateView.restore.SetBinding(IsEnabledProperty, new Binding("AdvancedDriverRestoreIsEnabled"));
+            updateView.restore.InputBindings.Add(new MouseBinding(viewModel.AdvancedDriverRestoreCommand, new MouseGesture(MouseAction.LeftClick)));
             updateView.restart.Command = viewModel.SystemRestartCommand;
             updateView.customize.Command = viewModel.CustomizeCommand;
             updateView.close.Click += (sender, e) => Close();
@@ -62,11 +66,16 @@ namespace Torritix.RALTARIO
             updateView.progressbar_status.SetBinding(ProgressBar.IsIndeterminateProperty, new Binding("ProgressIsIndeterminate"));
             updateView.check_message.SetBinding(TextBlock.TextProperty, new Binding("ProgressText"));
             updateView.NoUpdatesMessageText.SetBinding(TextBlock.TextProperty, new Binding("WarningMessage"));
-            updateView.critical_updates.SetBinding(ToggleButton.IsCheckedProperty, new Binding("CriticalIsChecked") { Mode = BindingMode.OneWay });
-            updateView.security_updates.SetBinding(ToggleButton.IsCheckedProperty, new Binding("SecurityIsChecked") { Mode = BindingMode.OneWay });
-            updateView.recommended_updates.SetBinding(ToggleButton.IsCheckedProperty, new Binding("RecommendedIsChecked") { Mode = BindingMode.OneWay });
-            updateView.optional_updates.SetBinding(ToggleButton.IsCheckedProperty, new Binding("OptionalIsChecked") { Mode = BindingMode.OneWay });
-            updateView.autorestart_option.SetBinding(ToggleButton.IsCheckedProperty, new Binding("AutoRestart") { Mode = BindingMode.OneWay });
+            var categories = (ViewModels.Base.UpdateViewModelBase)viewModel;
+            updateView.critical_updates.SetBinding(ToggleButton.IsCheckedProperty, new Binding("CriticalIsChecked") { Mode = BindingMode.TwoWay });
+            updateView.critical_updates.Click += (s, a) => categories.SelectAllCriticalCommand.Execute(updateView.critical_updates.IsChecked == true);
+            updateView.security_updates.SetBinding(ToggleButton.IsCheckedProperty, new Binding("SecurityIsChecked") { Mode = BindingMode.TwoWay });
+            updateView.security_updates.Click += (s, a) => categories.SelectAllSecurityCommand.Execute(updateView.security_updates.IsChecked == true);
+            updateView.recommended_updates.SetBinding(ToggleButton.IsCheckedProperty, new Binding("RecommendedIsChecked") { Mode = BindingMode.TwoWay });
+            updateView.recommended_updates.Click += (s, a) => categories.SelectAllRecommendedCommand.Execute(updateView.recommended_updates.IsChecked == true);
+            updateView.optional_updates.SetBinding(ToggleButton.IsCheckedProperty, new Binding("OptionalIsChecked") { Mode = BindingMode.TwoWay });
+            updateView.optional_updates.Click += (s, a) => categories.SelectAllOptionalCommand.Execute(updateView.optional_updates.IsChecked == true);
+            updateView.autorestart_option.SetBinding(ToggleButton.IsCheckedProperty, new Binding("AutoRestart") { Mode = BindingMode.TwoWay });
             ShowState(viewModel);
         }
 
@@ -150,8 +159,17 @@ namespace Torritix.RALTARIO
             settings.ok.CommandParameter = ViewModels.Base.SettingsViewModelBase.SAVE;
             settings.cancel.Command = settingsViewModel.SaveOrCancelUserChangesCommand;
             settings.defaults.IsEnabled = settingsViewModel.IsRestoreDefaultEnabled;
+            settings.defaults.Click += (s, a) =>
+            {
+                ConfigManager.ResetAll(typeof(Settings));
+                settingsViewModel.UpdateSettingsViews();
+            };
+            var sourceLocations = (ViewModels.Base.SourceLocationSettingsViewModelBase)locator.SourceLocationSettingsViewModel;
+            settings.generalTabView.customCatalog.InputBindings.Add(new KeyBinding(sourceLocations.AddNewCatalogCommand, Key.Enter, ModifierKeys.None));
+            settings.generalTabView.customCatalog.MouseDoubleClick += (s, a) => sourceLocations.BrowseForCatalogCommand.Execute(settings);
             settings.generalTabView.proxyView.OnNewSession();
             settings.ShowDialog();
+            ConfigManager.DeleteWritableView(typeof(Settings));
             settings.generalTabView.proxyView.OnCloseSettings();
         }
 

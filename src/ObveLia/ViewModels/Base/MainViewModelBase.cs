@@ -59,7 +59,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
         }
 
         /// <summary>
-        /// Logs an application error and, if asked, tells the user.
+        /// Logs an application error and, if asked, tells the user (on the UI thread, whichever thread reports it).
         /// </summary>
         /// <param name="type">The kind of error.</param>
         /// <param name="alert">True to show a message box.</param>
@@ -68,8 +68,8 @@ namespace Torritix.RALTARIO.ViewModels.Base
             _logger.Error("Application error: " + type);
             if (alert)
             {
-                Torritix_MessageBox.Show((string)App.Current.FindResource("localApplicationTitle"), ErrorMessage(type),
-                    MessageBoxButton.OK, MessageBoxImage.Error);
+                App.Current.Dispatcher.Invoke(() => Torritix_MessageBox.Show((string)App.Current.FindResource("localApplicationTitle"),
+                    ErrorMessage(type), MessageBoxButton.OK, MessageBoxImage.Error));
             }
         }
 
