@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.ServiceModel;
-using System.Xml.Linq;
 using Torritix.Obviria.Update;
 using Xunit;
 
@@ -51,15 +50,15 @@ namespace Torritix.Obviria.Update.Operations.Tests
 
             // A new scan no longer offers what was installed; the history lists the installs with their results.
             Assert.Equal(new[] { "AUDIO9500", "DOCK110" }, Scan(Catalog).PdkUpdates.Select(item => item.ReleaseId).OrderBy(id => id));
-            XDocument history;
+            // The GUI reads it with LogEntryReader: every named value of an entry, by the names its history view reads.
+            List<Torritix.GUI.Core.Extensions.LogEntry> history;
             using (Torritix.Obviria.ServiceShell.Core.ServiceFactoryPool.Get("Update.Principal").Create<IUpdate>(out var update))
-            using (Stream stream = update.GetUpdateHistory(UpdateServiceFixture.Client))
             {
-                history = XDocument.Load(stream);
+                history = Torritix.RALTARIO.ViewModels.Extensions.LogEntryReader.Read(update.GetUpdateHistory(UpdateServiceFixture.Client));
             }
 
-            Dictionary<string, string> statuses = history.Root.Elements("LogEntry")
-                .ToDictionary(entry => Data(entry, "ReleaseID"), entry => Data(entry, "Status"));
+            Dictionary<string, string> statuses = history.ToDictionary(entry => entry.Data["ReleaseID"], entry => entry.Data["Status"]);
+            Assert.Equal("1.13.0", history.Single(entry => entry.Data["ReleaseID"] == "BIOS113").Data["VendorVersion"]);
             Assert.Equal("Success", statuses["BIOS113"]);
             Assert.Equal("Success", statuses["WIFI22250"]);
             Assert.Equal("Failed", statuses["AUDIO9500"]);
@@ -95,8 +94,5 @@ namespace Torritix.Obviria.Update.Operations.Tests
             Assert.Contains(error, fault.Detail.Message);
             Assert.NotEqual("9.9.0.0", _Service.Version("40010"));
         }
-
-        private static string Data(XElement entry, string name) =>
-            (string)entry.Elements("data").FirstOrDefault(data => (string)data.Attribute("name") == name)?.Attribute("value");
     }
 }

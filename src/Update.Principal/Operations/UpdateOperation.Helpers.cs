@@ -106,7 +106,7 @@ namespace Torritix.Obviria.Update.Operations
                         { "Type", "Download" },
                         { "ReleaseID", update.ReleaseId },
                         { "Name", update.Name },
-                        { "Version", update.VendorVersion },
+                        { "VendorVersion", update.VendorVersion },
                         { "Result", code },
                     },
                     method: nameof(Download));
@@ -285,7 +285,7 @@ namespace Torritix.Obviria.Update.Operations
                         { "Type", "Install" },
                         { "ReleaseID", update.ReleaseId },
                         { "Name", update.Name },
-                        { "Version", update.VendorVersion },
+                        { "VendorVersion", update.VendorVersion },
                         { "UpdateType", update.ComponentType?.Name },
                         { "Category", update.Category?.Name },
                         { "Reboot", new ApplyResultCodeUnit(code).IsRebootRequired },
@@ -473,7 +473,7 @@ namespace Torritix.Obviria.Update.Operations
                     {
                         { "Type", "SelfUpdate" },
                         { "ReleaseID", update.ReleaseId },
-                        { "Version", update.VendorVersion },
+                        { "VendorVersion", update.VendorVersion },
                     },
                     method: nameof(SendTelemetryEventsForInstalledSelfUpdates));
             }

@@ -12,7 +12,8 @@ namespace Torritix.RALTARIO.ViewModels.Extensions
     /// <summary>
     /// Reads the service's logs (activity log, update history): an XML document with a LogEntries root and one
     /// LogEntry element per entry, whose level, timestamp, source, message and trace are attributes or child
-    /// elements (names ignore case) and whose data element holds one element per data item.
+    /// elements (names ignore case), and one data element per named value (attributes name and value, as the
+    /// service's ActivityLogger writes them).
     /// </summary>
     public static class LogEntryReader
     {
@@ -54,17 +55,9 @@ namespace Torritix.RALTARIO.ViewModels.Extensions
                 entry.Timestamp = timestamp;
             }
 
-            XElement data = element.Elements().FirstOrDefault(e => Is(e.Name, LogEntryXmlFields.DATA));
-            if (data != null)
+            foreach (XElement data in element.Elements().Where(e => Is(e.Name, LogEntryXmlFields.DATA)))
             {
-                foreach (XElement item in data.Elements())
-                {
-                    entry.Data[item.Name.LocalName] = item.Value;
-                }
-                foreach (XAttribute item in data.Attributes())
-                {
-                    entry.Data[item.Name.LocalName] = item.Value;
-                }
+                entry.Data[(string)data.Attribute("name")] = (string)data.Attribute("value");
             }
 
             return entry;
