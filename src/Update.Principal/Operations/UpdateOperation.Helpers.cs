@@ -116,7 +116,7 @@ namespace Torritix.Obviria.Update.Operations
                         { "Type", "Download" },
                         { "ReleaseID", update.ReleaseId },
                         { "Name", update.Name },
-                        { "Version", update.VendorVersion },
+                        { "VendorVersion", update.VendorVersion },
                         { "Result", code },
                     },
                     method: nameof(Download));
@@ -295,7 +295,7 @@ namespace Torritix.Obviria.Update.Operations
                         { "Type", "Install" },
                         { "ReleaseID", update.ReleaseId },
                         { "Name", update.Name },
-                        { "Version", update.VendorVersion },
+                        { "VendorVersion", update.VendorVersion },
                         { "UpdateType", update.ComponentType?.Name },
                         { "Category", update.Category?.Name },
                         { "Reboot", new ApplyResultCodeUnit(code).IsRebootRequired },
@@ -483,7 +483,7 @@ namespace Torritix.Obviria.Update.Operations
                     {
                         { "Type", "SelfUpdate" },
                         { "ReleaseID", update.ReleaseId },
-                        { "Version", update.VendorVersion },
+                        { "VendorVersion", update.VendorVersion },
                     },
                     method: nameof(SendTelemetryEventsForInstalledSelfUpdates));
             }
