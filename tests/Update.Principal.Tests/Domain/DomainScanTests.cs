@@ -278,7 +278,7 @@ namespace Torritix.Obviria.Update.Principal.Tests.Domain
                 secure.AppendChar(c);
             }
 
-            using (var host = new DownloadHost(path => path == "/FOLDER01/BIOS113.exe" ? package : null))
+            using (var host = new HttpHost(path => path == "/FOLDER01/BIOS113.exe" ? package : null))
             using (var proxy = new DownloadProxy(host.Authority, userName == null ? null : userName + ":" + password))
             {
                 var proxyInfo = new ProxyInfo
