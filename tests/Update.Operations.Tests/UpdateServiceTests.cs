@@ -79,6 +79,19 @@ namespace Torritix.Obviria.Update.Operations.Tests
             Assert.False(touchpad.IsRebootRequired);
             Assert.False(restored.IsRebootRequired);
             Assert.Equal("1.2.0.0", _Service.Version("40010"));
+
+            // The history lists the driver as the GUI's history view reads it; the refresh of all drivers stays out.
+            List<Torritix.GUI.Core.Extensions.LogEntry> history;
+            using (Torritix.Obviria.ServiceShell.Core.ServiceFactoryPool.Get("Update.Principal").Create<IUpdate>(out var update))
+            {
+                history = Torritix.RALTARIO.ViewModels.Extensions.LogEntryReader.Read(update.GetUpdateHistory(UpdateServiceFixture.Client));
+            }
+
+            Assert.All(history, entry => Assert.Contains("ReleaseID", entry.Data.Keys));
+            var restoredDriver = Assert.Single(history, entry =>
+                entry.Data.TryGetValue("Process", out string process) && process == Torritix.GUI.Core.Constants.LogDataProcess.AdvDrvRestore.ToString());
+            Assert.Equal(new[] { "TPAD1200", "Torritix Touchpad", "1.2.0.0", "Driver", "Successful" },
+                new[] { "ReleaseID", "Name", "VendorVersion", "UpdateType", "Status" }.Select(name => restoredDriver.Data[name]));
         }
 
         [Theory]

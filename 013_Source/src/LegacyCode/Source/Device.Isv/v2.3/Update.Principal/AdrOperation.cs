@@ -399,14 +399,14 @@ namespace Torritix.Obviria.Update.Operations
                     new LogPropertyDictionary
                     {
                         {"Type", "Install"},
-                        {"Process", "DPInst"},
+                        {"Process", "AdvDrvRestore"},
                         {"ReleaseID", progress.Driver.ReleaseID},
                         {"Name", progress.Driver.DeviceDescription},
-                        {"Version", progress.Driver.VendorVersion},
+                        {"VendorVersion", progress.Driver.VendorVersion},
                         {"UpdateType", progress.Driver.ReleaseType},
                         {"Category", progress.Driver.Category},
                         {"Reboot", progress.InstallResult.IsRebootRequired},
-                        {"Success", progress.InstallResult.IsCompleted}
+                        {"Status", progress.InstallResult.IsCompleted ? "Successful" : "Unsuccessful"}
                     }, method: "Pass2");
 
                 _Logger.ActivityNormal(ApplicationName, "Install Log Information: " + progress.Driver.ReleaseID + " (" + progress.Driver.ReleaseType + ")",
