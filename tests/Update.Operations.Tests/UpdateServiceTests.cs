@@ -26,6 +26,15 @@ namespace Torritix.Obviria.Update.Operations.Tests
             _Service.Run<ExtendedApplicableUpdatesData>(update =>
                 update.GetApplicableUpdatesData(UpdateServiceFixture.Client, null, null, catalog, null, extendedResults: true));
 
+        /// <summary>The update history as the GUI reads it with LogEntryReader: every named value of an entry.</summary>
+        private static List<Torritix.GUI.Core.Extensions.LogEntry> History()
+        {
+            using (Torritix.Obviria.ServiceShell.Core.ServiceFactoryPool.Get("Update.Principal").Create<IUpdate>(out var update))
+            {
+                return Torritix.RALTARIO.ViewModels.Extensions.LogEntryReader.Read(update.GetUpdateHistory(UpdateServiceFixture.Client));
+            }
+        }
+
         [Fact]
         public void Scan_then_apply_installs_the_applicable_updates_and_records_them()
         {
@@ -50,12 +59,7 @@ namespace Torritix.Obviria.Update.Operations.Tests
 
             // A new scan no longer offers what was installed; the history lists the installs with their results.
             Assert.Equal(new[] { "AUDIO9500", "DOCK110" }, Scan(Catalog).PdkUpdates.Select(item => item.ReleaseId).OrderBy(id => id));
-            // The GUI reads it with LogEntryReader: every named value of an entry, by the names its history view reads.
-            List<Torritix.GUI.Core.Extensions.LogEntry> history;
-            using (Torritix.Obviria.ServiceShell.Core.ServiceFactoryPool.Get("Update.Principal").Create<IUpdate>(out var update))
-            {
-                history = Torritix.RALTARIO.ViewModels.Extensions.LogEntryReader.Read(update.GetUpdateHistory(UpdateServiceFixture.Client));
-            }
+            List<Torritix.GUI.Core.Extensions.LogEntry> history = History();
 
             Dictionary<string, string> statuses = history.ToDictionary(entry => entry.Data["ReleaseID"], entry => entry.Data["Status"]);
             Assert.Equal("1.13.0", history.Single(entry => entry.Data["ReleaseID"] == "BIOS113").Data["VendorVersion"]);
@@ -81,11 +85,7 @@ namespace Torritix.Obviria.Update.Operations.Tests
             Assert.Equal("1.2.0.0", _Service.Version("40010"));
 
             // The history lists the driver as the GUI's history view reads it; the refresh of all drivers stays out.
-            List<Torritix.GUI.Core.Extensions.LogEntry> history;
-            using (Torritix.Obviria.ServiceShell.Core.ServiceFactoryPool.Get("Update.Principal").Create<IUpdate>(out var update))
-            {
-                history = Torritix.RALTARIO.ViewModels.Extensions.LogEntryReader.Read(update.GetUpdateHistory(UpdateServiceFixture.Client));
-            }
+            List<Torritix.GUI.Core.Extensions.LogEntry> history = History();
 
             Assert.All(history, entry => Assert.Contains("ReleaseID", entry.Data.Keys));
             var restoredDriver = Assert.Single(history, entry =>
