@@ -72,10 +72,12 @@ namespace Torritix.Obviria.Update.Operations.Tests
         [Fact]
         public void Driver_restore_installs_the_drivers_of_a_signed_library_for_this_system()
         {
+            // The library given as an http URL: pass 1 downloads it and logs the download.
             string library = _Service.MakeDriverLibrary("0A2B", "1.2.0.0", signed: true);
+            File.Copy(library, Path.Combine(_Service.DownloadFolder, Path.GetFileName(library)));
 
             DriverRestoreApplyResult restored = _Service.Run<DriverRestoreApplyResult>(update =>
-                update.ApplyDriverRestore(UpdateServiceFixture.Client, false, null, new Uri(library)));
+                update.ApplyDriverRestore(UpdateServiceFixture.Client, false, null, new Uri($"http://{_Service.DownloadHost}/{Path.GetFileName(library)}")));
 
             DriverInstallResult touchpad = Assert.Single(restored.UpdatedDriverList);
             Assert.Equal("Torritix Touchpad", touchpad.DeviceDescription);
@@ -84,10 +86,11 @@ namespace Torritix.Obviria.Update.Operations.Tests
             Assert.False(restored.IsRebootRequired);
             Assert.Equal("1.2.0.0", _Service.Version("40010"));
 
-            // The history lists the driver as the GUI's history view reads it; the refresh of all drivers stays out.
+            // The history lists the driver as the GUI's history view reads it; the library's download and the refresh
+            // of all drivers stay out.
             List<Torritix.GUI.Core.Extensions.LogEntry> history = History();
 
-            Assert.All(history, entry => Assert.Contains("ReleaseID", entry.Data.Keys));
+            Assert.All(history, entry => Assert.Contains("Name", entry.Data.Keys));
             var restoredDriver = Assert.Single(history, entry =>
                 entry.Data.TryGetValue("Process", out string process) && process == Torritix.GUI.Core.Constants.LogDataProcess.AdvDrvRestore.ToString());
             Assert.Equal(new[] { "TPAD1200", "Torritix Touchpad", "1.2.0.0", "Driver", "Successful" },

@@ -14,7 +14,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
     /// <summary>
     /// Reads the activity log that <see cref="ActivityLogger.ActivityNormal"/> writes and hands it to clients as a
     /// <c>LogEntries</c> XML document: the whole activity log in a time range, or the update history (the entries
-    /// that record an installation, those with a <c>Status</c> value).
+    /// that record an installation, those of <c>Type</c> Install with a <c>Status</c> value).
     /// </summary>
     internal class ActivityLog
     {
@@ -60,7 +60,8 @@ namespace Torritix.Obviria.Update.Operations.Domain
         public Stream UpdateHistoryGetStream(string activityLogFilePath, string applicationName)
         {
             var entries = ReadEntries(activityLogFilePath).Where(entry =>
-                entry.Elements(ActivityLogger.DATA).Any(data => (string)data.Attribute("name") == HISTORY_STATUS));
+                entry.Elements(ActivityLogger.DATA).Any(data => (string)data.Attribute("name") == HISTORY_STATUS)
+                && entry.Elements(ActivityLogger.DATA).Any(data => (string)data.Attribute("name") == "Type" && (string)data.Attribute("value") == "Install"));
 
             return ToStream(applicationName, entries, false);
         }
