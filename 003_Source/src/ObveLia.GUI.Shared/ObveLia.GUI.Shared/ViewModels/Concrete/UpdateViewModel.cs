@@ -727,6 +727,11 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                 {
                     // Change the state of the ADR view based on the information received from the operation handler
                     ChangeADRVisualState(status, cancelOperationCompleted);
+
+                    if (status.IsCanceled)
+                    {
+                        cancelOperationCompleted = true;
+                    }
                 };
 
                 #endregion
