@@ -187,6 +187,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                     {
                         ex.Data.Add("TargetFile", fileDialog.FileName);
                         _logger.Error("Exception Occurred.", ex);
+                        SystemDetailsExportPathValidationMessage = (String)App.Current.FindResource("localInaccessibleFolderLocation");
                     }
                 }
             }
@@ -209,6 +210,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
             catch (Exception ex)
             {
                 _logger.Error("Exception Occurred.", ex);
+                throw;
             }
         }
 
