@@ -437,7 +437,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
         {
             String[] unitedCultureName = CultureInfo.CurrentCulture.Name.Split('-');
             String cultureLang = unitedCultureName[0];
-            String cultureCountry = unitedCultureName[1];
+            String cultureCountry = unitedCultureName.Length > 1 ? unitedCultureName[1] : String.Empty;
 
             string url = string.Format(CommonCfg.TorritixSupportInfoUrl, id, cultureLang, cultureCountry );
             try
