@@ -285,6 +285,13 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                                     result = T.ApplyUpdatesAsync(_availableUpdates, cancelToken, autoReboot, progress).Result;
                                 }, true);
 
+                                if (result == null)
+                                {
+                                    _logger.Error("Updates could not be installed");
+                                    App.Current.CanShowMainWindow = true;
+                                    return;
+                                }
+
                                 _logger.Info("Updates are successfully Installed");
                                 App.Current.CanShowMainWindow = false;
                             }
