@@ -3673,7 +3673,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                 model.SystemInventoryChanged(this);
             }
 
-            if (!Settings.AdvancedDriverRestore.CabPath.ToString().Equals("$TORRITIX$", StringComparison.InvariantCultureIgnoreCase))
+            if (Settings.AdvancedDriverRestore.CabPath.ToString().Equals("$TORRITIX$", StringComparison.InvariantCultureIgnoreCase))
             {
                 try
                 {
