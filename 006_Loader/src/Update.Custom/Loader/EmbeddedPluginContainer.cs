@@ -37,6 +37,7 @@ namespace Torritix.Obviria.Update.Custom.Loader
 
             try
             {
+                _Plugin = null;
                 ModulePathName = modulePathName;
 
                 var assembly = Assembly.LoadFrom(modulePathName);
@@ -67,14 +68,14 @@ namespace Torritix.Obviria.Update.Custom.Loader
                     _Plugin = plugin;
                 }
 
-                return (true);
+                return (_Plugin != null);
             }
             catch (Exception exc)
             {
                 _Logger.Error($"EmbeddedPluginContainer::Load Error for '{modulePathName}'", exc);
             }
 
-            return (true);
+            return (false);
         }
 
         public void Unload(ModuleUnloadReason unloadReason)
