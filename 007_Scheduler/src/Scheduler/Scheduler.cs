@@ -752,7 +752,7 @@ namespace Torritix.Obviria.Scheduler
             }
             else // every X day
             {
-                int diff = (nowDate - evt.CreatedTime).Days;
+                int diff = (nowDate - evt.CreatedTime.Date).Days;
                 int diffValue = diff % evt.DayInterval.Value;
                 if (diffValue == 0)
                 {
