@@ -175,6 +175,7 @@ namespace Torritix.Obviria.Configuration
 
             var results = new Dictionary<string, ImportResult>();
             ImportTree(configImporter.Read(), configImporter, ref results);
+            results["scope:" + _ContainerType.Name] = ImportResult.ValidScope;
 
             RecordMissingScopeItems(_ContainerType.Name, results);
 
