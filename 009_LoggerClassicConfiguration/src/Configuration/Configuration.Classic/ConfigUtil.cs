@@ -29,8 +29,8 @@ namespace Torritix.Obviria.Configuration
 
             if (firstValueType.IsArray)
             {
-                var firstArray = (object[])firstValue;
-                var secondArray = (object[])secondValue;
+                var firstArray = (Array)firstValue;
+                var secondArray = (Array)secondValue;
                 var firstLength = firstArray.Length;
                 if (secondArray.Length != firstLength)
                 {
@@ -38,7 +38,7 @@ namespace Torritix.Obviria.Configuration
                 }
                 for (var i = 0; i < firstLength; i++)
                 {
-                    if (!CompareValues(firstArray[i], secondArray[i]))
+                    if (!CompareValues(firstArray.GetValue(i), secondArray.GetValue(i)))
                     {
                         return false;
                     }
