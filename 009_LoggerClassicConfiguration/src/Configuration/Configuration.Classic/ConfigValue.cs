@@ -54,7 +54,7 @@ namespace Torritix.Obviria.Configuration
 
         public override string ToString()
         {
-            return _Value.ToString();
+            return _Value?.ToString() ?? string.Empty;
         }
 
         public static implicit operator T(ConfigValue<T> configValue)
