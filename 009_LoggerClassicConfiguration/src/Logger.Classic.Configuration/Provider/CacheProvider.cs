@@ -57,6 +57,7 @@ namespace Torritix.Obviria.Configuration.Provider
                 }
                 catch (AbandonedMutexException)
                 {
+                    owned = true;
                 }
                 finally
                 {
@@ -362,9 +363,9 @@ namespace Torritix.Obviria.Configuration.Provider
                 }
                 finally
                 {
+                    _bypassCache = false;
                     if (ownedMutexes)
                     {
-                        _bypassCache = false;
                         this.GlobalLock.ReleaseMutex();
                     }
                 }
