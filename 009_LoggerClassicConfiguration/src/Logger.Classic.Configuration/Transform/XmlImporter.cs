@@ -52,7 +52,6 @@ namespace Torritix.Obviria.Configuration.Transform
                                         case "Group":
                                             if (_Reader.IsEmptyElement)
                                             {
-                                                _ElementStack.Push(new Element(tagName));
                                                 return new ScopeItem(_Reader.GetAttribute("Name"), ScopeOccurence.Empty);
                                             }
                                             else
