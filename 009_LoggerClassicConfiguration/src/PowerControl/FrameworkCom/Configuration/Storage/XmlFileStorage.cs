@@ -95,13 +95,13 @@ namespace Torritix.Obviria.Configuration.Storage
                         switch (valueListOrValueElement.Name.LocalName)
                         {
                             case "ValueList":
-                                if (type.IsArray && type.HasElementType)
+                                if (type.IsArray && type.HasElementType || type == typeof(object))
                                 {
                                     if (valueListOrValueElement.IsEmpty) value = (T)(object)null;
                                     else
                                     {
                                         var list = valueListOrValueElement.Elements().ToList();
-                                        var elementType = type.GetElementType();
+                                        var elementType = type == typeof(object) ? typeof(string) : type.GetElementType();
                                         var array = Array.CreateInstance(elementType, list.Count);
                                         var index = 0;
                                         foreach (var valueElement in list) array.SetValue(GetValue(valueElement, elementType), index++);
@@ -146,7 +146,7 @@ namespace Torritix.Obviria.Configuration.Storage
             lock (_Document)
             {
                 var element = new PropertyElementFinder((string[])new Path<BackSlash>(fullKey), true).Execute(_Document.Root);
-                if (typeof(T).IsArray)
+                if (typeof(T).IsArray || value is Array)
                 {
                     var valueListElement = new XElement("ValueList");
                     var arrayValue = (Array)(object)value;
@@ -179,6 +179,8 @@ namespace Torritix.Obviria.Configuration.Storage
         private async Task Save()
         {
             await ThreadPoolEx.Yield();
+            try
+            {
             if (Interlocked.Increment(ref _SaveCounter) <= 2)
             {
                 using (await _SaveSync.EnterAsync().ConfigureAwait(false))
@@ -192,7 +194,11 @@ namespace Torritix.Obviria.Configuration.Storage
                     File.Move(_TemporaryPathName, _FilePathName);
                 }
             }
-            Interlocked.Decrement(ref _SaveCounter);
+            }
+            finally
+            {
+                Interlocked.Decrement(ref _SaveCounter);
+            }
         }
 
         protected sealed override object[] DoGetMultipleValues(string[] fullKeys) { lock(_Document) {
@@ -236,8 +242,12 @@ namespace Torritix.Obviria.Configuration.Storage
                     convertedValue = default(T);
                     return false;
                 }
-                convertedValue = (T)rawStorageValue;
-                return true;
+                if (rawStorageValue is T typedValue)
+                {
+                    convertedValue = typedValue;
+                    return true;
+                }
+                return DoTryGetValue(fullKey, out convertedValue);
             }
             catch (Exception)
             {
