@@ -206,6 +206,7 @@ namespace Torritix.Obviria.Configuration.Provider
                 var dirtyValueCount = _dirtyValues.Count;
                 if (dirtyValueCount == 0)
                 {
+                    _dirtyValues = null;
                     return;
                 }
 
