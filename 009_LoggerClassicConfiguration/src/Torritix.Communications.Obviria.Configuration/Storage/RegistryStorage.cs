@@ -343,7 +343,7 @@ namespace Torritix.Obviria.Configuration.Storage
                             if (registryValueArray.Length > 0)
                             {
                                 Func<string, object> converter;
-                                var caseMap = _ArrayValueTypeCaseMap[elementType];
+                                var caseMap = _ArrayValueTypeCaseMap[elementType.GetTypeInfo().IsEnum ? typeof(string) : elementType];
                                 switch (caseMap)
                                 {
                                     case 0:
@@ -598,7 +598,8 @@ namespace Torritix.Obviria.Configuration.Storage
             {
                 var keyValuePair = keyValuePairs[i];
                 // We must prepend the full key with the rootkey here
-                encapsulatedValues[i] = ConvertAndEncapsulateParameters(_RootKey + keyValuePair.Key, keyValuePair.Value.GetType(), keyValuePair.Value);
+                encapsulatedValues[i] = ConvertAndEncapsulateParameters(_RootKey + keyValuePair.Key,
+                    keyValuePair.Value == null ? typeof(object) : keyValuePair.Value.GetType(), keyValuePair.Value);
             }
             SetMultipleRegistryValues(encapsulatedValues);
         }
