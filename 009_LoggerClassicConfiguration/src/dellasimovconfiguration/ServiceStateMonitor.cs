@@ -1405,6 +1405,12 @@ namespace Torritix.Obviria.Configuration
             if (!lockTaken)
             {
                 _Logger.Debug("Bypassing timer event because the monitor could not be acquired");
+
+                if (!_Disposed && _MonitoringIsEnabled)
+                {
+                    _EventTimer?.Start();
+                }
+
                 return;
             }
 
