@@ -87,6 +87,7 @@ namespace Torritix.Obviria.ServiceShell
                 {
                     existingContainerInfo.AutoUnregisterCount += autoUnregister ? 1 : 0;
                     existingContainerInfo.Container.AddRef();
+                    return existingContainerInfo.Container.FactoryDescriptor;
                 }
                 else
                 {
@@ -339,6 +340,16 @@ namespace Torritix.Obviria.ServiceShell
             if (moduleToInfoMap.TryGetValue(key, out moduleInfoMap))
             {
                 moduleInfoMap.Remove(assemblyPathName);
+                if (!moduleInfoMap.Any())
+                {
+                    moduleToInfoMap.Remove(key);
+                }
+                else if (!moduleInfoMap.Any(item => item.Value.IsPrimary))
+                {
+                    string nextPathName = moduleInfoMap.First().Value.AssemblyPathName;
+                    moduleInfoMap.Remove(nextPathName);
+                    moduleInfoMap.Add(nextPathName, new ModuleInfo(nextPathName, isPrimary: true));
+                }
             }
         }
 
