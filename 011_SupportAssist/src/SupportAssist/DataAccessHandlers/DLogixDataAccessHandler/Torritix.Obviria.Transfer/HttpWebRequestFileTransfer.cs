@@ -182,6 +182,7 @@ namespace Torritix.Obviria.Transfer
             const int bufferSize = ReadBufferBytes;
             var buffer = new byte[bufferSize];
             int bytes;
+            long position = segment.StartPosition;
             while ((bytes = segment.SegmentStream.Read(buffer, 0, buffer.Length)) > 0)
             {
                 if (Stop)
@@ -190,7 +191,9 @@ namespace Torritix.Obviria.Transfer
                     return;
                 }
 
+                _fileStream.Seek(position, SeekOrigin.Begin);
                 _fileStream.Write(buffer, 0, bytes);
+                position += bytes;
             }
         }
     }
