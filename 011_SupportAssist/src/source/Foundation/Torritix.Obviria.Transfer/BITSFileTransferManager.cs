@@ -57,7 +57,7 @@ namespace Torritix.Obviria.Transfer
                     if(oper != null)
                     {		
                         oper.Progress = progress;						    
-                        _fileTransferOperations.Insert(0, oper);
+                        lock (_fileTransferOperations) _fileTransferOperations.Insert(0, oper);
                     }
                     return oper;
                 }
@@ -115,7 +115,8 @@ namespace Torritix.Obviria.Transfer
 
         BITSFileTransferOperation SelectTransferOperationByJob(BitsJob job)
         {
-            var fto = _fileTransferOperations.FirstOrDefault(o => o.Guid == job.JobId);
+            IFileTransferOperation fto;
+            lock (_fileTransferOperations) fto = _fileTransferOperations.FirstOrDefault(o => o.Guid == job.JobId);
             if (fto != null)
                 return fto as BITSFileTransferOperation;
             return null;
@@ -165,7 +166,8 @@ namespace Torritix.Obviria.Transfer
                 }
                 catch (Exception)  //various problems will create cancellable bits jobs
                 {
-                    j.Value.Cancel();
+                    if (j.Value.DisplayName != null && j.Value.DisplayName.StartsWith(Literals.ASIMOV_LITERAL + JOB_NAME_SEPERATOR, StringComparison.Ordinal))
+                        j.Value.Cancel();
                 }
             }
         }
@@ -183,7 +185,9 @@ namespace Torritix.Obviria.Transfer
 
         void UpdateJobTimerCallback(object sender, ElapsedEventArgs e)
         {
-            foreach (IFileTransferOperation transferOper in _fileTransferOperations)
+            IFileTransferOperation[] snapshot;
+            lock (_fileTransferOperations) snapshot = _fileTransferOperations.ToArray();
+            foreach (IFileTransferOperation transferOper in snapshot)
             {
                 var bo = transferOper as BITSFileTransferOperation;
                 if (bo != null)
