@@ -400,6 +400,11 @@ namespace Torritix.Obviria.Update.Operations.Domain.Legacy_RALTARIO.UpdatesAnaly
                     bool isTypeMatch = string.Equals(deviceApplication.ComponentType,
                                                componentDchDevice.ComponentType,
                                                StringComparison.OrdinalIgnoreCase);
+                    if (!isTypeMatch)
+                    {
+                        continue;
+                    }
+
                     if (!isVersionConsidered)
                     {
                         return isTypeMatch;
