@@ -268,7 +268,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                         updates.Add(new TorritixUpdatePackageInfo(item.UniqueID,
                                                               guidReleaseId,
                                                               item.Name,
-                                                              item.VendorVersion.ToString(),
+                                                              item.VendorVersion?.ToString() ?? string.Empty,
                                                               downloadPath,
                                                               item.ReleaseDate.ToShortDateString(),
                                                               item.Criticality,
