@@ -115,7 +115,7 @@ namespace Torritix.Obviria.Update
         {
             _UpdateScheduler.Dispose();
             // Tell plugin manager the service is unloading and wait till all running plugins are unloaded.
-            _GlobalPluginLoadTask.ContinueWith(task => _GlobalPluginManager.UnloadAsync(ModuleUnloadReason.ServiceUnload, CancellationToken.None)).Wait();
+            _GlobalPluginLoadTask.ContinueWith(task => _GlobalPluginManager.UnloadAsync(ModuleUnloadReason.ServiceUnload, CancellationToken.None)).Unwrap().Wait();
         }
 
         #endregion
