@@ -291,7 +291,7 @@ namespace Torritix.Obviria.Update.Operations.Domain.LegacyRALTARIO.Common.ICObje
             // check if devices has component id first.
             if (!string.IsNullOrWhiteSpace(componentID))
             {
-                foreach (InvColDevice d in _systemDevices)
+                foreach (InvColDevice d in GetSystemDevices())
                 {
                     if (!string.IsNullOrWhiteSpace(d.ComponentID))
                     {
@@ -309,7 +309,7 @@ namespace Torritix.Obviria.Update.Operations.Domain.LegacyRALTARIO.Common.ICObje
                 return null;
             }
 
-            foreach (InvColDevice d in _systemDevices)
+            foreach (InvColDevice d in GetSystemDevices())
             {
                 if (d.SubVendorID != null && d.SubDeviceID != null
                     && d.VendorID.Equals(vendorID, StringComparison.OrdinalIgnoreCase)
