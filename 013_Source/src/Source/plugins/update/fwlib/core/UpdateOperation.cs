@@ -28,7 +28,7 @@ namespace Torritix.Obviria.Update.Operations
         /// <summary>
         /// Hash error occurred.
         /// </summary>
-        HashError = 3,
+        HashError = 8,
         /// <summary>
         /// Signature error occurred.
         /// </summary>
