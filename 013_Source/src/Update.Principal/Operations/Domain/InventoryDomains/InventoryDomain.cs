@@ -144,7 +144,18 @@ namespace Torritix.Obviria.Update.Operations.Domain
                             File.Move(currentPath, appRenamePath);
                         }
                         // Copy the new inventory collector
-                        File.Move(GetUpdatedInventoryAppPath(), currentPath);
+                        try
+                        {
+                            File.Move(GetUpdatedInventoryAppPath(), currentPath);
+                        }
+                        catch
+                        {
+                            if (File.Exists(appRenamePath) && !File.Exists(currentPath))
+                            {
+                                File.Move(appRenamePath, currentPath);
+                            }
+                            throw;
+                        }
 
                         if (File.Exists(currentPath))
                         {
@@ -237,7 +248,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                 }
 
                 //Command to generate unique  path name for IC to output
-                arguments = "-" + IC_ARG_OUTPARAMETER + "=" + tmpOutputPath;
+                arguments = "-" + IC_ARG_OUTPARAMETER + "=\"" + tmpOutputPath + "\"";
 
                 // The following are optional parameters, only set if needed. Use EMPTY to clear.
                 if (InventoryCollector.IsRemediationParametersSet())
