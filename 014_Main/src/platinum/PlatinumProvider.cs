@@ -94,7 +94,7 @@ namespace Torritix.Obviria.UpdateTelemetry.Platinum
                 _Logger.Info("Resetting proxy configuration.");
                 return;
             }
-            else if (ex.ExceptionDetails.GetType() == MessageClientConfiguration.MessageClientAssembly.GetType("Torritix.Pla.P1.MessageClient.ServicePolicyException"))
+            else if (ex.ExceptionDetails.GetType() == MessageClientConfiguration.MessageClientAssembly.GetType("Torritix.Pla.P1.MessageClient.ServiceDisabledException"))
             {
                 if (ex.ExceptionDetails.GetType() == MessageClientConfiguration.MessageClientAssembly.GetType("Torritix.Pla.P1.MessageClient.ServiceDisabledException"))
                 {
