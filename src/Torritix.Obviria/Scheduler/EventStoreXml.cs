@@ -135,8 +135,14 @@ namespace Torritix.Obviria.Scheduler
                     _Serializer.Serialize(stream, data);
                 }
 
-                File.Delete(_DataFile);
-                File.Move(tempFile, _DataFile);
+                if (File.Exists(_DataFile))
+                {
+                    File.Replace(tempFile, _DataFile, null);
+                }
+                else
+                {
+                    File.Move(tempFile, _DataFile);
+                }
                 _KnownWriteTime = File.GetLastWriteTimeUtc(_DataFile);
             }
         }
