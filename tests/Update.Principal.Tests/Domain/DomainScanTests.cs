@@ -32,7 +32,8 @@ namespace Torritix.Obviria.Update.Principal.Tests.Domain
     {
         public DomainFixture()
         {
-            Root = Path.Combine(Path.GetTempPath(), "update-domain-" + Guid.NewGuid().ToString("N"));
+            // A space in the path, as in many Windows folders: the inventory collector gets its output path quoted.
+            Root = Path.Combine(Path.GetTempPath(), "update domain-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Root);
             MachinePath = Path.Combine(Root, "machine.xml");
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "machine.xml"), MachinePath);
