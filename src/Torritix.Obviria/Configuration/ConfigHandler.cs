@@ -94,15 +94,14 @@ namespace Torritix.Obviria.Configuration
             var isRootHandler = true;
             foreach (var handler in declaringHandlers.Reverse())
             {
-                var srcHandler = handler;
-                var name = srcHandler._NameOverride ?? srcHandler._ContainerType.Name;
+                var name = handler._NameOverride ?? handler._ContainerType.Name;
 
                 keyBuilder.Append(CHAR_KEY_DELIMITER);
                 keyBuilder.Append(name);
 
-                if (srcHandler._UnabridgedBaseKey == null)
+                if (handler._UnabridgedBaseKey == null)
                 {
-                    srcHandler._UnabridgedBaseKey = keyBuilder.ToString();
+                    handler._UnabridgedBaseKey = keyBuilder.ToString();
                 }
 
                 if (!isRootHandler || !skipRootHandlerName)
@@ -111,9 +110,9 @@ namespace Torritix.Obviria.Configuration
                     trimmedKeyBuilder.Append(name);
                 }
 
-                if (srcHandler._BaseKey == null)
+                if (handler._BaseKey == null)
                 {
-                    srcHandler._BaseKey = trimmedKeyBuilder.ToString();
+                    handler._BaseKey = trimmedKeyBuilder.ToString();
                 }
 
                 isRootHandler = false;
@@ -184,14 +183,14 @@ namespace Torritix.Obviria.Configuration
 
         private void ExportTree(ConfigExporter configExporter, string version = null)
         {
-            var importableProperties = _PropertyList.Where(p => p.IsExportable);
-            if (importableProperties.Any() || NestedHandlerList.Any())
+            var exportableProperties = _PropertyList.Where(p => p.IsExportable);
+            if (exportableProperties.Any() || NestedHandlerList.Any())
             {
                 var name = _ContainerType.Name;
                 configExporter.EnterScope(name, version);
                 try
                 {
-                    importableProperties.Execute(property =>
+                    exportableProperties.Execute(property =>
                     {
                         property.AddExportValue(GetFullKey(property.Name), _ConfigProvider, configExporter);
                     });
