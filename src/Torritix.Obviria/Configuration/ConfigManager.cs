@@ -150,8 +150,7 @@ namespace Torritix.Obviria.Configuration
                 return handlerInfo.ConfigProvider.Export(configExporter, version);
             }
 
-            var handler = FindHandler(containerType);
-            handler.Export(configExporter, version);
+            FindHandler(containerType).Export(configExporter, version);
             return true;
         }
 
@@ -166,8 +165,7 @@ namespace Torritix.Obviria.Configuration
             }
 
             string dummy;
-            var handler = FindHandler(containerType);
-            handler.Import(configImporter, out dummy);
+            FindHandler(containerType).Import(configImporter, out dummy);
             return true;
         }
 
