@@ -102,20 +102,20 @@ namespace Torritix.Obviria.Configuration
             SetValue(ConfigValue<T>.Default);
         }
 
-        protected override void SetValue(ConfigValue<T> objValue)
+        protected override void SetValue(ConfigValue<T> value)
         {
             if (CanWrite)
             {
-                base.SetValue(objValue);
+                base.SetValue(value);
             }
         }
 
-        public void AddExportValue(string fullKey, ConfigProvider configSelector, ConfigExporter configExporter)
+        public void AddExportValue(string fullKey, ConfigProvider configProvider, ConfigExporter configExporter)
         {
             if (IsExportable)
             {
                 T configValue;
-                if (configSelector.GetExportValue(fullKey, out configValue))
+                if (configProvider.GetExportValue(fullKey, out configValue))
                 {
                     configExporter.Add(Name, typeof(T), configValue);
                 }

@@ -17,7 +17,7 @@ namespace Torritix.Obviria.Configuration
         IConfigValue GetValue();
         void SetValue(object value);
         void SetDefaultValue();
-        void AddExportValue(string fullKey, ConfigProvider configSelector, ConfigExporter configExporter);
+        void AddExportValue(string fullKey, ConfigProvider configProvider, ConfigExporter configExporter);
     }
 
     public interface IConfigValue
