@@ -123,15 +123,15 @@ namespace Torritix.Obviria.Configuration.Provider
                 return (ConfigValue<T>) baseValue;                
             }
             
-            ConfigValue<T> commonValue;
-            if (_rawValueCache != null && GetConvertedCacheValue<T>(fullKey, out commonValue, getDefaultValue))
+            ConfigValue<T> cachedValue;
+            if (_rawValueCache != null && GetConvertedCacheValue<T>(fullKey, out cachedValue, getDefaultValue))
             {
                 if (_fullyResolvedValueCache != null)
                 {
-                    _fullyResolvedValueCache[fullKey] = commonValue;
+                    _fullyResolvedValueCache[fullKey] = cachedValue;
                 }
                 
-                return commonValue;
+                return cachedValue;
             }
             else
             {
