@@ -119,7 +119,7 @@ namespace Torritix.Obviria.Configuration.Provider
                     }
                     catch (Exception)
                     {
-                        _rawValueCache[fullKey] = "DEFAULT-D5A6142A-B230-413C-BEEF-6889DCB4B170";
+                        _rawValueCache[fullKey] = DEFAULT_MAGIC_STRING;
                     }
                     if (success)
                     {
