@@ -7,10 +7,9 @@ using Registry = Torritix.Obviria.FrameworkCore.Storage.Registry;
 namespace Torritix.Obviria.Configuration.RemoteStorage
 {
     /// <summary>
-    /// The registry storage of client applications. The clients of the original product wrote through the service
-    /// over a validated named pipe because the keys are under HKLM; in this project the storage writes the same
-    /// registry keys that the service reads (<see cref="RegistryStorage"/>) itself, and records the identity that
-    /// <see cref="InitSecurity"/> hands over in its log.
+    /// The registry storage of client applications: it writes the registry keys that the service reads
+    /// (<see cref="RegistryStorage"/>) itself, and records in its log the identity that <see cref="InitSecurity"/>
+    /// hands over.
     /// </summary>
     public sealed class RemoteRegistryStorage : RegistryStorageBase
     {
