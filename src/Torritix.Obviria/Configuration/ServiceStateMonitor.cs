@@ -657,37 +657,37 @@ namespace Torritix.Obviria.Configuration
         /// <summary>
         /// The last sequence number we've recorded - initialized to not set
         /// </summary>
-        private long _LastTransitionSequence = -1;
+        private long _LastTransitionSequence = NOT_SET;
 
         /// <summary>
         /// The last heartbeat we've seen...
         /// </summary>
-        private long _LastServiceHeartbeat = -1;
+        private long _LastServiceHeartbeat = NOT_SET;
 
         /// <summary>
         /// The last progress sequence number received
         /// </summary>
-        private long _LastProgressSequence = -1;
+        private long _LastProgressSequence = NOT_SET;
 
         /// <summary>
         /// The last notification received
         /// </summary>
-        private long _LastNotificationSequence = -1;
+        private long _LastNotificationSequence = NOT_SET;
 
         /// <summary>
         /// The last received operation start sequence
         /// </summary>
-        private long _LastStartOperationSequence = -1;
+        private long _LastStartOperationSequence = NOT_SET;
 
         /// <summary>
         /// The last received operation stop sequence
         /// </summary>
-        private long _LastStopOperationSequence = -1;
+        private long _LastStopOperationSequence = NOT_SET;
 
         /// <summary>
         /// The last received user names sequence
         /// </summary>
-        private long _LastUserNamesSequence = -1;
+        private long _LastUserNamesSequence = NOT_SET;
         #endregion
 
         /// <summary>
@@ -717,7 +717,7 @@ namespace Torritix.Obviria.Configuration
 
                     // Scenario: client subscribes in the middle of an operation and the service is already busy.
                     // This code should let the client get back in sync.. BUT the progress sequence must advance on the "producing" side...
-                    if (OperationId != null && IsBusy && _LastProgressSequence > -1)
+                    if (OperationId != null && IsBusy && _LastProgressSequence > NOT_SET)
                     {
                         try
                         {
@@ -930,13 +930,13 @@ namespace Torritix.Obviria.Configuration
                 }
 
                 // Initialize our change detection tracking
-                _LastTransitionSequence = -1;
-                _LastServiceHeartbeat = -1;
-                _LastProgressSequence = -1;
-                _LastNotificationSequence = -1;
-                _LastStartOperationSequence = -1;
-                _LastStopOperationSequence = -1;
-                _LastUserNamesSequence = -1;
+                _LastTransitionSequence = NOT_SET;
+                _LastServiceHeartbeat = NOT_SET;
+                _LastProgressSequence = NOT_SET;
+                _LastNotificationSequence = NOT_SET;
+                _LastStartOperationSequence = NOT_SET;
+                _LastStopOperationSequence = NOT_SET;
+                _LastUserNamesSequence = NOT_SET;
 
                 this._EventTimer = new System.Timers.Timer(WAIT_FOR_MAP_INTERVAL) {AutoReset = false};
 
@@ -1528,7 +1528,7 @@ namespace Torritix.Obviria.Configuration
 
                     long currentStartOperationSequence = StartOperationSequence;
 
-                    if (_LastStartOperationSequence == -1)
+                    if (_LastStartOperationSequence == NOT_SET)
                     {
                         _LastStartOperationSequence = currentStartOperationSequence;
                     }
@@ -1548,7 +1548,7 @@ namespace Torritix.Obviria.Configuration
 
                     long currentStopOperationSequence = StopOperationSequence;
 
-                    if (_LastStopOperationSequence == -1)
+                    if (_LastStopOperationSequence == NOT_SET)
                     {
                         _LastStopOperationSequence = StopOperationSequence;
                     }
@@ -1568,7 +1568,7 @@ namespace Torritix.Obviria.Configuration
 
                     long currentNotificationSequence = NotificationSequence;
 
-                    if (_LastNotificationSequence == -1)
+                    if (_LastNotificationSequence == NOT_SET)
                     {
                         _LastNotificationSequence = currentNotificationSequence;
                     }
@@ -1589,7 +1589,7 @@ namespace Torritix.Obviria.Configuration
 
                     long currentProgressSequence = ProgressSequence;
 
-                    if (_LastProgressSequence == -1)
+                    if (_LastProgressSequence == NOT_SET)
                     {
                         _LastProgressSequence = currentProgressSequence;
                     }
@@ -1668,7 +1668,7 @@ namespace Torritix.Obviria.Configuration
                 {
                     try
                     {
-                        StartOperationEvent?.Invoke(this, startOperationData[0]);
+                        StartOperationEvent?.Invoke(this, startOperationData[OPERATION_ID_INDEX]);
                     }
                     catch (Exception exc)
                     {
@@ -1695,7 +1695,7 @@ namespace Torritix.Obviria.Configuration
                 {
                     try
                     {
-                        StopOperationEvent?.Invoke(this, stopOperationData[0]);
+                        StopOperationEvent?.Invoke(this, stopOperationData[OPERATION_ID_INDEX]);
                     }
                     catch (Exception exc)
                     {
