@@ -320,8 +320,7 @@ namespace Torritix.Obviria.Configuration
 
             set
             {
-                long binaryTime = value.ToUniversalTime().ToBinary();
-                this.Write(binaryTime, TIME_OFFSET);
+                this.Write(value.ToUniversalTime().ToBinary(), TIME_OFFSET);
             }
         }
 
