@@ -1078,8 +1078,8 @@ namespace Torritix.Obviria.Configuration
                 this._DisabledTime = DateTime.UtcNow;
                 _Logger.Error(exc.Message, exc);
 
-                var apocElement = _IsServiceSide ? "Clients" : "Service";
-                _Logger.Debug($"Unable to share the current service state with the {apocElement}");
+                var otherSide = _IsServiceSide ? "Clients" : "Service";
+                _Logger.Debug($"Unable to share the current service state with the {otherSide}");
 
                 try
                 {
