@@ -343,8 +343,8 @@ namespace Torritix.Obviria.Configuration.Storage
                             if (registryValueArray.Length > 0)
                             {
                                 Func<string, object> converter;
-                                var caseMap = _ArrayValueTypeCaseMap[elementType.GetTypeInfo().IsEnum ? typeof(string) : elementType];
-                                switch (caseMap)
+                                var typeCase = _ArrayValueTypeCaseMap[elementType.GetTypeInfo().IsEnum ? typeof(string) : elementType];
+                                switch (typeCase)
                                 {
                                     case 0:
                                         converter = item => bool.Parse(item);
@@ -427,8 +427,8 @@ namespace Torritix.Obviria.Configuration.Storage
                 else
                 {
                     object caseValue;
-                    var caseMap = _SingleValueTypeCaseMap[type];
-                    switch (caseMap)
+                    var typeCase = _SingleValueTypeCaseMap[type];
+                    switch (typeCase)
                     {
                         case 0:
                             caseValue = (uint) (int) registryValue;
