@@ -53,8 +53,7 @@ namespace Torritix.Obviria.Configuration.Storage
 
             object GetValue(XElement valueElement, Type valueType)
             {
-                var isEmpty = valueElement.IsEmpty;
-                var text = isEmpty ? null : valueElement.Value;
+                var text = valueElement.IsEmpty ? null : valueElement.Value;
                 switch (valueElement.Name.LocalName)
                 {
                     case "Value":
