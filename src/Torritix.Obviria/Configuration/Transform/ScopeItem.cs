@@ -11,11 +11,11 @@ namespace Torritix.Obviria.Configuration.Transform
             get { return true; }
         }
 
-        public ScopeItem(string name, ScopeOccurence eOccurence, string version = null)
+        public ScopeItem(string name, ScopeOccurence occurence, string version = null)
         {
             Name = name;
             Version = version == null ? string.Empty : version;
-            Occurence = eOccurence;
+            Occurence = occurence;
         }
     }
 }
