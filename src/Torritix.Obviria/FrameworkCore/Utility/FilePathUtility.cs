@@ -81,17 +81,17 @@ namespace Torritix.Obviria.FrameworkCore.Utility
         /// </summary>
         /// <param name="path">The location.</param>
         /// <param name="embeddedPath">The full local path, or the absolute URI of a remote file.</param>
-        /// <param name="isAbsolutePath">true if the location is a remote URI that has to be downloaded.</param>
+        /// <param name="isRemote">true if the location is a remote URI that has to be downloaded.</param>
         /// <param name="isNetworkPath">true if the location is a UNC path.</param>
         /// <param name="isFileCheck">Whether a local file must exist.</param>
         /// <param name="supportedExtension">The allowed extensions (with the dot); null or empty for any.</param>
         /// <param name="exceptionReporter">Called with the exception that made the path invalid; may be null.</param>
         /// <returns>The result of the validation.</returns>
-        public static PathValidationResult ValidateFilePath(string path, out string embeddedPath, out bool isAbsolutePath,
+        public static PathValidationResult ValidateFilePath(string path, out string embeddedPath, out bool isRemote,
             out bool isNetworkPath, bool isFileCheck, string[] supportedExtension, Action<Exception> exceptionReporter)
         {
             embeddedPath = null;
-            isAbsolutePath = false;
+            isRemote = false;
             isNetworkPath = false;
             if (string.IsNullOrWhiteSpace(path))
             {
@@ -106,7 +106,7 @@ namespace Torritix.Obviria.FrameworkCore.Utility
                     {
                         return PathValidationResult.InvalidPath;
                     }
-                    isAbsolutePath = true;
+                    isRemote = true;
                     embeddedPath = uri.AbsoluteUri;
                     return HasSupportedExtension(uri.AbsolutePath, supportedExtension) ? PathValidationResult.Success : PathValidationResult.InvalidExtension;
                 }
