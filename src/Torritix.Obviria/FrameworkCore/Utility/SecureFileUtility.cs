@@ -73,8 +73,7 @@ namespace Torritix.Obviria.FrameworkCore.Utility
                 DirectoryInfo directory = Directory.CreateDirectory(path);
                 if (_IsWindows)
                 {
-                    DirectorySecurity security = CreateDirectorySecurity(includeShow: true);
-                    directory.SetAccessControl(security);
+                    directory.SetAccessControl(CreateDirectorySecurity(includeShow: true));
                 }
                 else
                 {
