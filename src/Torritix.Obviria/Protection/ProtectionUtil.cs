@@ -23,8 +23,7 @@ namespace Torritix.Obviria.Protection
                 return encrypted;
             }
 
-            var bytes = ProtectedData.Unprotect(Convert.FromBase64String(encrypted), null, DataProtectionScope.LocalMachine);
-            return Encoding.UTF8.GetString(bytes);
+            return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(encrypted), null, DataProtectionScope.LocalMachine));
         }
     }
 }
