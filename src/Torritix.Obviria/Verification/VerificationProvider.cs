@@ -300,7 +300,7 @@ namespace Torritix.Obviria.Verification
             {
                 Type certificateType = Type.GetType("Mono.Security.X509.X509Certificate" + MonoSecurity, true);
                 object monoCertificate = Activator.CreateInstance(certificateType, certificate.RawData);
-                AsymmetricAlgorithm key = (AsymmetricAlgorithm)issuer.GetRSAPublicKey() ?? issuer.PublicKey.Key;
+                AsymmetricAlgorithm key = issuer.GetRSAPublicKey() ?? issuer.PublicKey.Key;
                 return (bool)certificateType.GetMethod("VerifySignature", new[] { typeof(AsymmetricAlgorithm) })
                     .Invoke(monoCertificate, new object[] { key });
             }
