@@ -307,8 +307,7 @@ namespace Torritix.Obviria.Verification
 
             private static X509Certificate2 ToCertificate2(object monoCertificate)
             {
-                byte[] raw = (byte[])monoCertificate.GetType().GetProperty("RawData").GetValue(monoCertificate);
-                return new X509Certificate2(raw);
+                return new X509Certificate2((byte[])monoCertificate.GetType().GetProperty("RawData").GetValue(monoCertificate));
             }
         }
 
