@@ -75,50 +75,50 @@ namespace Torritix.Obviria.Transfer
 
         void BITS_OnInterfaceError(object ender, BitsInterfaceNotificationEventArgs e)
         {
-            var cb = SelectTransferOperationByJob(e.Job);
-            cb?.UpdateTransferStatus();
+            var operation = SelectTransferOperationByJob(e.Job);
+            operation?.UpdateTransferStatus();
         }
 
         void BITS_OnJobAdded(object ender, NotificationEventArgs e)
         {
-            var cb = SelectTransferOperationByJob(e.Job);
-            cb?.UpdateTransferStatus();
+            var operation = SelectTransferOperationByJob(e.Job);
+            operation?.UpdateTransferStatus();
         }
 
         void BITS_OnJobModified(object ender, NotificationEventArgs e)
         {
-            var cb = SelectTransferOperationByJob(e.Job);
-            cb?.UpdateTransferStatus();
+            var operation = SelectTransferOperationByJob(e.Job);
+            operation?.UpdateTransferStatus();
         }
 
         void BITS_OnJobRemoved(object ender, NotificationEventArgs e)
         {
-            var cb = SelectTransferOperationByJob(e.Job);
-            cb?.UpdateTransferStatus();
+            var operation = SelectTransferOperationByJob(e.Job);
+            operation?.UpdateTransferStatus();
         }
 
         void BITS_OnJobTransferred(object ender, NotificationEventArgs e)
         {
-            var cb = SelectTransferOperationByJob(e.Job);
-            cb?.UpdateTransferStatus();
+            var operation = SelectTransferOperationByJob(e.Job);
+            operation?.UpdateTransferStatus();
         }
 
         void BITS_OnJobError(object ender, ErrorNotificationEventArgs e)
         {
-            var cb = SelectTransferOperationByJob(e.Job);
-            if (cb != null)
+            var operation = SelectTransferOperationByJob(e.Job);
+            if (operation != null)
             {
-                cb.Exception = new TransferException(e.Error.Description, e.Error.ErrorCode);
-                cb.UpdateTransferStatus();
+                operation.Exception = new TransferException(e.Error.Description, e.Error.ErrorCode);
+                operation.UpdateTransferStatus();
             }
         }
 
         BITSFileTransferOperation SelectTransferOperationByJob(BitsJob job)
         {
-            IFileTransferOperation fto;
-            lock (_fileTransferOperations) fto = _fileTransferOperations.FirstOrDefault(o => o.Guid == job.JobId);
-            if (fto != null)
-                return fto as BITSFileTransferOperation;
+            IFileTransferOperation operation;
+            lock (_fileTransferOperations) operation = _fileTransferOperations.FirstOrDefault(o => o.Guid == job.JobId);
+            if (operation != null)
+                return operation as BITSFileTransferOperation;
             return null;
         }
 
@@ -189,10 +189,10 @@ namespace Torritix.Obviria.Transfer
             lock (_fileTransferOperations) snapshot = _fileTransferOperations.ToArray();
             foreach (IFileTransferOperation transferOper in snapshot)
             {
-                var bo = transferOper as BITSFileTransferOperation;
-                if (bo != null)
+                var bitsOperation = transferOper as BITSFileTransferOperation;
+                if (bitsOperation != null)
                 {
-                    bo.UpdateTransferStatus();
+                    bitsOperation.UpdateTransferStatus();
                 }
             }
         }
