@@ -121,8 +121,7 @@ namespace Torritix.Obviria.Transfer
             if (files.Count == NUMBER_OF_FILES_PER_JOB)
             {
                 BitsFile file = files[0];
-                string uriString = file.RemoteName;
-                _remoteUri = new Uri(uriString);
+                _remoteUri = new Uri(file.RemoteName);
                 _localPathName = file.LocalName;
                 _guid = bitsJob.JobId;
                 _bitsJob = bitsJob;
@@ -270,12 +269,11 @@ namespace Torritix.Obviria.Transfer
 
             if (_proxy != null)
             {
-                string pass = "";
-                String strProxyAddress = _proxy.Address.Authority;
-                _bitsJob.ProxySettings = new ProxySettings(ProxyUsage.Override, strProxyAddress, pass);
+                string proxyBypass = "";
+                _bitsJob.ProxySettings = new ProxySettings(ProxyUsage.Override, _proxy.Address.Authority, proxyBypass);
 
                 /* credentials are required for proxied jobs */
-                BitsCredentials rBITSCreds = null;
+                BitsCredentials proxyCredentials = null;
                 if (_proxy.Credentials == null)
                 {
                     AuthenticationScheme authScheme;
@@ -287,12 +285,12 @@ namespace Torritix.Obviria.Transfer
 
                     //this is for anonymous creds
                     //user credentials are never stored in registry, only in memory for lifetime of process.
-                    rBITSCreds = new BitsCredentials();
-                    rBITSCreds.UserName = null;
-                    rBITSCreds.Credential = null;
-                    rBITSCreds.AuthenticationScheme = authScheme;
-                    rBITSCreds.AuthenticationTarget = AuthenticationTarget.Proxy;
-                    _bitsJob.AddCredentials(rBITSCreds);
+                    proxyCredentials = new BitsCredentials();
+                    proxyCredentials.UserName = null;
+                    proxyCredentials.Credential = null;
+                    proxyCredentials.AuthenticationScheme = authScheme;
+                    proxyCredentials.AuthenticationTarget = AuthenticationTarget.Proxy;
+                    _bitsJob.AddCredentials(proxyCredentials);
                     return;
                 }
 
@@ -304,13 +302,13 @@ namespace Torritix.Obviria.Transfer
                     string actualusername = string.IsNullOrEmpty(cred.Domain) ? cred.UserName : cred.Domain + "\\" + cred.UserName;
 
                     //user credentials are never stored in registry, only in memory for lifetime of process.
-                    rBITSCreds = new BitsCredentials();
-                    rBITSCreds.UserName = actualusername;
-                    rBITSCreds.Credential = cred.Password;
-                    rBITSCreds.AuthenticationScheme = sc;
-                    rBITSCreds.AuthenticationTarget = AuthenticationTarget.Proxy;
+                    proxyCredentials = new BitsCredentials();
+                    proxyCredentials.UserName = actualusername;
+                    proxyCredentials.Credential = cred.Password;
+                    proxyCredentials.AuthenticationScheme = sc;
+                    proxyCredentials.AuthenticationTarget = AuthenticationTarget.Proxy;
 
-                    _bitsJob.AddCredentials(rBITSCreds);
+                    _bitsJob.AddCredentials(proxyCredentials);
                 }
             }
             else
