@@ -47,14 +47,14 @@ namespace Torritix.Obviria.Transfer
 
         bool CheckDuplicateOperation(string localPathName)
         {
-            var ts = GetOperationListAsync().Result.Where(op =>
+            var sameFileOperations = GetOperationListAsync().Result.Where(op =>
             {
-                var tf = op as IFileTransferOperation;
-                return tf != null ? tf.LocalPathName.ToLower() == localPathName.ToLower() : false;
+                var fileOperation = op as IFileTransferOperation;
+                return fileOperation != null ? fileOperation.LocalPathName.ToLower() == localPathName.ToLower() : false;
             });
-            if (ts.Count() > 0)
+            if (sameFileOperations.Count() > 0)
             {
-                foreach (var t in ts)
+                foreach (var t in sameFileOperations)
                 {
                     if (t.TransferStatus == TransferOperationStatus.Transferring || t.TransferStatus == TransferOperationStatus.Waiting)
                     {
@@ -67,18 +67,18 @@ namespace Torritix.Obviria.Transfer
         public Task<IFileTransferOperation> CreateOperationAsync(Uri objRemoteUri, string strLocalPathName, IProgress<IFileTransferOperation> objProgress)
         {
             //resolve absolute paths
-            string tempLocalPathName = Path.GetFullPath(strLocalPathName);
+            string fullLocalPathName = Path.GetFullPath(strLocalPathName);
 
-            CheckBeforeOperationCreation(objRemoteUri, tempLocalPathName);
+            CheckBeforeOperationCreation(objRemoteUri, fullLocalPathName);
 
             switch (ProtocolMapper.GetProtocolType(objRemoteUri))
             {
                 case ProtocolMapper.ProtocolType.HTTP:
                 case ProtocolMapper.ProtocolType.HTTPS:
-                    return _bitsManagers.CreateOperationAsync(objRemoteUri, tempLocalPathName, objProgress);
+                    return _bitsManagers.CreateOperationAsync(objRemoteUri, fullLocalPathName, objProgress);
                 case ProtocolMapper.ProtocolType.SMB:
                 case ProtocolMapper.ProtocolType.FTP:
-                    return _webRequestManager.CreateOperationAsync(objRemoteUri, tempLocalPathName, objProgress);
+                    return _webRequestManager.CreateOperationAsync(objRemoteUri, fullLocalPathName, objProgress);
                 case ProtocolMapper.ProtocolType.UNKNOWN:
                 default:
                     throw new System.NotImplementedException("Invalid schema");
@@ -90,10 +90,10 @@ namespace Torritix.Obviria.Transfer
         public async Task<IReadOnlyList<ITransferOperation>> GetOperationListAsync()
         {
             var returnList = new List<ITransferOperation>();
-            var bitsOperationListTask = await _bitsManagers.GetOperationListAsync();
-            returnList.AddRange(bitsOperationListTask);
-            var webRequestOperationListTask = await _webRequestManager.GetOperationListAsync();
-            returnList.AddRange(webRequestOperationListTask); 
+            var bitsOperations = await _bitsManagers.GetOperationListAsync();
+            returnList.AddRange(bitsOperations);
+            var webRequestOperations = await _webRequestManager.GetOperationListAsync();
+            returnList.AddRange(webRequestOperations); 
             return returnList;
         }
 
