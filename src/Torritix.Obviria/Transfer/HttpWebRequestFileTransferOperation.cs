@@ -179,8 +179,7 @@ namespace Torritix.Obviria.Transfer
         /// <param name="segment">Response segment.</param>
         private void WriteToFile(HttpWebResponseSegment segment)
         {
-            const int bufferSize = ReadBufferBytes;
-            var buffer = new byte[bufferSize];
+            var buffer = new byte[ReadBufferBytes];
             int bytes;
             long position = segment.StartPosition;
             while ((bytes = segment.SegmentStream.Read(buffer, 0, buffer.Length)) > 0)
