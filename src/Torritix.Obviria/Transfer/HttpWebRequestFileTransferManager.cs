@@ -60,8 +60,8 @@ namespace Torritix.Obviria.Transfer
                 var cred = proxyInfo.Credential;
                 if(cred != null)
                 {
-                    var encryptedCred = Protection.ProtectionUtil.Unprotect(cred.EncryptedCredential);
-                    proxy.Credentials = new NetworkCredential(cred.UserName, encryptedCred, cred.Domain);
+                    var password = Protection.ProtectionUtil.Unprotect(cred.EncryptedCredential);
+                    proxy.Credentials = new NetworkCredential(cred.UserName, password, cred.Domain);
                 }
             }
             CheckBeforeDownload(remote, local);
@@ -77,10 +77,7 @@ namespace Torritix.Obviria.Transfer
 					if (StopDownload)
 					{
 						Logger.Info("User Aborted Download.....");
-						const int userCancelled = (int)WebExceptionStatus.RequestCanceled;
-						result = (WebExceptionStatus)userCancelled;
-
-						return (WebExceptionStatus)userCancelled;
+						return WebExceptionStatus.RequestCanceled;
 
 					}
 
