@@ -130,8 +130,8 @@ namespace Torritix.Obviria.Transfer
             Guid = Guid.NewGuid();
             _protocolType = ProtocolMapper.GetProtocolType(remoteUri);
             FileInfo fileInfo = new FileInfo(LocalPathName);
-            var combinedString = System.Convert.ToBase64String(Encoding.UTF8.GetBytes(fileInfo.Name + appID));
-            _localTempPath = System.IO.Path.Combine(fileInfo.DirectoryName, combinedString);
+            var tempFileName = System.Convert.ToBase64String(Encoding.UTF8.GetBytes(fileInfo.Name + appID));
+            _localTempPath = System.IO.Path.Combine(fileInfo.DirectoryName, tempFileName);
             TransferStatus = TransferOperationStatus.Waiting;
         }
 
@@ -141,7 +141,7 @@ namespace Torritix.Obviria.Transfer
             bool retry = false;
             if (ex is IOException)
             {
-                SocketException socketEx = ((IOException)ex).InnerException as SocketException;
+                SocketException socketEx = ex.InnerException as SocketException;
                 if (socketEx != null)
                 {
                     if (_socketErrorNoRetryFilter.Contains(socketEx.SocketErrorCode))
