@@ -158,7 +158,7 @@ namespace Torritix.Obviria.Scheduler
 
         internal class EventLockManager : IDisposable
         {
-            private Mutex _eventsLockAquired;
+            private Mutex _acquiredEventsLock;
 
             public EventLockManager(Mutex eventsLock)
             {
@@ -166,23 +166,22 @@ namespace Torritix.Obviria.Scheduler
                 {
                     if (eventsLock.WaitOne(Scheduler.MUTEX_TIMEOUT))
                     {
-                        _eventsLockAquired = eventsLock;
+                        _acquiredEventsLock = eventsLock;
                     }
                     else
                     {
-                        String exceptionMessage = String.Format("Unable to obtain schedule events mutex within {0} seconds", MUTEX_TIMEOUT / 1000);
-                        throw new TimeoutException(exceptionMessage);
+                        throw new TimeoutException(String.Format("Unable to obtain schedule events mutex within {0} seconds", MUTEX_TIMEOUT / 1000));
                     }
                 }
                 catch (AbandonedMutexException)
                 {
-                    _eventsLockAquired = eventsLock;
+                    _acquiredEventsLock = eventsLock;
                 }
             }
 
             public void Dispose()
             {
-                _eventsLockAquired.ReleaseMutex();
+                _acquiredEventsLock.ReleaseMutex();
             }
         }
         #endregion EventLockManager
@@ -338,9 +337,9 @@ namespace Torritix.Obviria.Scheduler
 
         public IScheduledEvent RegisterOneTimeEvent(String appID, int eventID, DateTime time)
         {
-            DateTime curTime = DateTime.Now + TimeSpan.FromSeconds(1);
-            if (time < curTime)
-                time = curTime;
+            DateTime earliestTime = DateTime.Now + TimeSpan.FromSeconds(MINIMUM_DELAY);
+            if (time < earliestTime)
+                time = earliestTime;
 
             return RegisterEvent(
                 appID,
@@ -450,7 +449,7 @@ namespace Torritix.Obviria.Scheduler
             _Logger.Debug("Scheduler disposed");
         }
 
-        private IScheduledEvent RegisterEvent(string appID, int eventID, RecurrenceType type, DateTime? pExact, int? dayInterval, int? day, DayOfWeek? dayOfWeek, TimeSpan pTime)
+        private IScheduledEvent RegisterEvent(string appID, int eventID, RecurrenceType type, DateTime? exactTime, int? dayInterval, int? day, DayOfWeek? dayOfWeek, TimeSpan timeOfDay)
         {
             using (EventLockManager lockManager = new EventLockManager(_eventsLock))
             {
@@ -460,14 +459,14 @@ namespace Torritix.Obviria.Scheduler
                 try
                 {
                     DateTime now = DateTime.Now;
-                    _Logger.Debug(String.Format("Register event: appID [{0}] eventID [{1}] type [{2}] dayInterval [{3}] day [{4}] dayOfWeek [{5}] time [{6}]", appID, eventID, type, dayInterval, day, dayOfWeek, pTime));
+                    _Logger.Debug(String.Format("Register event: appID [{0}] eventID [{1}] type [{2}] dayInterval [{3}] day [{4}] dayOfWeek [{5}] time [{6}]", appID, eventID, type, dayInterval, day, dayOfWeek, timeOfDay));
 
                     ScheduledEvent evt = (ScheduledEvent)FindExistingEvent(eventID);
                     if (evt != null)
                     {
                         // Let's just say that this event exists and use this as the new result
                         evt.AppID = appID;
-                        evt.ExactTime = pExact;
+                        evt.ExactTime = exactTime;
 
                         evt.RecurrenceType = type;
 
@@ -475,7 +474,7 @@ namespace Torritix.Obviria.Scheduler
                         evt.DayInterval = dayInterval;
                         evt.Day = day;
 
-                        evt.TimeOfDay = pTime;
+                        evt.TimeOfDay = timeOfDay;
 
                         evt.CreatedTime = now;
                         evt.LastTriggeredTime = null;
@@ -485,7 +484,7 @@ namespace Torritix.Obviria.Scheduler
                         evt = new ScheduledEvent()
                         {
                             AppID = appID,
-                            ExactTime = pExact,
+                            ExactTime = exactTime,
 
                             RecurrenceType = type,
 
@@ -495,7 +494,7 @@ namespace Torritix.Obviria.Scheduler
 
                             EventID = eventID,
 
-                            TimeOfDay = pTime,
+                            TimeOfDay = timeOfDay,
 
                             CreatedTime = now,
                             LastTriggeredTime = null
@@ -739,22 +738,22 @@ namespace Torritix.Obviria.Scheduler
             else if (evt.RecurrenceType == RecurrenceType.Weekly)
             {
                 int diff = (int)evt.DayOfWeek.Value - (int)now.DayOfWeek;
-                DateTime tempRes = nowDate.AddDays(diff);
+                DateTime eventDayThisWeek = nowDate.AddDays(diff);
 
-                if (now < (tempRes + evt.TimeOfDay))
+                if (now < (eventDayThisWeek + evt.TimeOfDay))
                 {
                     result = nowDate.AddDays(diff - 7) + evt.TimeOfDay;
                 }
                 else
                 {
-                    result = tempRes + evt.TimeOfDay;
+                    result = eventDayThisWeek + evt.TimeOfDay;
                 }
             }
             else // every X day
             {
                 int diff = (nowDate - evt.CreatedTime.Date).Days;
-                int diffValue = diff % evt.DayInterval.Value;
-                if (diffValue == 0)
+                int daysSinceLastOccurrence = diff % evt.DayInterval.Value;
+                if (daysSinceLastOccurrence == 0)
                 {
                     if (now > nowDate + evt.TimeOfDay)
                     {
@@ -767,7 +766,7 @@ namespace Torritix.Obviria.Scheduler
                 }
                 else
                 {
-                    result = nowDate.AddDays(-diffValue) + evt.TimeOfDay;
+                    result = nowDate.AddDays(-daysSinceLastOccurrence) + evt.TimeOfDay;
                 }
             }
 
