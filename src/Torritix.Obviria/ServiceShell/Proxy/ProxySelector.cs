@@ -32,15 +32,13 @@ namespace Torritix.Obviria.ServiceShell.Proxy
 
             if (Settings.General.CustomProxySettings.UseDefaultProxy)
             {
-                var defaultProxyInfo = CreateDefaultProxy(uri);
-                return defaultProxyInfo;
+                return CreateDefaultProxy(uri);
             }
          
             var customProxyServer = (string)Settings.General.CustomProxySettings.Server;
             if (!string.IsNullOrWhiteSpace(customProxyServer))
             {
-                var customProxyInfo = CreateCustomProxy(customProxyServer);
-                return customProxyInfo;   
+                return CreateCustomProxy(customProxyServer);
             }          
 
             return null;
@@ -64,12 +62,11 @@ namespace Torritix.Obviria.ServiceShell.Proxy
                     if (!proxyUri.Equals(uri))
                     {
                         Logger.Info($"Default proxy [{proxyUri}]");
-                        var defaultProxyInfo = new ProxyInfo
+                        return new ProxyInfo
                         {
                             Credential = null,
                             Address = proxyUri
                         };
-                        return defaultProxyInfo;
                     }
                     Logger.Info("No default proxy available.");
                     return null;
@@ -116,12 +113,11 @@ namespace Torritix.Obviria.ServiceShell.Proxy
                 };
             }
 
-            var customProxyInfo = new ProxyInfo
+            return new ProxyInfo
             {
                 Credential = proxyCredential,
                 Address = proxyUri
             };
-            return customProxyInfo;
         }
 
         public static WebProxy GetAutoSelectedWebProxy(Uri uri, ProxyInfo proxyInfo)
