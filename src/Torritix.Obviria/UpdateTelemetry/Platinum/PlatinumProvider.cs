@@ -70,20 +70,20 @@ namespace Torritix.Obviria.UpdateTelemetry.Platinum
         #endregion Constructor
 
         #region methods
-        private void SdkExceptionHandler(object sender, ExceptionReachedEventArgs ex)
+        private void SdkExceptionHandler(object sender, ExceptionReachedEventArgs e)
         {
             //check if invalid path and stop
-            if (ex.ExceptionDetails.GetType() == MessageClientConfiguration.MessageClientAssembly.GetType("Torritix.Pla.P1.MessageClient.FolderPathException"))
+            if (e.ExceptionDetails.GetType() == MessageClientConfiguration.MessageClientAssembly.GetType("Torritix.Pla.P1.MessageClient.FolderPathException"))
             {
                 _client.ScheduleStop();
                 _Logger.Info("Eventing folder path not found.");
                 return;
             }
             //check for proxy error and reset
-            else if (ex.ExceptionDetails.GetType() == MessageClientConfiguration.MessageClientAssembly.GetType("Torritix.Pla.P1.MessageClient.FolderPathException") ||
-                (ex.ExceptionDetails.GetType() == QuartzAssembly.GetType("Quartz.JobExecutionException") &&
-                ex.ExceptionDetails.InnerException?.GetType() == QuartzAssembly.GetType("Quartz.SchedulerException") &&
-                ex.ExceptionDetails.InnerException.InnerException?.GetType() == MessageClientConfiguration.MessageClientAssembly.GetType("Torritix.Pla.P1.MessageClient.ProxySettingException")))
+            else if (e.ExceptionDetails.GetType() == MessageClientConfiguration.MessageClientAssembly.GetType("Torritix.Pla.P1.MessageClient.FolderPathException") ||
+                (e.ExceptionDetails.GetType() == QuartzAssembly.GetType("Quartz.JobExecutionException") &&
+                e.ExceptionDetails.InnerException?.GetType() == QuartzAssembly.GetType("Quartz.SchedulerException") &&
+                e.ExceptionDetails.InnerException.InnerException?.GetType() == MessageClientConfiguration.MessageClientAssembly.GetType("Torritix.Pla.P1.MessageClient.ProxySettingException")))
             {
                 _client.ScheduleStop();
                 _client.Clear();
@@ -94,9 +94,9 @@ namespace Torritix.Obviria.UpdateTelemetry.Platinum
                 _Logger.Info("Resetting proxy configuration.");
                 return;
             }
-            else if (ex.ExceptionDetails.GetType() == MessageClientConfiguration.MessageClientAssembly.GetType("Torritix.Pla.P1.MessageClient.ServiceDisabledException"))
+            else if (e.ExceptionDetails.GetType() == MessageClientConfiguration.MessageClientAssembly.GetType("Torritix.Pla.P1.MessageClient.ServiceDisabledException"))
             {
-                if (ex.ExceptionDetails.GetType() == MessageClientConfiguration.MessageClientAssembly.GetType("Torritix.Pla.P1.MessageClient.ServiceDisabledException"))
+                if (e.ExceptionDetails.GetType() == MessageClientConfiguration.MessageClientAssembly.GetType("Torritix.Pla.P1.MessageClient.ServiceDisabledException"))
                 {
                     _client.ScheduleStop();
                     _Logger.Info("SDK has been disabled and messaging client was shutdown.");
@@ -105,7 +105,7 @@ namespace Torritix.Obviria.UpdateTelemetry.Platinum
             }
             else
             {
-                _Logger.Info(ex.ExceptionDetails);
+                _Logger.Info(e.ExceptionDetails);
             }
         }
         #endregion
