@@ -18,25 +18,25 @@ namespace Torritix.Obviria.WindowsManagement
         /// <param name="source">The WMI instance.</param>
         public Win32_BIOSModelFinal(Torritix.Obviria.FrameworkCore.WMI.BIOS source)
         {
-            try { this.ManagementClassName = source.ManagementClassName; } catch (Exception exC) { _Logger.Error("Win32_BIOSModel.ManagementClassName", exC); }
-            try { this.OriginatingNamespace = source.OriginatingNamespace; } catch (Exception exC) { _Logger.Error("Win32_BIOSModel.OriginatingNamespace", exC); }
-            try { this.BIOSVersion = source.BIOSVersion; } catch (Exception exC) { _Logger.Error("Win32_BIOSModel.BIOSVersion", exC); }
-            try { this.Caption = source.Caption; } catch (Exception exC) { _Logger.Error("Win32_BIOSModel.Caption", exC); }
-            try { this.Description = source.Description; } catch (Exception exC) { _Logger.Error("Win32_BIOSModel.Description", exC); }
-            try { this.Manufacturer = source.Manufacturer; } catch (Exception exC) { _Logger.Error("Win32_BIOSModel.Manufacturer", exC); }
-            try { this.Name = source.Name; } catch (Exception exC) { _Logger.Error("Win32_BIOSModel.Name", exC); }
-            try { this.IsPrimaryBIOSNull = source.IsPrimaryBIOSNull; this.PrimaryBIOS = source.PrimaryBIOS; } catch (Exception exC) { _Logger.Error("Win32_BIOSModel.PrimaryBIOS", exC); }
-            try { this.IsReleaseDateNull = source.IsReleaseDateNull; this.ReleaseDate = source.ReleaseDate; } catch (Exception exC) { _Logger.Error("Win32_BIOSModel.ReleaseDate", exC); }
-            try { this.SerialNumber = source.SerialNumber; } catch (Exception exC) { _Logger.Error("Win32_BIOSModel.SerialNumber", exC); }
-            try { this.SMBIOSBIOSVersion = source.SMBIOSBIOSVersion; } catch (Exception exC) { _Logger.Error("Win32_BIOSModel.SMBIOSBIOSVersion", exC); }
-            try { this.IsSMBIOSMajorVersionNull = source.IsSMBIOSMajorVersionNull; this.SMBIOSMajorVersion = source.SMBIOSMajorVersion; } catch (Exception exC) { _Logger.Error("Win32_BIOSModel.SMBIOSMajorVersion", exC); }
-            try { this.IsSMBIOSMinorVersionNull = source.IsSMBIOSMinorVersionNull; this.SMBIOSMinorVersion = source.SMBIOSMinorVersion; } catch (Exception exC) { _Logger.Error("Win32_BIOSModel.SMBIOSMinorVersion", exC); }
-            try { this.IsSMBIOSPresentNull = source.IsSMBIOSPresentNull; this.SMBIOSPresent = source.SMBIOSPresent; } catch (Exception exC) { _Logger.Error("Win32_BIOSModel.SMBIOSPresent", exC); }
-            try { this.SoftwareElementID = source.SoftwareElementID; } catch (Exception exC) { _Logger.Error("Win32_BIOSModel.SoftwareElementID", exC); }
-            try { this.Status = source.Status; } catch (Exception exC) { _Logger.Error("Win32_BIOSModel.Status", exC); }
-            try { this.IsSystemBiosMajorVersionNull = source.IsSystemBiosMajorVersionNull; this.SystemBiosMajorVersion = source.SystemBiosMajorVersion; } catch (Exception exC) { _Logger.Error("Win32_BIOSModel.SystemBiosMajorVersion", exC); }
-            try { this.IsSystemBiosMinorVersionNull = source.IsSystemBiosMinorVersionNull; this.SystemBiosMinorVersion = source.SystemBiosMinorVersion; } catch (Exception exC) { _Logger.Error("Win32_BIOSModel.SystemBiosMinorVersion", exC); }
-            try { this.Version = source.Version; } catch (Exception exC) { _Logger.Error("Win32_BIOSModel.Version", exC); }
+            try { this.ManagementClassName = source.ManagementClassName; } catch (Exception exception) { _Logger.Error("Win32_BIOSModel.ManagementClassName", exception); }
+            try { this.OriginatingNamespace = source.OriginatingNamespace; } catch (Exception exception) { _Logger.Error("Win32_BIOSModel.OriginatingNamespace", exception); }
+            try { this.BIOSVersion = source.BIOSVersion; } catch (Exception exception) { _Logger.Error("Win32_BIOSModel.BIOSVersion", exception); }
+            try { this.Caption = source.Caption; } catch (Exception exception) { _Logger.Error("Win32_BIOSModel.Caption", exception); }
+            try { this.Description = source.Description; } catch (Exception exception) { _Logger.Error("Win32_BIOSModel.Description", exception); }
+            try { this.Manufacturer = source.Manufacturer; } catch (Exception exception) { _Logger.Error("Win32_BIOSModel.Manufacturer", exception); }
+            try { this.Name = source.Name; } catch (Exception exception) { _Logger.Error("Win32_BIOSModel.Name", exception); }
+            try { this.IsPrimaryBIOSNull = source.IsPrimaryBIOSNull; this.PrimaryBIOS = source.PrimaryBIOS; } catch (Exception exception) { _Logger.Error("Win32_BIOSModel.PrimaryBIOS", exception); }
+            try { this.IsReleaseDateNull = source.IsReleaseDateNull; this.ReleaseDate = source.ReleaseDate; } catch (Exception exception) { _Logger.Error("Win32_BIOSModel.ReleaseDate", exception); }
+            try { this.SerialNumber = source.SerialNumber; } catch (Exception exception) { _Logger.Error("Win32_BIOSModel.SerialNumber", exception); }
+            try { this.SMBIOSBIOSVersion = source.SMBIOSBIOSVersion; } catch (Exception exception) { _Logger.Error("Win32_BIOSModel.SMBIOSBIOSVersion", exception); }
+            try { this.IsSMBIOSMajorVersionNull = source.IsSMBIOSMajorVersionNull; this.SMBIOSMajorVersion = source.SMBIOSMajorVersion; } catch (Exception exception) { _Logger.Error("Win32_BIOSModel.SMBIOSMajorVersion", exception); }
+            try { this.IsSMBIOSMinorVersionNull = source.IsSMBIOSMinorVersionNull; this.SMBIOSMinorVersion = source.SMBIOSMinorVersion; } catch (Exception exception) { _Logger.Error("Win32_BIOSModel.SMBIOSMinorVersion", exception); }
+            try { this.IsSMBIOSPresentNull = source.IsSMBIOSPresentNull; this.SMBIOSPresent = source.SMBIOSPresent; } catch (Exception exception) { _Logger.Error("Win32_BIOSModel.SMBIOSPresent", exception); }
+            try { this.SoftwareElementID = source.SoftwareElementID; } catch (Exception exception) { _Logger.Error("Win32_BIOSModel.SoftwareElementID", exception); }
+            try { this.Status = source.Status; } catch (Exception exception) { _Logger.Error("Win32_BIOSModel.Status", exception); }
+            try { this.IsSystemBiosMajorVersionNull = source.IsSystemBiosMajorVersionNull; this.SystemBiosMajorVersion = source.SystemBiosMajorVersion; } catch (Exception exception) { _Logger.Error("Win32_BIOSModel.SystemBiosMajorVersion", exception); }
+            try { this.IsSystemBiosMinorVersionNull = source.IsSystemBiosMinorVersionNull; this.SystemBiosMinorVersion = source.SystemBiosMinorVersion; } catch (Exception exception) { _Logger.Error("Win32_BIOSModel.SystemBiosMinorVersion", exception); }
+            try { this.Version = source.Version; } catch (Exception exception) { _Logger.Error("Win32_BIOSModel.Version", exception); }
         }
 
         /// <summary>
@@ -46,11 +46,11 @@ namespace Torritix.Obviria.WindowsManagement
         /// <param name="selectedProperties">The property names.</param>
         public Win32_BIOSModelFinal(Torritix.Obviria.FrameworkCore.WMI.BIOS source, string[] selectedProperties)
         {
-            foreach (var Property in selectedProperties)
+            foreach (var propertyName in selectedProperties)
             {
                 try
                 {
-                    switch (Property)
+                    switch (propertyName)
                     {
                         case "BIOSVersion":
                             this.BIOSVersion = source.BIOSVersion;
@@ -111,7 +111,7 @@ namespace Torritix.Obviria.WindowsManagement
                             break;
                     }
                 }
-                catch (Exception exC) { _Logger.Error("Win32_BIOSModel." + Property, exC); }
+                catch (Exception exception) { _Logger.Error("Win32_BIOSModel." + propertyName, exception); }
             }
         }
     }
