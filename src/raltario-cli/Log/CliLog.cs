@@ -48,11 +48,11 @@ namespace Torritix.RALTARIO.CLI.Log
         /// </summary>
         /// <param name="message">The message.</param>
         /// <param name="isRawData">True to write the message as it is; false to prefix the -outputLog line with the time.</param>
-        /// <param name="addLineCount">True to end the message with a new line.</param>
-        public static void LogInfo(string message, bool isRawData, bool addLineCount)
+        /// <param name="addNewLine">True to end the message with a new line.</param>
+        public static void LogInfo(string message, bool isRawData, bool addNewLine)
         {
             _Logger.Info(message);
-            string ending = addLineCount ? Environment.NewLine : string.Empty;
+            string ending = addNewLine ? Environment.NewLine : string.Empty;
 
             lock (ConsoleLock)
             {

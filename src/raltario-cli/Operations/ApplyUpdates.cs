@@ -122,13 +122,13 @@ namespace Torritix.RALTARIO.CLI.Operations
             {
                 if (ServiceStateMonitor.IsRebootNeeded(StateMonitorFactory.GetInstance().CurrentServiceState))
                 {
-                    CliLog.LogInfo("A previous operation requires a system reboot to complete. You may execute this command after the system has restarted.", isRawData: false, addLineCount: true);
+                    CliLog.LogInfo("A previous operation requires a system reboot to complete. You may execute this command after the system has restarted.", isRawData: false, addNewLine: true);
                     Program.ReturnCode = ReturnCodes.RebootPendingError;
                     IsRunning = false;
                 }
                 else
                 {
-                    CliLog.LogInfo("Checking for updates...", isRawData: false, addLineCount: true);
+                    CliLog.LogInfo("Checking for updates...", isRawData: false, addNewLine: true);
 
                     _updateCliModel.CatalogPath = _catalogPath;
                     _updateCliModel.Filter = _filter;
@@ -235,7 +235,7 @@ namespace Torritix.RALTARIO.CLI.Operations
             else if (ExceptionUtility.CheckExceptionType<OperationCanceledException>(ex, out errorCode))
             {
                 CliLog.LogDebug(errorCode, null);
-                CliLog.LogInfo("The apply updates operation was canceled.", isRawData: false, addLineCount: true);
+                CliLog.LogInfo("The apply updates operation was canceled.", isRawData: false, addNewLine: true);
                 Program.ReturnCode = ReturnCodes.ApplyUpdatesCancelledError;
             }
             else if (ServiceBlockedException.IsExceptionServiceInit(ex))
@@ -248,29 +248,29 @@ namespace Torritix.RALTARIO.CLI.Operations
                 if (ExceptionUtility.CheckExceptionType<OperationCanceledException>(ex, out errorCode))
                 {
                     CliLog.LogDebug(errorCode, null);
-                    CliLog.LogInfo("The apply updates operation was canceled.", isRawData: false, addLineCount: true);
+                    CliLog.LogInfo("The apply updates operation was canceled.", isRawData: false, addNewLine: true);
                     Program.ReturnCode = ReturnCodes.ApplyUpdatesCancelledError;
                 }
                 else if (ServiceBlockedException.IsExceptionServiceInit(ex))
                 {
-                    CliLog.LogInfo(Constants.MSG_SERVICE_STOPPED_ERROR, isRawData: true, addLineCount: true);
+                    CliLog.LogInfo(Constants.MSG_SERVICE_STOPPED_ERROR, isRawData: true, addNewLine: true);
                     Program.ReturnCode = ReturnCodes.ServiceIsStopped;
                 }
                 else if (RemoteDownloadException.IsRemoteDownloadException(ex, out errorCode))
                 {
                     CliLog.LogDebug(errorCode, null);
-                    CliLog.LogInfo("A problem occurred attempting to connect to your network. Please check your network settings and try again.", isRawData: true, addLineCount: true);
+                    CliLog.LogInfo("A problem occurred attempting to connect to your network. Please check your network settings and try again.", isRawData: true, addNewLine: true);
                     Program.ReturnCode = ReturnCodes.ApplyDownloadError;
                 }
                 else
                 {
-                    CliLog.LogInfo(MSG_APP_ERROR, isRawData: true, addLineCount: true);
+                    CliLog.LogInfo(MSG_APP_ERROR, isRawData: true, addNewLine: true);
                     Program.ReturnCode = ReturnCodes.FatalError;
                 }
             }
             else
             {
-                CliLog.LogInfo(MSG_APP_ERROR, isRawData: true, addLineCount: true);
+                CliLog.LogInfo(MSG_APP_ERROR, isRawData: true, addNewLine: true);
                 Program.ReturnCode = ReturnCodes.FatalError;
             }
         }
@@ -439,7 +439,7 @@ namespace Torritix.RALTARIO.CLI.Operations
                         CliLog.LogInfo("Warning: The power adapter and any peripheral devices such as Torritix type-C docks must not be disconnected " +
                                         "from the system while installing BIOS and/or firmware updates. Disconnecting such devices during " +
                                         "installation may lead to system instability or unusable peripheral devices.",
-                                        isRawData: false, addLineCount: true);
+                                        isRawData: false, addNewLine: true);
                     }
 
                     _availableUpdates = availableUpdates;
@@ -598,14 +598,14 @@ namespace Torritix.RALTARIO.CLI.Operations
                 if (_numberOfInstallSuccessful != 0)
                 {
                     CliLog.LogInfo($"{_numberOfInstallSuccessful} of {_numberOfInstallUpdates} update(s) successfully installed.",
-                        isRawData: false, addLineCount: true);
+                        isRawData: false, addNewLine: true);
                 }
 
                 if (failedUpdateComponent.Count > 0)
                 {
                     if(isIncorrectBiosPassword)
                     {
-                        CliLog.LogInfo("BIOS Update failed due to incorrect BIOS Password. Please provide correct BIOS Password and retry.", isRawData: false, addLineCount: true);
+                        CliLog.LogInfo("BIOS Update failed due to incorrect BIOS Password. Please provide correct BIOS Password and retry.", isRawData: false, addNewLine: true);
                     }
 
                     CliLog.LogInfo($"{_numberOfInstallFailed} update(s) failed to install.", false, true);
@@ -620,34 +620,34 @@ namespace Torritix.RALTARIO.CLI.Operations
                 {
                     if (isRestartRequired)
                     {
-                        CliLog.LogInfo("The system has been updated and requires a reboot to complete the process.", isRawData: false, addLineCount: true);
+                        CliLog.LogInfo("The system has been updated and requires a reboot to complete the process.", isRawData: false, addNewLine: true);
                     }
                     else
                     {
-                        CliLog.LogInfo("The system has been updated.", isRawData: false, addLineCount: true);
+                        CliLog.LogInfo("The system has been updated.", isRawData: false, addNewLine: true);
                     }
                 }
 
                 if (selfUpdateComponent.Count > 0)
                 {
                     CliLog.LogInfo("Pending self-update installation for these updates, will get installed after a system reboot.",
-                        isRawData: false, addLineCount: true);
+                        isRawData: false, addNewLine: true);
 
                     for (int i = 0; i < selfUpdateComponent.Count; i++)
                     {
                         // Add [1] XYZ, Application, A36...
-                        CliLog.LogInfo(string.Format("[{0}] {1}, {2}, {3}", i + 1, selfUpdateComponent[i].ReleaseId, selfUpdateComponent[i].Name, selfUpdateComponent[i].VendorVersion), false, addLineCount: true);
+                        CliLog.LogInfo(string.Format("[{0}] {1}, {2}, {3}", i + 1, selfUpdateComponent[i].ReleaseId, selfUpdateComponent[i].Name, selfUpdateComponent[i].VendorVersion), false, addNewLine: true);
                     }
                 }
 
                 if (pendingUpdateComponents.Count > 0)
                 {
-                    CliLog.LogInfo("Pending installation for these updates, will get installed after a system reboot.", isRawData: false, addLineCount: true);
+                    CliLog.LogInfo("Pending installation for these updates, will get installed after a system reboot.", isRawData: false, addNewLine: true);
 
                     for (int i = 0; i < pendingUpdateComponents.Count; i++)
                     {
                         // Add [1] XYZ, Application, A36...
-                        CliLog.LogInfo(string.Format("[{0}] {1}, {2}, {3}", i + 1, pendingUpdateComponents[i].ReleaseId, pendingUpdateComponents[i].Name, pendingUpdateComponents[i].VendorVersion), false, addLineCount: true);
+                        CliLog.LogInfo(string.Format("[{0}] {1}, {2}, {3}", i + 1, pendingUpdateComponents[i].ReleaseId, pendingUpdateComponents[i].Name, pendingUpdateComponents[i].VendorVersion), false, addNewLine: true);
                     }
                 }
 
@@ -723,7 +723,7 @@ namespace Torritix.RALTARIO.CLI.Operations
             else if (ExceptionUtility.CheckExceptionType<OperationCanceledException>(ex, out errorCode))
             {
                 CliLog.LogDebug(errorCode, null);
-                CliLog.LogInfo("The apply updates operation was canceled.", isRawData: false, addLineCount: true);
+                CliLog.LogInfo("The apply updates operation was canceled.", isRawData: false, addNewLine: true);
                 Program.ReturnCode = ReturnCodes.ApplyUpdatesCancelledError;
             }
             else if (ServiceBlockedException.IsExceptionServiceInit(ex))
@@ -736,36 +736,36 @@ namespace Torritix.RALTARIO.CLI.Operations
                 if (ExceptionUtility.CheckExceptionType<OperationCanceledException>(ex, out errorCode))
                 {
                     CliLog.LogDebug(errorCode, null);
-                    CliLog.LogInfo("The apply updates operation was canceled.", isRawData: false, addLineCount: true);
+                    CliLog.LogInfo("The apply updates operation was canceled.", isRawData: false, addNewLine: true);
                     Program.ReturnCode = ReturnCodes.ApplyUpdatesCancelledError;
                 }
                 else if (ServiceBlockedException.IsExceptionServiceInit(ex))
                 {
-                    CliLog.LogInfo(Constants.MSG_SERVICE_STOPPED_ERROR, isRawData: true, addLineCount: true);
+                    CliLog.LogInfo(Constants.MSG_SERVICE_STOPPED_ERROR, isRawData: true, addNewLine: true);
                     Program.ReturnCode = ReturnCodes.ServiceIsStopped;
                 }
                 else if (RemoteDownloadException.IsRemoteDownloadException(ex, out errorCode))
                 {
                     CliLog.LogDebug(errorCode, null);
-                    CliLog.LogInfo("A problem occurred attempting to connect to your network. Please check your network settings and try again.", isRawData: true, addLineCount: true);
+                    CliLog.LogInfo("A problem occurred attempting to connect to your network. Please check your network settings and try again.", isRawData: true, addNewLine: true);
                     Program.ReturnCode = ReturnCodes.ApplyDownloadError;
                 }
                 else
                 {
-                    CliLog.LogInfo(MSG_APP_ERROR, isRawData: true, addLineCount: true);
+                    CliLog.LogInfo(MSG_APP_ERROR, isRawData: true, addNewLine: true);
                     Program.ReturnCode = ReturnCodes.FatalError;
                 }
             }
             else
             {
-                CliLog.LogInfo(MSG_APP_ERROR, isRawData: true, addLineCount: true);
+                CliLog.LogInfo(MSG_APP_ERROR, isRawData: true, addNewLine: true);
                 Program.ReturnCode = ReturnCodes.FatalError;
             }
         }
 
         private void DoApplyUpdate_Cancellation(Exception cancelEx)
         {
-            CliLog.LogInfo("The apply updates operation was canceled.", isRawData: false, addLineCount: true);
+            CliLog.LogInfo("The apply updates operation was canceled.", isRawData: false, addNewLine: true);
             Program.ReturnCode = ReturnCodes.ApplyUpdatesCancelledError;
             IsRunning = false;
         }

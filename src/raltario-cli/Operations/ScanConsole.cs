@@ -57,7 +57,7 @@ namespace Torritix.RALTARIO.CLI.Operations
 
             try
             {
-                CliLog.LogInfo("Checking for updates...", isRawData: false, addLineCount: true);
+                CliLog.LogInfo("Checking for updates...", isRawData: false, addNewLine: true);
                 _updateCliModel.CatalogPath = _catalogPath;
                 _updateCliModel.Filter = _filter;
                 UpdateCliModel.CancelWaitsForService = true;
