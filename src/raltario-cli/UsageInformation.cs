@@ -17,9 +17,9 @@ namespace Torritix.RALTARIO.CLI
         private const string PROXY_NOTE = "NOTE: Changing this option will cause validation of all custom proxy settings.";
 
         /// <summary>
-        /// Defines the SILENT_NOTE
+        /// Defines the SOLE_OPTION_NOTE
         /// </summary>
-        private const string SILENT_NOTE = "NOTE: This option cannot be used with any other options except -outputLog and -silent.";
+        private const string SOLE_OPTION_NOTE = "NOTE: This option cannot be used with any other options except -outputLog and -silent.";
 
         /// <summary>
         /// The Usage
@@ -104,17 +104,17 @@ namespace Torritix.RALTARIO.CLI
             list.Add("    Ex: > raltario-cli /configure -updateDeviceCategory=network,storage");
             list.Add(string.Empty);
 
-            list.Add("    -importSettings - Allows the user to import application settings file. " + SILENT_NOTE);
+            list.Add("    -importSettings - Allows the user to import application settings file. " + SOLE_OPTION_NOTE);
             list.Add("    Expected value(s): <file path>");
             list.Add("    Ex: > raltario-cli /configure -importSettings=C:\\Temp\\Settings.xml");
             list.Add(string.Empty);
 
-            list.Add("    -lockSettings - Allows the user to lock all the settings in the UI. " + SILENT_NOTE);
+            list.Add("    -lockSettings - Allows the user to lock all the settings in the UI. " + SOLE_OPTION_NOTE);
             list.Add("    Expected value(s): <enable|disable>");
             list.Add("    Ex: > raltario-cli /configure -lockSettings=enable");
             list.Add(string.Empty);
 
-            list.Add("    -exportSettings - Allows the user to export application settings to the specified folder path. " + SILENT_NOTE);
+            list.Add("    -exportSettings - Allows the user to export application settings to the specified folder path. " + SOLE_OPTION_NOTE);
             list.Add("    Expected value(s): <folder path>");
             list.Add("    Ex: > raltario-cli /configure -exportSettings=C:\\Temp\\");
             list.Add(string.Empty);
