@@ -107,8 +107,8 @@ namespace Torritix.RALTARIO.CLI.Operations
         {
             get
             {
-                string sources = ((string[])Torritix.Obviria.UserSettings.Configuration.Settings.General.CustomCatalogPaths)?.FirstOrDefault();
-                return sources != null && sources != "$TORRITIX$";
+                string firstCatalogPath = ((string[])Torritix.Obviria.UserSettings.Configuration.Settings.General.CustomCatalogPaths)?.FirstOrDefault();
+                return firstCatalogPath != null && firstCatalogPath != "$TORRITIX$";
             }
         }
 
@@ -312,25 +312,25 @@ namespace Torritix.RALTARIO.CLI.Operations
                     return;
                 }
 
-                List<TorritixUpdatePackageInfo> updatesSkippedDueToPowerAdapter = new List<TorritixUpdatePackageInfo>();
-                List<TorritixUpdatePackageInfo> updatesAfterRemovingPowerAdapterRequirement = new List<TorritixUpdatePackageInfo>();
+                List<TorritixUpdatePackageInfo> skippedUpdates = new List<TorritixUpdatePackageInfo>();
+                List<TorritixUpdatePackageInfo> remainingUpdates = new List<TorritixUpdatePackageInfo>();
 
                 //Remove firmware update item that cannot be applied while on battery
                 if (availableUpdates.Any(x => x.ComponentType.Equals(ComponentType.Bios) || x.ComponentType.Equals(ComponentType.Firmware)) && !IsPowerAdapterConnected())
                 {
                     CliLog.LogInfo("Warning: One or more available updates will be skipped, since it requires the power adapter to be connected.", false, true);
 
-                    updatesSkippedDueToPowerAdapter = availableUpdates.FindAll(x => x.ComponentType.Equals(ComponentType.Bios) || x.ComponentType.Equals(ComponentType.Firmware));
+                    skippedUpdates = availableUpdates.FindAll(x => x.ComponentType.Equals(ComponentType.Bios) || x.ComponentType.Equals(ComponentType.Firmware));
 
                     foreach (TorritixUpdatePackageInfo update in availableUpdates)
                     {
                         if (update.ComponentType != ComponentType.Bios && update.ComponentType != ComponentType.Firmware)
                         {
-                            updatesAfterRemovingPowerAdapterRequirement.Add(update);
+                            remainingUpdates.Add(update);
                         }
                     }
 
-                    availableUpdates = updatesAfterRemovingPowerAdapterRequirement;
+                    availableUpdates = remainingUpdates;
                 }
 
                 if (!CanContinueOperation(availableUpdates))
@@ -360,22 +360,22 @@ namespace Torritix.RALTARIO.CLI.Operations
                     if (isSkipBiosInstall)
                     {
                         // BIOS is selected for installation but cannot be installed, hence remove BIOS from installation
-                        updatesAfterRemovingPowerAdapterRequirement = new List<TorritixUpdatePackageInfo>();
+                        remainingUpdates = new List<TorritixUpdatePackageInfo>();
 
-                        // Store BIOS components in updatesSkippedDueToPowerAdapter collection to inform user that it has been skipped
-                        updatesSkippedDueToPowerAdapter.AddRange(availableUpdates.FindAll(x => x.ComponentType.Equals(ComponentType.Bios)));
+                        // Store BIOS components in skippedUpdates collection to inform user that it has been skipped
+                        skippedUpdates.AddRange(availableUpdates.FindAll(x => x.ComponentType.Equals(ComponentType.Bios)));
 
                         // Remove all BIOS components from the list of updates that would be installed
                         foreach (TorritixUpdatePackageInfo update in availableUpdates)
                         {
                             if (update.ComponentType != ComponentType.Bios)
                             {
-                                updatesAfterRemovingPowerAdapterRequirement.Add(update);
+                                remainingUpdates.Add(update);
                             }
                         }
 
                         // Replacing earlier collection of updates to be installed, this now contains removal of BITLOCKER requiring features
-                        availableUpdates = updatesAfterRemovingPowerAdapterRequirement;
+                        availableUpdates = remainingUpdates;
                     }
                 }
 
@@ -392,13 +392,13 @@ namespace Torritix.RALTARIO.CLI.Operations
                                    "to complete the BIOS update and re-enable BitLocker.", false, true);
                 }
 
-                if (updatesSkippedDueToPowerAdapter.Count > 0)
+                if (skippedUpdates.Count > 0)
                 {
                     CliLog.LogInfo("The following packages will not be installed:", false, true);
-                    for (int i = 0; i < updatesSkippedDueToPowerAdapter.Count; i++)
+                    for (int i = 0; i < skippedUpdates.Count; i++)
                     {
                         // Add [1] XYZ, Application, A36...
-                        CliLog.LogInfo(string.Format("[{0}] {1}, {2}, {3}", i + 1, updatesSkippedDueToPowerAdapter[i].ReleaseId, updatesSkippedDueToPowerAdapter[i].Name, updatesSkippedDueToPowerAdapter[i].VendorVersion), false, true);
+                        CliLog.LogInfo(string.Format("[{0}] {1}, {2}, {3}", i + 1, skippedUpdates[i].ReleaseId, skippedUpdates[i].Name, skippedUpdates[i].VendorVersion), false, true);
                     }
                 }
 
