@@ -108,7 +108,7 @@ namespace Torritix.RALTARIO.CLI.Operations
             get
             {
                 string firstCatalogPath = ((string[])Torritix.Obviria.UserSettings.Configuration.Settings.General.CustomCatalogPaths)?.FirstOrDefault();
-                return firstCatalogPath != null && firstCatalogPath != "$TORRITIX$";
+                return firstCatalogPath != null && firstCatalogPath != Torritix.Obviria.UserSettings.Configuration.Settings.TORRITIX_CATALOG;
             }
         }
 
