@@ -214,8 +214,7 @@ namespace Torritix.RALTARIO.CLI
 
             Console.CancelKeyPress += Console_CancelKeyPress;
 
-            IConsoleProcess console = CreateConsole(commandLine);
-            console.Run();
+            CreateConsole(commandLine).Run();
             _IsCommandRunning = false;
 
             if (CanDoReboot)
