@@ -207,8 +207,8 @@ namespace Torritix.App.Core.ServiceAccessor
             }
             catch (FaultException faultException)
             {
-                string _cancellationType = Guid.Empty.ToString();
-                if (!faultException.Message.Contains(_cancellationType))
+                string cancellationMarker = Guid.Empty.ToString();
+                if (!faultException.Message.Contains(cancellationMarker))
                 {
                     _Logger.Error(faultException.Message, faultException);
                     throw;
@@ -262,8 +262,8 @@ namespace Torritix.App.Core.ServiceAccessor
             }
             catch (FaultException faultException)
             {
-                string _cancellationType = Guid.Empty.ToString();
-                if (!faultException.Message.Contains(_cancellationType))
+                string cancellationMarker = Guid.Empty.ToString();
+                if (!faultException.Message.Contains(cancellationMarker))
                 {
                     _Logger.Error(faultException.Message, faultException);
                     throw;
