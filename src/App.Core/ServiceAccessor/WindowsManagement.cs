@@ -19,8 +19,7 @@ namespace Torritix.App.Core.ServiceAccessor
             var handler = new ServiceHandler<IWin32_OperatingSystem>(ServiceFactoryPool.Get("WindowsManagement.Principal"));
             handler.ExecuteCommand(service =>
             {
-                Win32_OperatingSystemModel model = service.Get();
-                lastRebootTime = model.LastBootUpTime;
+                lastRebootTime = service.Get().LastBootUpTime;
             });
             return lastRebootTime;
         }
