@@ -45,12 +45,12 @@ namespace Torritix.Obviria.WindowsManagement
         {
             try
             {
-                var _ComputerSystemModelFinal = new ComputerSystemModelFinal(
+                var computerSystem = new ComputerSystemModelFinal(
                     FrameworkCore.WMI.ComputerSystem.GetInstances().Cast<FrameworkCore.WMI.ComputerSystem>().Single());
 
                 string manufacturer = ComputerSystemHelper.MapToManufacturer(
-                    _ComputerSystemModelFinal.Manufacturer,
-                    _ComputerSystemModelFinal.OEMStringArray);
+                    computerSystem.Manufacturer,
+                    computerSystem.OEMStringArray);
 
                 _Logger.Info("The computer manufacturer is '" + manufacturer + "'");
                 return manufacturer;
