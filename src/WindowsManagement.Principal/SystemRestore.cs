@@ -13,11 +13,11 @@ namespace Torritix.Obviria.WindowsManagement
         {
             try
             {
-                var instance = FrameworkCore.WMI.SystemRestore.GetInstances();
-                var results = new SystemRestoreModel[instance.Count];
+                var instances = FrameworkCore.WMI.SystemRestore.GetInstances();
+                var results = new SystemRestoreModel[instances.Count];
 
-                var iter = instance.GetEnumerator();
-                for (int index = 0; index < instance.Count; index++)
+                var iter = instances.GetEnumerator();
+                for (int index = 0; index < instances.Count; index++)
                 {
                     iter.MoveNext();
                     var sr = (FrameworkCore.WMI.SystemRestore)iter.Current;
@@ -37,11 +37,11 @@ namespace Torritix.Obviria.WindowsManagement
         {
             try
             {
-                var instance = FrameworkCore.WMI.SystemRestore.GetInstances();
-                var results = new SystemRestoreModel[instance.Count];
+                var instances = FrameworkCore.WMI.SystemRestore.GetInstances();
+                var results = new SystemRestoreModel[instances.Count];
 
-                var iter = instance.GetEnumerator();
-                for (int index = 0; index < instance.Count; index++)
+                var iter = instances.GetEnumerator();
+                for (int index = 0; index < instances.Count; index++)
                 {
                     iter.MoveNext();
                     var sr = (FrameworkCore.WMI.SystemRestore)iter.Current;
