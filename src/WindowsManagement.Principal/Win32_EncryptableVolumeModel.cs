@@ -35,8 +35,8 @@ namespace Torritix.Obviria.WindowsManagement
                 for( int index = 0; index < collection.Count; ++index )
                 {
                     iterator.MoveNext();
-                    var model = (Torritix.Obviria.FrameworkCore.WMI.EncryptableVolume) iterator.Current;
-                    models[index] = new Win32_EncryptableVolumeModelFinal( model );
+                    var volume = (Torritix.Obviria.FrameworkCore.WMI.EncryptableVolume) iterator.Current;
+                    models[index] = new Win32_EncryptableVolumeModelFinal( volume );
                 } // end for ( int index = 0; index < collection.Count; ++index )
                 return models;
             } // end try
@@ -59,8 +59,8 @@ namespace Torritix.Obviria.WindowsManagement
                 for( int index = 0; index < collection.Count; ++index )
                 {
                     iterator.MoveNext();
-                    var model = (Torritix.Obviria.FrameworkCore.WMI.EncryptableVolume) iterator.Current;
-                    models[index] = new Win32_EncryptableVolumeModelFinal( model, selectedProperties );
+                    var volume = (Torritix.Obviria.FrameworkCore.WMI.EncryptableVolume) iterator.Current;
+                    models[index] = new Win32_EncryptableVolumeModelFinal( volume, selectedProperties );
                 } // end for ( int index = 0; index < collection.Count; ++index )
                 return models;
             } // end try
