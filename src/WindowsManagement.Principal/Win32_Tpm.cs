@@ -21,9 +21,7 @@ namespace Torritix.Obviria.WindowsManagement
         /// <returns>An object with all properties.</returns>
         public Win32_TpmModel Get()
         {
-            Tpm tpm = new Tpm();
-
-            return new Win32_TpmModelFinal(tpm);
+            return new Win32_TpmModelFinal(new Tpm());
         }
 
         /// <summary>
@@ -33,9 +31,7 @@ namespace Torritix.Obviria.WindowsManagement
         /// <returns>An object with selected properties.</returns>
         public Win32_TpmModel Get(string[] selectedProperties)
         {
-            Tpm tpm = new Tpm();
-
-            return new Win32_TpmModelFinal(tpm, selectedProperties);
+            return new Win32_TpmModelFinal(new Tpm(), selectedProperties);
         }
     }
 }
