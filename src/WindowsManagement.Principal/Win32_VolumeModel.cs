@@ -80,7 +80,7 @@ namespace Torritix.Obviria.WindowsManagement
             try { this.OriginatingNamespace = source.OriginatingNamespace; } catch (Exception exC) { _Logger.Error("Win32_VolumeModel.OriginatingNamespace", exC); }
             try { this.PageFilePresent = source.PageFilePresent; } catch (Exception exC) { _Logger.Error("Win32_VolumeModel.PageFilePresent", exC); }
             try { this.PNPDeviceID = source.PNPDeviceID; } catch (Exception exC) { _Logger.Error("Win32_VolumeModel.PNPDeviceID", exC); }
-            try { var p1 = new System.Collections.Generic.List<PowerManagementCapabilitiesValues>(); foreach (var p2 in source.PowerManagementCapabilities) if (Enum.IsDefined(typeof(PowerManagementCapabilitiesValues), (int)p2)) p1.Add(p2); else _Logger.Error("Invalid value: Win32_VolumeModel.PowerManagementCapabilities [" + p2.ToString() + "]"); this.PowerManagementCapabilities = p1.ToArray(); } catch (Exception exC) { _Logger.Error("Win32_VolumeModel.PowerManagementCapabilities", exC); }
+            try { var capabilities = new System.Collections.Generic.List<PowerManagementCapabilitiesValues>(); foreach (var capability in source.PowerManagementCapabilities) if (Enum.IsDefined(typeof(PowerManagementCapabilitiesValues), (int)capability)) capabilities.Add(capability); else _Logger.Error("Invalid value: Win32_VolumeModel.PowerManagementCapabilities [" + capability.ToString() + "]"); this.PowerManagementCapabilities = capabilities.ToArray(); } catch (Exception exC) { _Logger.Error("Win32_VolumeModel.PowerManagementCapabilities", exC); }
             try { this.PowerManagementSupported = source.PowerManagementSupported; } catch (Exception exC) { _Logger.Error("Win32_VolumeModel.PowerManagementSupported", exC); }
             try { this.Purpose = source.Purpose; } catch (Exception exC) { _Logger.Error("Win32_VolumeModel.Purpose", exC); }
             try { this.QuotasEnabled = source.QuotasEnabled; } catch (Exception exC) { _Logger.Error("Win32_VolumeModel.QuotasEnabled", exC); }
@@ -226,7 +226,7 @@ namespace Torritix.Obviria.WindowsManagement
                             this.PNPDeviceID = source.PNPDeviceID;
                             break;
                         case "PowerManagementCapabilities":
-                            var p1 = new System.Collections.Generic.List<PowerManagementCapabilitiesValues>(); foreach (var p2 in source.PowerManagementCapabilities) if (Enum.IsDefined(typeof(PowerManagementCapabilitiesValues), (int)p2)) p1.Add(p2); else _Logger.Error("Invalid value: Win32_VolumeModel.PowerManagementCapabilities [" + p2.ToString() + "]"); this.PowerManagementCapabilities = p1.ToArray();
+                            var capabilities = new System.Collections.Generic.List<PowerManagementCapabilitiesValues>(); foreach (var capability in source.PowerManagementCapabilities) if (Enum.IsDefined(typeof(PowerManagementCapabilitiesValues), (int)capability)) capabilities.Add(capability); else _Logger.Error("Invalid value: Win32_VolumeModel.PowerManagementCapabilities [" + capability.ToString() + "]"); this.PowerManagementCapabilities = capabilities.ToArray();
                             break;
                         case "PowerManagementSupported":
                             this.IsPowerManagementSupportedNull = source.IsPowerManagementSupportedNull;
