@@ -26,7 +26,7 @@ namespace SharpBits.Base
         private const int EmptyJobError = unchecked((int)0x80200003);
 
         private static readonly List<BackgroundCopyJob> Jobs = new List<BackgroundCopyJob>();
-        private static readonly Random TempNames = new Random();
+        private static readonly Random TempNameRandom = new Random();
 
         private readonly object _lock = new object();
         private readonly List<FileEntry> _files = new List<FileEntry>();
@@ -148,9 +148,9 @@ namespace SharpBits.Base
                 ThrowIfFinal();
                 var directory = Path.GetDirectoryName(Path.GetFullPath(localName));
                 string temp;
-                lock (TempNames)
+                lock (TempNameRandom)
                 {
-                    temp = Path.Combine(directory, "BIT" + TempNames.Next(0x10000).ToString("X4") + ".tmp");
+                    temp = Path.Combine(directory, "BIT" + TempNameRandom.Next(0x10000).ToString("X4") + ".tmp");
                 }
 
                 _files.Add(new FileEntry(remoteName, remote, localName, temp));
