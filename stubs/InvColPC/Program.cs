@@ -60,8 +60,7 @@ namespace Torritix.Stubs.InvColPC
             try
             {
                 XDocument inventory = CreateInventory(MachineFile.Load());
-                string directory = Path.GetDirectoryName(Path.GetFullPath(outputPath));
-                Directory.CreateDirectory(directory);
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputPath)));
                 inventory.Save(outputPath);
                 return 0;
             }
