@@ -118,8 +118,7 @@ namespace Torritix.Stubs.UpdatePackage
 
         private static string Value(string[] args, string prefix)
         {
-            string arg = args.FirstOrDefault(item => item.StartsWith(prefix, StringComparison.OrdinalIgnoreCase));
-            return arg?.Substring(prefix.Length).Trim('"');
+            return args.FirstOrDefault(item => item.StartsWith(prefix, StringComparison.OrdinalIgnoreCase))?.Substring(prefix.Length).Trim('"');
         }
 
         private static void WriteLog(string logFile, string text)
