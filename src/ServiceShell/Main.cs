@@ -72,9 +72,7 @@ namespace Torritix.Obviria.ServiceShell
                 {
                     // We need to list the services to be loaded in certain order because one service can depend on the other.
                     // We sort the loading of the managed services based on the ModuleType value.
-                    IComparer<int> comparer =
-                        Comparer<int>.Create((left, right) => left < right ? -1 : 1);
-                    SortedList<int, string> validModulePathNames = new SortedList<int, string>(comparer);
+                    SortedList<int, string> validModulePathNames = new SortedList<int, string>(Comparer<int>.Create((left, right) => left < right ? -1 : 1));
 
                     // Validate D-Library and service modules.
                     // To keep them from loading in this application domain we need to create another application domain
@@ -183,7 +181,7 @@ namespace Torritix.Obviria.ServiceShell
 
         protected override void OnStop()
         {
-            // DE220079:TOTAL: Avoid unhandled exception on service stop
+            // Avoid an unhandled exception on service stop.
 
             Torritix.Obviria.Logger.LogManager.IsExceptionEnabled = false;
 
@@ -230,7 +228,7 @@ namespace Torritix.Obviria.ServiceShell
 
         protected override void OnShutdown()
         {
-            // DE220079:TOTAL: Avoid unhandled exception on service shutdown
+            // Avoid an unhandled exception on service shutdown.
 
             Torritix.Obviria.Logger.LogManager.IsExceptionEnabled = false;
 
