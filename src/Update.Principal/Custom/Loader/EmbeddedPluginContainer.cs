@@ -50,13 +50,13 @@ namespace Torritix.Obviria.Update.Custom.Loader
 
                     IUpdatePlugin plugin = null;
 
-                    foreach (var ifType in assembly.GetTypes().Where(item => (item.DeclaringType == null && item.IsClass && !item.IsAbstract)))
+                    foreach (var candidateType in assembly.GetTypes().Where(item => (item.DeclaringType == null && item.IsClass && !item.IsAbstract)))
                     {
-                        if (ifType.GetInterfaces().Any(item => (item == typeof(IUpdatePlugin))))
+                        if (candidateType.GetInterfaces().Any(item => (item == typeof(IUpdatePlugin))))
                         {
                             if (plugin == null)
                             {
-                                plugin = (IUpdatePlugin)Activator.CreateInstance(ifType);
+                                plugin = (IUpdatePlugin)Activator.CreateInstance(candidateType);
                             }
                             else
                             {
