@@ -98,16 +98,16 @@ namespace Torritix.Obviria.Update.Operations
             {
                 AbortWithException(new Exception("Cannot start ADR"));
             }
-            bool RebootConsentPassed = false;
+            bool suppressNotification = false;
             if (ExtendedParameters.CheckExtendedParamsExists(_ExtendedParameters))
             {
                 AdrOperation.LogExtendedParameters(_ExtendedParameters);
-                var paramExtendedParameterSuppressNotificationValue =
+                var suppressNotificationParameter =
                     ExtendedParameters.GetValidExtendedParameter("SUPPRESS_NOTIFICATION",
                         _ExtendedParameters);
-                RebootConsentPassed =
-                    paramExtendedParameterSuppressNotificationValue != null &&
-                    (bool)paramExtendedParameterSuppressNotificationValue;
+                suppressNotification =
+                    suppressNotificationParameter != null &&
+                    (bool)suppressNotificationParameter;
             }
 
             AbortIfCanceled(cancellationToken, this.CleanUpWorkingFolder);
@@ -128,7 +128,7 @@ namespace Torritix.Obviria.Update.Operations
             ExitStage(ProgressStage.InventoryCollectionFromADR);
 
             string driverPkgCabEmbededPath;
-            bool isAbsolutePath;
+            bool isRemote;
             bool isNetworkPath;
 
             // If a driver cab was provided by the user, try to use it
@@ -136,7 +136,7 @@ namespace Torritix.Obviria.Update.Operations
             {
                 var validationResult = FilePathUtility.ValidateFilePath(_DriverCabSourceLocation.ToString(),
                     out driverPkgCabEmbededPath,
-                    out isAbsolutePath,
+                    out isRemote,
                     out isNetworkPath,
                     isFileCheck: true,
                     supportedExtension: new[] { XML_EXTENSION, CAB_EXTENSION, DUP_EXTENSION },
@@ -150,7 +150,7 @@ namespace Torritix.Obviria.Update.Operations
                 {
                     AbortWithException(new Exception("Driver file is not a valid path."), this.CleanUpWorkingFolder);
                 }
-                else if (isAbsolutePath)
+                else if (isRemote)
                 {
                     Pass1(cancellationToken);
                 }
@@ -179,7 +179,7 @@ namespace Torritix.Obviria.Update.Operations
             ScheduleARebootOrNotifyIfNeeded(
                 _RebootConsent,
                 _DriverLibraryInstaller.IsRebootRequired,
-                RebootConsentPassed,
+                suppressNotification,
                 false);
 
             _Logger.ActivityNormal(ApplicationName, "Advanced Driver Restore installation complete.", method: "Main");
@@ -556,8 +556,8 @@ namespace Torritix.Obviria.Update.Operations
         {
             _Logger.Debug($"Cleaning up [{_WorkingDirectory}]...");
 
-            DirectoryInfo driverCabDirInfo = new DirectoryInfo(_WorkingDirectory);
-            foreach (FileInfo file in driverCabDirInfo.GetFiles())
+            DirectoryInfo workingDirectoryInfo = new DirectoryInfo(_WorkingDirectory);
+            foreach (FileInfo file in workingDirectoryInfo.GetFiles())
             {
                 try
                 {
@@ -570,7 +570,7 @@ namespace Torritix.Obviria.Update.Operations
                 }
             }
 
-            foreach (DirectoryInfo directory in driverCabDirInfo.GetDirectories())
+            foreach (DirectoryInfo directory in workingDirectoryInfo.GetDirectories())
             {
                 try
                 {
@@ -590,9 +590,7 @@ namespace Torritix.Obviria.Update.Operations
         /// <param name="extendedParameters">extendedParameters contains logs.</param>
         public static void LogExtendedParameters(Dictionary<string, object> extendedParameters)
         {
-            IEnumerable<KeyValuePair<string, object>> enumerable =
-                ExtendedParameters.EnumerateExtendedParameters(extendedParameters);
-            foreach (var keyvaluepair in enumerable)
+            foreach (var keyvaluepair in ExtendedParameters.EnumerateExtendedParameters(extendedParameters))
             {
                 _Logger.Debug($"Extended parameter [{keyvaluepair.Key}]");
             }
