@@ -310,7 +310,7 @@ namespace Torritix.Obviria.Update.Operations
                 this.ArchiveInventoryXmlFile();
             }
 
-            _Logger.Info($"Reboot required [{((ApplyOperationResult)applyOperationResult).IsRebootRequired}]");
+            _Logger.Info($"Reboot required [{applyOperationResult.IsRebootRequired}]");
             bool isThereAnyPendingResumeUpdate = applyOperationResult.UpdateComponentApplyResultList.Any(result => result.Code == ExtensibleApplyResultCode.PendingReboot);
             _Logger.Info($"Resume pending updates [{isThereAnyPendingResumeUpdate}]");
             if (isThereAnyPendingResumeUpdate)
@@ -356,7 +356,7 @@ namespace Torritix.Obviria.Update.Operations
                     else if (applyOperationResult.UpdateComponentApplyResultList.Any()
                         && (succeededDupInstallCount > 0 || succeededPluginInstallCount > 0))
                     {
-                        rebootRequired = ((ApplyOperationResult)applyOperationResult).IsRebootRequired;
+                        rebootRequired = applyOperationResult.IsRebootRequired;
                         notifyUser = true;
                     }
                     else if (this._NotifyInstalledSelfUpdatePackages)
@@ -403,8 +403,7 @@ namespace Torritix.Obviria.Update.Operations
             var installedUpdatesInvalidated = invalidComponents.Where(item => selfUpdateInstalledReleaseIdSet.Contains(item.ReleaseId)).ToList();
             if (installedUpdatesInvalidated != null && installedUpdatesInvalidated.Count() > 0)
             {
-                string[] selfUpdateReleaseIdList = installedUpdatesInvalidated.Select(item => item.ReleaseId).ToArray();
-                string updateString = string.Join(",", selfUpdateReleaseIdList);
+                string updateString = string.Join(",", installedUpdatesInvalidated.Select(item => item.ReleaseId).ToArray());
 
                 // Remove them from the installed self-update list.
                 installedUpdatesInvalidated.ForEach(item => selfUpdateInstalledReleaseIdSet.Remove(item.ReleaseId));
