@@ -27,7 +27,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
     {
         public static List<TorritixUpdatePackageInfo> MapToTorritixUpdateComponentInfos(List<ComponentInfo> catalogComponents, Uri baseLocationUri, LegacyRaltarioConfig config = null)
         {
-            var torritixUpdatePackageInfo = new List<TorritixUpdatePackageInfo>();
+            var updatePackages = new List<TorritixUpdatePackageInfo>();
 
             foreach (var componentInfo in catalogComponents)
             {
@@ -68,7 +68,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                                                                                         componentInfo.IsDependency,
                                                                                         componentInfo.IsDockUpdate,
                                                                                         componentInfo.RequiresRebootToContinue,
-                                                                                        isv_ImportantInfoUrl: Uri.TryCreate(componentInfo.SoftwareComponent?.ImportantInfo?.Url, UriKind.Absolute, out var urlParse) ? urlParse : null,
+                                                                                        isv_ImportantInfoUrl: Uri.TryCreate(componentInfo.SoftwareComponent?.ImportantInfo?.Url, UriKind.Absolute, out var importantInfoUrl) ? importantInfoUrl : null,
                                                                                         isv_MatchedIcComponentId: softwareComponent.MatchedIcComponentId,
                                                                                         isv_InventoryVersion: softwareComponent.InventoryVersion,
                                                                                         isv_matchedSharedModules: softwareComponent?.SharedModules?.SharedModuleList
@@ -84,7 +84,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                     }
                     else
                     {
-                        torritixUpdatePackageInfo.Add(updatepackageInfo);
+                        updatePackages.Add(updatepackageInfo);
                     }
                 }
                 catch (Exception ex)
@@ -93,7 +93,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                 }
             }
 
-            return torritixUpdatePackageInfo;
+            return updatePackages;
         }
 
         public static List<IsvDevice> MapToIsvReportDevice(List<ComponentInfo> catalogComponents, Uri baseLocationUri, string appName, ProxyInfo proxyInfo, CancellationToken cancellationToken)
@@ -120,8 +120,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                     {
                         matchedIcComponentId = isvDeviceComponentId;
                         catalogComponent.SoftwareComponent.MatchedIcComponentId = matchedIcComponentId == 0 ? string.Empty : matchedIcComponentId.ToString();
-                        var torritixComponent = ConvertToTorritixUpdatePackageInfo(baseLocationUri, catalogComponent);
-                        availableUpdates.Add(torritixComponent);
+                        availableUpdates.Add(ConvertToTorritixUpdatePackageInfo(baseLocationUri, catalogComponent));
                     }
                 }
 
@@ -132,8 +131,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
 
                 var inventoryApplication = inventoryDevice.Application.FirstOrDefault();
                 var isvDriver = new IsvDriver(inventoryDevice.Description, inventoryApplication == null ? string.Empty : inventoryApplication.Version);
-                var reportDevice = new IsvDevice(matchedIcComponentId, inventoryDevice.Description, isvDriver, availableUpdates.ToArray(), "", "");
-                reportDevices.Add(reportDevice);
+                reportDevices.Add(new IsvDevice(matchedIcComponentId, inventoryDevice.Description, isvDriver, availableUpdates.ToArray(), "", ""));
             }
 
             return reportDevices;
@@ -238,8 +236,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                             responseItemInfoList.Add(responseItemInfo);
                             _Logger.Info("Added manifest item " + responseItemInfo.FilePathName);
 
-                            var stateChangedEventArgs = new Torritix.Obviria.Update.Custom.StateChangedEventArgs(Torritix.Obviria.Update.Custom.HostStage.Downloading, responseItemInfo);
-                            pluginHood.PluginContext.OnStateChanged(stateChangedEventArgs);
+                            pluginHood.PluginContext.OnStateChanged(new Torritix.Obviria.Update.Custom.StateChangedEventArgs(Torritix.Obviria.Update.Custom.HostStage.Downloading, responseItemInfo));
                         }
                         catch (RemoteDownloadException)
                         {
@@ -264,9 +261,9 @@ namespace Torritix.Obviria.Update.Operations.Domain
                     foreach (var item in componentRequestInfo.RequestGroupList)
                     {
                         var downloadPath = string.Empty;
-                        var guidReleaseId = GetReleaseId(item);
+                        var releaseId = GetReleaseId(item);
                         updates.Add(new TorritixUpdatePackageInfo(item.UniqueID,
-                                                              guidReleaseId,
+                                                              releaseId,
                                                               item.Name,
                                                               item.VendorVersion?.ToString() ?? string.Empty,
                                                               downloadPath,
@@ -295,7 +292,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                                                               pluginUniqueID: pluginHood.Plugin.UniqueID,
                                                               requiresPowerAdapter: false));
 
-                        _Logger.Debug($@"Added plugin update to the result with ReleaseID: {guidReleaseId ?? string.Empty}, PluginID:{pluginHood.Plugin.UniqueID}, Name: {item.Name ?? string.Empty}, Version:{item.VendorVersion?.ToString() ?? string.Empty},  UniqueID: {item.UniqueID}, 
+                        _Logger.Debug($@"Added plugin update to the result with ReleaseID: {releaseId ?? string.Empty}, PluginID:{pluginHood.Plugin.UniqueID}, Name: {item.Name ?? string.Empty}, Version:{item.VendorVersion?.ToString() ?? string.Empty},  UniqueID: {item.UniqueID}, 
                                             Size:{item.FileSize}, ReleaseDate:{item.ReleaseDate} , Category: {item.Category.Name ?? string.Empty}, ComponentType: {item.ComponentType.Name ?? string.Empty}, Criticality:{item.Criticality}");
                     }
 
@@ -334,10 +331,10 @@ namespace Torritix.Obviria.Update.Operations.Domain
             _Logger.Debug("Generating temporary identifier for " + name + " " + version);
             // Generate a 160-bit "unique" package identifier based on the name and version of the update.
             using var sha1 = new SHA1CryptoServiceProvider();
-            var guidReleaseId = FrameworkConvertEx.HexStringEncode(sha1.ComputeHash(Encoding.UTF8.GetBytes(name + version))).ToUpperInvariant();
-            _Logger.Debug("Created temporary identifier: " + guidReleaseId);
+            var generatedReleaseId = FrameworkConvertEx.HexStringEncode(sha1.ComputeHash(Encoding.UTF8.GetBytes(name + version))).ToUpperInvariant();
+            _Logger.Debug("Created temporary identifier: " + generatedReleaseId);
 
-            return guidReleaseId;
+            return generatedReleaseId;
         }
 
         public static List<TorritixUpdatePackageInfo> GetHiddenUpdates(LegacyRaltarioConfig config)
@@ -355,8 +352,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                                                             false,
                                                             null);
 
-            var hiddenUpdates = hiddenUpdatesAnalyzer.GetHiddenApplicableUpdates();
-            return MapToTorritixUpdateComponentInfos(hiddenUpdates, config.BaseLocationUri, config);
+            return MapToTorritixUpdateComponentInfos(hiddenUpdatesAnalyzer.GetHiddenApplicableUpdates(), config.BaseLocationUri, config);
         }
 
         public static List<TorritixUpdatePackageInfo> ApplyFilter(List<TorritixUpdatePackageInfo> systemUpdates, ExpressionNode filterRequest)
@@ -371,19 +367,19 @@ namespace Torritix.Obviria.Update.Operations.Domain
                 return systemUpdates;
             }
 
-            var indepUpd = systemUpdates.Where(update => update.Dependencies is null).ToList();
+            var independentUpdates = systemUpdates.Where(update => update.Dependencies is null).ToList();
 
-            Expression<Predicate<SoftwareComponentFilter>> LambdaPredicate =
+            Expression<Predicate<SoftwareComponentFilter>> filterExpression =
                 filterRequest.ToExpression<Predicate<SoftwareComponentFilter>>();
 
-            var request = LambdaPredicate.Compile();
+            var filter = filterExpression.Compile();
 
-            var collectionMembersUpd = indepUpd
-                .Where(update => request(new SoftwareComponentFilter(update)));
+            var filteredIndependentUpdates = independentUpdates
+                .Where(update => filter(new SoftwareComponentFilter(update)));
 
-            var indepBundleUpd = systemUpdates.Where(update => update.Dependencies is not null);
+            var dependentUpdates = systemUpdates.Where(update => update.Dependencies is not null);
 
-            return collectionMembersUpd.Union(indepBundleUpd).ToList();
+            return filteredIndependentUpdates.Union(dependentUpdates).ToList();
         }
 
         public static List<TorritixUpdatePackageInfo> RemoveIsvLocks(List<TorritixUpdatePackageInfo> systemUpdates)
