@@ -77,9 +77,9 @@ namespace Torritix.Obviria.Update.Operations.Domain
 
             foreach (string baseLocation in locations)
             {
-                Uri remoteLocalIndexCatalog = new Uri(baseLocation + "CatalogIndexPC.cab");
-                _Logger.Debug($"Attempting index catalog location = {remoteLocalIndexCatalog}");
-                if (DownloadVerifyAndExtractCab(results, appName, remoteLocalIndexCatalog, true, localArchivePath, localIndexCatalogXml, proxyInfo, cancellationToken))
+                Uri remoteIndexCatalogUri = new Uri(baseLocation + "CatalogIndexPC.cab");
+                _Logger.Debug($"Attempting index catalog location = {remoteIndexCatalogUri}");
+                if (DownloadVerifyAndExtractCab(results, appName, remoteIndexCatalogUri, true, localArchivePath, localIndexCatalogXml, proxyInfo, cancellationToken))
                 {
                     results.ClearScanAuxiliaryFlags(AuxiliaryScanCodes.CATALOG_INDEX_DOWNLOAD | AuxiliaryScanCodes.CATALOG_READ);
                     return localIndexCatalogXml;
@@ -97,13 +97,13 @@ namespace Torritix.Obviria.Update.Operations.Domain
 
             Updates.AbortIfCanceled(appName, cancellationToken);
 
-            TolerantXmlTextReader txr = null;
+            TolerantXmlTextReader reader = null;
             try
             {
                 bool compactInventoryCollector = false, comprehensiveInventoryCollector = false;
 
-                txr = TolerantXmlTextReader.Create(indexCatalog);
-                var doc = XDocument.Load(txr);
+                reader = TolerantXmlTextReader.Create(indexCatalog);
+                var doc = XDocument.Load(reader);
 
                 // Base location is the root of the download location, such as https://downloads.torritix.com
                 string baseLocation = doc.Elements().Attributes("baseLocation").First().Value;
@@ -125,10 +125,10 @@ namespace Torritix.Obviria.Update.Operations.Domain
                 }
 
                 // Check if the local system ID exists within the index catalog
-                foreach (XElement groups in doc.Elements().Elements().Where(manifest => manifest.Name.LocalName.Equals("GroupManifest")))
+                foreach (XElement groupManifest in doc.Elements().Elements().Where(manifest => manifest.Name.LocalName.Equals("GroupManifest")))
                 {
-                    var motherboards = groups.Elements().Elements().Where(supportedSystem => "Brand".Equals(supportedSystem.Name.LocalName.ToString())).Elements()
-                        .Where(brand => "Model".Equals(brand.Name.LocalName.ToString())).ToList();
+                    var motherboards = groupManifest.Elements().Elements().Where(brand => "Brand".Equals(brand.Name.LocalName.ToString())).Elements()
+                        .Where(model => "Model".Equals(model.Name.LocalName.ToString())).ToList();
                     var systemIds = motherboards.Attributes("systemID").Select(x => x.Value);
                     if (systemCatalog.SystemIds == null)
                         systemCatalog.SystemIds = new List<string>();
@@ -137,17 +137,17 @@ namespace Torritix.Obviria.Update.Operations.Domain
                     if (!string.IsNullOrEmpty(systemId))
                     {
                         // Identify the two types of ManifestInformation elements, Compact and Comprehensive
-                        foreach (XElement groupManifest in motherboards)
+                        foreach (XElement model in motherboards)
                         {
-                            var checkSystemID = groupManifest.Attributes("systemID").First().Value;
+                            var checkSystemID = model.Attributes("systemID").First().Value;
                             if (systemId.Equals(checkSystemID))
                             {
-                                if (groups.Elements().Where(indexXml => "ManifestInformation".Equals(indexXml.Name.LocalName.ToString())).Attributes("inventoryCollectorType").First().Value.Equals(COMPACT))
+                                if (groupManifest.Elements().Where(indexXml => "ManifestInformation".Equals(indexXml.Name.LocalName.ToString())).Attributes("inventoryCollectorType").First().Value.Equals(COMPACT))
                                     compactInventoryCollector = true;
-                                if (groups.Elements().Where(indexXml => "ManifestInformation".Equals(indexXml.Name.LocalName.ToString())).Attributes("inventoryCollectorType").First().Value.Equals(COMPREHENSIVE))
+                                if (groupManifest.Elements().Where(indexXml => "ManifestInformation".Equals(indexXml.Name.LocalName.ToString())).Attributes("inventoryCollectorType").First().Value.Equals(COMPREHENSIVE))
                                     comprehensiveInventoryCollector = true;
 
-                                systemCatalog.Path = groups.Elements().Where(indexXml => "ManifestInformation".Equals(indexXml.Name.LocalName.ToString())).Attributes("path").First().Value;
+                                systemCatalog.Path = groupManifest.Elements().Where(indexXml => "ManifestInformation".Equals(indexXml.Name.LocalName.ToString())).Attributes("path").First().Value;
 
                                 break;
                             }
@@ -170,24 +170,24 @@ namespace Torritix.Obviria.Update.Operations.Domain
                 }
 
 
-                foreach (XElement components in doc.Elements().Elements().Where(components => components.Name.LocalName.Equals("InventoryComponent")))
+                foreach (XElement inventoryComponent in doc.Elements().Elements().Where(components => components.Name.LocalName.Equals("InventoryComponent")))
                 {
-                    string value = components.Attributes("inventoryCollectorType").First().Value;
+                    string value = inventoryComponent.Attributes("inventoryCollectorType").First().Value;
                     if ((compactInventoryCollector && value.Equals(COMPACT)) || (comprehensiveInventoryCollector && value.Equals(COMPREHENSIVE)))
                     {
-                        Version.TryParse(components.Attributes("vendorVersion").First().Value, out Version version);
+                        Version.TryParse(inventoryComponent.Attributes("vendorVersion").First().Value, out Version version);
                         systemCatalog.Version = version;
 
-                        systemCatalog.InventoryAppPath = components.Attributes("path").First().Value;
+                        systemCatalog.InventoryAppPath = inventoryComponent.Attributes("path").First().Value;
 
-                        string sizeText = components.Attributes("size").FirstOrDefault()?.Value;
+                        string sizeText = inventoryComponent.Attributes("size").FirstOrDefault()?.Value;
 
                         if (!string.IsNullOrEmpty(sizeText) && long.TryParse(sizeText, out long size))
                         {
                             systemCatalog.Size = size;
                         }
 
-                        var cryptographyList = components.Elements().Where(x => x.HasElements).Elements().Where(x => x.HasAttributes);
+                        var cryptographyList = inventoryComponent.Elements().Where(x => x.HasElements).Elements().Where(x => x.HasAttributes);
 
                         bool md5Supported = IsMd5Supported();
 
@@ -213,7 +213,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
             }
             finally
             {
-                txr?.Dispose();
+                reader?.Dispose();
             }
 
             return systemCatalog;
@@ -344,8 +344,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
             {
                 Updates.AbortIfCanceled(appName, cancellationToken);
                 _Logger.Info("Torritix on-line catalog usage enabled");
-                var result = GetTorritixSystemCatalog(results, appName, proxyInfo, cancellationToken, systemId, out inventoryComponent);
-                return result;
+                return GetTorritixSystemCatalog(results, appName, proxyInfo, cancellationToken, systemId, out inventoryComponent);
             }
 
             return null;
@@ -460,9 +459,9 @@ namespace Torritix.Obviria.Update.Operations.Domain
             if (IsMd5Supported())
             {
                 // MD5 supported, we'll treat this as the case where we can just use everything
-                foreach (SoftwareComponent softwareTmv in manifest.SoftwareComponents.Where(s => (s.Cryptography?.Hashes?.Any() == true) || !string.IsNullOrEmpty(s.Md5HashValue)))
+                foreach (SoftwareComponent softwareComponent in manifest.SoftwareComponents.Where(s => (s.Cryptography?.Hashes?.Any() == true) || !string.IsNullOrEmpty(s.Md5HashValue)))
                 {
-                    foreach (ComponentBrand brand in softwareTmv.SupportedSystems.Brands)
+                    foreach (ComponentBrand brand in softwareComponent.SupportedSystems.Brands)
                     {
                         if (brand.Models?.Any(m => systemId.Equals(m.SystemID)) == true)
                         {
@@ -474,17 +473,17 @@ namespace Torritix.Obviria.Update.Operations.Domain
             }
             else
             {
-                var sortwareTmvs = manifest.SoftwareComponents.Where(s => s.Cryptography?.Hashes?.Any(h => !MD5_STRING.Equals(h.Algorithm)) == true);
-                if (sortwareTmvs != null && sortwareTmvs.Count() == 0)
+                var secureSoftwareComponents = manifest.SoftwareComponents.Where(s => s.Cryptography?.Hashes?.Any(h => !MD5_STRING.Equals(h.Algorithm)) == true);
+                if (secureSoftwareComponents != null && secureSoftwareComponents.Count() == 0)
                 {
                     results.SetScanAuxiliaryFlags(AuxiliaryScanCodes.CATALOG_MISSING_SECURITY);
                     _Logger.Warn("Did not find any secure software components");
                     return false;
                 }
 
-                foreach (SoftwareComponent softwareTmv in sortwareTmvs)
+                foreach (SoftwareComponent softwareComponent in secureSoftwareComponents)
                 {
-                    foreach (ComponentBrand brand in softwareTmv.SupportedSystems.Brands)
+                    foreach (ComponentBrand brand in softwareComponent.SupportedSystems.Brands)
                     {
                         if (brand.Models?.Any(m => systemId.Equals(m.SystemID)) == true)
                         {
@@ -533,7 +532,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                         catalogPath,
                         out string pathOut,
                         out bool remote,
-                        out bool foundPathConvert,
+                        out bool isNetworkPath,
                         true,
                         new string[] { ".xml", ".cab" },
                         (exc) => _Logger.Warn(exc.Message)) == FilePathUtility.PathValidationResult.Success)
@@ -626,11 +625,9 @@ namespace Torritix.Obviria.Update.Operations.Domain
             }
             else if (Path.GetExtension(catalogPath).ToLower().Equals(".cab"))
             {
-                string dir = FilePathUtility.TempPath;
-
                 string extractedFile = Path.GetFileNameWithoutExtension(catalogPath) + ".xml";
 
-                string extractedCatalog = Path.GetFullPath(Path.Combine(dir, extractedFile));
+                string extractedCatalog = Path.GetFullPath(Path.Combine(FilePathUtility.TempPath, extractedFile));
 
                 if (RemoteFile.ExtractSingleFileFromCab(catalogPath, extractedCatalog))
                 {
@@ -734,7 +731,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
 
             Updates.AbortIfCanceled(appName, cancellationToken);
 
-            Uri indexCatalogUri = null; // this gets assigned in a TRY so we need for this in the CATCH below since it doesn't have access to the scope in the try block
+            Uri systemCatalogUri = null; // this gets assigned in a TRY so we need for this in the CATCH below since it doesn't have access to the scope in the try block
 
             try
             {
@@ -754,17 +751,17 @@ namespace Torritix.Obviria.Update.Operations.Domain
                 Updates.AbortIfCanceled(appName, cancellationToken);
 
                 // Remote location of the catalog
-                indexCatalogUri = new Uri($"{inventoryComponent.BaseLocationUri}{inventoryComponent.Path}");
+                systemCatalogUri = new Uri($"{inventoryComponent.BaseLocationUri}{inventoryComponent.Path}");
 
                 string localArchivePath = Path.GetFullPath(Path.Combine(FilePathUtility.TempPath, Path.GetFileName(inventoryComponent.Path)));
-                string localIndexCatalogXml = Path.GetFullPath(Path.Combine(FilePathUtility.TempPath, Path.GetFileNameWithoutExtension(inventoryComponent.Path) + ".xml"));
+                string localSystemCatalogXml = Path.GetFullPath(Path.Combine(FilePathUtility.TempPath, Path.GetFileNameWithoutExtension(inventoryComponent.Path) + ".xml"));
 
                 bool isNecessaryToDownload = true;
 
                 // Do NOT download if the file exists and is not stale
-                if (File.Exists(localIndexCatalogXml))
+                if (File.Exists(localSystemCatalogXml))
                 {
-                    TimeSpan age = DateTime.Now - File.GetLastWriteTime(localIndexCatalogXml);
+                    TimeSpan age = DateTime.Now - File.GetLastWriteTime(localSystemCatalogXml);
                     if (age < ServiceCfg.Applicability.CacheTimeoutPeriod)
                     {
                         _Logger.Debug($"Using the existing system catalog, age = {age}");
@@ -783,7 +780,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                 if (isNecessaryToDownload)
                 {
                     // Download and extract system catalog
-                    if (!DownloadVerifyAndExtractCab(results, appName, indexCatalogUri, false, localArchivePath, localIndexCatalogXml, proxyInfo, cancellationToken))
+                    if (!DownloadVerifyAndExtractCab(results, appName, systemCatalogUri, false, localArchivePath, localSystemCatalogXml, proxyInfo, cancellationToken))
                     {
                         Updates.AbortIfCanceled(appName, cancellationToken);
                         return null;
@@ -792,19 +789,19 @@ namespace Torritix.Obviria.Update.Operations.Domain
                     Updates.AbortIfCanceled(appName, cancellationToken);
                 }
 
-                DupCatalogManifest manifest = CatalogInfo.LoadCatalogFile(localIndexCatalogXml, string.Empty, ClientCatalogType.Pdk);
+                DupCatalogManifest manifest = CatalogInfo.LoadCatalogFile(localSystemCatalogXml, string.Empty, ClientCatalogType.Pdk);
                 Updates.AbortIfCanceled(appName, cancellationToken);
 
-                _Logger.Debug($"Using valid system catalog {indexCatalogUri}");
-                return new CatalogInfo(indexCatalogUri.ToString(), localIndexCatalogXml, manifest);
+                _Logger.Debug($"Using valid system catalog {systemCatalogUri}");
+                return new CatalogInfo(systemCatalogUri.ToString(), localSystemCatalogXml, manifest);
             }
             catch (Exception exc)
             {
                 //Cannot continue...
                 _Logger.Debug(exc.Message, exc);
-                if (indexCatalogUri != null)
+                if (systemCatalogUri != null)
                 {
-                    results.AddFailedCatalog(indexCatalogUri.ToString());
+                    results.AddFailedCatalog(systemCatalogUri.ToString());
                 }
                 results.AddDiagnosticMessage(exc.Message);
             }
@@ -1016,8 +1013,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
             }
 
 
-            string sourcePathExtension = Path.GetExtension(sourcePath)?.ToUpperInvariant();
-            if (string.Equals(sourcePathExtension, ".XML"))
+            if (string.Equals(Path.GetExtension(sourcePath)?.ToUpperInvariant(), ".XML"))
             {
                 File.Copy(sourcePath, LocalPrecedenceCatalogXmlFile);
                 _Logger.Info("Using precedence catalog: " + LocalPrecedenceCatalogXmlFile);
