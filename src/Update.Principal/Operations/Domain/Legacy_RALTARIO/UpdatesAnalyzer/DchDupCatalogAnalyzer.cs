@@ -410,11 +410,11 @@ namespace Torritix.Obviria.Update.Operations.Domain.Legacy_RALTARIO.UpdatesAnaly
                         return isTypeMatch;
                     }
 
-                    bool isVersionMatch = ((Versioning.VersionCompare(icVersion, componentDchDevice.Version)) ==
+                    bool isInventoryOlder = ((Versioning.VersionCompare(icVersion, componentDchDevice.Version)) ==
                                            VersionCompareResult.VersionLesser);
                     isInventoryEqualVersion = (Versioning.VersionCompare(icVersion, componentDchDevice.Version) ==
                                           VersionCompareResult.VersionEqual) && isTypeMatch;
-                    return (isTypeMatch && isVersionMatch);
+                    return (isTypeMatch && isInventoryOlder);
                 }
             }
 
