@@ -262,25 +262,25 @@ namespace Torritix.Obviria.Update.Operations.Domain
                 _Logger.Info(@"Running " + execution.ExecutableBinaryPath + @" " + execution.Arguments);
 
                 var stopwatch = Stopwatch.StartNew();
-                long progressLogRate = IC_PROGRESS_REPORT_INTERVAL;
-                double logSourceBaseline = IC_PROGRESS_REPORT_BASELINE;
+                long nextProgressLogTime = IC_PROGRESS_REPORT_INTERVAL;
+                double expectedRunTime = IC_PROGRESS_REPORT_BASELINE;
 
                 while (!executionTask.IsCompleted && !executionTask.IsFaulted)
                 {
                     Updates.AbortIfCanceled(appName, cancellationToken);
 
                     var elapsedMilliseconds = stopwatch.ElapsedMilliseconds;
-                    if (elapsedMilliseconds > progressLogRate)
+                    if (elapsedMilliseconds > nextProgressLogTime)
                     {
                         _Logger.Debug(string.Format(@"Inventory collector elapsed time = {0} seconds", elapsedMilliseconds / 1000));
                         // log every IC_PROGRESS_REPORT_INTERVAL milliseconds
-                        progressLogRate += IC_PROGRESS_REPORT_INTERVAL;
+                        nextProgressLogTime += IC_PROGRESS_REPORT_INTERVAL;
 
                         // find an appropriate log source baseline depending on the IC run length
-                        while (logSourceBaseline < elapsedMilliseconds) { logSourceBaseline += 25000; }
+                        while (expectedRunTime < elapsedMilliseconds) { expectedRunTime += 25000; }
 
                         // give the application some progress. use the following as an end cap+
-                        updateStage?.Invoke((float)Math.Min(.95, Math.Pow((double)elapsedMilliseconds / logSourceBaseline, .5)));
+                        updateStage?.Invoke((float)Math.Min(.95, Math.Pow((double)elapsedMilliseconds / expectedRunTime, .5)));
                     }
                 }
 
@@ -515,9 +515,9 @@ namespace Torritix.Obviria.Update.Operations.Domain
             {
                 // Win32_ComputerSystem through the project's WMI wrapper (which reads the stand-in machine under Mono)
                 {
-                    foreach (FrameworkCore.WMI.ComputerSystem system_list in FrameworkCore.WMI.ComputerSystem.GetInstances())
+                    foreach (FrameworkCore.WMI.ComputerSystem computerSystem in FrameworkCore.WMI.ComputerSystem.GetInstances())
                     {
-                        foreach (var system_property in new[] { (Name: @"OEMStringArray", Value: (object)system_list.OEMStringArray), (Name: @"SystemSKUNumber", Value: (object)system_list.SystemSKUNumber) })
+                        foreach (var system_property in new[] { (Name: @"OEMStringArray", Value: (object)computerSystem.OEMStringArray), (Name: @"SystemSKUNumber", Value: (object)computerSystem.SystemSKUNumber) })
                         {
                             if (system_property.Name.Equals(@"OEMStringArray", StringComparison.InvariantCultureIgnoreCase))
                             {
@@ -698,8 +698,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
             {
                 try
                 {
-                    InventoryApplication inventoryApplication = new InventoryApplication(ComponentType.Create(new ComponentTypeValue(legacyDeviceApplication.ComponentType)), legacyDeviceApplication.Version, legacyDeviceApplication.PackageVersion, legacyDeviceApplication.Display);
-                    inventoryApplications.Add(inventoryApplication);
+                    inventoryApplications.Add(new InventoryApplication(ComponentType.Create(new ComponentTypeValue(legacyDeviceApplication.ComponentType)), legacyDeviceApplication.Version, legacyDeviceApplication.PackageVersion, legacyDeviceApplication.Display));
                 }
                 catch (Exception e)
                 {
@@ -747,16 +746,16 @@ namespace Torritix.Obviria.Update.Operations.Domain
 
         private static bool ValidateFileHash(string filePath, string hashValue, HashType hashType)
         {
-            var fReturn = false;
+            var isValid = false;
             _Logger.Info(string.Format(@"Validating {0} file hash for {1}", hashType, Path.GetFileName(filePath)));
 
             if(VerificationProvider.VerifyHash(filePath,hashValue,hashType))
             {
-                fReturn = true; 
+                isValid = true; 
             }
 
-            _Logger.Info(string.Format(@"Valid {0} file hash: {1}", hashType, fReturn));
-            return fReturn;
+            _Logger.Info(string.Format(@"Valid {0} file hash: {1}", hashType, isValid));
+            return isValid;
         }
 
         private static string GetUpdatedInventoryAppPath()
@@ -795,10 +794,10 @@ namespace Torritix.Obviria.Update.Operations.Domain
         private static string ValidateICDataAndGetICPath(string icPath)
         {
             bool isInvalidIC;
-            string blankICPath = icPath;
+            string validIcPath = icPath;
             try
             {
-                isInvalidIC = ScanInventory.IsICDataInvalid(blankICPath);
+                isInvalidIC = ScanInventory.IsICDataInvalid(validIcPath);
             }
             catch (Exception e)
             {
@@ -808,10 +807,10 @@ namespace Torritix.Obviria.Update.Operations.Domain
 
             if (isInvalidIC == true)
             {
-                _Logger.Info(@"Inventory collector data is invalid: " + blankICPath);
-                blankICPath = string.Empty;
+                _Logger.Info(@"Inventory collector data is invalid: " + validIcPath);
+                validIcPath = string.Empty;
             }
-            return blankICPath;
+            return validIcPath;
         }
     }
 }
