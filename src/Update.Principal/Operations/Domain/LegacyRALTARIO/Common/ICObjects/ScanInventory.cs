@@ -268,11 +268,11 @@ namespace Torritix.Obviria.Update.Operations.Domain.LegacyRALTARIO.Common.ICObje
         public DateTime GetTimeStamp()
         {
             XElement invroot = _inventoryXDoc.Element(ELM_DOC_ROOT);
-            DateTime currentDateTime;
+            DateTime timeStamp;
             return DateTime.TryParse(
                 GetAttributeValue(invroot, ATTR_TIMESTAMP), 
-                out currentDateTime)
-                       ? currentDateTime
+                out timeStamp)
+                       ? timeStamp
                        : DateTime.Now;
         }
 
