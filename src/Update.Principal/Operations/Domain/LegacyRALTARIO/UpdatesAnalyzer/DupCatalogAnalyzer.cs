@@ -175,7 +175,7 @@ namespace Torritix.Obviria.Update.Operations.Domain.LegacyRALTARIO.UpdatesAnalyz
         public List<ComponentInfo> RemoveInsecureComponents(List<ComponentInfo> components)
         {
             bool md5Supported = IsMd5Supported();
-            var secure = components.Where(component =>
+            return components.Where(component =>
             {
                 var software = component.SoftwareComponent;
                 bool hasStrongHash = software?.Cryptography?.Hashes?.Any(hash => !string.IsNullOrWhiteSpace(hash.Hash) &&
@@ -189,7 +189,6 @@ namespace Torritix.Obviria.Update.Operations.Domain.LegacyRALTARIO.UpdatesAnalyz
 
                 return true;
             }).ToList();
-            return secure;
         }
 
         /// <summary>
