@@ -1,8 +1,8 @@
 using Torritix.Obviria.Logger;
 using System;
 using System.Linq;
-using SavedRestorePoint = Torritix.Obviria.FrameworkCore.WMI.SystemRestore.SystemRestorePointType;
-using SavedEventType = Torritix.Obviria.FrameworkCore.WMI.SystemRestore.SystemRestoreEventType;
+using RestorePointType = Torritix.Obviria.FrameworkCore.WMI.SystemRestore.SystemRestorePointType;
+using RestoreEventType = Torritix.Obviria.FrameworkCore.WMI.SystemRestore.SystemRestoreEventType;
 using System.Text.RegularExpressions;
 using Torritix.Obviria.FrameworkCore.WMI;
 using Torritix.Obviria.FrameworkCore.Storage;
@@ -46,16 +46,16 @@ namespace Torritix.Obviria.Update.Operations.Domain
                 int oldRestoreFrequency = SaveCurrentRestoreFrequency(hasSysRestoreValue);
 
                 isSaved = SystemRestore.CreateRestorePoint(restorePointName,
-                            SavedEventType.BEGIN_SYSTEM_CHANGE,
-                            SavedRestorePoint.DEVICE_DRIVER_INSTALL);
+                            RestoreEventType.BEGIN_SYSTEM_CHANGE,
+                            RestorePointType.DEVICE_DRIVER_INSTALL);
                 if (!isSaved)
                 {
                     return isSaved;
                 }
 
                 isSaved = SystemRestore.CreateRestorePoint(restorePointName,
-                                             SavedEventType.END_SYSTEM_CHANGE,
-                                             SavedRestorePoint.DEVICE_DRIVER_INSTALL);
+                                             RestoreEventType.END_SYSTEM_CHANGE,
+                                             RestorePointType.DEVICE_DRIVER_INSTALL);
                 if (!isSaved)
                 {
                     return isSaved;
@@ -155,8 +155,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                     break;
                 }
             }
-            string resultStatus = bitlockerEnabled ? "BitLocker is Enabled on at least one drive" : "BitLocker is Disabled";
-            _Logger.Info(resultStatus);
+            _Logger.Info(bitlockerEnabled ? "BitLocker is Enabled on at least one drive" : "BitLocker is Disabled");
             return bitlockerEnabled;
         }
         /// <summary>
@@ -188,8 +187,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
             }
 
             // validate and return result
-            string resultMessage = encryptableVolumesList.Any() ? string.Format("BitLocker is enabled on at least [{0}] OS volume(s)", encryptableVolumesList.Count) : "Bitlocker in not enabled on any OS volume";
-            _Logger.Info(resultMessage);          
+            _Logger.Info(encryptableVolumesList.Any() ? string.Format("BitLocker is enabled on at least [{0}] OS volume(s)", encryptableVolumesList.Count) : "Bitlocker in not enabled on any OS volume");          
             return encryptableVolumesList.Any();
         }
         /// <summary>
@@ -274,20 +272,20 @@ namespace Torritix.Obviria.Update.Operations.Domain
                 if (protectionStatus == (uint)EncryptableVolume.ProtectionStatusValues.Protected ||
                     protectionStatus == (uint)EncryptableVolume.ProtectionStatusValues.Indeterminate)
                 {
-                    uint outpara = encryptableVolume.DisableKeyProtectors((uint)KeyProtectors.RebootCount);
-                    if (outpara == EncryptableVolume.BitLockerMethodStatus.Success)
+                    uint methodStatus = encryptableVolume.DisableKeyProtectors((uint)KeyProtectors.RebootCount);
+                    if (methodStatus == EncryptableVolume.BitLockerMethodStatus.Success)
                     {
                         _Logger.Info(!string.IsNullOrEmpty(encryptableVolume.DriveLetter) ? $"BitLocker has been suspended for volume for {encryptableVolume.DriveLetter}" : $"BitLocker has been suspended for DeviceID {encryptableVolume.DeviceID}");
                         bitlockerSuspended = true;
                         bitLockerOsVolumes.Add(encryptableVolume);
                     }
-                    else if (outpara == EncryptableVolume.BitLockerMethodStatus.VolumeLocked)
+                    else if (methodStatus == EncryptableVolume.BitLockerMethodStatus.VolumeLocked)
                     {
                         _Logger.Info(!string.IsNullOrEmpty(encryptableVolume.DriveLetter) ? $"BitLocker has a locked volume for {encryptableVolume.DriveLetter}" : $"BitLocker has is has a locked DeviceID {encryptableVolume.DeviceID}");
                     }
                     else
                     {
-                        _Logger.Warn(string.Format("Unable to suspend BitLocker. Return code: {0}", outpara));
+                        _Logger.Warn(string.Format("Unable to suspend BitLocker. Return code: {0}", methodStatus));
                     }
                 }
             }
