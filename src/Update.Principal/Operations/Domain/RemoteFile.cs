@@ -85,12 +85,12 @@ namespace Torritix.Obviria.Update.Operations.Domain
                         throw ex;
                     }
                 }
-                catch (Exception hwre)
+                catch (Exception fallbackException)
                 {
                     if ( isFallback == true )
                     {
-                        _Logger.Info("HttpWebRequest Download failed with the error: " + hwre.Message);
-                        throw hwre;
+                        _Logger.Info("HttpWebRequest Download failed with the error: " + fallbackException.Message);
+                        throw fallbackException;
                     }
                     else
                     {
@@ -321,9 +321,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
             try
             {
                 var arguments = $"/s /e=\"{targetDirectory}\"";
-                var execution = ExecutionFactory.CreateExecution(sourceDupFilePath, arguments, doHideWindow: true, redirectOutput: true, runningPath: null);
-                var status = execution.StartAsync().Result; //Synchronous
-                return status == ExecutionStatus.Complete;
+                return ExecutionFactory.CreateExecution(sourceDupFilePath, arguments, doHideWindow: true, redirectOutput: true, runningPath: null).StartAsync().Result == ExecutionStatus.Complete; //Synchronous
             }
             catch (Exception ex)
             {
@@ -348,17 +346,16 @@ namespace Torritix.Obviria.Update.Operations.Domain
             {
                 var fileName = Path.GetFileName(targetFilePath);
                 var arguments = $"-r -f:\"{fileName}\" \"{sourceCabFilePath}\" \"{targetDirectory}\"";
-                var startInfo = ExecutionFactory.CreateExecution(ExpandExePath, arguments, doHideWindow: true,
+                var execution = ExecutionFactory.CreateExecution(ExpandExePath, arguments, doHideWindow: true,
                     redirectOutput: true, runningPath: null, shouldIncludeAdminParams: true, shouldWaitForOutputBufferEOF: false);
                 DateTime fileStartDate = DateTime.Now;
-                if (startInfo.Start() != ExecutionStatus.Complete ||
+                if (execution.Start() != ExecutionStatus.Complete ||
                     !File.Exists(targetFilePath))
                 {
                     _Logger.Debug($"Extraction failed.");
                     return false;
                 }
-                TimeSpan extracttime = DateTime.Now - fileStartDate;
-                _Logger.Debug($"Extraction duration: {extracttime.ToString()}");
+                _Logger.Debug($"Extraction duration: {DateTime.Now - fileStartDate}");
                 File.SetLastWriteTime(targetFilePath, fileStartDate);
                 return true;
             }
@@ -390,8 +387,7 @@ namespace Torritix.Obviria.Update.Operations.Domain
                 return count;
             }
 
-            var seperator = new string[] { "\r\n" };
-            var lines = standardExecutionOutput.Split(seperator, StringSplitOptions.RemoveEmptyEntries);
+            var lines = standardExecutionOutput.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
 
             if (standardExecutionOutput.Contains("files total."))
             {
@@ -412,18 +408,18 @@ namespace Torritix.Obviria.Update.Operations.Domain
 
         public static bool IsValidUri(String path)
         {
-            bool retValue;
+            bool isAbsoluteUri;
             Uri uriResult;
             bool result;
             _Logger.Info("Checking URI validity.");
-            retValue = Uri.TryCreate(path, UriKind.Absolute, out uriResult);
+            isAbsoluteUri = Uri.TryCreate(path, UriKind.Absolute, out uriResult);
 
             var scheme = uriResult?.Scheme;
             bool isKnownSchema = (scheme == Uri.UriSchemeFtp) || (scheme == Uri.UriSchemeHttp) || (scheme == Uri.UriSchemeHttps);
 
-            result = retValue && isKnownSchema;
+            result = isAbsoluteUri && isKnownSchema;
 
-            _Logger.Info($"{path} is URI: {retValue} and is schema " +
+            _Logger.Info($"{path} is URI: {isAbsoluteUri} and is schema " +
                  $"supported: {isKnownSchema}.");
 
             return result;
