@@ -306,8 +306,7 @@ namespace Torritix.Obviria.Update.Operations
                 results.Add(new ExtensibleUpdateComponentApplyResult(code, update));
             }
 
-            bool isRebootRequired = results.Any(item => new ApplyResultCodeUnit(item.Code).IsRebootRequired);
-            return new ExtendedUpdatesApplyResult(results, scanResult, isRebootRequired);
+            return new ExtendedUpdatesApplyResult(results, scanResult, results.Any(item => new ApplyResultCodeUnit(item.Code).IsRebootRequired));
         }
 
         private static ExtensibleApplyResultCode ToApplyResultCode(DownloadResultCode code)
@@ -409,8 +408,8 @@ namespace Torritix.Obviria.Update.Operations
 
             try
             {
-                var request = new ResponseInfo(new List<ResponseItemInfo> { new ResponseItemInfo(update.DownloadUri, update.ReleaseId, ResponseState.Success) }.AsReadOnly());
-                UpdateInfo updateInfo = hood.Plugin.UpdateAsync(request, new MarshalProgress<UpdateProgressInfo>(), cancellationToken).Result;
+                var fileInfo = new ResponseInfo(new List<ResponseItemInfo> { new ResponseItemInfo(update.DownloadUri, update.ReleaseId, ResponseState.Success) }.AsReadOnly());
+                UpdateInfo updateInfo = hood.Plugin.UpdateAsync(fileInfo, new MarshalProgress<UpdateProgressInfo>(), cancellationToken).Result;
                 ExtensibleApplyResultCode code;
                 return updateInfo != null && updateInfo.Results.TryGetValue(update.ReleaseId, out code) ? code : ExtensibleApplyResultCode.Failed;
             }
