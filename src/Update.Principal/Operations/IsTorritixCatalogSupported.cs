@@ -37,8 +37,7 @@ namespace Torritix.Obviria.Update.Operations
         /// <returns>The IsTorritixCatalogSupported operation result.</returns>
         protected override OperationResult Main(CancellationToken cancellationToken)
         {
-			bool supported = this.IsSystemIdInIndexCatalog(this.ApplicationName, cancellationToken);
-            IsTorritixCatalogSupportedResult operationResult = new IsTorritixCatalogSupportedResult(supported);
+            IsTorritixCatalogSupportedResult operationResult = new IsTorritixCatalogSupportedResult(this.IsSystemIdInIndexCatalog(this.ApplicationName, cancellationToken));
             this.ReportOperationComplete();
             return operationResult;
         }
