@@ -63,15 +63,14 @@ namespace Torritix.Obviria.Update.Operations
         /// <returns>The get updates operation result.</returns>
         protected override OperationResult Main(CancellationToken cancellationToken)
         {
-            var pdkUpdatesResult = GetPdkUpdatesWithCaching(
+            List<TorritixUpdatePackageInfo> updateComponents = ((ApplicableUpdatesData)GetPdkUpdatesWithCaching(
                     UpdateOperationType.GetPdkUpdatesIgnoreCustomLists,
                     this.ApplicationIdentifier,
                     _GlobalPluginManager,
                     this._CatalogUri,
                     false,
                     cancellationToken,
-                    false);
-            List<TorritixUpdatePackageInfo> updateComponents = ((ApplicableUpdatesData)pdkUpdatesResult).PdkUpdates;
+                    false)).PdkUpdates;
             _Logger.Info(string.Format("Applicable updates: [{0}]", updateComponents.Count));
             updateComponents = Applicability.ApplyFilter(updateComponents, _Filter);
             _Logger.Info(string.Format("Updates after applying filter: [{0}]", updateComponents.Count));
