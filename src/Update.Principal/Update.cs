@@ -148,10 +148,7 @@ namespace Torritix.Obviria.Update
 
             CheckAndSendOneTimeEventsIfNeeded(applicationInfo);
 
-            var activityLogFilePath = FilePathUtility.ActivityLogPathName;
-            var activityLogReader = new ActivityLog();
-
-            return activityLogReader.ActivityLogGetStream(activityLogFilePath, applicationInfo.Name, timeRange, language, logFormat, packageType);
+            return new ActivityLog().ActivityLogGetStream(FilePathUtility.ActivityLogPathName, applicationInfo.Name, timeRange, language, logFormat, packageType);
         }
 
         /// <summary>
@@ -187,10 +184,7 @@ namespace Torritix.Obviria.Update
                 applicationInfo.Name,
                 "Getting update history...");
 
-            var activityLogFilePath = FilePathUtility.ActivityLogPathName;
-            var activityLogReader = new ActivityLog();
-
-            return activityLogReader.UpdateHistoryGetStream(activityLogFilePath, applicationInfo.Name);
+            return new ActivityLog().UpdateHistoryGetStream(FilePathUtility.ActivityLogPathName, applicationInfo.Name);
         }
 
         /// <summary>
