@@ -13,7 +13,7 @@ using WmiOperatingSystem = Torritix.Obviria.FrameworkCore.WMI.OperatingSystem;
 namespace Torritix.Obviria.Update
 {
     /// <summary>
-    /// The service's automatic update. It owns the <see cref="Scheduler.Scheduler"/> (007), keeps the one event that
+    /// The service's automatic update. It owns the <see cref="Scheduler.Scheduler"/>, keeps the one event that
     /// <see cref="Settings.Schedule"/> describes registered (re-registered at each scheduler tick when the schedule
     /// settings changed), and when the event falls due runs the scheduled action through <see cref="IUpdate"/>:
     /// a scan, then per <see cref="Settings.Schedule.AutomationMode"/> a download, or an apply followed, when an
