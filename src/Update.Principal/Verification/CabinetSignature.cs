@@ -18,7 +18,7 @@ namespace Torritix.Obviria.Update.Verification
     {
         private const string Verifier = "osslsigncode";
         private const string TorritixPublisher = "Torritix";
-        private static readonly byte[] _CabinetSignature = Encoding.ASCII.GetBytes("MSCF");
+        private static readonly byte[] _CabinetHeader = Encoding.ASCII.GetBytes("MSCF");
         private static readonly ILog _Logger = LogManager.GetLogger(typeof(CabinetSignature));
 
         /// <summary>
@@ -33,10 +33,10 @@ namespace Torritix.Obviria.Update.Verification
         /// <returns>true if it starts with the cabinet signature.</returns>
         public static bool IsCabinet(string filePath)
         {
-            var header = new byte[_CabinetSignature.Length];
+            var header = new byte[_CabinetHeader.Length];
             using (var stream = File.OpenRead(filePath))
             {
-                return stream.Read(header, 0, header.Length) == header.Length && header.SequenceEqual(_CabinetSignature);
+                return stream.Read(header, 0, header.Length) == header.Length && header.SequenceEqual(_CabinetHeader);
             }
         }
 
