@@ -623,8 +623,7 @@ namespace Torritix.RALTARIO
                 }
                 else
                 {
-                    var invalidSystemView = new InvalidSystemManufacturerView();
-                    invalidSystemView.Show();
+                    new InvalidSystemManufacturerView().Show();
                 }
 
                 Thread.Sleep(RALTARIOCfg.StartupDelay);
@@ -683,8 +682,7 @@ namespace Torritix.RALTARIO
 
         private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
-            var exception = e.ExceptionObject as Exception;
-            _Logger.Error("CurrentDomain_UnhandledException Error", exception);
+            _Logger.Error("CurrentDomain_UnhandledException Error", e.ExceptionObject as Exception);
         }
         /// <summary>
         /// Run-as-Admin check.
@@ -708,9 +706,7 @@ namespace Torritix.RALTARIO
 
         private static bool IsAppRunningInAdminMode()
         {
-            var usercontext = WindowsIdentity.GetCurrent();
-            var principal = new WindowsPrincipal(usercontext);
-            return principal.IsInRole(WindowsBuiltInRole.Administrator);
+            return new WindowsPrincipal(WindowsIdentity.GetCurrent()).IsInRole(WindowsBuiltInRole.Administrator);
         }
 
         #region - Command Line Handling -
@@ -916,15 +912,15 @@ namespace Torritix.RALTARIO
 
                         _Logger.Info("Service Calls starts to get the available number of updates");
                         toastvm.GetApplicableUpdates();
-                        int temp = toastvm.UpdateCount;
+                        int updateCount = toastvm.UpdateCount;
                         _Logger.Info(string.Format(
                             "Total number of available updates with all filters applied (including power adapter status):{0}",
-                            temp));
+                            updateCount));
 
-                        if (temp > 0)
+                        if (updateCount > 0)
                         {
-                            _Logger.Info($"Service Completes with the available number of updates: {temp}");
-                            StateOperationNotification(temp);
+                            _Logger.Info($"Service Completes with the available number of updates: {updateCount}");
+                            StateOperationNotification(updateCount);
                         }
                         else
                         {
@@ -1146,8 +1142,7 @@ namespace Torritix.RALTARIO
             else
             {
                 DateTime lastCheck = DateTime.Now;
-                var instanceHandler = new InstanceHandler(AppInfo);
-                instanceHandler.ExecuteClient(T => lastCheck = T.GetLastCheck(), false);
+                new InstanceHandler(AppInfo).ExecuteClient(client => lastCheck = client.GetLastCheck(), false);
                 toasterUpdateReady.Message = string.Format((ResourceLookUps.LoadResource<string>("localAppStatusUpToDate", Current)), lastCheck.ToShortDateString());
                 toasterUpdateReady.ViewDetails.Visibility = Visibility.Collapsed;
             }
