@@ -19,13 +19,11 @@ namespace Torritix.RALTARIO.Converters
                 KeyValuePair<string, string> element = (KeyValuePair<string, string>)value;
                 if (element.Key == "Size")
                 {
-                    var sizeConverter = new ByteSizeConverter();
-                    return sizeConverter.Convert(element.Value, typeof(string), null, culture);
+                    return new ByteSizeConverter().Convert(element.Value, typeof(string), null, culture);
                 }
                 else if (element.Key == "Status" || element.Key == "Reboot")
                 {
-                    LogXmlElementToDescriptionConverter convert = new LogXmlElementToDescriptionConverter();
-                    return convert.Convert(element.Value, typeof(string), null, culture);
+                    return new LogXmlElementToDescriptionConverter().Convert(element.Value, typeof(string), null, culture);
                 }
 
                 return element.Value;
