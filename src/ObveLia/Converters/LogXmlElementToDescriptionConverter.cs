@@ -11,7 +11,7 @@ namespace Torritix.RALTARIO.Converters
     public class LogXmlElementToDescriptionConverter : IValueConverter
     {
         #region Private Members
-        private static Dictionary<string, string> __mapping;
+        private static Dictionary<string, string> _resourceKeyByName;
         #endregion
 
         #region Construct
@@ -19,39 +19,39 @@ namespace Torritix.RALTARIO.Converters
         {
             try
             {
-                if (__mapping == null)
+                if (_resourceKeyByName == null)
                 {
-                    __mapping = new Dictionary<string, string>();
+                    _resourceKeyByName = new Dictionary<string, string>();
 
-                    __mapping.Add("Category", "localFieldCategory");
-                    __mapping.Add("Criticality", "localFieldCriticality");
-                    __mapping.Add("Data", "localFieldData");
-                    __mapping.Add("Date", "localFieldDate");
-                    __mapping.Add("Description", "localFieldDescription");
-                    __mapping.Add("Error", "localFieldError");
-                    __mapping.Add("ErrorCode", "localFieldErrorCode");
-                    __mapping.Add("ExitCode", "localFieldExitCode");
-                    __mapping.Add("Framework", "localFieldFramework");
-                    __mapping.Add("Name", "localFieldName");
-                    __mapping.Add("Process", "localFieldProcess");
-                    __mapping.Add("Reboot", "localFieldReboot");
-                    __mapping.Add("ReleaseID", "localFieldReleaseId");
-                    __mapping.Add("Size", "localFieldSize");
-                    __mapping.Add("Status", "localFieldStatus");
-                    __mapping.Add("Type", "localFieldType");
-                    __mapping.Add("UpdateType", "localFieldUpdateType");
-                    __mapping.Add("VendorVersion", "localFieldVersion");
+                    _resourceKeyByName.Add("Category", "localFieldCategory");
+                    _resourceKeyByName.Add("Criticality", "localFieldCriticality");
+                    _resourceKeyByName.Add("Data", "localFieldData");
+                    _resourceKeyByName.Add("Date", "localFieldDate");
+                    _resourceKeyByName.Add("Description", "localFieldDescription");
+                    _resourceKeyByName.Add("Error", "localFieldError");
+                    _resourceKeyByName.Add("ErrorCode", "localFieldErrorCode");
+                    _resourceKeyByName.Add("ExitCode", "localFieldExitCode");
+                    _resourceKeyByName.Add("Framework", "localFieldFramework");
+                    _resourceKeyByName.Add("Name", "localFieldName");
+                    _resourceKeyByName.Add("Process", "localFieldProcess");
+                    _resourceKeyByName.Add("Reboot", "localFieldReboot");
+                    _resourceKeyByName.Add("ReleaseID", "localFieldReleaseId");
+                    _resourceKeyByName.Add("Size", "localFieldSize");
+                    _resourceKeyByName.Add("Status", "localFieldStatus");
+                    _resourceKeyByName.Add("Type", "localFieldType");
+                    _resourceKeyByName.Add("UpdateType", "localFieldUpdateType");
+                    _resourceKeyByName.Add("VendorVersion", "localFieldVersion");
 
-                    __mapping.Add("Download", "localInfoTypeDownload");
-                    __mapping.Add("Hidden", "localInfoTypeHidden");
-                    __mapping.Add("Install", "localInfoTypeInstall");
-                    __mapping.Add("Log", "localInfoTypeLog");
+                    _resourceKeyByName.Add("Download", "localInfoTypeDownload");
+                    _resourceKeyByName.Add("Hidden", "localInfoTypeHidden");
+                    _resourceKeyByName.Add("Install", "localInfoTypeInstall");
+                    _resourceKeyByName.Add("Log", "localInfoTypeLog");
 
-                    __mapping.Add(LogDataStatus.Success.ToString(), "localInfoStatusSuccess");
-                    __mapping.Add(LogDataStatus.Failed.ToString(), "localInfoStatusFailed");
+                    _resourceKeyByName.Add(LogDataStatus.Success.ToString(), "localInfoStatusSuccess");
+                    _resourceKeyByName.Add(LogDataStatus.Failed.ToString(), "localInfoStatusFailed");
 
-                    __mapping.Add(LogDataYesNo.Yes.ToString(), "localInfoYes");
-                    __mapping.Add(LogDataYesNo.No.ToString(), "localInfoNo");
+                    _resourceKeyByName.Add(LogDataYesNo.Yes.ToString(), "localInfoYes");
+                    _resourceKeyByName.Add(LogDataYesNo.No.ToString(), "localInfoNo");
                 }
             }
             catch
@@ -69,7 +69,7 @@ namespace Torritix.RALTARIO.Converters
             {
                 try
                 {
-                        value = __mapping[value];
+                        value = _resourceKeyByName[value];
                         return (string)Application.Current.FindResource(value);
                 }
                 catch
