@@ -15,7 +15,7 @@ namespace Torritix.RALTARIO.Converters
     [ValueConversion(typeof(List<UpdateComponentViewModel>), typeof(String))]
     public class UpdateListToSummaryTextConverter : IValueConverter
     {
-        private ByteSizeConverter _bytes = new ByteSizeConverter();
+        private ByteSizeConverter _byteSizeConverter = new ByteSizeConverter();
 
         /// <summary>
         /// Returns the total download size of the given updates
@@ -103,7 +103,7 @@ namespace Torritix.RALTARIO.Converters
             {
                 long size = GetSize(selected);
                 result = String.Format((string)App.Current.FindResource(sizeFormatKey),
-                    selectedCount, total, _bytes.Convert(size.ToString(), typeof(string), null, culture));
+                    selectedCount, total, _byteSizeConverter.Convert(size.ToString(), typeof(string), null, culture));
             }
             else
             {

@@ -26,13 +26,13 @@ namespace Torritix.RALTARIO.Converters
         {
             String result = string.Empty;
 
-            UpdateResult updates = value as UpdateResult;
+            UpdateResult updateResult = value as UpdateResult;
 
-            if (updates != null)
+            if (updateResult != null)
             {
-                if ((updates.Succeeded == 0) && (updates.Total == 0))
+                if ((updateResult.Succeeded == 0) && (updateResult.Total == 0))
                 {
-                    if (updates.IsRestartRequired)
+                    if (updateResult.IsRestartRequired)
                     {
                         return (string)App.Current.FindResource("localSystemRebootMessage");
                     }
@@ -41,22 +41,22 @@ namespace Torritix.RALTARIO.Converters
                         return (string)App.Current.FindResource("localSystemUpdatesApplied");
                     }
                 }
-                if (updates.Succeeded != 0)
+                if (updateResult.Succeeded != 0)
                 {
                     result += String.Format((string)App.Current.FindResource("localUpdateResultSuccessFormat"),
-                        updates.Succeeded, updates.Total);
+                        updateResult.Succeeded, updateResult.Total);
                 }
 
-                if (updates.IsRestartRequired)
+                if (updateResult.IsRestartRequired)
                 {
                     result += String.Format(" {0} ", App.Current.FindResource("localUpdateResultRebootRequired"));
                 }
 
-                if (!updates.AllSuccessful)
+                if (!updateResult.AllSuccessful)
                 {
                     result += Environment.NewLine;
                     result += String.Format((string)App.Current.FindResource("localUpdateResultFailedFormat"),
-                        updates.Failed);
+                        updateResult.Failed);
                 }
             }
 
