@@ -66,15 +66,15 @@ namespace Torritix.RALTARIO
             updateView.progressbar_status.SetBinding(ProgressBar.IsIndeterminateProperty, new Binding("ProgressIsIndeterminate"));
             updateView.check_message.SetBinding(TextBlock.TextProperty, new Binding("ProgressText"));
             updateView.NoUpdatesMessageText.SetBinding(TextBlock.TextProperty, new Binding("WarningMessage"));
-            var categories = (ViewModels.Base.UpdateViewModelBase)viewModel;
+            var updateViewModelBase = (ViewModels.Base.UpdateViewModelBase)viewModel;
             updateView.critical_updates.SetBinding(ToggleButton.IsCheckedProperty, new Binding("CriticalIsChecked") { Mode = BindingMode.TwoWay });
-            updateView.critical_updates.Click += (s, a) => categories.SelectAllCriticalCommand.Execute(updateView.critical_updates.IsChecked == true);
+            updateView.critical_updates.Click += (s, a) => updateViewModelBase.SelectAllCriticalCommand.Execute(updateView.critical_updates.IsChecked == true);
             updateView.security_updates.SetBinding(ToggleButton.IsCheckedProperty, new Binding("SecurityIsChecked") { Mode = BindingMode.TwoWay });
-            updateView.security_updates.Click += (s, a) => categories.SelectAllSecurityCommand.Execute(updateView.security_updates.IsChecked == true);
+            updateView.security_updates.Click += (s, a) => updateViewModelBase.SelectAllSecurityCommand.Execute(updateView.security_updates.IsChecked == true);
             updateView.recommended_updates.SetBinding(ToggleButton.IsCheckedProperty, new Binding("RecommendedIsChecked") { Mode = BindingMode.TwoWay });
-            updateView.recommended_updates.Click += (s, a) => categories.SelectAllRecommendedCommand.Execute(updateView.recommended_updates.IsChecked == true);
+            updateView.recommended_updates.Click += (s, a) => updateViewModelBase.SelectAllRecommendedCommand.Execute(updateView.recommended_updates.IsChecked == true);
             updateView.optional_updates.SetBinding(ToggleButton.IsCheckedProperty, new Binding("OptionalIsChecked") { Mode = BindingMode.TwoWay });
-            updateView.optional_updates.Click += (s, a) => categories.SelectAllOptionalCommand.Execute(updateView.optional_updates.IsChecked == true);
+            updateView.optional_updates.Click += (s, a) => updateViewModelBase.SelectAllOptionalCommand.Execute(updateView.optional_updates.IsChecked == true);
             updateView.autorestart_option.SetBinding(ToggleButton.IsCheckedProperty, new Binding("AutoRestart") { Mode = BindingMode.TwoWay });
             ShowState(viewModel);
         }
