@@ -147,8 +147,7 @@ namespace Torritix.RALTARIO.TrayElements
 
         private void OnFadeOutCompleted(object sender, EventArgs e)
         {
-            Popup pp = (Popup) Parent;
-            pp.IsOpen = false;
+            ((Popup)Parent).IsOpen = false;
         }
 
         // Download, install or restart depending on the pending update state
