@@ -126,12 +126,12 @@ namespace Torritix.RALTARIO.ViewModels.Base
         {
             get
             {
-                LogDateRangeOption enumType = LogDateRangeOption.MONTH;
+                LogDateRangeOption dateRange = LogDateRangeOption.MONTH;
                 if (Enum.IsDefined(typeof(LogDateRangeOption), _logViewLastDays))
                 {
-                    enumType = (LogDateRangeOption)_logViewLastDays;
+                    dateRange = (LogDateRangeOption)_logViewLastDays;
                 }
-                return enumType;
+                return dateRange;
             }
             set
             {
