@@ -165,10 +165,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                 Multiselect = false
             };
 
-            bool? result = dlg.ShowDialog(owner);
-            bool isDialogResultOk = true;
-
-            if (result == isDialogResultOk)
+            if (dlg.ShowDialog(owner) == true)
             {
                 try
                 {

@@ -150,11 +150,8 @@ namespace Torritix.RALTARIO.ViewModels.Base
                 dlg.InitialDirectory = exportImportDirectory;
             }
 
-            bool? result1 = dlg.ShowDialog(owner);
-            bool isDialogResultOk = true;
-
             // Process save file dialog box results
-            if (result1 == isDialogResultOk)
+            if (dlg.ShowDialog(owner) == true)
             {
                 // Save document
                 bool exportSucceeded = false;
@@ -246,10 +243,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                 dlg.InitialDirectory = exportImportDirectory;
             }
 
-            bool? result1 = dlg.ShowDialog(owner);
-            bool isDialogResultOk = true;
-
-            if (result1 == isDialogResultOk)
+            if (dlg.ShowDialog(owner) == true)
             {
                 bool importSucceeded = false;
                 string selectedFile = dlg.FileName;
