@@ -81,8 +81,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
         /// <remarks>This is the only part of initialization that depends on App.IsAdmin.</remarks>
         public override void OnNewSession()
         {
-            var isAdmin = App.IsAdmin;
-            var useCustomProxy = isAdmin && !UseDefaultProxy;
+            var useCustomProxy = App.IsAdmin && !UseDefaultProxy;
 
             UpdateEnabledState(useCustomProxy);
 
