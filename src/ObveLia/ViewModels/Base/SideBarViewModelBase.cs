@@ -98,7 +98,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
         public bool IsAppIdle
         {
             get { return _isAppIdle ?? !App.Current.ViewModelLocator.UpdateViewModel.IsUpdateOperationInProgress; }
-            protected set { SetProperty(ref _isAppIdle, (bool?)value, "IsAppIdle"); }
+            protected set { SetProperty(ref _isAppIdle, value, "IsAppIdle"); }
         }
 
         /// <summary>
