@@ -435,9 +435,9 @@ namespace Torritix.RALTARIO.ViewModels.Base
 
         private void DoLaunchUpdateWebLink(string id)
         {
-            String[] unitedCultureName = CultureInfo.CurrentCulture.Name.Split('-');
-            String cultureLang = unitedCultureName[0];
-            String cultureCountry = unitedCultureName.Length > 1 ? unitedCultureName[1] : String.Empty;
+            String[] cultureNameParts = CultureInfo.CurrentCulture.Name.Split('-');
+            String cultureLang = cultureNameParts[0];
+            String cultureCountry = cultureNameParts.Length > 1 ? cultureNameParts[1] : String.Empty;
 
             string url = string.Format(CommonCfg.TorritixSupportInfoUrl, id, cultureLang, cultureCountry );
             try
