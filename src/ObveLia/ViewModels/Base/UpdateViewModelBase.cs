@@ -1403,7 +1403,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
             try
             {
                 var instanceHandler = new Torritix.App.Core.ServiceAccessor.InstanceHandler(App.ApplicationInfo);
-                instanceHandler.ExecuteClient(T => operationRequest = T.GetCurrentOperationRequest() as UpdatesApplyRequest, false);
+                instanceHandler.ExecuteClient(client => operationRequest = client.GetCurrentOperationRequest() as UpdatesApplyRequest, false);
                 if (operationRequest == null)
                 {
                     _logger.Warn("Attempt to get the current operation request data from the service returned null.");
@@ -2927,11 +2927,11 @@ namespace Torritix.RALTARIO.ViewModels.Base
 
             var service = ServiceFactoryPool.Get(serviceName);
             ServiceHandler<IWin32_OperatingSystem> serviceHandler = new ServiceHandler<IWin32_OperatingSystem>(service);
-            serviceHandler.ExecuteCommand(T =>
+            serviceHandler.ExecuteCommand(operatingSystem =>
             {
                 try
                 {
-                    T.Reboot();
+                    operatingSystem.Reboot();
                     rebootResult = true;
                 }
                 catch (Exception ex)
@@ -3185,7 +3185,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
         private async void CancelMaintenanceOperation()
         {
             _cancelInProgress = true;
-            await new Torritix.App.Core.ServiceAccessor.InstanceHandler(App.ApplicationInfo).ExecuteClientTask(T => T.CancelCurrentOperation(), false);
+            await new Torritix.App.Core.ServiceAccessor.InstanceHandler(App.ApplicationInfo).ExecuteClientTask(client => client.CancelCurrentOperation(), false);
         }
 
         protected void DoCancelMaintenanceOperation()
@@ -3289,7 +3289,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
         /// </summary>
         private void CancelRestoreOperation()
         {
-            new Torritix.App.Core.ServiceAccessor.InstanceHandler(App.ApplicationInfo).ExecuteClient(T => T.CancelCurrentOperation(), false);
+            new Torritix.App.Core.ServiceAccessor.InstanceHandler(App.ApplicationInfo).ExecuteClient(client => client.CancelCurrentOperation(), false);
         }
 
         /// <summary>
@@ -4124,7 +4124,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                         && !IsSystemPowerAdapterConnected)
                     {
                         // Cancel the operation
-                        new Torritix.App.Core.ServiceAccessor.InstanceHandler(App.ApplicationInfo).ExecuteClient(T => T.CancelCurrentOperation(), false);
+                        new Torritix.App.Core.ServiceAccessor.InstanceHandler(App.ApplicationInfo).ExecuteClient(client => client.CancelCurrentOperation(), false);
                     }
                 }
             }
@@ -4163,7 +4163,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                         && (bitLockerOperationInProgressChanged || bitLockerStatusChanged))
                     {
                         // Cancel the operation
-                        new Torritix.App.Core.ServiceAccessor.InstanceHandler(App.ApplicationInfo).ExecuteClient(T => T.CancelCurrentOperation(), false);
+                        new Torritix.App.Core.ServiceAccessor.InstanceHandler(App.ApplicationInfo).ExecuteClient(client => client.CancelCurrentOperation(), false);
                     }
                 }
             }
