@@ -125,7 +125,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
         private List<ComponentInfo> _downloadedUpdates = new List<ComponentInfo>();
         private string _downloadsReadyStatus = string.Empty;
         private string _downloadingStatus = string.Empty;
-        private ByteSizeConverter _bytes = new ByteSizeConverter();
+        private ByteSizeConverter _byteSizeConverter = new ByteSizeConverter();
         private DateTime _restartAfterTime = DateTime.Now;
         private string _installStatus = string.Empty;
         private bool _lockAutoRestartOption = false;
@@ -1041,8 +1041,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
             List<ComponentInfo> filteredComponentInfos = new List<ComponentInfo>();
             try
             {
-                List<ComponentInfo> _services = new List<ComponentInfo>();
-                _services = _serviceUpdate;
+                List<ComponentInfo> components = _serviceUpdate;
                 List<string> recommendedLevelSelected = new List<string>();
                 if (Settings.UpdateFilter.RecommendedLevel.IsCriticalUpdatesSelected)
                 {
@@ -1138,9 +1137,9 @@ namespace Torritix.RALTARIO.ViewModels.Base
                 {
                     deviceSelected.Add("VI");
                 }
-                if (_services != null)
+                if (components != null)
                 {
-                    filteredComponentInfos = _services;
+                    filteredComponentInfos = components;
                     if (Settings.UpdateFilter.FilterApplicableMode.ToString() == FilterApplicableModes.Inclusive.ToString())
                     {
                         filteredComponentInfos = filteredComponentInfos.AsParallel().Where(c => c.IsInventoryComponent).ToList();
@@ -1523,9 +1522,9 @@ namespace Torritix.RALTARIO.ViewModels.Base
         {
             _isMultipleSelectionInProgress = true;
             // this is to combat Allow Detection of Areas to be serviced to be editable via Service Tags From RALTARIO UI
-            foreach (UpdateComponentViewModel swb in AvailableUpdates.Where<UpdateComponentViewModel>(swb => swb.IsUpdateEnabled == false))
+            foreach (UpdateComponentViewModel update in AvailableUpdates.Where<UpdateComponentViewModel>(update => update.IsUpdateEnabled == false))
             {
-                swb.IsUpdateEnabled = true;
+                update.IsUpdateEnabled = true;
             }
 
             AvailableUpdates.ForEach(update => update.IsSelected = true);
@@ -1592,21 +1591,21 @@ namespace Torritix.RALTARIO.ViewModels.Base
             try
             {
                 // Return early to avoid intrusive messaging because the service is immediately available.
-                var serviceCurrentState = StateMonitorFactory.GetInstance();
-                if (serviceCurrentState.IsAvailable)
+                var serviceStateMonitor = StateMonitorFactory.GetInstance();
+                if (serviceStateMonitor.IsAvailable)
                 {
                     return false;
                 }
 
-                if (serviceCurrentState.IsBusy)
+                if (serviceStateMonitor.IsBusy)
                 {
-                    _logger.Info(serviceCurrentState.BusyStateInfo);
+                    _logger.Info(serviceStateMonitor.BusyStateInfo);
                 }
 
                 IsUpdateOperationInProgress = true;
                 ClearDisplayedMessages();
 
-                var serviceState = serviceCurrentState.CurrentServiceState;
+                var serviceState = serviceStateMonitor.CurrentServiceState;
                 if (IsRequiredRestartPending())
                 {
                     WarningMessage = App.Current.FindResource("localSystemRestartRequired") as string;
@@ -1631,7 +1630,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                 ProgressMinimum = 0;
                 ProgressMaximum = 100;
 
-                if (serviceCurrentState.OperationName == "ApplyDriverRestore")
+                if (serviceStateMonitor.OperationName == "ApplyDriverRestore")
                 {
                     State = GUIUpdateProcessState.Blocking_On_ADR_Operation_In_Progress;
                 }
@@ -1974,10 +1973,10 @@ namespace Torritix.RALTARIO.ViewModels.Base
                         if (RecommendedList.Any(update => update.Info.IsDockUpdate))
                         {
                             // only do the important updates
-                            foreach (UpdateComponentViewModel swb in RecommendedList.Where<UpdateComponentViewModel>(swb => DockIsChecked).Where<UpdateComponentViewModel>(swb => swb.Info.IsDockUpdate))
+                            foreach (UpdateComponentViewModel update in RecommendedList.Where<UpdateComponentViewModel>(update => DockIsChecked).Where<UpdateComponentViewModel>(update => update.Info.IsDockUpdate))
                             {
-                                swb.IsSelected = true;
-                                swb.IsUpdateEnabled = true;
+                                update.IsSelected = true;
+                                update.IsUpdateEnabled = true;
                             }
                         }
                         else
@@ -2590,20 +2589,20 @@ namespace Torritix.RALTARIO.ViewModels.Base
 
                 ProgressValue = progressValue;
                 var progressValuesFormat = App.Current.FindResource("localDownloadBytesTransferredFormat") as string;
-                String progressPercentage = String.Format(progressValuesFormat,
-                    _bytes.Convert(progress.DownloadedBytes.ToString(), typeof(string), null, System.Globalization.CultureInfo.CurrentUICulture),
-                    _bytes.Convert(progress.TotalBytes.ToString(), typeof(string), null, System.Globalization.CultureInfo.CurrentUICulture));
+                String bytesTransferredText = String.Format(progressValuesFormat,
+                    _byteSizeConverter.Convert(progress.DownloadedBytes.ToString(), typeof(string), null, System.Globalization.CultureInfo.CurrentUICulture),
+                    _byteSizeConverter.Convert(progress.TotalBytes.ToString(), typeof(string), null, System.Globalization.CultureInfo.CurrentUICulture));
 
                 string downloadingStatusFormat = App.Current.FindResource("localDownloading") as string;
                 DownloadingStatus = String.Format(downloadingStatusFormat, progress.CurrentDownloads, progress.TotalDownloads);
 
                 if (isMainView)
                 {
-                    ProgressText = progressPercentage;
+                    ProgressText = bytesTransferredText;
                 }
                 else
                 {
-                    ProgressText = DownloadingStatus + "  " + progressPercentage;
+                    ProgressText = DownloadingStatus + "  " + bytesTransferredText;
                 }
             }
             else // for prepare and indeterminant states
@@ -2823,9 +2822,9 @@ namespace Torritix.RALTARIO.ViewModels.Base
             _isMultipleSelectionInProgress = true;
 
             // this is to combat Allow Detection of Areas to be serviced to be editable via Service Tags From RALTARIO UI
-            foreach (UpdateComponentViewModel swb in updates.Where<UpdateComponentViewModel>(swb => swb.IsUpdateEnabled == false))
+            foreach (UpdateComponentViewModel update in updates.Where<UpdateComponentViewModel>(update => update.IsUpdateEnabled == false))
             {
-                swb.IsUpdateEnabled = true;
+                update.IsUpdateEnabled = true;
             }
 
             updates.ForEach(update => update.IsSelected = newValue);
@@ -3481,8 +3480,8 @@ namespace Torritix.RALTARIO.ViewModels.Base
                 ProgressValue = progressValue;
                 var progressValuesFormat = App.Current.FindResource("localDownloadBytesTransferredFormat") as string;
                 ProgressText = String.Format(progressValuesFormat,
-                    _bytes.Convert(progress.DownloadedBytes.ToString(), typeof(string), null, System.Globalization.CultureInfo.CurrentUICulture),
-                    _bytes.Convert(progress.TotalBytes.ToString(), typeof(string), null, System.Globalization.CultureInfo.CurrentUICulture));
+                    _byteSizeConverter.Convert(progress.DownloadedBytes.ToString(), typeof(string), null, System.Globalization.CultureInfo.CurrentUICulture),
+                    _byteSizeConverter.Convert(progress.TotalBytes.ToString(), typeof(string), null, System.Globalization.CultureInfo.CurrentUICulture));
             }
         }
 
@@ -4147,11 +4146,9 @@ namespace Torritix.RALTARIO.ViewModels.Base
         {
             var isBitLockerOperationInProgress = IsBitLockerOperationInProgress;
             UpdateComponentViewModel.IsBitLockerOperationInProgress = isBitLockerOperationInProgress;
-            var bitLockerOperationInProgressChanged = isBitLockerOperationInProgress;
 
             var isBitLockerEnabled = IsBitLockerEnabled;
             UpdateComponentViewModel.IsBitLockerEnabled = isBitLockerEnabled;
-            var bitLockerStatusChanged = isBitLockerEnabled;
 
             if (AvailableUpdates != null)
             {
@@ -4160,7 +4157,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                     this.State.Equals(GUIUpdateProcessState.Maintenance_Update_Installing))
                 {
                     if (AvailableUpdates.Count(update => update.AffectsBitLocker) > 0
-                        && (bitLockerOperationInProgressChanged || bitLockerStatusChanged))
+                        && (isBitLockerOperationInProgress || isBitLockerEnabled))
                     {
                         // Cancel the operation
                         new Torritix.App.Core.ServiceAccessor.InstanceHandler(App.ApplicationInfo).ExecuteClient(client => client.CancelCurrentOperation(), false);
@@ -4212,10 +4209,10 @@ namespace Torritix.RALTARIO.ViewModels.Base
         /// </summary>
         private void SetSystemForAutoRestart()
         {
-            RebootWaitOption rebootWaitSeconds = (RebootWaitOption)Settings.Schedule.RebootWait;
-            _logger.Info(String.Format("Reboot wait time is set to: {0}", rebootWaitSeconds));
+            RebootWaitOption rebootWait = (RebootWaitOption)Settings.Schedule.RebootWait;
+            _logger.Info(String.Format("Reboot wait time is set to: {0}", rebootWait));
 
-            int minutesBeforeRestart = (rebootWaitSeconds == RebootWaitOption.Immediate) ? 15 : (int)rebootWaitSeconds;
+            int minutesBeforeRestart = (rebootWait == RebootWaitOption.Immediate) ? 15 : (int)rebootWait;
 
             _restartAfterTime = DateTime.Now.AddMinutes(minutesBeforeRestart);
             AutoRestartMessage = string.Format(App.Current.FindResource("localNumAutomaticRebootMinutes") as string, minutesBeforeRestart);
