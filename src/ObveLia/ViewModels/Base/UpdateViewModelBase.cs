@@ -1401,8 +1401,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
             UpdatesApplyRequest operationRequest = null;
             try
             {
-                var instanceHandler = new Torritix.App.Core.ServiceAccessor.InstanceHandler(App.ApplicationInfo);
-                instanceHandler.ExecuteClient(client => operationRequest = client.GetCurrentOperationRequest() as UpdatesApplyRequest, false);
+                new Torritix.App.Core.ServiceAccessor.InstanceHandler(App.ApplicationInfo).ExecuteClient(client => operationRequest = client.GetCurrentOperationRequest() as UpdatesApplyRequest, false);
                 if (operationRequest == null)
                 {
                     _logger.Warn("Attempt to get the current operation request data from the service returned null.");
@@ -1479,8 +1478,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
         {
             App.IsRunningUnattended = false;
 
-            CustomizeView customize = new CustomizeView();
-            customize.ShowDialog();
+            new CustomizeView().ShowDialog();
         }
 
         private DelegateCommand<Torritix_Window> _customizeCloseCmd;
@@ -2922,10 +2920,8 @@ namespace Torritix.RALTARIO.ViewModels.Base
         private bool Reboot()
         {
             bool rebootResult = false;
-            string serviceName = "WindowsManagement.Principal";
 
-            var service = ServiceFactoryPool.Get(serviceName);
-            ServiceHandler<IWin32_OperatingSystem> serviceHandler = new ServiceHandler<IWin32_OperatingSystem>(service);
+            var serviceHandler = new ServiceHandler<IWin32_OperatingSystem>(ServiceFactoryPool.Get("WindowsManagement.Principal"));
             serviceHandler.ExecuteCommand(operatingSystem =>
             {
                 try
@@ -3302,9 +3298,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
 
             WarningMessage = string.Empty;
 
-            var cancellingMessageFormat = App.Current.FindResource("localCancelling") as string;
-
-            ProgressText = cancellingMessageFormat;
+            ProgressText = App.Current.FindResource("localCancelling") as string;
             ProgressIsIndeterminate = true;
             _cancelInProgress = true;
             try
@@ -3436,9 +3430,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
             _numberOfInstallUpdates = 1;
             _numberOfInstallProgress = 1;
 
-            var startingDownloadString = App.Current.FindResource("localStartingDownload") as string;
-
-            ProgressText = startingDownloadString;
+            ProgressText = App.Current.FindResource("localStartingDownload") as string;
 
             try
             {
@@ -3473,8 +3465,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                 return;
 
             double progressValue = (double)progress.DownloadedBytes / (double)progress.TotalBytes * 100;
-            var statusString = String.Format("Download Status: {0} of {1} ({2:F2}% complete overall)", progress.CurrentDownloads, progress.TotalDownloads, progressValue);
-            _logger.Info(statusString);
+            _logger.Info(String.Format("Download Status: {0} of {1} ({2:F2}% complete overall)", progress.CurrentDownloads, progress.TotalDownloads, progressValue));
             if (!Double.IsNaN(progressValue))
             {
                 ProgressValue = progressValue;
@@ -3678,8 +3669,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                 {
                     _logger.Info("Need to determine driver cab file to download");
 
-                    string message = (String)App.Current.FindResource("localLocateDriverLibrary");
-                    ProgressText = message;
+                    ProgressText = (String)App.Current.FindResource("localLocateDriverLibrary");
                     ProgressIsIndeterminate = true;
                     this.Activity = ActivityState.LocateDriverLibrary;
                     State = GUIUpdateProcessState.Restore_Downloading;
@@ -3833,8 +3823,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                 _numberOfInstallSuccessful = 0;
                 _numberOfInstallFailed = 0;
 
-                string message = App.Current.FindResource("localPreparingForInstall") as string;
-                InstallingStatus = message;
+                InstallingStatus = App.Current.FindResource("localPreparingForInstall") as string;
 
                 InstallInfDrivers(RestoreApplyDrivers_Completed, RestoreApplyDrivers_Failed, RestoreApplyDrivers_Progress, RestoreApplyDrivers_DriverCompleted, RestoreApplyDrivers_DriverStateChange, drivers);
             }
@@ -3863,8 +3852,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
             switch (progress)
             {
                 case InfDriversInstallProgress.Busy:
-                    string busyMessage = App.Current.FindResource("localCreatingRestorePoint") as string;
-                    ProgressText = busyMessage;
+                    ProgressText = App.Current.FindResource("localCreatingRestorePoint") as string;
                     ProgressIsIndeterminate = true;
                     break;
                 case InfDriversInstallProgress.Progress:
