@@ -2114,7 +2114,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                 // In inclusive mode only inventory components are considered.
                 if (Settings.UpdateFilter.FilterApplicableMode.ToString() == FilterApplicableModes.Inclusive.ToString())
                 {
-                    _filteredComponent = ((List<ComponentInfo>)_filteredComponent).AsParallel().Where(c => c.IsInventoryComponent).ToList();
+                    _filteredComponent = _filteredComponent.AsParallel().Where(c => c.IsInventoryComponent).ToList();
                 }
                 List<ComponentInfo> filteredComponentInfos = _filteredComponent.FindAll(update => update.Name.Length > 0);
 
