@@ -1233,7 +1233,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
                     if (((WindowState)RALTARIOCfg.DefaultWindowState == WindowState.Minimized) &&
                         App.IsRunningUnattended)
                     {
-                        App.Current.Shutdown(1);
+                        App.Current.Shutdown((int)ReturnCodes.RebootRequired);
                     }
                     return true;
                 }
@@ -3637,7 +3637,7 @@ namespace Torritix.RALTARIO.ViewModels.Base
             {
                 ScanExitStates state = result.ExitState;
                 ProgressValue = 100;
-                if (state == ScanExitStates.Failure || (int)state == -2)
+                if (state == ScanExitStates.Failure || state == ScanExitStates.Unknown)
                 {
                     RestoreScanSystem_Failed(new ApplicationException("Scan process failed"));
                 }
@@ -4176,12 +4176,12 @@ namespace Torritix.RALTARIO.ViewModels.Base
         {
             try
             {
-                Process.Start("control.exe", "/name Microsoft.BitLockerDriveEncryption");
+                Process.Start(Constants.ControlPanelExe, Constants.ControlPanelBitLockerArgs);
             }
             catch (Exception exception)
             {
-                exception.Data.Add("FileName", "control.exe");
-                exception.Data.Add("Args", "/name Microsoft.BitLockerDriveEncryption");
+                exception.Data.Add("FileName", Constants.ControlPanelExe);
+                exception.Data.Add("Args", Constants.ControlPanelBitLockerArgs);
                 _logger.Error("Exception Occurred.", exception);
             }
         }
