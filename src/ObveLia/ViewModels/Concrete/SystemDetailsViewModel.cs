@@ -12,7 +12,6 @@ using Torritix.App.Core.ServiceAccessor;
 using Torritix.App.Core.Utilities;
 using Torritix.RALTARIO.ViewModels.Base;
 using Torritix.GUI.Core.Extensions;
-using SystemException = System.Exception;
 
 namespace Torritix.RALTARIO.ViewModels.Concrete
 {
@@ -30,7 +29,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                 var handler = new InstanceHandler(App.ApplicationInfo);
 
                 IsLoading = true;
-                await handler.ExecuteClientTask(T => inventoryData = T.GetInventoryDataAsync(CancellationToken.None, new Progress<OperationProgress>()).Result, true);
+                await handler.ExecuteClientTask(client => inventoryData = client.GetInventoryDataAsync(CancellationToken.None, new Progress<OperationProgress>()).Result, true);
 
                 IsLoading = false;
 
@@ -41,12 +40,9 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                     if (os != null)
                     {
                         var osEntry = new SystemDetailsEntryItem();
-                        var osHandler = new ServiceHandler<IWin32_OperatingSystem>(
-                            ServiceFactoryPool.Get("WindowsManagement.Principal"));
-                        osHandler.ExecuteCommand(T =>
+                        new ServiceHandler<IWin32_OperatingSystem>(ServiceFactoryPool.Get("WindowsManagement.Principal")).ExecuteCommand(operatingSystem =>
                         {
-                            Win32_OperatingSystemModel win32 = T.Get();
-                            osInfo = win32.Caption;
+                            osInfo = operatingSystem.Get().Caption;
                         }, 3);
 
                         osEntry.ComponentType = (string) App.Current.FindResource("localSysDetailsOS");
@@ -155,7 +151,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                     _logger.Warn("Exiting checking for service busy state.");
                 }
             }
-            catch (SystemException ex)
+            catch (Exception ex)
             {
                 string message = string.Empty;
 
