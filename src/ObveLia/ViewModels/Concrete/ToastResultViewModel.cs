@@ -16,7 +16,6 @@ using Torritix.RALTARIO.ViewModels.Extensions;
 using Torritix.RALTARIO.ViewModels.Interface;
 using Torritix.GUI.Core.Constants;
 using Torritix.GUI.Core.Interop;
-using SystemException = System.Exception;
 
 namespace Torritix.RALTARIO.ViewModels.Concrete
 {
@@ -131,9 +130,9 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                         {
                             _logger.Info(string.Format("Download completion : {0}", status.Completion * 100f));
                         };
-                        new InstanceHandler(App.ApplicationInfo).ExecuteClient((T) =>
+                        new InstanceHandler(App.ApplicationInfo).ExecuteClient(client =>
                         {
-                            result = T.DownloadUpdatesAsync(_availableUpdates, cancelToken, progress).Result;
+                            result = client.DownloadUpdatesAsync(_availableUpdates, cancelToken, progress).Result;
                         }, true);
 
                         _logger.Info("Updates are successfully downloaded");
@@ -152,7 +151,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
         {
             try
             {
-                var updateView = App.Current.ViewModelLocator.UpdateViewModel as IUpdateViewModel;
+                var updateViewModel = App.Current.ViewModelLocator.UpdateViewModel;
 
                 ExtendedApplicableUpdatesData updates = null;
 
@@ -163,9 +162,9 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                     _logger.Info(string.Format("Stage : {0} Completion {1}", status.Stage, status.Completion * 100f));
                 };
 
-                new InstanceHandler(App.ApplicationInfo).ExecuteClient((T) =>
+                new InstanceHandler(App.ApplicationInfo).ExecuteClient(client =>
                 {
-                    updates = T.GetApplicableUpdatesDataAsync(cancelToken, progress, updateView.GetFilterCriteria()).Result;
+                    updates = client.GetApplicableUpdatesDataAsync(cancelToken, progress, updateViewModel.GetFilterCriteria()).Result;
                 }, true);
 
                 ScanUtil.LogExtendedScanResults(updates);
@@ -174,12 +173,12 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
 
                 if (updates != null && updates.PdkUpdates != null)
                 {
-                    updateView.Activity = ActivityState.DetermineUpdates;
-                    updateView.UpdatesFromService = updates.PdkUpdates;
-                    updateView.DetermineUpdates_Complete(
-                        updateView.MapComponentInfoList(updates.PdkUpdates), true);
+                    updateViewModel.Activity = ActivityState.DetermineUpdates;
+                    updateViewModel.UpdatesFromService = updates.PdkUpdates;
+                    updateViewModel.DetermineUpdates_Complete(
+                        updateViewModel.MapComponentInfoList(updates.PdkUpdates), true);
 
-                    updateView.AvailableUpdates.ToComponentInfo(true).ForEach(update =>
+                    updateViewModel.AvailableUpdates.ToComponentInfo(true).ForEach(update =>
                     {
                         filteredUpdates.Add(updates.PdkUpdates.Find(serviceUpdate => update.SoftwareComponent.Identifier == serviceUpdate.Identifier.ToString()));
                     });
@@ -198,7 +197,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
 
         private void ViewDetails()
         {
-            var updateView = App.Current.ViewModelLocator.UpdateViewModel as IUpdateViewModel;
+            var updateViewModel = App.Current.ViewModelLocator.UpdateViewModel;
             try
             {
                 App.Current.CanShowMainWindow = true;
@@ -208,7 +207,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                     {
                         _logger.Info("Main Window  : Not null");
                         GUIVisualState currentState =
-                            (GUIVisualState)Enum.Parse(typeof(GUIVisualState), updateView.State.ToString());
+                            (GUIVisualState)Enum.Parse(typeof(GUIVisualState), updateViewModel.State.ToString());
                         if (currentState < GUIVisualState.Maintenance_Check_AvailableUpdates)
                         {
                             _logger.Info("Current visual state " + currentState.ToString() +
@@ -233,11 +232,11 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                 ShowMainWindow();
                 ToastResult = false;
             }
-            catch (SystemException e)
+            catch (Exception e)
             {
                 _logger.Error("Error Occurred", e);
-                updateView.Activity = ActivityState.None;
-                updateView.State = GUIUpdateProcessState.Welcome;
+                updateViewModel.Activity = ActivityState.None;
+                updateViewModel.State = GUIUpdateProcessState.Welcome;
                 App.Current.CanShowMainWindow = true;
             }
         }
@@ -280,9 +279,9 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                                 };
                                 bool autoReboot = false;
 
-                                new InstanceHandler(App.ApplicationInfo).ExecuteClient((T) =>
+                                new InstanceHandler(App.ApplicationInfo).ExecuteClient(client =>
                                 {
-                                    result = T.ApplyUpdatesAsync(_availableUpdates, cancelToken, autoReboot, progress).Result;
+                                    result = client.ApplyUpdatesAsync(_availableUpdates, cancelToken, autoReboot, progress).Result;
                                 }, true);
 
                                 if (result == null)
@@ -312,7 +311,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
 
         private void ShowGUIRestart()
         {
-            IUpdateViewModel updateViewModel = App.Current.ViewModelLocator.UpdateViewModel as IUpdateViewModel;
+            IUpdateViewModel updateViewModel = App.Current.ViewModelLocator.UpdateViewModel;
 
             App.Current.Dispatcher.Invoke(
                 new System.Action(
@@ -341,7 +340,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
 
         private void ShowUpdatesAppliedGUI()
         {
-            IUpdateViewModel updateViewModel = App.Current.ViewModelLocator.UpdateViewModel as IUpdateViewModel;
+            IUpdateViewModel updateViewModel = App.Current.ViewModelLocator.UpdateViewModel;
 
             App.Current.Dispatcher.Invoke(
                 new System.Action(
