@@ -4,7 +4,6 @@ using Torritix.RALTARIO.ViewModels.Base;
 using Torritix.RALTARIO.ViewModels.Extensions;
 using Torritix.GUI.Core.Constants;
 using Torritix.GUI.Core.Extensions;
-using SystemException = System.Exception;
 
 namespace Torritix.RALTARIO.ViewModels.Concrete
 {
@@ -21,7 +20,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
 
         private void LoadHistoryData()
         {
-            List<UpdateHistoryItem> updateHistoryItem = new List<UpdateHistoryItem>();
+            List<UpdateHistoryItem> historyItems = new List<UpdateHistoryItem>();
 
             try
             {
@@ -29,16 +28,16 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                 logEntries.Reverse();
                 logEntries.ForEach(entry =>
                 {
-                    updateHistoryItem.Add(MakeHistoryItem(entry));
+                    historyItems.Add(MakeHistoryItem(entry));
                 });
 
             }
-            catch (SystemException ex)
+            catch (System.Exception ex)
             {
                 _logger.Error("Error Occurred.", ex);
-                updateHistoryItem = null;
+                historyItems = null;
             }
-            this.HistoryDetail = updateHistoryItem;
+            this.HistoryDetail = historyItems;
         }
 
         private UpdateHistoryItem MakeHistoryItem(LogEntry entry)
@@ -74,7 +73,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                     updateHistory.IsAdvDrvRestoreUpdate = false;
                 }
             }
-            catch (SystemException ex)
+            catch (System.Exception ex)
             {
                 _logger.Error("Error Occurred.", ex);
             }
