@@ -21,7 +21,6 @@ using ActivityState = Torritix.GUI.Core.Constants.ActivityState;
 using DownloadProgress = Torritix.GUI.Core.Extensions.DownloadProgress;
 using DownloadStatus = Torritix.GUI.Core.Extensions.DownloadStatus;
 using FinishStatus = Torritix.GUI.Core.Constants.FinishStatus;
-using GuUpdateState = Torritix.GUI.Core.Constants.GUIUpdateProcessState;
 using FilterApplicableModes = Torritix.Obviria.UserSettings.Configuration.Constants.FilterApplicableModes;
 using Torritix.App.Core.UpdateFilters;
 using Torritix.App.Core.Utilities;
@@ -203,17 +202,17 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
 
                 try
                 {
-                    Torritix.App.Core.ServiceAccessor.InstanceHandler ins = new Torritix.App.Core.ServiceAccessor.InstanceHandler(Torritix.RALTARIO.App.ApplicationInfo);
+                    Torritix.App.Core.ServiceAccessor.InstanceHandler instanceHandler = new Torritix.App.Core.ServiceAccessor.InstanceHandler(Torritix.RALTARIO.App.ApplicationInfo);
                     
                     if (_isGetApplicableUpdatesOperationInProgress)
                     {
                         // Begin monitoring the progress of the current operation
-                        await ins.ExecuteClientTask(client => applicableUpdates = client.MonitorCurrentOperationProgressAsync<ExtendedApplicableUpdatesData>(progress, CancellationToken.None).Result, false);
+                        await instanceHandler.ExecuteClientTask(client => applicableUpdates = client.MonitorCurrentOperationProgressAsync<ExtendedApplicableUpdatesData>(progress, CancellationToken.None).Result, false);
                     }
                     else
                     {
                         // Initiate and monitor the progress of the determine updates operation
-                        await ins.ExecuteClientTask(
+                        await instanceHandler.ExecuteClientTask(
                         client => applicableUpdates =
                             client.GetApplicableUpdatesDataAsync(
                                 tokenSource.Token,
@@ -336,7 +335,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
 
                 LockAutoRestartOption = false;
 
-                ExtendedUpdatesApplyResult applyUpdates = null;
+                ExtendedUpdatesApplyResult applyResult = null;
 
                 List<TorritixUpdatePackageInfo> updatesToInstall = GetSelectedUpdates(out totalFileSize);
 
@@ -438,19 +437,19 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
 
                     // Install the selected updates       
 
-                    Torritix.App.Core.ServiceAccessor.InstanceHandler ins = new Torritix.App.Core.ServiceAccessor.InstanceHandler(Torritix.RALTARIO.App.ApplicationInfo);
+                    Torritix.App.Core.ServiceAccessor.InstanceHandler instanceHandler = new Torritix.App.Core.ServiceAccessor.InstanceHandler(Torritix.RALTARIO.App.ApplicationInfo);
 
                     if (_isApplyUpdatesOperationInProgress)
                     {
                         // Begin monitoring the progress of the current operation
-                        await ins.ExecuteClientTask(client => applyUpdates =
+                        await instanceHandler.ExecuteClientTask(client => applyResult =
                             client.MonitorCurrentOperationProgressAsync<ExtendedUpdatesApplyResult>(progress, CancellationToken.None).Result, false);
                     }
                     else
                     {
                         // Initiate an updates apply operation
-                        await ins.ExecuteClientTask(client =>
-                            applyUpdates = client.ApplyUpdatesAsync(updatesToInstall, tokenSource.Token,
+                        await instanceHandler.ExecuteClientTask(client =>
+                            applyResult = client.ApplyUpdatesAsync(updatesToInstall, tokenSource.Token,
                                 AutoRestart, progress,null,null,null,false).Result, true);
                     }
 
@@ -458,13 +457,13 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
 
                     #region DisplayUpdateResults
 
-                    if (applyUpdates != null)
+                    if (applyResult != null)
                     {
                         List<TorritixUpdatePackageInfo> successfulUpdateComponent = new List<TorritixUpdatePackageInfo>();
                         List<TorritixUpdatePackageInfo> failedUpdateComponent = new List<TorritixUpdatePackageInfo>();
                         Dictionary<ComponentInfo, DownloadStatus> faildDict = new Dictionary<ComponentInfo, DownloadStatus>();                                        
 
-                         applyUpdates.UpdateComponentApplyResultList.ForEach(updateResult =>
+                         applyResult.UpdateComponentApplyResultList.ForEach(updateResult =>
                          {
                              if (updateResult.Code == ExtensibleApplyResultCode.Success)
                              {
@@ -674,7 +673,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
 
         private ComponentInfo MapComponentInfo(TorritixUpdatePackageInfo updateComponent)
         {
-            ComponentInfo tempData = new ComponentInfo(new SoftwareComponent
+            ComponentInfo componentInfo = new ComponentInfo(new SoftwareComponent
             {
                 Identifier = updateComponent.Identifier.ToString(),
                 ReleaseID = updateComponent.ReleaseId,
@@ -690,13 +689,13 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                 Description = new DisplayString { Display = (CDataString)updateComponent.Description }
             });
 
-            tempData.Dependency = new DependencyTreeNode { RequiredBy = updateComponent.Dependencies?.RequiredBy, Requires = updateComponent.Dependencies?.Requires };
-            tempData.IsDockUpdate = updateComponent.IsDockUpdate;
-            tempData.RequiresRebootToContinue = updateComponent.IsRebootRequiredToContinue;
-            tempData.IsInventoryComponent = updateComponent.IsInventoryComponent;
-            tempData.IsSelfUpdatePackage = updateComponent.SharedModules?.Contains(TORRITIX_CORE_MODULE_ID) ?? false;
+            componentInfo.Dependency = new DependencyTreeNode { RequiredBy = updateComponent.Dependencies?.RequiredBy, Requires = updateComponent.Dependencies?.Requires };
+            componentInfo.IsDockUpdate = updateComponent.IsDockUpdate;
+            componentInfo.RequiresRebootToContinue = updateComponent.IsRebootRequiredToContinue;
+            componentInfo.IsInventoryComponent = updateComponent.IsInventoryComponent;
+            componentInfo.IsSelfUpdatePackage = updateComponent.SharedModules?.Contains(TORRITIX_CORE_MODULE_ID) ?? false;
 
-            return tempData;
+            return componentInfo;
         }
         #endregion
 
@@ -854,13 +853,13 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                         if ((bool)Settings.General.CustomProxySettings.UseAuthentication)
                         {
                             var proxyUserName = (string)Settings.General.CustomProxySettings.ProxyAuthentication.UserName;
-                            var proxyCredential1 = (string)Settings.General.CustomProxySettings.ProxyAuthentication.Credential;
+                            var encryptedCredential = (string)Settings.General.CustomProxySettings.ProxyAuthentication.Credential;
 
-                            if (!string.IsNullOrEmpty(proxyUserName) && !string.IsNullOrEmpty(proxyCredential1))
+                            if (!string.IsNullOrEmpty(proxyUserName) && !string.IsNullOrEmpty(encryptedCredential))
                             {
                                 proxyCredential.Credential.UserName = proxyUserName;
 
-                                proxyCredential.Credential.EncryptedCredential = proxyCredential1;
+                                proxyCredential.Credential.EncryptedCredential = encryptedCredential;
                             }
                         }
                     }
@@ -909,7 +908,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                             ProgressText = (string)App.Current.FindResource("localLiveUpdate");
                             ProgressIsIndeterminate = true;
                             Activity = ActivityState.Initializing;
-                            State = GuUpdateState.Restore_Check_InvColUpdate;
+                            State = GUIUpdateProcessState.Restore_Check_InvColUpdate;
                             break;
                         }
                     case ProgressStage.InventoryCollectionFromADR:
@@ -929,7 +928,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                             ProgressMaximum = 100;
                             ProgressText = (string)App.Current.FindResource("localScanningSystem");
                             Activity = ActivityState.Scanning;
-                            State = GuUpdateState.Restore_Scanning;
+                            State = GUIUpdateProcessState.Restore_Scanning;
                             break;
                         }
                     case ProgressStage.DownloadDriverPackage:
@@ -952,7 +951,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                                 RestoreDownloadDriverCab_Progress(new DownloadProgress(status.CurrentItem, status.TotalItem, status.BytesDownloaded, status.TotalBytesToDownload));
                             }
                             Activity = ActivityState.Downloading;
-                            State = GuUpdateState.Restore_Downloading;
+                            State = GUIUpdateProcessState.Restore_Downloading;
                             break;
                         }
                     case ProgressStage.VerifyDriverPackage:
@@ -961,7 +960,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                             ProgressIsIndeterminate = true;
                             Activity = ActivityState.ExtractDriverLibrary;
                             ProgressText = string.Empty;
-                            State = GuUpdateState.Restore_Extracting;
+                            State = GUIUpdateProcessState.Restore_Extracting;
                             break;
                         }
                     case ProgressStage.LocateDriverPackageCatalog:
@@ -970,14 +969,14 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                             ProgressText = string.Empty;
                             ProgressText = string.Empty;
                             Activity = ActivityState.LocateDriverLibrary;
-                            State = GuUpdateState.Restore_DetermineCabFile;
+                            State = GUIUpdateProcessState.Restore_DetermineCabFile;
                             break;
                         }
                     case ProgressStage.InstallDriverPackage:
                         {
                             Activity = ActivityState.Installing;
                             ProgressMinimum = 0;
-                            State = GuUpdateState.Restore_Installing;
+                            State = GUIUpdateProcessState.Restore_Installing;
                             ProgressMaximum = 100;
 
                             if (stageCompletion == 0)
