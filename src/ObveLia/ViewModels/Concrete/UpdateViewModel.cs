@@ -685,7 +685,7 @@ namespace Torritix.RALTARIO.ViewModels.Concrete
                 ComponentType = new ComponentValue{ Display = (CDataString)updateComponent.ComponentType.Name, Value = (string)updateComponent.ComponentType.Value },
                 Category = new ComponentValue { Display = (CDataString)updateComponent.Category.Name, Value = (string)updateComponent.Category.Value },
                 FilePath = updateComponent.File,
-                Size = Convert.ToInt64(updateComponent.FileSize),
+                Size = updateComponent.FileSize,
                 Description = new DisplayString { Display = (CDataString)updateComponent.Description }
             });
 
