@@ -48,7 +48,7 @@ namespace Torritix.RALTARIO.ViewModels.Mock
                 return;
             }
             owner.ShadeDown();
-            string tempdir = System.Environment.CurrentDirectory;
+            string previousCurrentDirectory = System.Environment.CurrentDirectory;
             SaveFileDialog saveFileDialog = new SaveFileDialog();
             saveFileDialog.Title = (string)App.Current.FindResource("localDiagnosticsExportDialogTitle");
             saveFileDialog.FileName = (string)App.Current.FindResource("localDiagnosticsExportDefaultFileName");
@@ -58,12 +58,11 @@ namespace Torritix.RALTARIO.ViewModels.Mock
             saveFileDialog.InitialDirectory = System.Environment.GetFolderPath(SpecialFolder.DesktopDirectory);
             saveFileDialog.CheckPathExists = true;
             saveFileDialog.OverwritePrompt = true;
-            bool? result = saveFileDialog.ShowDialog(owner);
-            if (result == true)
+            if (saveFileDialog.ShowDialog(owner) == true)
             {
                 ExportDiagnostics(saveFileDialog.FileName);
             }
-            Environment.CurrentDirectory = tempdir;
+            Environment.CurrentDirectory = previousCurrentDirectory;
             owner.ShadeUp();
         }
 
