@@ -40,10 +40,10 @@ namespace Torritix.RALTARIO.ViewModels
         {
             _Container = new UnityContainer( );
 
-            var strViewModelNamespace = GetType( ).Namespace;                                               //namespace is different for mock and concrete class, so using variables           
-            var strViewModelName = DesignerMode.IsEnabled || RALTARIOCfg.UseMockViewModel ? strViewModelNamespace + ".Mock" : strViewModelNamespace + ".Concrete";     //use mock viewmodel class in order to be able to display the main trunk as well as useMockViewModel flag is true
+            var locatorNamespace = GetType( ).Namespace;                                               //namespace is different for mock and concrete class, so using variables           
+            var viewModelNamespace = DesignerMode.IsEnabled || RALTARIOCfg.UseMockViewModel ? locatorNamespace + ".Mock" : locatorNamespace + ".Concrete";     //use mock viewmodel class in order to be able to display the main trunk as well as useMockViewModel flag is true
 
-            var types = from item in GetType( ).GetTypeInfo( ).Assembly.DefinedTypes where item.Namespace == strViewModelName && item.IsClass && item.ImplementedInterfaces.Any( subItem => subItem == typeof( IViewModel ) ) select item;
+            var types = from item in GetType( ).GetTypeInfo( ).Assembly.DefinedTypes where item.Namespace == viewModelNamespace && item.IsClass && item.ImplementedInterfaces.Any( subItem => subItem == typeof( IViewModel ) ) select item;
             foreach ( var item in from item in (from subItem in types.Select( item => new { InterfaceType = item.ImplementedInterfaces.Single( subItem => subItem.GetTypeInfo( ).ImplementedInterfaces.Any( subSubItem => subSubItem == typeof( IViewModel ) ) ), ClassType = item.AsType( ) }) select subItem) select item ) _Container.RegisterType( item.InterfaceType, item.ClassType ); ;
         }
 
