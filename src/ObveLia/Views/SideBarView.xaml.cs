@@ -35,8 +35,7 @@ namespace Torritix.RALTARIO.Views
                 if (this.IsAppIdle)
                 {
                     App.IsRunningUnattended = false;
-                    UpdateHistoryView updateHistoryView = new UpdateHistoryView();
-                    updateHistoryView.ShowDialog();
+                    new UpdateHistoryView().ShowDialog();
                 }
             }
             catch (Exception ex)
@@ -58,8 +57,7 @@ namespace Torritix.RALTARIO.Views
                         App.Current.ViewModelLocator.SystemDetailsViewModel.GetInventoryData();
                     }
 
-                    SystemDetailsView systemDetailsView = new SystemDetailsView();
-                    systemDetailsView.ShowDialog();
+                    new SystemDetailsView().ShowDialog();
                 }
             }
             catch (Exception ex)
@@ -76,8 +74,7 @@ namespace Torritix.RALTARIO.Views
                 {
                     App.Current.ViewModelLocator.ActivityLogViewModel.ActivityExportPathValidationMessage = string.Empty;
                     App.IsRunningUnattended = false;
-                    ActivityLogView activityLogView = new ActivityLogView();
-                    activityLogView.ShowDialog();
+                    new ActivityLogView().ShowDialog();
                 }
             }
             catch (Exception ex)

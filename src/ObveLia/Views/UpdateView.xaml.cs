@@ -81,8 +81,7 @@ namespace Torritix.RALTARIO.Views
         private void ShowDownloadedUpdates(object sender, RoutedEventArgs e)
         {
               var window = new ReadyForInstallView();
-              var dc = new ReadyForInstallViewModelBase(((UpdateViewModelBase) ((Torritix_Button) sender).DataContext).DownloadedUpdates);
-              window.DataContext = dc;
+              window.DataContext = new ReadyForInstallViewModelBase(((UpdateViewModelBase) ((Torritix_Button) sender).DataContext).DownloadedUpdates);
               window.ShowDialog();
         }
 
