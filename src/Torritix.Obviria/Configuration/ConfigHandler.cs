@@ -254,9 +254,9 @@ namespace Torritix.Obviria.Configuration
             foreach (var missingValue in missingValues)
             {
                 ImportResult dummy;
-                if (!results.TryGetValue(missingValue.Key, out dummy))
+                if (!results.TryGetValue(GetFullKey(missingValue.Key), out dummy))
                 {
-                    results.Add(missingValue.Key, ImportResult.MissingValue);
+                    results.Add(GetFullKey(missingValue.Key), ImportResult.MissingValue);
                     missingValue.Value.SetDefaultValue();
                 }
             }
@@ -268,7 +268,7 @@ namespace Torritix.Obviria.Configuration
                 PropertyMap?.Where(p => p.Value.IsImportable && !p.Value.IsImportOptional);
             foreach (var missingValue in missingValues)
             {
-                results[missingValue.Key] = ImportResult.MissingValue;
+                results[GetFullKey(missingValue.Key)] = ImportResult.MissingValue;
                 missingValue.Value.SetDefaultValue();
             }
         }
@@ -330,22 +330,22 @@ namespace Torritix.Obviria.Configuration
                         {
                             if (!property.IsImportable)
                             {
-                                results[propertyItem.Name] = ImportResult.NotExportableValue;
+                                results[GetFullKey(propertyItem.Name)] = ImportResult.NotExportableValue;
                             }
                             else if (propertyItem.IsDefault)
                             {
                                 property.SetDefaultValue();
-                                results[propertyItem.Name] = ImportResult.DefaultValue;
+                                results[GetFullKey(propertyItem.Name)] = ImportResult.DefaultValue;
                             }
                             else
                             {
                                 property.SetValue(propertyItem.Value);
-                                results[propertyItem.Name] = ImportResult.ExplicitValue;
+                                results[GetFullKey(propertyItem.Name)] = ImportResult.ExplicitValue;
                             }
                         }
                         else
                         {
-                            results[propertyItem.Name] = ImportResult.UnrecognizedValue;
+                            results[GetFullKey(propertyItem.Name)] = ImportResult.UnrecognizedValue;
                         }
                     }
                     else

@@ -12,6 +12,8 @@ namespace Torritix.Obviria.Tests.Configuration
     {
         private static readonly ConfigHandler _ConfigHandler = ConfigManager.GetHandler(typeof(ImportedSettings));
 
+        public static ConfigValue<string> Text { get => _ConfigHandler.Get("none"); set => _ConfigHandler.Set(value); }
+
         public static class Group
         {
             private static readonly ConfigHandler _ConfigHandler = ConfigManager.GetHandler(typeof(Group));
@@ -37,6 +39,23 @@ namespace Torritix.Obviria.Tests.Configuration
             }
 
             Assert.Equal("kept", (string)ImportedSettings.Group.Text);
+        }
+
+        [Fact]
+        public void AnImportResetsAValueThatTheFileLeavesOutOfItsGroupThoughTheRootHasOneOfTheSameName()
+        {
+            ConfigManager.Configure(typeof(ImportedSettings), new WriteThroughCacheViewProvider(new InMemoryStorage()));
+            ImportedSettings.Group.Text = "old";
+            const string content = "<Configuration><Group Name=\"ImportedSettings\"><Property Name=\"Text\"><Value>new</Value></Property>" +
+                "<Group Name=\"Group\"></Group></Group></Configuration>";
+
+            using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(content)))
+            {
+                Assert.True(ConfigManager.Import(typeof(ImportedSettings), new XmlImporter(stream), null));
+            }
+
+            Assert.Equal("new", (string)ImportedSettings.Text);
+            Assert.Equal("none", (string)ImportedSettings.Group.Text);
         }
     }
 }
