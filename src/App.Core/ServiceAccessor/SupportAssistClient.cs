@@ -134,8 +134,8 @@ namespace Torritix.App.Core.ServiceAccessor
                         throw new InvalidOperationException($"This {owner} client may not execute two simultaneous operations on the service");
                     }
 
-                    // If the type of busy operation can not be determined or is guaranteed to be less than or equal to the busy timeout then wait for the operation to complete
-                    if (_Monitor.BusyCategory == ServiceStateMonitor.OperationCategory.Other || _Monitor.RemainingDuration == ServiceStateMonitor.EstimatedDuration.Indeterminate)
+                    // If the type or the duration of the busy operation can not be determined, or it is guaranteed to be less than or equal to the busy timeout then wait for the operation to complete
+                    if (_Monitor.BusyCategory == ServiceStateMonitor.OperationCategory.Other || _Monitor.RemainingDuration != ServiceStateMonitor.EstimatedDuration.Long)
                     {
                         _Logger.Debug($"Execute client operation is waiting for the current operation to complete");
                         DateTime timeoutTime = DateTime.UtcNow + BusyTimeout;
