@@ -86,8 +86,8 @@ namespace Torritix.GUI.Core.Events
                 if (_Thread != Thread.CurrentThread)
                 {
                     _Thread.Join();
+                    _Stop.Dispose();
                 }
-                _Stop.Dispose();
                 _Stop = null;
                 _Thread = null;
             }
